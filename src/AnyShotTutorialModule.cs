@@ -1,0 +1,16 @@
+using System;
+using Rebar.Ui;
+using Rebar.Util;
+using GameMode = TargetSmashGameController.GameMode;
+using Action = Rebar.Ui.Action;
+
+public class AnyShotTutorialModule : TutorialModule
+{
+	/// <summary>
+	/// Completes on any shot, whatever its result.
+	/// </summary>
+	protected override void ShotCompleted(ShotType shotType, int streak, bool hitTarget, bool goalMade)
+	{
+		Done();
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum ButtonSoundClassification
+{
+	None,
+	Standard,
+	Back,
+	Start,
+	Purchase
+}

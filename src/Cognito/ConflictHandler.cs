@@ -1,0 +1,4 @@
+namespace Cognito
+{
+	public delegate Rebar.Saving.ConflictResolution ConflictHandler(string datasetName, Conflict conflict);
+}

@@ -1,0 +1,4 @@
+namespace Cognito
+{
+	public delegate bool DatasetDeletedHandler(string datasetName);
+}

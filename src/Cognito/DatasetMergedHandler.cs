@@ -1,0 +1,4 @@
+namespace Cognito
+{
+	public delegate void DatasetMergedHandler(string destinationDatasetName, string[] sourceDatasetNames);
+}

@@ -1,0 +1,10 @@
+namespace Facebook.Unity
+{
+    public interface IAccessTokenRefreshResult : IResult
+    {
+        AccessToken AccessToken
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Facebook.Unity
+{
+    public interface ILoginResult : IResult
+    {
+        AccessToken AccessToken
+        {
+            get;
+        }
+    }
+}

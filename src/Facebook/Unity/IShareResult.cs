@@ -1,0 +1,10 @@
+namespace Facebook.Unity
+{
+    public interface IShareResult : IResult
+    {
+        string PostId
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Facebook.Unity
+{
+
+    public enum OGActionType
+    {
+        SEND,
+        ASKFOR,
+        TURN
+    }
+
+}

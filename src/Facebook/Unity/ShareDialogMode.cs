@@ -1,0 +1,10 @@
+namespace Facebook.Unity
+{
+    public enum ShareDialogMode
+    {
+        AUTOMATIC,
+        NATIVE,
+        WEB,
+        FEED
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum GamePhase
+{
+	NewGame,
+	Aiming,
+	Shooting,
+	PeriodOver,
+	Ragdolling
+}

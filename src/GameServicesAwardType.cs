@@ -1,0 +1,15 @@
+public enum GameServicesAwardType
+{
+	None,
+	Stick,
+	Puck,
+	Stamina,
+	BasicCurrency,
+	PremiumCurrency
+}
+
+public enum GameServicesAwardSource
+{
+	Achievement = 1,
+	Quest
+}

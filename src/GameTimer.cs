@@ -1,0 +1,61 @@
+using Rebar.Util;
+
+/// <summary>
+/// Accumulates real play time into the save's TotalPlayTime, measured from the device's
+/// elapsed-realtime clock in milliseconds.
+/// </summary>
+public class GameTimer
+{
+
+    private SaveGame SaveGame;
+    private long loadTimestamp;               // Load or Resume time
+    private bool paused;
+
+	public GameTimer(SaveGame saveGame)
+    {
+        this.SaveGame = saveGame;
+        this.loadTimestamp = TimeManager.GetElapsedRealtime();  
+	}
+
+    // Call this frequently to ensure we have an accurate measurement of the elapsed time
+	public void Update() 
+    {
+        if (this.paused)
+            return;
+
+        long nowTime = TimeManager.GetElapsedRealtime();
+        // Whole seconds are truncated on each update, so the fraction is lost: calls every 1.5 s
+        // add 1 s each time, and calls under 1 s apart add nothing.
+        this.SaveGame.PreferencesData.TotalPlayTime += (int)((nowTime - this.loadTimestamp) / 1000.0);
+        this.loadTimestamp = nowTime;
+	}
+
+    // Call this when pausing the game 
+    public void Pause()
+    {
+        this.Update();
+        this.paused = true;
+    }
+
+    // Call this when resuming the game
+    public void Resume()
+    {
+        // Resetting the timestamp excludes time spent paused from play time.
+        this.loadTimestamp = TimeManager.GetElapsedRealtime();
+        this.paused = false;
+    }
+
+    // Total game time
+    public double Value
+    {
+        get 
+        {
+            if (this.paused)
+                return this.SaveGame.PreferencesData.TotalPlayTime;
+
+            // While running, the result includes the unflushed seconds since the last update, as a
+            // fraction.
+            return this.SaveGame.PreferencesData.TotalPlayTime + ((TimeManager.GetElapsedRealtime() - this.loadTimestamp) / 1000.0);
+        }
+    }
+}

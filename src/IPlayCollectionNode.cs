@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface IPlayCollectionNode {
+	PlayCollection GetPlays(IndexPath path);
+}

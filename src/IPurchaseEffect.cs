@@ -1,0 +1,4 @@
+public interface IPurchaseEffect {
+
+	void Purchased(StoreItem item);
+}

@@ -1,0 +1,5 @@
+public enum InAppPurchaseValidity
+{
+	Valid,
+	Invalid
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class IndicatorSprite : MonoBehaviour {
+
+	public Sprite[] States;
+
+	/// <summary>
+	/// Needs a SpriteRenderer on this object; a state outside States throws
+	/// IndexOutOfRangeException.
+	/// </summary>
+	public void SetState(int state)
+	{
+		GetComponent<SpriteRenderer>().sprite = States[state];
+	}
+}

@@ -1,0 +1,14 @@
+public enum MaterialType
+{
+	Puck,
+	Ice,
+	Wall,
+	Pipe,
+	Net,
+	GoaliePad,
+	GoalieSkate,
+	GoalieHelmet,
+	GoalieStick,
+	WaterBottle,
+	IceBlock
+}

@@ -1,0 +1,4 @@
+public enum PlayCollectionType {
+	Sequential,
+	RandomOrder,
+}

@@ -1,0 +1,5 @@
+public enum PurchaseResultDeferredState {
+	Success,
+	Failure,
+	Cancel
+}

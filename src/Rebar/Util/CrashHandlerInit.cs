@@ -1,0 +1,15 @@
+using Rebar.Util;
+
+namespace Rebar.Util
+{
+    public class CrashHandlerInit : UnityEngine.MonoBehaviour
+    {
+        public string AndroidAppID;
+        public string IOSAppID;
+
+        private void DoInitialization()
+        {
+            CrashHandler.Init(AndroidAppID);
+        }
+    }
+}

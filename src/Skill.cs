@@ -1,0 +1,6 @@
+public enum Skill
+{
+	MoreTime = 0,
+	MoreStamina = 1,
+	MorePoints = 2,
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public enum TargetStyle
+{
+	Small,
+	Medium,
+	Large,
+	TimeAdd,
+	TimeRemove,
+	SmallNegative,
+	MediumNegative,
+	LargeNegative,
+	WaterBottle,
+	BasicCurrency,
+	Shield
+}

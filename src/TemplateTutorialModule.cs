@@ -1,0 +1,31 @@
+using System;
+using Rebar.Ui;
+using Rebar.Util;
+using GameMode = TargetSmashGameController.GameMode;
+using Action = Rebar.Ui.Action;
+
+/// <summary>
+/// Empty module whose overrides do nothing; every shot leaves it unfinished.
+/// </summary>
+public class TemplateTutorialModule : TutorialModule
+{
+	protected override void ModuleWillAppear()
+	{
+		
+	}
+
+	protected override void ModuleDidAppear()
+	{
+		
+	}
+
+	protected override void ShotCompleted(ShotType shotType, int streak, bool hitTarget, bool goalMade)
+	{
+		
+	}
+	
+	private void ShowProgress()
+	{
+		
+	}
+}

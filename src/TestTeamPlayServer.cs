@@ -1,0 +1,331 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Rebar;
+using Rebar.Sauron;
+using Rebar.Sauron.TeamPlay;
+using Rebar.Sauron.Util;
+using Rebar.Util;
+using ICSharpCode.SharpZipLib.GZip;
+
+public class TestTeamPlayServer : TestServer
+{
+	private const byte DefaultScoreType = (byte) ScoreType.Time;
+
+	public override TestResponse PrepareResponse(string url, byte[] postData, Dictionary<string, string> headers)
+	{
+		if (url.EndsWith("/checkRegistered"))
+		{
+			return PrepareResponse( postData, CheckRegistered );
+		}
+
+		return new TestResponse( null, "Error", new Dictionary<string, string>() );
+	}
+
+	/// <summary>
+	/// Skips a 24-byte prefix and gunzips the rest; anything shorter than 24 bytes throws. The
+	/// reply is a gzip stream of framed objects ending with an End frame.
+	/// </summary>
+	private TestResponse PrepareResponse( byte[] data, Action<ExtendedDataInputStream, ExtendedDataOutputStream> apiCall )
+	{
+		if ( data.Length < 24 ) throw new Exception( "request too short" );
+
+		using ( ExtendedDataInputStream input = new ExtendedDataInputStream( new GZipInputStream( new MemoryStream( data, 24, data.Length - 24, false ) ) ) )
+		using ( MemoryStream result = new MemoryStream() )
+		using ( GZipOutputStream compress = new GZipOutputStream( result ) )
+		using ( ExtendedDataOutputStream output = new ExtendedDataOutputStream( compress ) )
+		{
+			apiCall( input, output );
+
+			WriteObject( output, End );
+			output.Flush();
+			// Finish writes the gzip trailer into result; without it ToArray returns a truncated
+			// stream the client cannot decompress.
+			compress.Finish();
+
+			return new TestResponse( result.ToArray(), string.Empty, new Dictionary<string, string>() );
+		}
+	}
+
+	/// <summary>
+	/// Frames one object as status byte, int length, then payload. The payload is buffered first
+	/// because its length must precede it, e.g. a 24-byte Timestamps body goes out as 2, 24, then
+	/// the 24 bytes.
+	/// </summary>
+	private void WriteObject( ExtendedDataOutputStream actualStream, Func<ExtendedDataOutputStream, byte> writer )
+	{
+		using ( MemoryStream memoryStream = new MemoryStream() )
+		using ( ExtendedDataOutputStream output = new ExtendedDataOutputStream( memoryStream ) )
+		{
+			byte status = writer( output );
+			output.Flush();
+
+			byte[] data = memoryStream.ToArray();
+
+			actualStream.WriteByte( status );
+			actualStream.WriteInt( data.Length );
+			actualStream.Write( data );
+		}
+	}
+
+	Player registeredPlayer;
+
+	private void CheckRegistered( ExtendedDataInputStream input, ExtendedDataOutputStream output )
+	{
+		// Frame order is fixed: timestamps (status 2), the player (status 3) only when one is set,
+		// then the schedule (status 4).
+		WriteObject( output, Timestamps );
+
+		if ( registeredPlayer != null )
+		{
+			WriteObject( output, registeredPlayer.Write );
+		}
+
+		// Passes timestamp 0, so registered tournaments past their Up state are never sent by this
+		// path.
+		WriteObject( output, delegate( ExtendedDataOutputStream s ) { return RecentAndUpcomingTournaments( s, 0 ); } );
+	}
+
+	/// <summary>
+	/// Status 0 with an empty payload ends the reply.
+	/// </summary>
+	private byte End( ExtendedDataOutputStream output )
+	{
+		return 0;
+	}
+
+	private byte Error( ExtendedDataOutputStream output, string error )
+	{
+		output.WriteUTF( error );
+		return 1;
+	}
+
+	private byte Timestamps( ExtendedDataOutputStream output )
+	{
+		// Milliseconds since 1970; the same value is written into all three slots.
+		long timestamp = ( long ) ( TimeUtil.ToSecondsSince1970( TimeUtil.BestGuessCurrentDateTime ) * 1000 );
+		output.WriteLong( timestamp );
+		output.WriteLong( timestamp );
+		output.WriteLong( timestamp );
+		return 2;
+	}
+
+	class TournamentSchedule
+	{
+		public ulong TournamentScheduleID;
+		public int TournamentType = 1;
+		public string TournamentScheduleData;
+		public List<Tournament> Tournaments;
+
+		public TournamentSchedule( ulong tournamentScheduleID, params Tournament[] tournaments )
+		{
+			this.TournamentScheduleID = tournamentScheduleID;
+			Tournaments = new List<Tournament>( tournaments );
+		}
+
+		/// <summary>
+		/// Each tournament is written after its own copy of the schedule header. An unsent
+		/// tournament leaves that header followed by whatever comes next. A zero ulong closes the
+		/// list.
+		/// </summary>
+		public void Write( ExtendedDataOutputStream s, long timestamp )
+		{
+			foreach ( Tournament tournament in Tournaments )
+			{
+				s.WriteUnsignedLong( TournamentScheduleID );
+				s.WriteInt( TournamentType );
+				s.WriteUTF( TournamentScheduleData );
+
+				// Sent when its state is below Up, or when the player registered and the
+				// tournament ends after the given millisecond timestamp. A non-positive timestamp
+				// disables the second case.
+				if ( tournament.State < (int) TournamentState.Up ||
+					( timestamp > 0 && timestamp < TimeUtil.ToSecondsSince1970( tournament.EndDate ) * 1000.0 && tournament.PlayerRegistered ) )
+				{
+					tournament.Write( s );
+
+					// Send only one active tournament
+					if ( tournament.State <= (int) TournamentState.Started ) break;
+				}
+			}
+
+			s.WriteUnsignedLong( 0 );
+		}
+	}
+
+	class Tournament
+	{
+		public long TournamentID;
+		public DateTime StartDate, EndDate;
+		public byte State;
+		public byte ScoreType;
+		public long ScoreSeed;
+		public string TournamentData;
+		
+		public bool PlayerRegistered;
+		public ulong PlayerClanID;
+		public long PlayerCount;
+		public long PlayerScore;
+		public long ClanScore;
+
+		public int ClanRank, ClanRankChange;
+		public int PlayerScoreClanRank, PlayerScoreClanRankChange;
+		public int PlayerScoreRank, PlayerScoreRankChange;
+
+		public Tournament( long tournamentID, DateTime startDate, DateTime endDate,
+			int state = -1, byte scoreType = DefaultScoreType, long scoreSeed = 0, string tournamentData = null,
+			bool playerRegistered = false, ulong playerClanID = 1, long playerCount = 1, long playerScore = 0, long clanScore = 0,
+			int clanRank = 1, int clanRankChange = 0, int playerScoreClanRank = 1, int playerScoreClanRankChange = 0,
+			int playerScoreRank = 1, int playerScoreRankChange = 0 )
+		{
+			TournamentID = tournamentID;
+			StartDate = startDate;
+			EndDate = endDate;
+
+			// A negative state means derive it from local time against the dates: past end gives
+			// Finished, past start gives Started, otherwise Initial. This is computed once when
+			// the object is built.
+			if ( state < 0 )
+			{
+				if ( endDate < DateTime.Now )
+				{
+					State = (byte) TournamentState.Finished;
+				}
+				else if ( startDate < DateTime.Now )
+				{
+					State = (byte) TournamentState.Started;
+				}
+				else
+				{
+					State = (byte) TournamentState.Initial;
+				}
+			}
+			else
+			{
+				State = (byte) state;
+			}
+
+			ScoreType = scoreType;
+			ScoreSeed = scoreSeed;
+			TournamentData = tournamentData;
+
+			PlayerRegistered = playerRegistered;
+			PlayerClanID = playerClanID;
+			PlayerCount = playerCount;
+			PlayerScore = playerScore;
+			ClanScore = clanScore;
+
+			ClanRank = clanRank;
+			ClanRankChange = clanRankChange;
+			PlayerScoreClanRank = playerScoreClanRank;
+			PlayerScoreClanRankChange = playerScoreClanRankChange;
+			PlayerScoreRank = playerScoreRank;
+			PlayerScoreRankChange = playerScoreRankChange;
+		}
+
+		public void Write( ExtendedDataOutputStream s )
+		{
+			s.WriteLong( TournamentID );
+			s.WriteLong( ( long ) ( TimeUtil.ToSecondsSince1970( StartDate ) * 1000 ) );
+			s.WriteLong( ( long ) ( TimeUtil.ToSecondsSince1970( EndDate ) * 1000 ) );
+			s.WriteByte( State );
+			s.WriteByte( ScoreType );
+			s.WriteLong( ScoreSeed );
+			s.WriteUTF( TournamentData );
+
+			// The registered flag decides whether the clan, score and rank fields follow, so
+			// readers must branch the same way.
+			s.WriteByte( (byte) ( PlayerRegistered ? 1 : 0 ) );
+
+			if ( PlayerRegistered )
+			{
+				s.WriteUnsignedLong( PlayerClanID );
+				s.WriteLong( PlayerCount );
+				s.WriteLong( PlayerScore );
+				s.WriteLong( ClanScore );
+				s.WriteInt( ClanRank );
+				s.WriteInt( ClanRankChange );
+				s.WriteInt( PlayerScoreClanRank );
+				s.WriteInt( PlayerScoreClanRankChange );
+				s.WriteInt( PlayerScoreRank );
+				s.WriteInt( PlayerScoreRankChange );
+			}
+		}
+	}
+
+	class Player
+	{
+		public ulong PlayerID;
+		public ulong ClanID;
+		public long LeagueID;
+		public string PlayerName;
+		public bool DisplaySocialImage;
+		public SocialNetwork SocialNetwork;
+		public string SocialNetworkID;
+		public string ProfileData;
+
+		public int ClanTrophiesWon;
+		public int MVPTrophiesWon;
+		public int ClanMVPTrophiesWon;
+		public int TournamentsParticipatedIn;
+
+		public Player( ulong playerID, ulong clanID = 0, long leagueID = 0, string playerName = null,
+			bool displaySocialImage = false, SocialNetwork socialNetwork = SocialNetwork.Facebook, string socialNetworkID = "123456789",
+			string profileData = null, int clanTrophiesWon = 0, int mvpTrophiesWon = 0, int clanMVPTrophiesWon = 0,  int tournamentsParticipatedIn = 0 )
+		{
+			this.PlayerID = playerID;
+			this.ClanID = clanID;
+			this.LeagueID = leagueID;
+			this.PlayerName = playerName;
+			this.DisplaySocialImage = displaySocialImage;
+			this.SocialNetwork = socialNetwork;
+			this.SocialNetworkID = socialNetworkID;
+			this.ProfileData = profileData;
+			this.ClanTrophiesWon = clanTrophiesWon;
+			this.MVPTrophiesWon = mvpTrophiesWon;
+			this.ClanMVPTrophiesWon = clanMVPTrophiesWon;
+			this.TournamentsParticipatedIn = tournamentsParticipatedIn;
+		}
+
+		public byte Write( ExtendedDataOutputStream output )
+		{
+			output.WriteUnsignedLong( PlayerID );
+			output.WriteUnsignedLong( ClanID );
+			output.WriteLong( LeagueID );
+			output.WriteUTF( PlayerName );
+			output.WriteByte( (byte) ( DisplaySocialImage ? 1 : 0 ) );
+			output.WriteByte( (byte) SocialNetwork );
+			output.WriteUTF( SocialNetworkID );
+			output.WriteUTF( ProfileData );
+			output.WriteInt( ClanTrophiesWon );
+			output.WriteInt( MVPTrophiesWon );
+			output.WriteInt( ClanMVPTrophiesWon );
+			output.WriteInt( TournamentsParticipatedIn );
+
+			return 3;
+		}
+	}
+
+	/// <summary>
+	/// Six back-to-back one-week tournaments; each end date equals the next start date.
+	/// </summary>
+	TournamentSchedule schedule = new TournamentSchedule(
+		1, // Tournament Schedule ID
+		new Tournament( 1, new DateTime( 2015, 3, 15, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 3, 22, 0, 0, 0, DateTimeKind.Utc ) ),
+		new Tournament( 2, new DateTime( 2015, 3, 22, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 3, 29, 0, 0, 0, DateTimeKind.Utc ) ),
+		new Tournament( 3, new DateTime( 2015, 3, 29, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 4, 5, 0, 0, 0, DateTimeKind.Utc ) ),
+		new Tournament( 4, new DateTime( 2015, 4, 5, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 4, 12, 0, 0, 0, DateTimeKind.Utc ) ),
+		new Tournament( 5, new DateTime( 2015, 4, 12, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 4, 19, 0, 0, 0, DateTimeKind.Utc ) ),
+		new Tournament( 6, new DateTime( 2015, 4, 19, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 4, 26, 0, 0, 0, DateTimeKind.Utc ) )
+	);
+
+	private byte RecentAndUpcomingTournaments( ExtendedDataOutputStream s, long timestamp )
+	{
+		schedule.Write( s, timestamp );
+		// A second zero ulong follows the one TournamentSchedule.Write already ends with.
+		s.WriteUnsignedLong( 0 );
+
+		return 4;
+	}
+}

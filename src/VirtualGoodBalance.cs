@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct VirtualGoodBalance
+{
+	public int Acquired;
+	public int Used;
+}
