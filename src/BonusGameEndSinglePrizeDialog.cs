@@ -5,7 +5,7 @@ using UnityEngine;
 using Rebar.Sauron;
 
 using Object = UnityEngine.Object;
-using Rebar.Ui.RunnableAction;
+using static Rebar.Ui.RunnableAction;
 
 /// <summary>
 /// End-of-game dialog for a bonus game. It shows either the single prize won or a loss state, and

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TapjoyUnity;
-using MessageQueue;
+using static MessageQueue;
 
 public class CSTapjoyUtil
 {

@@ -65,7 +65,7 @@ public class ConflictSceneController : SceneController
 
                 DialogMessage dm = new DialogMessage(message, "Are you sure?", "Yes", "Cancel");
 		        MessageQueue.GameMessages.QueueMessage(dm, r => {
-			        if (r.Result == Dialog.Result.Button1) {
+			        if (r.Result == Dialog.Result.Yes) {
                         ChooseGameWithoutWarningUser(index);
 			        }
 		        });
@@ -82,7 +82,7 @@ public class ConflictSceneController : SceneController
 
             DialogMessage dm = new DialogMessage(message, "Are you sure?", "Yes", "Cancel");
 		    MessageQueue.GameMessages.QueueMessage(dm, r => {
-			    if (r.Result == Dialog.Result.Button1) {
+			    if (r.Result == Dialog.Result.Yes) {
                     ChooseGameWithoutWarningUser(index);
 			    }
 		    });

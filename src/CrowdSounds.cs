@@ -16,7 +16,7 @@ public class CrowdSounds : MonoBehaviour
 		// The returned source is kept so the idle loop can be paused and resumed.
 		CrowdPlayer = Game.SoundPlayer.PlayClipAtPoint(CrowdIdle, Vector3.zero, .5f, true, SoundPlayer.ClipType.SoundEffect);
 		
-		NotificationCenter.DefaultCenter.AddObserver(Missed, "GameEventGoalNotScored", observedObject: Game.Events);
+		NotificationCenter.DefaultCenter.AddObserver(Missed, "GameEventGoalNotScored", sender: Game.Events);
 	}
 	
 	private void Missed(Notification note)

@@ -362,7 +362,7 @@ public class DailySmashGame : Game
 
 	public override void SaveDataAfterFinishingGame() 
 	{
-		AnalyticsEvents.TelratraDailySmashCompleted(Mathf.RoundToInt(Day + 1), Mathf.RoundToInt(TotalPrizes), Mathf.RoundToInt(PrizesCollected), Mathf.RoundToInt(TimeLeft), wristShots, slapShots);
+		AnalyticsEvents.TelratraDailySmashCompleted(Mathf.RoundToInt(Day + 1), Mathf.RoundToInt(TotalPrizes), Mathf.RoundToInt(PrizesCollected), Mathf.RoundToInt(TimeLeft), wristShots, slapShots, this.SaveGame.GameData.DailySmash.PlaysToday);
 
 		AwardPrizes();
 	}

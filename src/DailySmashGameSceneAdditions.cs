@@ -7,7 +7,7 @@ using Rebar.RpcClient;
 using Rebar.Sauron;
 using RebarExtensions;
 using RebarExtensions.Sauron;
-using MessageQueue;
+using static MessageQueue;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -77,7 +77,7 @@ public class DailySmashGameSceneAdditions : GameSceneAdditions
 			go.GetComponent<DailySmashStartDialog>().SetupForGame(DailySmashGame);
 		}), delegate(MessageResult result) {
 			// Anything but OK on the start dialog leaves for the main menu without playing.
-			if (result.Result != MessageResult.Button.Ok) {
+			if (result.Result != Dialog.Result.Yes) {
 				// navigate back to main menu
 				SceneLoadHelper.RunOnLoad("MainMenuLoaded", SaveGame);
 				SceneManager.LoadScene("MainMenu");
@@ -194,7 +194,7 @@ public class DailySmashGameSceneAdditions : GameSceneAdditions
 						string currencyName = "Silver Pucks";
 						Currency currency = saveGame.Currency.Basic;
 						MessageQueue.GameMessages.QueueMessage(new DialogMessage("A video couldn't be loaded at this time. Would you like to spend " + price + " " + currencyName + " to play again instead?", "No Video", "Yes", "No"), delegate(MessageResult dialogResult) {
-							if (dialogResult.Result == MessageResult.Button.Ok)
+							if (dialogResult.Result == Dialog.Result.Yes)
 							{
 								if (currency.Spend(price, CurrencyManager.SpendingSource.DailySmash, 1, saveGame, "Daily Smash Dialog"))
 								{

@@ -63,7 +63,7 @@ public class DesignConsoleAdPointScreen : DesignConsoleScreen
         {
             if (!Incentivized)
             {
-                AdManager.Instance.ShowInterstitial(AdPointName, null, skipTimer: true, useFadeOut: true);
+                AdManager.Instance.ShowInterstitial(AdPointName, null, forceDisplay: true, skipTimer: true);
             }
             else
             {

@@ -56,7 +56,7 @@ public class DesignConsoleBrowsePlayerAttributeDataScreen : DesignConsoleScreen
             newLevel = (int)DesignConsoleSliderControl.DisplayOnce(skill + " Level", 0, SkillManager.GetMaxLevel(skill), level, DesignConsoleSliderControl.IntDisplayer);
             if (newLevel != level)
             {
-                attributes.SetAllocatedSkillPoints(skill, totalExperience = SkillManager.GetSkillPointsForLevel(skill, newLevel));
+                attributes.SetAllocatedSkillPoints(skill, totalExperience = SkillManager.GetSkillPointsForLevel(skill, newLevel), this.SaveGame);
             }
 
             minExperience = SkillManager.GetSkillPointsForLevel(skill, newLevel);
@@ -68,7 +68,7 @@ public class DesignConsoleBrowsePlayerAttributeDataScreen : DesignConsoleScreen
             {
                 newExperience = Mathf.RoundToInt(DesignConsoleSliderControl.DisplayOnce("Towards Next Level", 0, maxExperience - minExperience,
                     totalExperience - minExperience, DesignConsoleSliderControl.IntDisplayer));
-                attributes.SetAllocatedSkillPoints(skill, minExperience + newExperience);
+                attributes.SetAllocatedSkillPoints(skill, minExperience + newExperience, this.SaveGame);
             }
         }
     }

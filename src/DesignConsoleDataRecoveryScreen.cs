@@ -343,7 +343,7 @@ public class DesignConsoleDataRecoveryScreen : DesignConsoleScreen
         // The callback writes to uploadStatus, which stays valid after this method returns.
         GameDataTransfer.Instance.TransferToServer(mainData, true, true, true, (GameDataTransfer.Error error) =>
         {
-            if(error.ErrorType == GameDataTransfer.ErrorType.None)
+            if(error.ErrorType == GameDataTransfer.Error.Type.NoError)
             {
                 uploadStatus.Text = "Upload Completed.";
             }

@@ -11,7 +11,7 @@ public class DesignConsoleFontsScreen : DesignConsoleScreen
 {
     public DesignConsoleFontsScreen()
     {
-        TextMesh[] textMeshes = (TextMesh[]) FindObjectsOfType(typeof(TextMesh));
+        TextMesh[] textMeshes = (TextMesh[]) UnityEngine.Object.FindObjectsOfType(typeof(TextMesh));
         HashSet<Font> fonts = new HashSet<Font>();
         foreach (TextMesh tm in textMeshes)
         {

@@ -9,7 +9,7 @@ public class DialogNew : Dialog
 {
 	public Text Text;
 	public Text Title;
-	public Button[] Buttons;
+	public UnityEngine.UI.Button[] Buttons;
 	public Image DarkLayer;
 	public CanvasGroup DialogBox;
 

@@ -117,7 +117,7 @@ public abstract class DynamicContentScrollView : MonoBehaviour, IResizable
 		else if (initialScrollViewPageCount == 0)
 		{
 			var sv = ScrollView.GetComponent<SizeBehavior>();
-			var contentRect = 
+			float contentRect = 
 				ContentParent.transform.position.x + (1 - ContentParent.Anchor.x) * ContentParent.Size.x,
 				scrollViewRect = 
 				ScrollView.transform.position.x + sv.Size.x * (1 - sv.Anchor.x);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Rebar;
+using Rebar.Util;
 using System.Collections.Generic;
 
 /// <summary>
@@ -14,7 +15,7 @@ public class FacebookSigninErrorFlow
 	private MessageQueue Queue;
 	private IEnumerable<string> loginPermissions;
 
-	public FacebookSigninErrorFlow(SaveGame saveGame, bool switchAccount, MessageQueue queue, IEnumerable<string> loginPermissions)
+	public FacebookSigninErrorFlow(SaveGame saveGame, bool switchAccount, MessageQueue queue, IEnumerable<string> loginPermissions = null)
 	{
 		this.loginPermissions = loginPermissions;
 

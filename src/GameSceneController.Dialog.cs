@@ -7,7 +7,7 @@ using ICSharpCode.SharpZipLib.Core;
 using System.Collections.Generic;
 
 public partial class GameSceneController : SceneController {
-	MessageQueue dialogQueue = new MessageQueue();
+	MessageQueue dialogQueue = new MessageQueue(MessageQueue.GameMessagePriority);
 	List<IDictionary<string, object>> TrophiesAwarded = new List<IDictionary<string, object>>();
 
 	public bool AllowInterstitialAtEndOfGame;

@@ -21,7 +21,7 @@ public static class GameServices
         OnAuthenticated();
     });
     private static MessageQueue.MessageCallback onLoginPromptAnswered = new MessageQueue.MessageCallback((result) => {
-        if (result.Result == Rebar.Common.Ui.DialogResult.Positive)
+        if (result.Result == Dialog.Result.Yes)
         {
             PlayGameServices.authenticate();
         }

@@ -21,8 +21,8 @@ public class GoalPostSparkCreator : MonoBehaviour
         IDictionary<string, object> userInfo = note.UserInfo;
         // The collision notification must carry "collisionType", and for pipe hits also "contact",
         // or the lookup throws.
-        CollisionType type = (CollisionType) userInfo["collisionType"];
-        if (type == CollisionType.Pipe)
+        MaterialType type = (MaterialType) userInfo["collisionType"];
+        if (type == MaterialType.Pipe)
         {
             ContactPoint contact = (ContactPoint)userInfo["contact"];
             Vector3 point = contact.point;

@@ -58,7 +58,7 @@ public interface IQueueableMessageDisplayer
 	/// finished being shown.</param>
     void MessageDismissed(
         IQueueableMessage               closedMessage,
-        Rebar.Common.UI.Dialog.Result   result,
+        Dialog.Result                   result,
         Dictionary<string, object>      userInfo = null
         );
 }

@@ -64,7 +64,7 @@ public class IceBlockSmashGameSceneAdditions : GameSceneAdditions {
 			DialogQueue.QueueMessage(new ScenePrefabDialogMessage("DailySmashCurrentDayDialog", delegate (GameObject go) {
 				go.GetComponent<DailySmashStartDialog>().SetupForGame(DailySmashGame);
 			}, false), delegate (MessageQueue.MessageResult result) {
-				if(result.Result != MessageQueue.MessageResultType.OK) {
+				if(result.Result != Dialog.Result.Yes) {
 					// Registered before the scene load so the menu gets SaveGame once it posts its
 					// loaded notification.
 					SceneLoadHelper.RunOnLoad(MainMenuSceneController.MainMenuLoadedNotification, SaveGame, null);
@@ -179,7 +179,7 @@ public class IceBlockSmashGameSceneAdditions : GameSceneAdditions {
 
 						MessageQueue.GameMessages.QueueMessage(new DialogMessage("A video couldn't be loaded at this time. Would you like to spend "
 							+ price + " " + currencyName + " to play again instead?", "No Video", "Yes", "No", null), dialogResult => {
-							if(dialogResult.Result == MessageQueue.MessageResultType.OK) {
+							if(dialogResult.Result == Dialog.Result.Yes) {
 								if (currency.Spend ((int) price, (int) Currency.CurrencyType.Basic, (int) Currency.Reason.Puck, saveGame, "Daily Smash Dialog")) {
 									smashData.PaidForNextPlay = true;
 									if(runWhenDone != null) {

@@ -136,7 +136,7 @@ public class IncentivizedVideoLoader
             CSTapjoyOfferwallDisplayer.Load();
             currentQueue.QueueMessage(new DialogMessage(message + "Would you like to see other offers for gold shields?", "Alert", "Yes", "No"), callback =>
             {
-                if (callback.Result == Dialog.Result.Confirm)
+                if (callback.Result == Dialog.Result.Yes)
                 {
                     CSTapjoyOfferwallDisplayer.Show();
                 }

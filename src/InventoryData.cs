@@ -53,7 +53,7 @@ public class InventoryData : ISerializable
 	/// <param name="id">ID of the item.</param>
 	public int GetEarned( int id )
 	{
-		return inventoryEarned.Get( id, 0 );
+		return inventoryEarned.Get( id, (SecureValue)0 );
 	}
 
 	/// <summary>
@@ -73,7 +73,7 @@ public class InventoryData : ISerializable
 	/// <param name="id">ID of the item.</param>
 	public int GetSpent( int id )
 	{
-		return inventorySpent.Get( id, 0 );
+		return inventorySpent.Get( id, (SecureValue)0 );
 	}
 
 	/// <summary>

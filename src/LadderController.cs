@@ -137,7 +137,7 @@ public class LadderController : SceneController {
             prefs.SetHasSeenTutorial("MenuStaminaDialog", true);
             MessageQueue.GameMessages.QueueMessage(new ScenePrefabDialogMessage("StaminaTutorialDialog"), delegate(MessageQueue.MessageResult result)
             {
-                if (result.Result == Dialog.Result.OK)
+                if (result.Result == Dialog.Result.Yes)
                 {
                     Hud.ActiveHud.OpenStore(Belvaren.Instance.Store.Get(1), "StaminaTutorialDialog");
                 }
@@ -251,7 +251,7 @@ public class LadderController : SceneController {
         {
             SaveGame.Prefs.SetHasSeenTutorial("ChangeTeamsHintDialog", true);
             MessageQueue.GameMessages.QueueMessage(new ScenePrefabDialogMessage("tutorial_changeteams"), delegate(MessageQueue.MessageResult result) {
-                if (result.Result == Dialog.Result.OK)
+                if (result.Result == Dialog.Result.Yes)
                 {
                     SceneLoadHelper.LoadWithBusyIndicator("LockerRoomScene", "LockerRoomSceneLoaded", SaveGame);
                 }
@@ -272,7 +272,7 @@ public class LadderController : SceneController {
             MessageQueue.GameMessages.QueueMessage(new ScenePrefabDialogMessage("teamplayForeshadow_coach_3"),
                 delegate(MessageQueue.MessageResult result) {
                     AnalyticsEvents.UnlockedTeamPlay();
-                    if (result.Result == Dialog.Result.OK)
+                    if (result.Result == Dialog.Result.Yes)
                     {
                         TournamentRegistrationSceneController.GoToTournamentTutorialSceneOrHomeSceneAsAppropriate(SaveGame);
                     }
@@ -731,7 +731,7 @@ public class LadderController : SceneController {
                 MessageQueue.GameMessages.QueueMessage(new DialogMessage(body, title, "Get It", dismissText),
                     delegate(MessageQueue.MessageResult result)
                     {
-                        if (result.Result == Dialog.Result.OK)
+                        if (result.Result == Dialog.Result.Yes)
                         {
                             // Try once more to download.
                             ShowDownloadDialog();

@@ -1,4 +1,5 @@
 using Rebar.Ui;
+using Rebar.Util;
 using UnityEngine;
 
 /// <summary>

@@ -45,7 +45,7 @@ public static class LostIAPConsumer {
             
             MessageQueue.GameMessages.QueueMessage(
                         new DialogMessage(message, "Alert", "Yes", "No"), delegate (MessageQueue.MessageResult result) {
-                if (result.Result == MessageQueue.DialogResult.Ok) {
+                if (result.Result == Dialog.Result.Yes) {
                     foreach (StoreItem storeItem in unconsumedStoreItems) {
                         // Each pending purchase is applied by running the normal purchase flow
                         // again, with a quantity of one.

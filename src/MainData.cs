@@ -332,7 +332,7 @@ public class MainData : MainDataBase
 				var dict = (System.Collections.Generic.Dictionary<string,string>)info.GetValue( "IdentityNames", typeof( SerializableDictionary<string,string> ) );
 				if( data.Provider != null )
 				{
-					data.IdentityName = dict.Get( data.Provider, null );
+					data.IdentityName = dict.Get( data.Provider, (string)null );
 				}
 			}
 			return data;

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Rebar;
-using Team = Rebar.Sauron.TeamPlay.Team;
 
 public class MainMenuSceneController : SceneController
 {
@@ -64,7 +63,7 @@ public class MainMenuSceneController : SceneController
 		if (TelratraSaveManager.Instance.CheckForSigninError())
 		{
 			// error in identity provider signin
-			FacebookSigninFlow flow = new FacebookSigninErrorFlow(SaveGame, false, MessageQueue.GameMessages);
+			var flow = new FacebookSigninErrorFlow(SaveGame, false, MessageQueue.GameMessages);
 			flow.StartFlow();
 		}
 

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Shows the aspect matching the currency the player lacks.
 /// </summary>
-public class NotEnoughDialog : Dialog
+public class NotEnoughDialog : DialogOld
 {
     public Aspect[] Aspects = null;
 

@@ -7,7 +7,7 @@ public class Player
     /// <summary>
     /// A null stick or puck is replaced by the shared default.
     /// </summary>
-    public Player(Team team, string name, string number, int skinColor, Stick stick = null, Puck puck = null)
+    public Player(Team team, string name, string number, int skinColor = 0, Stick stick = null, Puck puck = null)
     {
         Team = team;
         Name = name;

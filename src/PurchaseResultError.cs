@@ -31,7 +31,7 @@ public class PurchaseResultError : PurchaseResult
         MessageQueue.GameMessages.QueueMessage(
             new ScenePrefabDialogMessage(messageName, null, false),
             delegate (MessageQueue.MessageResult r) {
-                if (r.Result == Dialog.Result.OK) {
+                if (r.Result == Dialog.Result.Yes) {
                     if (Type == CurrencyType.Basic) {
                         Hud.ActiveHud.AddBasicCurrency(Source);
                     }

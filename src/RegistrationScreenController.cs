@@ -80,7 +80,7 @@ public class RegistrationScreenController : MonoBehaviour
 										dialog.TitleText = "Tournaments";
 										dialog.Message = "Registering...";	
 
-									}, show: false);
+									}, useNewUI: false);
 								MessageQueue.GameMessages.QueueMessage(registeringMessage);
 								Controller.SaveGame.TeamPlay.UpdateProfileIfNecessary((response, player) =>
 									{

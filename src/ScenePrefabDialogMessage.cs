@@ -35,7 +35,7 @@ public class ScenePrefabDialogMessage : IQueueableMessage
 	 * @param configureCallback This is the function that will be called when the prefab is loaded. The loaded gameObject will be provided to the function. This callback is made on the main thread before the dialog is asked to appear.
 	 * @param useNewUI Whether this message should be shown in the new 2D ui layer
 	 */
-	public ScenePrefabDialogMessage(string prefabName, Action<GameObject> configureCallback, bool useNewUI = false)
+	public ScenePrefabDialogMessage(string prefabName, Action<GameObject> configureCallback = null, bool useNewUI = false)
 	{
 		this.PrefabName = prefabName;
 		this.ConfigureCallback = configureCallback;

@@ -64,6 +64,12 @@ public class Season
     /// Total sum of all series in a single season.
     public const int TotalLength = 34;
 
+    /// Series index bounds of the season's parts as SeasonManager names them: the single games, the best-of-five playoffs, then the cup.
+    public const int preSeasonStartIndex = 0;
+    public const int regularSeasonStartIndex = SeasonLength;
+    public const int regularSeasonEndIndex = SeasonLength + PlayoffLength - 1;
+    public const int postSeasonEndIndex = TotalLength - 1;
+
     // Minimum of 4 regulars ranked higher then the first playoff team.
     private const int MinNormalTeamsBeforeFirstPlayoffTeam = 4;
 

@@ -370,7 +370,7 @@ public class SeasonGame : TargetSmashGame
         
 		if(this.SaveGame.TeamPlay.RegisteredForTeamPlay)
 		{
-			this.SaveGame.TeamPlay.UpdateProfileIfNecessary();
+			this.SaveGame.TeamPlay.UpdateProfileIfNecessary(null);
 		}
 		
 		if(!forfeit)

@@ -57,7 +57,7 @@ public class StaminaSpender {
     }
 
     void StaminaDialogResult(MessageQueue.MessageResult result) {
-        if (result.Result == MessageQueue.DialogResult.Ok) {
+        if (result.Result == Dialog.Result.Yes) {
             // Open the store screen and continue to poll progress
             Hud.ActiveHud.AddStamina(Source);
             // Restart the wait loop. Unfortunately, we can't really know where we are in the

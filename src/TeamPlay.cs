@@ -27,6 +27,7 @@ using Rebar.Util;
 using Rebar.Util.Json;
 using Rebar.Sauron.TeamPlay;
 using Tournament=Rebar.Sauron.TeamPlay.Tournament;
+using Error=Rebar.Sauron.TeamPlay.Error;
 
 public class TeamPlay {
 	public const string PointsSubmittedNotification = "TeamPlayPointsSubmitted";
@@ -41,6 +42,9 @@ public class TeamPlay {
 	private Action<Error> runWhenLoginFinishes;
 	private List<PointSubmission> Submissions = new List<PointSubmission>();	
 	private bool submitting;
+	
+	/// <summary>When points were last submitted successfully; leaderboards fetched later include them.</summary>
+	public DateTime LastUserPointSubmission { get; private set; }
 	
 	class SyncTournamentsData
 	{
@@ -486,7 +490,7 @@ public class TeamPlay {
 		return sb.ToString();
 	}
 
-	public void UpdateProfileIfNecessary(TeamPlayCallback<LocalPlayer> callback, bool registerIfNecessary)
+	public void UpdateProfileIfNecessary(TeamPlayCallback<LocalPlayer> callback, bool registerIfNecessary = true)
 	{
 		LocalPlayer localPlayer = Session.LocalPlayer;
 		// Unregistered players are only registered when the caller explicitly asks.
@@ -673,7 +677,7 @@ public class TeamPlay {
 				coordinator.OperationCount++;
 				// The key is derived from the tournament, clan, player and exact points, so it
 				// must be computed from the same values passed to SubmitScore.
-				int scoreKey = SessionData.CalculateScoreKey(tournament.SessionKey, tournament.TournamentKey, (ulong) submission.ClanID, (ulong) SaveGame.GameData.TeamPlay.PlayerID, (ulong) pointsForTournament);			
+				int scoreKey = SessionData.CalculateScoreKey(tournament.TournamentID, tournament.ScoreSeed, (ulong) submission.ClanID, (ulong) SaveGame.GameData.TeamPlay.PlayerID, (ulong) pointsForTournament);			
 
 				const int SCORE_TYPE_USER_NONE = 0x42734bb1;
 				
@@ -730,6 +734,7 @@ public class TeamPlay {
 			});
 			
 			Debug.Log("Successfully submitted points!");
+			LastUserPointSubmission = Rebar.Util.TimeUtil.BestGuessCurrentDateTime;
 			
 			NotificationCenter.DefaultCenter.PostNotification(TeamPlay.PointsSubmittedNotification, this, new Dictionary<string, object>() {
 				{ TournamentsToPointsKey, pointsSubmittedToEachTournament }

@@ -6,7 +6,7 @@ using Rebar.Ui;
 /// <summary>
 /// The dialog used to show the introduction informative to the team play feature.
 /// </summary>
-public class TeamPlayIntroDialog : Dialog
+public class TeamPlayIntroDialog : DialogOld
 {
 	/// <summary>
 	/// Dismisses the dialog with the SignUp (Yes) result.

@@ -4,7 +4,7 @@ using UnityEngine;
 /// A dialog that plays when players first enter a team play tournament.
 /// It uses a <see cref="TeamPlayBonusSpinController"/> to award a bonus.
 /// </summary>
-public class TeamPlayJoinBonusDialog : Dialog {
+public class TeamPlayJoinBonusDialog : DialogOld {
 
 	/// <summary>
 	/// Gets or sets the animator used to fade the dialog in and out.
@@ -70,7 +70,7 @@ public class TeamPlayJoinBonusDialog : Dialog {
 	/// <summary>
 	/// Animate the dialog out and then destroys it.
 	/// </summary>
-	protected override void AnimateOutAndDestroy() {
+	protected override void AnimateOutAndDestroy(Result result) {
 		// The object is only destroyed later, when the close animation calls CloseFinished; if
 		// that event is missing, the dialog stays in the scene.
 		Animator.SetTrigger("close");

@@ -52,7 +52,7 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 	
 	public Sprite GenericPlayerPicture;
 
-	Player DisplayedPlayer;
+	Rebar.Sauron.TeamPlay.Player DisplayedPlayer;
 	int pictureRequest;
 	bool originalFacebookPreference;
 	/// <summary>
@@ -86,7 +86,7 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 			// Every increment here is matched by a decrement in the callback, whether the fetch
 			// succeeds or fails, so the scene's loading indicator can return to zero.
 			Controller.DataLoading++;
-			Controller.SaveGame.TeamPlay.Session.PlayerFactory.Get(screen.PlayerID, TeamPlaySession.NoTimeRequirement, new PlayerFetchContext(tournamentScheduleID, tournamentID), delegate(Response<Player> response, Player player)
+			Controller.SaveGame.TeamPlay.Session.PlayerFactory.Get(screen.PlayerID, TeamPlaySession.NoTimeRequirement, new PlayerFetchContext(tournamentScheduleID, tournamentID), delegate(Response<Rebar.Sauron.TeamPlay.Player> response, Rebar.Sauron.TeamPlay.Player player)
 			{
 				Controller.DataLoading--;
 				if (player == null)
@@ -178,7 +178,7 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 				// The callback may land after another player is shown, and it then writes this
 				// clan over the newer one; the picture path guards against this with a request
 				// counter.
-				DisplayedPlayer.GetClan(Controller.Tournament.TournamentID, delegate(Response<Player, Clan> response, Player player, Clan clan)
+				DisplayedPlayer.GetClan(Controller.Tournament.TournamentID, delegate(Response<Rebar.Sauron.TeamPlay.Player, Clan> response, Rebar.Sauron.TeamPlay.Player player, Clan clan)
 				{
 					Controller.DataLoading--;
 					if (response == null || response.Error == null)
@@ -250,7 +250,7 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 		}
 	}
 	
-	void DisplayPlayer(Player player)
+	void DisplayPlayer(Rebar.Sauron.TeamPlay.Player player)
 	{
 		DisplayedPlayer = player;
 		Name.Text = player.Name;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// Shows the local player's season result: team and player ranks, the prize group won for each rank
 /// and the matching trophy icons.
 /// </summary>
-public class TeamPlaySeasonSummaryDialog : Dialog
+public class TeamPlaySeasonSummaryDialog : DialogOld
 {
     public TextBox TeamName;
     public TextBox PlayerName;
@@ -180,7 +180,7 @@ public class TeamPlaySeasonSummaryDialog : Dialog
         controller.DisplayedScreen = new TeamPlayContentScreen(TeamPlayContentScreen.Type.TeamRankings);
     }
 
-    protected override void AnimateOutAndDestroy()
+    protected override void AnimateOutAndDestroy(Result result)
     {
         // Prizes are granted before closing; when an award animation started, the close waits 1 s
         // so it stays visible.
@@ -189,12 +189,12 @@ public class TeamPlaySeasonSummaryDialog : Dialog
         {
             Rebar.Util.ThreadingUtil.Instance.RunLater(() =>
             {
-                base.AnimateOutAndDestroy();
+                base.AnimateOutAndDestroy(result);
             }, 1f);
         }
         else
         {
-            base.AnimateOutAndDestroy();
+            base.AnimateOutAndDestroy(result);
         }
     }
 

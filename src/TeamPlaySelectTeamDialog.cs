@@ -10,7 +10,7 @@ using Debug = UnityEngine.Debug;
 /// <summary>
 /// Lets the player choose a team and a name; the price comes from the tournament's cost expression.
 /// </summary>
-public class TeamPlaySelectTeamDialog : Dialog
+public class TeamPlaySelectTeamDialog : DialogOld
 {
     [Serializable]
     public class SelectTeamAspect : GenericAspect<TeamPlayDraftState>

@@ -1,4 +1,4 @@
-using Rebar.Ui.Control;
+using static Rebar.Ui.Control;
 using UnityEngine;
 
 /// <summary>

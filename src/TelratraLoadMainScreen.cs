@@ -1,6 +1,7 @@
 using System;
 using Rebar;
 using Rebar.Analytics;
+using Rebar.Ui;
 using Rebar.Util;
 using UnityEngine;
 using System.Collections;

@@ -25,6 +25,24 @@ public class TelratraSaveManager : SaveManager<MainData, SaveGame>
     private static SecureValue currentTapjoyValue = -1; // begins invalid until we load it.
 
     public const string ConflictSceneWillDisplayNotification = "SaveManagerConflictSceneWillDisplay";
+
+    /// <summary>The app version and build that the version screen shows.</summary>
+    public const string TelratraVersionNumberKeyCast = BuildInfo.VersionNumber;
+    public const int TelratraBuildNumberKeyCast = BuildInfo.BuildNumber;
+
+    private const string CognitoPoolID = "YOUR_COGNITO_POOL_ID";
+
+    /// <summary>
+    /// Saves through Cognito, or to a local file when useLocalFile is set; SaveManager also falls
+    /// back to the local file where Cognito is unsupported.
+    /// </summary>
+    public TelratraSaveManager(bool useLocalFile)
+        : base(useLocalFile ? (SaveBacking)new LocalFileSaveBacking() : new Cognito.CognitoPlatformPluginSaveBacking(CognitoPoolID),
+               TelratraCurrentAppVersion, TelratraCurrentMinAppVersion)
+    {
+        Metadata.DeviceNameAtLaunch = SystemInfo.deviceName;
+        Aragog.Instance.OnResume += HandleOnResume;
+    }
     
     public void UpdateTapjoyCurrency(string currencyName, int newTotalCurrency)
     {

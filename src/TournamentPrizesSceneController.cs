@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using Rebar;
 using Rebar.Notifications;
 using Rebar.Commerce;
+using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
 using Facebook.Unity;
 using System.Linq;
@@ -380,7 +381,7 @@ public class TournamentPrizesSceneController : TournamentSceneController
 						MessageQueue.GameMessages.QueueMessage(new DialogMessage("A video is not available at this time. Would you like to pay " + currencyAskString + " to enter the tournament instead?", "Entry Fee", "Yes", "No"),
 							(MessageQueue.MessageResult dialogResult) => 
 							{
-								if (dialogResult.Result == Dialog.Result.Positive)
+								if (dialogResult.Result == Dialog.Result.Yes)
 								{
 									// No explicit option is passed, so basic currency is tried
 									// before premium, matching the amount quoted.
@@ -442,7 +443,7 @@ public class TournamentPrizesSceneController : TournamentSceneController
 		// goes to the purchase error handler.
 		if (currency.Balance >= amount)
 		{
-			sufficientCurrency = currency.Spend(amount, eventID: -1, quantity: 1, saveGame: SaveGame, target: "Tournament Entry Screen");
+			sufficientCurrency = currency.Spend(amount, good: -1, goodQuantity: 1, saveGame: SaveGame, source: "Tournament Entry Screen");
 		}
 
 		if (sufficientCurrency == false)

@@ -39,7 +39,7 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 	public Sprite GenericPlayerPicture;
 
 
-	private Player DisplayedPlayer;
+	private Rebar.Sauron.TeamPlay.Player DisplayedPlayer;
 	private int pictureRequest;
 	private bool originalFacebookPreference;
 
@@ -68,7 +68,7 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 			this.Controller.DataLoading++;
 			this.Controller.SaveGame.TeamPlay.Session.PlayerFactory.Get(screen.PlayerID, TeamPlaySession.NoTimeRequirement,
 			                                                            new PlayerFetchContext(scheduleID, tournamentID),
-			                                                            delegate(Response<Player> response, Player player)
+			                                                            delegate(Response<Rebar.Sauron.TeamPlay.Player> response, Rebar.Sauron.TeamPlay.Player player)
 			                                                            {
 				this.Controller.DataLoading--;
 				if (player == null)
@@ -161,7 +161,7 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 			if (DisplayedPlayer != null)
 			{
 				this.Controller.DataLoading++;
-				DisplayedPlayer.GetClan(Controller.Tournament.TournamentID, delegate(Response<Player, Clan> response, Player player, Clan clan)
+				DisplayedPlayer.GetClan(Controller.Tournament.TournamentID, delegate(Response<Rebar.Sauron.TeamPlay.Player, Clan> response, Rebar.Sauron.TeamPlay.Player player, Clan clan)
 				                        {
 					this.Controller.DataLoading--;
 					// A null response counts as success here, and a null clan becomes clan ID 0.
@@ -229,7 +229,7 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 		}
 	}
 
-	void DisplayPlayer(Player player)
+	void DisplayPlayer(Rebar.Sauron.TeamPlay.Player player)
 	{
 		this.DisplayedPlayer = player;
 		this.Name.text = player.Name;

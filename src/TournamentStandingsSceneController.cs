@@ -31,11 +31,11 @@ public class TournamentStandingsSceneController : TournamentSceneController
 	public Text TournamentName;
 
 	private TournamentContentScreen displayedScreen;
-	private Player PlayerToDisplayOnLoad;
+	private Rebar.Sauron.TeamPlay.Player PlayerToDisplayOnLoad;
 
 	protected override string NotificationName { get { return LoadedNotification; } }
 
-	public static Dictionary<string, object> Settings(Tournament tournament, Player playerToDisplayProfile = null)
+	public static Dictionary<string, object> Settings(Tournament tournament, Rebar.Sauron.TeamPlay.Player playerToDisplayProfile = null)
 	{
 		return new Dictionary<string, object>
 		{

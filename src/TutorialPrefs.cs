@@ -52,4 +52,12 @@ public enum TutorialPrefs
 	PostToughTeamsLoseDialog,
 	PostPlayoffsDialog,
 	PostCupDialog,
+	// Player 2 hints; saves from before them hold OLD_COUNT entries (PreferencesData.Validate).
+	PasserNotAvailable,
+	ReceiverLockingOnToPlayer2,
+	FunctionalityLock,
+	OnlyOneReceiverCanBeLockedOn,
+	OnlyTeamMatesCanBeLockedOn,
+	DefenderCanInterceptPass,
+	OLD_COUNT = PasserNotAvailable,
 }

@@ -67,7 +67,7 @@ public class VsPlayerOneCharacterEditor : CharacterEditor
                     // once it is dismissed.
                     MessageQueue.SystemMessages.InsertMessage(0, downloadMessage, delegate(MessageQueue.MessageResult downloadResult)
                     {
-                        if (downloadResult.Result == Rebar.Ui.Dialog.Result.Dismissed)
+                        if (downloadResult.Result == Dialog.Result.Dismissed)
                         {
                             this.PlayerController.Away = true;
                         }

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
+using AOT;
 
 namespace Cognito
 {	
@@ -68,6 +69,12 @@ namespace Cognito
 		[return: MarshalAs(UnmanagedType.LPWStr)]
 		private static extern string CognitoBridgeGetIdentityID();
 		
+		/// <summary>Action codes for CognitoBridgePerformDebugActions besides the bridge's own actions, which count from 0.</summary>
+		public enum CognitoDebugAction
+		{
+			GetActionsCount = -1
+		}
+
 		// For using with the Debug Menu only
 		[DllImport(DllName, CharSet = CharSet.Unicode, EntryPoint = "CognitoBridgePerformDebugActions")]
 		[return: MarshalAs(UnmanagedType.LPWStr)]
@@ -315,7 +322,15 @@ namespace Cognito
 			{
 				// A failed native init disables Cognito for good, because supported is never set
 				// back to true.
-				supported = CognitoBridgeInitialize(cognitoAppID, cognitoPoolID);
+				try
+				{
+					supported = CognitoBridgeInitialize(cognitoAppID, cognitoPoolID);
+				}
+				catch (DllNotFoundException)
+				{
+					// The native bridge is not on this machine.
+					supported = false;
+				}
 				if (!supported)
 				{
 					Debug.LogError("Error initializing cognito. Cognito will be disabled.");

@@ -119,7 +119,7 @@ namespace Rebar.Analytics
                             string debugString = String.Empty;
                             // Only the first session batch carries the debug text. Later batches
                             // get an empty string.
-                            if (!debugSent && batchSummary.GetBatchType() == ActionBatch.BatchType.Session) {
+                            if (!debugSent && batchSummary.GetBatchType() == BatchType.Session) {
                                 // Note that this will put all the debug entries accumulated since startup in the first session.  This is intentional.
                                 debugSent = true;
                                 debugString = GetDebugString ();

@@ -16,6 +16,8 @@ namespace Rebar.Sauron
 		public abstract void InstallAdToScreen (int adAlignment, int maxBannerWidth, int maxBannerHeight);
 		public abstract void UpdateViewOnScreen (bool viewOnScreen);
 
+		public override AnalyticsAdCategory CurrentAdCategory { get { return AnalyticsAdCategory.Banner; } }
+
 		protected BannerAdAdapter (Dictionary<string, object> config) :
 			base (config)
 		{

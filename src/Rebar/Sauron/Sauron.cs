@@ -172,7 +172,7 @@ public class Sauron
         SaveUtil.WriteAllBytes( GetCacheConfigFilePath(), data );
     }
 
-    public Dictionary<string, object> GetConfig( bool mustUseNonCached )
+    public Dictionary<string, object> GetConfig( bool mustUseNonCached = false )
     {
         lock( configLock )
         {

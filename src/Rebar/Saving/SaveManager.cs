@@ -911,7 +911,7 @@ namespace Rebar.Saving
 			}
 		}
 
-		public SaveResult SaveData(bool synchronize, bool force=false, Action<SyncResult> syncListener = null)
+		public SaveResult SaveData(bool synchronize=false, bool forceSave=false, Action<SyncResult> syncListener = null)
 		{
 			if (savingDisabled) {
 				DebugLog("Not saving game because saving is disabled");
@@ -931,7 +931,7 @@ namespace Rebar.Saving
 			MightSaveData ();
 
 			TMainData mainData = CreateDataFromSaveGame (currentSaveGame, new Metadata(CurrentAppVersion, MinAppVersion));
-			if (!force && !hasUnsynchronizedData && mainData.DataIdenticalExceptMetadata (currentSaveGame.LastSaveData)) {
+			if (!forceSave && !hasUnsynchronizedData && mainData.DataIdenticalExceptMetadata (currentSaveGame.LastSaveData)) {
 				// Nothing has changed since the last save.
 				DebugLog("Not saving because nothing important has changed.");
 				return SaveResult.NotRequired;

@@ -29,6 +29,15 @@ namespace Rebar.Util
 			return defaultValue;
 		}
 
+		public static V Get<K, V>(this IDictionary<K, V> dict, K key, object defaultValue = null)
+		{
+			V v;
+			if (dict != null && dict.TryGetValue(key, out v)) {
+				return v;
+			}
+			return defaultValue is V ? (V)defaultValue : default(V);
+		}
+
 		public static R Get<R, V>(this IDictionary<int, V> dict, int key, [Optional] R defaultValue) where R : V
 		{
 			if (dict == null) {

@@ -296,6 +296,22 @@ namespace Rebar.Sauron.TeamPlay {
             Session.SubmitScore(this, score, targetScoreType, CalculatePasscode(scoreNumber), scoreDataOrNull, callback);
         }
         /// <summary>
+        /// Submits points earned for a clan, under a score type and with a key the caller computed
+        /// (SessionData.CalculateScoreKey) in place of the seeded passcode. Points for a clan other
+        /// than the one the player plays for in this tournament are refused with BadRequest.
+        /// </summary>
+        public void SubmitScore(ulong clanID, long score, int scoreType, int scoreKey, TeamPlayCallback<Tournament> callback) {
+            if(clanID != PlayerClanID) {
+                if(callback != null) {
+                    callback(new Response<Tournament>(this, default(Headers), TimeUtil.BestGuessCurrentDateTime,
+                        new Error(ErrorType.BadRequest, "Points for clan " + clanID + " do not belong to tournament " + TournamentID)), this);
+                }
+                return;
+            }
+            Session.SubmitScore(this, score, (ulong)(uint)scoreType, scoreKey, null, callback);
+        }
+
+        /// <summary>
         /// This returns the number-th value (counting from 1) of the JavaRandom sequence seeded
         /// with ScoreSeed. The generator and a counter are kept between calls, so asking for a
         /// later number only advances the sequence instead of starting over.
@@ -497,7 +513,7 @@ namespace Rebar.Sauron.TeamPlay {
         /// <param name="timeRequirement">The time required to be cached on the server.  If the cached copy of the server is older
         /// than this requirement then the server will refresh its copy of the data.</param>
         /// <param name="callback">The callback to notify when the data requested is available.</param>
-        public void GetFriendScores(DateTime timeRequirement, TeamPlayCallback<Tournament, ScoreList<PlayerScore>> callback) {
+        public void GetFriendScores(DateTime timeRequirement, TeamPlayCallback<Tournament, ScoreList<PlayerScore>> callback = null) {
             ScoreListIdentifier identifier = new ScoreListIdentifier(this.TournamentSchedule.TournamentScheduleID, this.TournamentID, 0, true);
 
             // Synchronize the player score list with the server.

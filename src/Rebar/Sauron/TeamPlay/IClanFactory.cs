@@ -1,0 +1,6 @@
+namespace Rebar.Sauron.TeamPlay
+{
+	public interface IClanFactory : ITeamPlayObjectFactory<ulong, Clan, object>
+	{
+	}
+}

@@ -1,0 +1,84 @@
+// Stand-in for the Unity engine: input (Input, Touch, TouchPhase, KeyCode, TouchScreenKeyboard). There is no
+// screen or keyboard here: no touch is reported and no key goes up; an opened keyboard keeps its text and stays open.
+namespace UnityEngine
+{
+	public enum TouchPhase
+	{
+		Began = 0,
+		Moved = 1,
+		Stationary = 2,
+		Ended = 3,
+		Canceled = 4
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Escape = 27
+	}
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public int tapCount { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	public class Input
+	{
+		public static Touch[] touches
+		{
+			get { return new Touch[0]; }
+		}
+
+		public static bool GetKeyUp(KeyCode key)
+		{
+			return false;
+		}
+	}
+
+	public enum TouchScreenKeyboardType
+	{
+		Default = 0,
+		ASCIICapable = 1,
+		NumbersAndPunctuation = 2,
+		URL = 3,
+		NumberPad = 4,
+		PhonePad = 5,
+		NamePhonePad = 6,
+		EmailAddress = 7
+	}
+
+	public class TouchScreenKeyboard
+	{
+		private string content;
+
+		private TouchScreenKeyboard(string text)
+		{
+			content = text ?? string.Empty;
+		}
+
+		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection,
+			bool multiline, bool secure, bool alert, string textPlaceholder)
+		{
+			return new TouchScreenKeyboard(text);
+		}
+
+		public string text
+		{
+			get { return content; }
+			set { content = value ?? string.Empty; }
+		}
+
+		public bool done
+		{
+			get { return false; }
+		}
+
+		public bool wasCanceled
+		{
+			get { return false; }
+		}
+	}
+}

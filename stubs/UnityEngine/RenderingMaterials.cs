@@ -1,0 +1,123 @@
+// Stand-in for the Unity engine: Shader, Material and MaterialPropertyBlock. Shaders do not run; the
+// property values set on a material or block are kept by property id and read back.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Shader : Object
+	{
+		private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+		private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+
+		// The same id for the same name for the whole run.
+		public static int PropertyToID(string name)
+		{
+			lock (ids)
+			{
+				int id;
+				if (!ids.TryGetValue(name, out id))
+				{
+					id = ids.Count + 1;
+					ids[name] = id;
+				}
+				return id;
+			}
+		}
+
+		// One shader object per name.
+		public static Shader Find(string name)
+		{
+			lock (shaders)
+			{
+				Shader shader;
+				if (!shaders.TryGetValue(name, out shader) || shader == null)
+				{
+					shader = new Shader();
+					shader.name = name;
+					shaders[name] = shader;
+				}
+				return shader;
+			}
+		}
+	}
+
+	// Property values by id, for Material and MaterialPropertyBlock. A set makes a new table, so a
+	// shallow copy of an owner (as Instantiate makes) never shares later changes with the original.
+	internal static class ShaderProperties
+	{
+		public static readonly Dictionary<int, object> Empty = new Dictionary<int, object>();
+
+		public static Dictionary<int, object> With(Dictionary<int, object> values, int id, object value)
+		{
+			var copy = new Dictionary<int, object>(values);
+			copy[id] = value;
+			return copy;
+		}
+
+		public static T Get<T>(Dictionary<int, object> values, int id, T fallback)
+		{
+			object value;
+			return values.TryGetValue(id, out value) && value is T ? (T)value : fallback;
+		}
+	}
+
+	public class Material : Object
+	{
+		private static readonly int ColorId = Shader.PropertyToID("_Color");
+		private static readonly int MainTexId = Shader.PropertyToID("_MainTex");
+
+		private Dictionary<int, object> properties = ShaderProperties.Empty;
+		private Vector2 m_MainTextureOffset;
+
+		public Shader shader;
+
+		public Material(Shader shader)
+		{
+			this.shader = shader;
+		}
+
+		public Material(Material source)
+		{
+			shader = source.shader;
+			name = source.name;
+			properties = source.properties;
+			m_MainTextureOffset = source.m_MainTextureOffset;
+		}
+
+		public Color color { get { return GetColor(ColorId); } set { SetColor(ColorId, value); } }
+		public Texture mainTexture { get { return GetTexture(MainTexId); } set { SetTexture(MainTexId, value); } }
+		public Vector2 mainTextureOffset { get { return m_MainTextureOffset; } set { m_MainTextureOffset = value; } }
+
+		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
+		public void SetColor(int nameID, Color value) { properties = ShaderProperties.With(properties, nameID, value); }
+		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
+		public Color GetColor(int nameID) { return ShaderProperties.Get(properties, nameID, nameID == ColorId ? Color.white : Color.clear); }
+
+		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
+		public void SetFloat(int nameID, float value) { properties = ShaderProperties.With(properties, nameID, value); }
+		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
+		public float GetFloat(int nameID) { return ShaderProperties.Get(properties, nameID, 0f); }
+
+		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
+		public void SetTexture(int nameID, Texture value) { properties = ShaderProperties.With(properties, nameID, value); }
+		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
+		public Texture GetTexture(int nameID) { return ShaderProperties.Get<Texture>(properties, nameID, null); }
+	}
+
+	public sealed class MaterialPropertyBlock
+	{
+		private Dictionary<int, object> properties = ShaderProperties.Empty;
+
+		public void Clear() { properties = ShaderProperties.Empty; }
+
+		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
+		public void SetColor(int nameID, Color value) { properties = ShaderProperties.With(properties, nameID, value); }
+		public Color GetColor(int nameID) { return ShaderProperties.Get(properties, nameID, Color.clear); }
+
+		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
+		public void SetTexture(int nameID, Texture value) { properties = ShaderProperties.With(properties, nameID, value); }
+		public Texture GetTexture(int nameID) { return ShaderProperties.Get<Texture>(properties, nameID, null); }
+
+		internal void CopyFrom(MaterialPropertyBlock other) { properties = other != null ? other.properties : ShaderProperties.Empty; }
+	}
+}
