@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Rebar.Util;
-using Rebar.Common;
 
 /// <summary>
 /// One round of target smashing: it ends when its shots run out, when no targets that count toward

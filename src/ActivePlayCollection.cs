@@ -36,7 +36,7 @@ public class ActivePlayCollection {
 		if(CurrentPlay == null || CurrentPlay.IsDone) {
 			if(CurrentPlay != null)
 				PlayIndex++;
-			var nextPlay = Plays == null ? null : Plays.PlayOrder == PlayCollectionType.SequentialOrder ? 
+			var nextPlay = Plays == null ? null : Plays.PlayOrder == PlayCollectionType.Sequential ? 
 				Plays.GetPlay(ref PlayIndex, game.IsPuckOnFire, game.CurrentArmor != PeriodStats.ArmorType.NoArmor) :  
 				Plays.GetPlay(Random, CurrentPlay == null ? null : CurrentPlay.Play, game.IsPuckOnFire, game.CurrentArmor != PeriodStats.ArmorType.NoArmor);
 			// If no play fits, the last play is repeated; with no last play, a fallback one-shot

@@ -2,9 +2,6 @@ using UnityEngine;
 
 using Rebar;
 using Rebar.Analytics;
-using Rebar.InAppPurchases;
-using Rebar.RebarDebug;
-using Rebar.Remoting;
 using Rebar.Util;
 
 /// <summary>

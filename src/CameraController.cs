@@ -14,6 +14,11 @@ public class CameraController : MonoBehaviour
     /// notification sent out when the camera is doing a mid camera animation event
     /// </summary>
     public const string MidAnimationNotification = "CameraAnimationInProgress";
+
+    /// <summary>
+    /// The gameplay camera configurations, by their index in GameplayConfigurationConstants.CameraSettings.
+    /// </summary>
+    public enum SceneType { Gameplay_PreGame, Gameplay_Intro, Gameplay, Gameplay_Shot, Gameplay_GameOver, Gameplay_Ragdoll, Gameplay_WaterBottleHit }
     
     //cached values
     

@@ -1,7 +1,6 @@
 using System.Text;
 using Rebar;
 using Rebar.Ui;
-using Rebar.Unity3D;
 
 /// Helpers for checking names the player chooses
 public static class CharacterNameExtensions {

@@ -1,4 +1,3 @@
-using Rebar.Common;
 using UnityEngine;
 
 public class CrowdTextureLoader : MonoBehaviour

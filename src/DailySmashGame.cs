@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Rebar;
-using Rebar.Common;
 using Rebar.Util;
-using Rebar.RpcClient;
 using Rebar.Sauron;
-using RebarExtensions;
-using RebarExtensions.Sauron;
-using RebarExtensions.Reporting;
 
 /// <summary>
 /// DailySmash Game class
@@ -345,7 +340,7 @@ public class DailySmashGame : Game
 		UpdateDaysPlayed();
 	}
 
-	private void UpdateDaysPlayed() 
+	protected virtual void UpdateDaysPlayed() 
 	{
 		DailySmashData dailySmash = this.SaveGame.GameData.DailySmash;
 		if (!dailySmash.PaidForNextPlay)

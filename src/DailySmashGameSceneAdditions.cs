@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Rebar;
-using Rebar.Common;
 using Rebar.Util;
-using Rebar.RpcClient;
 using Rebar.Sauron;
-using RebarExtensions;
-using RebarExtensions.Sauron;
 using static MessageQueue;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -74,7 +70,7 @@ public class DailySmashGameSceneAdditions : GameSceneAdditions
 		SelectIceConfig();
 
 		DialogQueue.QueueMessage(new ScenePrefabDialogMessage("DailySmashCurrentDayDialog", delegate(GameObject go) {
-			go.GetComponent<DailySmashStartDialog>().SetupForGame(DailySmashGame);
+			go.GetComponent<DailySmashStartDialog>().SetupForGame((IceBlockSmashGame)DailySmashGame);
 		}), delegate(MessageResult result) {
 			// Anything but OK on the start dialog leaves for the main menu without playing.
 			if (result.Result != Dialog.Result.Yes) {
@@ -137,7 +133,7 @@ public class DailySmashGameSceneAdditions : GameSceneAdditions
 		// today's reset time and keeps the same day.
 		if (this.SaveGame.GameData.DailySmash.PaidForNextPlay)
 		{
-			DailySmashGame game = new DailySmashGame(this.SaveGame);
+			DailySmashGame game = new IceBlockSmashGame(this.SaveGame);
 			Dictionary<string, object> userInfo = new Dictionary<string, object>();
 			userInfo["GameInstance"] = game;
 			userInfo["PlayerLogo"] = Controller.GetTeamLogo(0);
@@ -157,7 +153,7 @@ public class DailySmashGameSceneAdditions : GameSceneAdditions
 	/// </summary>
 	public override void DisplayGameEndScreen(Dictionary<string, object> userInfo)
 	{
-		Controller.QueueDeferred("DailySmashPrizeDialog", null, null);
+		Controller.QueueDeferred("DailySmashPrizeDialog", userInfo, null);
 	}
 
 	public static void PromptToPayToPlayAgain(DailySmashGame game, Action<bool> runWhenDone)

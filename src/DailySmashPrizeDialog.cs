@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Rebar.Common;
 using Rebar.Util;
 using Rebar.Ui;
 using System;

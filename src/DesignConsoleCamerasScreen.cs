@@ -1,4 +1,3 @@
-using P31.DesignConsole;
 
 /// <summary>
 /// Lists one edit button per gameplay camera scene; the scene type is passed as the button context.

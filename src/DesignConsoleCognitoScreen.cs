@@ -1,5 +1,4 @@
 using System;
-using P31.DesignConsole;
 using Rebar;
 using Rebar.Saving;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31.DesignConsole;
 
 public class DesignConsoleControlsInputScreen : DesignConsoleScreen
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rebar.RefImpl.MiniJSON;
 
 /// <summary>
 /// Screen for ragdoll time and the random range of defender impact force.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rebar.RefImpl.MiniJSON;
 
 /// <summary>
 /// Stub screen that now only tells the user where goalie settings live.

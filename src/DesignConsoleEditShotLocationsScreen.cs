@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Rebar.RefImpl.MiniJSON;
 
 public class DesignConsoleEditShotLocationsScreen : DesignConsoleScreen
 {

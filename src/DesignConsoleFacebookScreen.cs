@@ -1,6 +1,5 @@
 using System;
 using Facebook.Unity;
-using Rebar.RefImpl.MiniJSON;
 using Rebar.Saving;
 using Rebar.Util;
 

@@ -2,7 +2,6 @@ using Rebar.Util;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Tapjoy;
 
 /// <summary>
 /// Changes here write straight to the shared GameplayConfigurationConstants.Instance and the static

@@ -2,7 +2,6 @@ using Rebar;
 using Rebar.Analytics;
 using Rebar.Util;
 using UnityEngine;
-using Rebar.DebugUtils;
 
 /// <summary>
 /// Root menu. Every button pushes a fresh screen instance, so a screen's per-instance settings

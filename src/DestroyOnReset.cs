@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31;
 using Rebar.Util;
 
 public class DestroyOnReset : MonoBehaviour {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Rebar.Util;
 using Facebook.Unity;
-using Rebar.Unity3D.UI;
 using Rebar.Saving;
 
 

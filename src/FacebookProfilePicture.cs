@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Facebook.Unity;
 using UnityEngine;
-using Rebar.Unity3D.UI;
 using Rebar.Saving;
 using Rebar.Util;
 

@@ -231,6 +231,7 @@ public abstract class Game
 			return;
 		}
 		periodOver = true;
+		periodsFinished[ActivePlayerIndex]++;
 		PeriodEnded();
 		GamePhase = GamePhase.PeriodOver;
 		Events.PostNotification(GameEvents.PeriodFinishedNotification, null);
@@ -242,10 +243,9 @@ public abstract class Game
 		}
 	}
 
-	/// <summary>Counts the finished turn and passes the turns of players who sit out.</summary>
+	/// <summary>The turn is counted; passes the turns of players who sit out until the next one.</summary>
 	protected virtual void PeriodEnded()
 	{
-		periodsFinished[ActivePlayerIndex]++;
 		PassSkippedTurns();
 	}
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Rebar.Util;
-using TorsaFen;
 
 /// <summary>
 /// Declares Game Achievements used by Telratra

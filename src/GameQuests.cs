@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Rebar;
-using Rebar.Common;
 using Rebar.Util;
 
 /// <summary>

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Rebar;
-using Rebar.RebarDebug;
-using Rebar.Common;
 using Rebar.Sauron;
 using Rebar.Util;
 using Object = UnityEngine.Object;

@@ -2,12 +2,8 @@ using System;
 
 using Prime31;
 using UnityEngine;
-using Rebar.SYRITRA;
 using Rebar.Util;
 using System.Collections.Generic;
-using Rebar.Common;
-using Rebar.Common.Util;
-using Rebar.Debugging;
 
 /// <summary>
 /// Tracks sign-in state and queues actions that should run once authentication succeeds.

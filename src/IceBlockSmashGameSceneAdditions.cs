@@ -67,7 +67,7 @@ public class IceBlockSmashGameSceneAdditions : GameSceneAdditions {
 				if(result.Result != Dialog.Result.Yes) {
 					// Registered before the scene load so the menu gets SaveGame once it posts its
 					// loaded notification.
-					SceneLoadHelper.RunOnLoad(MainMenuSceneController.MainMenuLoadedNotification, SaveGame, null);
+					SceneLoadHelper.RunOnLoad(MainMenuSceneController.LoadedNotification, SaveGame, null);
 					UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
 				}
 			});
@@ -138,16 +138,16 @@ public class IceBlockSmashGameSceneAdditions : GameSceneAdditions {
 
 			SceneLoadHelper.LoadWithBusyIndicator("GameScene", "GameSceneLoaded", SaveGame, userInfo);
 		} else if (DailySmashGame.isBonusGame) {
-			SceneLoadHelper.RunOnLoad(MainMenuSceneController.MainMenuLoadedNotification, SaveGame, null);
+			SceneLoadHelper.RunOnLoad(MainMenuSceneController.LoadedNotification, SaveGame, null);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("LadderScene");
 		} else {
-			SceneLoadHelper.RunOnLoad(MainMenuSceneController.MainMenuLoadedNotification, SaveGame, null);
+			SceneLoadHelper.RunOnLoad(MainMenuSceneController.LoadedNotification, SaveGame, null);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
 		}
 	}
 
 	public override void DisplayGameEndScreen(Dictionary<string, object> userInfo) {
-		Controller.QueueDeferred("DailySmashPrizeDialog", null, null);
+		Controller.QueueDeferred("DailySmashPrizeDialog", userInfo, null);
 	}
 
 	/// <summary>

@@ -2,7 +2,6 @@ using Rebar;
 using System;
 using Rebar.Sauron;
 using Rebar.Util;
-using Tapjoy;
 using UnityEngine;
 
 public class IncentivizedVideoLoader

@@ -2,6 +2,8 @@ using UnityEngine;
 
 public class IndicatorSprite : MonoBehaviour {
 
+	public enum IndicatorState { Off, On }
+
 	public Sprite[] States;
 
 	/// <summary>

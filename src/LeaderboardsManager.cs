@@ -1,6 +1,4 @@
-using Rebar.Common;
 using Prime31;
-using Rebar.GameplayCommon.Record;
 using Rebar.Sauron;
 using Rebar.Util;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Rebar;
 using Rebar.Analytics;
-using Rebar.Intent;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using Rebar;
 using Rebar.Analytics;
-using Rebar.Analytics.Adapters;
-using Rebar.Analytics.BalanceCrunch;
 
 /// <summary>
 /// Loads each scene in Levels once, in order, forcing a garbage collection after every load

@@ -1,7 +1,6 @@
 using Rebar.Ui;
 using Rebar.Util;
 using UnityEngine;
-using Rebar.Rpc;
 
 public class PeriodOneTwoOverScreen : PeriodOverScreen {
 	[System.Serializable]

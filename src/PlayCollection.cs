@@ -94,7 +94,7 @@ public sealed class PlayCollection
 		return allPlays[index];
 	}
 	
-	public PlayCollectionType PlayOrder { get { return null == this.Weights ? PlayCollectionType.Sequential : PlayCollectionType.Random; } }
+	public PlayCollectionType PlayOrder { get { return null == this.Weights ? PlayCollectionType.Sequential : PlayCollectionType.RandomOrder; } }
 	public int UniquePlayCount { get { return this.Plays.Length; } }
 	
 	public Play this[int index] { get { return this.Plays[index]; } }

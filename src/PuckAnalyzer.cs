@@ -80,7 +80,7 @@ public abstract class PuckAnalyzer : MonoBehaviour
 		maxHeight = Mathf.Max(maxHeight, position.y);
 		lastPuckPosition = position;
 		lastPuckVelocity = body.velocity;
-		lastFixedUpdate = Time.fixedTime > 0f ? Time.fixedTime : Time.fixedDeltaTime;
+		lastFixedUpdate = Time.time + Time.fixedDeltaTime;
 	}
 
 	/// <summary>Called on the physics step in which the puck passes the goal line (toward -x).</summary>
@@ -177,7 +177,7 @@ public abstract class PuckAnalyzer : MonoBehaviour
 	{
 		Vector2 goalSize = Controller.ArenaConstants.GoalSize;
 		float z = p.z - Controller.ArenaConstants.GoalLocation.z;
-		var result = new Vector2(Mathf.Max(Mathf.Abs(z) - goalSize.x * 0.5f, 0f) * Mathf.Sign(z), Mathf.Max(p.y - goalSize.y, 0f));
+		var result = new Vector2(Mathf.Max(Mathf.Abs(z) - goalSize.x * 0.5f, 0f) * (z < 0f ? -1f : 1f), Mathf.Max(p.y - goalSize.y, 0f));
 		return result;
 	}
 

@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Rebar;
 
-using Rebar.RefTracker;
 
 
 

@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Rebar;
 
-using Rebar.RefTracker;
 
 using Rebar.Util;
 

@@ -248,12 +248,6 @@ public abstract class TargetSmashGame : Game
 		return UnityEngine.Random.Range(0, GameplayConfigurationConstants.Instance.ShotLocations.Length);
 	}
 
-	public override void Shoot(ShotType shotType, float shotSpeed)
-	{
-		targetsBrokenThisShot.Clear();
-		base.Shoot(shotType, shotSpeed);
-	}
-
 	public override void Scored(Dictionary<string, object> userInfo)
 	{
 		if (ShotJudged) {

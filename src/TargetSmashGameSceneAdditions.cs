@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using I2.Loc;
 
 
 
@@ -10,9 +9,7 @@ using System.Collections.Generic;
 
 using Rebar;
 
-using Rebar.Commons;
 
-using Rebar.RefTracker;
 
 using Rebar.Util;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using System.Collections.Generic;
 
-using Rebar.ResolutionIndependence;
 
 using Rebar.Util;
 
@@ -13,11 +12,9 @@ using Rebar.Util;
 
 using Rebar;
 
-using Rebar.RefTracker;
 
 
 
-using Rebar.Unity;
 
 
 

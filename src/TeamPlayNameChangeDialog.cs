@@ -1,6 +1,5 @@
 using Rebar;
 using Rebar.Ui;
-using Rebar.Unity3D;
 using Rebar.Util;
 
 /// This dialog is a stand-alone dialog to allow the user to change their name for Team Play.

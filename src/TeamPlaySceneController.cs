@@ -395,7 +395,7 @@ public class TeamPlaySceneController : SceneController
 				                                                         "OK", "Cancel", null),
 				                                       delegate (MessageQueue.MessageResult result)
 				{
-					if (result.Result == MessageQueue.Message.ResultEnum.Option1)
+					if (result.Result == Dialog.Result.Yes)
 					{
 						SaveGame.GameData.SetPlayerTeamIdentifier(teamPlayTeamIdentifier);
 						SceneLoadHelper.LoadWithBusyIndicator("LadderScene", "LadderSceneLoaded", SaveGame, null);

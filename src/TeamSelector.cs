@@ -1,6 +1,5 @@
 using UnityEngine;
 using Rebar.Ui;
-using Rebar.Ui.Animation;
 using Rebar.Util;
 
 /// A UI object that lets the local user pick a team.

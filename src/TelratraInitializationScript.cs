@@ -1,20 +1,10 @@
-using grumpicorn;
-using MoonSharp;
 using Rebar;
-using Rebar.Advertising;
 using Rebar.Analytics;
-using Rebar.Commerce;
-using Rebar.Parties;
-using Rebar.Parties.Models;
 using Rebar.Sauron;
-using Rebar.Sauron.Analytics;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Ui;
 using Rebar.Util;
-using Rebar.Game.Matchmaking;
-using Rebar.RebarForms.Analytics;
 using UnityEngine;
-using Rebar.Purchasing; 
 
 
 public class TelratraInitializationScript : InitializationScript

@@ -2,7 +2,6 @@ using System;
 using Rebar.Ui;
 using Rebar.Util;
 using GameMode = TargetSmashGameController.GameMode;
-using Action = Rebar.Ui.Action;
 
 /// <summary>
 /// Empty module whose overrides do nothing; every shot leaves it unfinished.

@@ -2,7 +2,6 @@ using Rebar;
 using Rebar.Sauron;
 using Rebar.Util;
 using Rebar.Sauron.TeamPlay;
-using Rebar.P31;
 
 /// <summary>
 /// Holds the entry options for a tournament; each Can flag pairs with its fee where one exists.

@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Rebar.Sauron.TeamPlay;
-using Rebar.RebarError;
 using Rebar.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
 using Rebar;
-using Rebar.Unity;
 
 /// <summary>
 /// Fills the scroll view with leaderboard rows for the screen shown and fills the prize slots,

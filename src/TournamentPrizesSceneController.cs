@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Rebar;
-using Rebar.Notifications;
-using Rebar.Commerce;
 using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
 using Facebook.Unity;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Rebar;
 using Rebar.Util;
 using Facebook.Unity;
-using Rebar.Notifications;
 using Rebar.Sauron.TeamPlay;
 
 public class TournamentRegistrationSceneController : TournamentSceneController

@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using grumpicorn;
-using MoonSharp;
-using Rebar.Commerce;
-using Rebar.Parties;
 using Rebar.Ui;
 using Rebar.Util;
 using UnityEngine;

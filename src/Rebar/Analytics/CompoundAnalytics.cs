@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Rebar.Util;
-using Rebar.RebarTarget;
 using UnityEngine;
 using Rebar.Sauron;
 

@@ -1,6 +1,5 @@
 using System;
 using Rebar.Analytics;
-using Rebar.Analytics.Flurry;
 using Rebar.ProjectBuilder;
 using Rebar.Sauron.Util;
 using Rebar.Sauron;

@@ -1,4 +1,3 @@
-using Rebar.Foundation;
 using Rebar.Util;
 #if UNITY_IOS
 using UnityEngine.SocialPlatforms.GameCenter;

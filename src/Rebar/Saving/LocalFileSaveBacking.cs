@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using P31.GameData;
 
 using UnityEngine;
 using Rebar.Util;

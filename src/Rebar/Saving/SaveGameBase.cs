@@ -1,4 +1,3 @@
-using P31.GameData;
 
 namespace Rebar.Saving
 {

@@ -5,7 +5,6 @@ using System.IO;
 
 using UnityEngine;
 
-using Rebar.Common;
 
 namespace Rebar.Util
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Rebar.Common;
 
 namespace Rebar.Util
 {

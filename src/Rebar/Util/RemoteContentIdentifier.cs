@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rebar.Common;
 
 namespace Rebar.Util {
     /// <summary>

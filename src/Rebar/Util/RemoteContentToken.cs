@@ -1,5 +1,4 @@
 using System;
-using Rebar.Common;
 
 namespace Rebar.Util {
     /// <summary>

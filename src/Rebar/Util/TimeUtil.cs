@@ -28,8 +28,8 @@ namespace Rebar.Util
 		private static bool paused;
 		private static long storedTotalMillis = -1;
 
-		/// <summary>The servers asked for the accurate time.</summary>
-		public static RemoteSNTPServer[] TimeServers = { new RemoteSNTPServer("pool.ntp.org") };
+		/// <summary>The servers asked for the accurate time; the host sets them (none is named in the code, so this machine by default).</summary>
+		public static RemoteSNTPServer[] TimeServers = { new RemoteSNTPServer("localhost") };
 
 		/// <summary>A manual adjustment added to every BestGuessCurrentDateTime.</summary>
 		public static TimeSpan TimeOffset { get; set; }
@@ -65,6 +65,9 @@ namespace Rebar.Util
 		/// </summary>
 		public static void NeedAccurateTime()
 		{
+			// The answer arrives on a pool thread and is posted through ThreadingUtil, which must
+			// therefore exist before then (it is created on the thread that first asks for it).
+			ThreadingUtil threading = ThreadingUtil.Instance;
 			SNTPClient client;
 			lock (lockObject)
 			{
