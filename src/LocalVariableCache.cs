@@ -26,10 +26,10 @@ public class LocalVariableCache
 
 	// Check if this local variable's value is in the cache.
 	// Keeps the cache updated.
-	public bool ShouldSend(int variableID, int value)
+	public bool ShouldSend(ulong variableID, int value)
 	{
 		int cachedValue;
-		if (variableCache.TryGetValue(variableID, out cachedValue)) 
+		if (variableCache.TryGetValue((int)variableID, out cachedValue)) 
 		{
 			if (value == cachedValue) 
 			{
@@ -39,7 +39,7 @@ public class LocalVariableCache
 
 		// A new ID and a changed value both land here, so a value is recorded as sent before the
 		// caller has actually sent it.
-		variableCache[variableID] = value;
+		variableCache[(int)variableID] = value;
 		return true;
 	}
 

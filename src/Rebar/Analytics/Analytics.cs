@@ -39,9 +39,15 @@ namespace Rebar.Analytics
 		/// </summary>
 		/// <param name="eventMetadata">Event metadata.</param>
 		/// <param name="parameters">Parameters.</param>
-		public abstract void LogEventI(EventMetadata eventMetadata, object[] parameters);
+		public abstract void LogEventI(EventMetadata eventMetadata, params object[] parameters);
 		
 		public abstract void SetVariableI(long variableID, string variableName, int value, int reasonCode = 0);
+
+		/// <summary>The form the generated AnalyticsVariables calls, with unsigned variable IDs.</summary>
+		public void SetVariableI(ulong variableID, string variableName, int value, int reasonCode = 0)
+		{
+			SetVariableI((long)variableID, variableName, value, reasonCode);
+		}
 		
 		public abstract void ChangeVariableI(long variableID, string variableName, int changeAmount, int reasonCode = 0);
 		

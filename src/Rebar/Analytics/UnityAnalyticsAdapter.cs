@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using UnityEngine;
+using Rebar.Util;
 
 namespace Rebar.Analytics
 {

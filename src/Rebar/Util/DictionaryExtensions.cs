@@ -29,6 +29,12 @@ namespace Rebar.Util
 			return defaultValue;
 		}
 
+		[System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
+		public static R Get<R>(this IDictionary<string, object> dict, string key, [Optional] R defaultValue)
+		{
+			return Get<R, string, object>(dict, key, defaultValue);
+		}
+
 		public static V Get<K, V>(this IDictionary<K, V> dict, K key, object defaultValue = null)
 		{
 			V v;
@@ -36,6 +42,21 @@ namespace Rebar.Util
 				return v;
 			}
 			return defaultValue is V ? (V)defaultValue : default(V);
+		}
+
+		/// <summary>A copy of the dictionary with the entries of each of the others put over it, in order.</summary>
+		public static Dictionary<string, object> MergeDictionary(this Dictionary<string, object> dict, IDictionary<string, object>[] others)
+		{
+			var merged = new Dictionary<string, object>(dict);
+			foreach (var other in others) {
+				if (other == null) {
+					continue;
+				}
+				foreach (var entry in other) {
+					merged[entry.Key] = entry.Value;
+				}
+			}
+			return merged;
 		}
 
 		public static R Get<R, V>(this IDictionary<int, V> dict, int key, [Optional] R defaultValue) where R : V
