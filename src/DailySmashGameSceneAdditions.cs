@@ -192,7 +192,7 @@ public class DailySmashGameSceneAdditions : GameSceneAdditions
 						MessageQueue.GameMessages.QueueMessage(new DialogMessage("A video couldn't be loaded at this time. Would you like to spend " + price + " " + currencyName + " to play again instead?", "No Video", "Yes", "No"), delegate(MessageResult dialogResult) {
 							if (dialogResult.Result == Dialog.Result.Yes)
 							{
-								if (currency.Spend(price, CurrencyManager.SpendingSource.DailySmash, 1, saveGame, "Daily Smash Dialog"))
+								if (currency.Spend(price, -2, 1, saveGame, "Daily Smash Dialog"))
 								{
 									smashData.PaidForNextPlay = true;
 

@@ -11,7 +11,7 @@ public class DesignConsoleVersionScreen : DesignConsoleScreen {
         AddText("Telratra v. " + TelratraSaveManager.TelratraVersionNumberKeyCast + " (build " + TelratraSaveManager.TelratraBuildNumberKeyCast + ")");
         // This label is fixed text, not read from the build.
         AddText("Build name: google");
-        AddText("Built on " + BuildInfo.BuildDate + " by " + BuildInfo.BuildMachineName);
+        AddText("Built on " + BuildInfo.BuildDate + " by " + BuildInfo.BuildComputer);
         AddText("Engine Version: " + Application.unityVersion);
         // The cached device ID is read, so this line shows what analytics will send.
         AddText("Analytics device ID: " + DeviceUID.GetCachedDeviceUID().ID);

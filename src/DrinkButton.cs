@@ -16,7 +16,7 @@ public class DrinkButton : MonoBehaviour {
         // Turn us off if we can't do anything
         GameData gameData = Controller.SaveGame.GameData;
         // The button is disabled when there are no drinks or when stamina is already full.
-        bool disabled = Controller.SaveGame.Inventory[(int) StaminaItem.EnergyDrink] == 0
+        bool disabled = Controller.SaveGame.Inventory[StaminaItem.EnergyDrinkID] == 0
             || gameData.Stamina.Stamina == gameData.Stamina.MaxStamina;
         // Only writes when the state changes, so the button is not reset every frame.
         if (button.Disabled != disabled) {

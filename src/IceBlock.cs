@@ -12,7 +12,7 @@ public class IceBlock {
 	/// <summary>
 	/// Every block starts with 6 hit points.
 	/// </summary>
-	public IceBlock (Game game, Prize prize) {
+	public IceBlock (Game game, Prize prize = null) {
 		this.Game = game;
 		this.Prize = prize;
 		this.HitPoints = 6;

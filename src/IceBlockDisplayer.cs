@@ -108,7 +108,7 @@ public class IceBlockDisplayer : MonoBehaviour
 		// Throws if the colliding collider has no physics material.
 		MaterialType type = collision.collider.sharedMaterial.GetMaterialType();
 		float force = collision.relativeVelocity.magnitude;
-		if(type == MaterialType.Special)
+		if(type == MaterialType.Puck)
 		{
 			// Special material takes damage only from very hard hits above 20; a slap shot does
 			// double damage and throws extra snow.

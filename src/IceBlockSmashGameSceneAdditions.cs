@@ -180,7 +180,7 @@ public class IceBlockSmashGameSceneAdditions : GameSceneAdditions {
 						MessageQueue.GameMessages.QueueMessage(new DialogMessage("A video couldn't be loaded at this time. Would you like to spend "
 							+ price + " " + currencyName + " to play again instead?", "No Video", "Yes", "No", null), dialogResult => {
 							if(dialogResult.Result == Dialog.Result.Yes) {
-								if (currency.Spend ((int) price, (int) Currency.CurrencyType.Basic, (int) Currency.Reason.Puck, saveGame, "Daily Smash Dialog")) {
+								if (currency.Spend ((int) price, -2, 1, saveGame, "Daily Smash Dialog")) {
 									smashData.PaidForNextPlay = true;
 									if(runWhenDone != null) {
 										runWhenDone(true);

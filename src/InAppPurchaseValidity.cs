@@ -1,5 +1,6 @@
 public enum InAppPurchaseValidity
 {
 	Valid,
-	Invalid
+	Invalid,
+	NoProductLoaded
 }

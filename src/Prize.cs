@@ -17,7 +17,9 @@ public abstract class Prize
 		Puck,
 		Stick,
 		EnergyDrink,
-		Bundle
+		Bundle,
+		None,
+		CoinPack
 	}
 
 	public readonly Type PrizeType;

@@ -58,7 +58,7 @@ public class PromoRedemptionDialog : DialogOld
 					AnalyticsEvents.TelratraPromoCodeRedeemed(PromoCode.ConvertToNonCaseSensitiveFormat(inputCode));
 					switch(promo.Type)
 					{
-						case PromoCode.PromoCodeType.Award:
+						case PromoCode.PromoType.Award:
 							MessageQueue.GameMessages.QueueMessage(new ScenePrefabDialogMessage("PlayRewardDialog", delegate(GameObject go) {
 								PlayRewardDialog dialog = go.GetComponent<PlayRewardDialog>();
 								dialog.ConfigureForPrize(promo.Award);

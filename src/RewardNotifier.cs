@@ -141,7 +141,7 @@ public class RewardNotifier : MonoBehaviour {
                         // about it yet. Don't wait for the scene-loading forced TP refresh for
                         // this...
                         SaveGame.TeamPlay.Session.TournamentFactory.Get(tournID,
-                                TimeUtil.BestGuessCurrentDateTime.AddSeconds(-30));
+                                TimeUtil.BestGuessCurrentDateTime.AddSeconds(-30), null, null);
                     }
                 }
             }

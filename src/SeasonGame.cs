@@ -16,6 +16,12 @@ public class SeasonGame : TargetSmashGame
 	public SeasonGame() : this(TelratraSaveManager.Instance.CurrentSaveGame)
 	{}
 	
+	/// <summary>A season game between the given players, e.g. two teams picked by hand.</summary>
+	public SeasonGame(Player[] players) : this(TelratraSaveManager.Instance.CurrentSaveGame)
+	{
+		this.Players = players;
+	}
+	
 	private LocalPlayerPeriodInfo[] playerInfo = new LocalPlayerPeriodInfo[3];
 	private PlausibleComputerScorePeriodInfo[] computerInfo = new PlausibleComputerScorePeriodInfo[3];
 	public SeasonGame(SaveGame saveGame) : base(saveGame)

@@ -50,7 +50,7 @@ public class SelectTeamController : UnityEngine.MonoBehaviour
         int selectedTeam1 = this.Selectors[0].SelectedTeam;
         int selectedTeam2 = this.Selectors[1].SelectedTeam;
         // SelectedTeam values index Team.Teams directly, so they must be in its range.
-        startingGame = new SeasonGame(new Player[] { new Player(Team.Teams[selectedTeam1], "Player", "0", Stick.DefaultStick, null), new Player(Team.Teams[selectedTeam2], Team.Teams[selectedTeam2].Name, "0", Stick.DefaultStick, null) });
+        startingGame = new SeasonGame(new Player[] { new Player(Team.Teams[selectedTeam1], "Player", "0", 0, Stick.DefaultStick, null), new Player(Team.Teams[selectedTeam2], Team.Teams[selectedTeam2].Name, "0", 0, Stick.DefaultStick, null) });
 
         Dictionary<string, object> instanceConfig = new Dictionary<string, object>();
         instanceConfig["GameInstance"] = startingGame;

@@ -23,7 +23,7 @@ public class StaminaEphemeralItem : EphemeralInventoryItem
 	        // expiration time.
 	        saveGame.GameData.Stamina.RemoveStaminaRechargeMultiplier(ID);
 	    } else {
-	        double expTime = saveGame.Transactions.GetExpirationTime(ID, Duration);
+	        System.DateTime expTime = saveGame.Transactions.GetExpirationTime(ID, Duration);
 	        saveGame.GameData.Stamina.AddStaminaRechargeMultiplier(this.RechargeRateMultiplier, expTime, ID);
 	    }
 		

@@ -36,7 +36,7 @@ public class StaminaSpender {
         if (stamina.Stamina == 0) {
             // Input is turned back on so the player can use the dialog.
             MixedUIUtil.InputEnabled = true;
-            bool hasDrinks = SaveGame.Inventory[(int) StaminaItem.EnergyDrink] > 0;
+            bool hasDrinks = SaveGame.Inventory[StaminaItem.EnergyDrinkID] > 0;
             if (hasDrinks) {
                 MessageQueue.SystemMessages.QueueMessage(
                         new ScenePrefabDialogMessage("StaminaDialogCanRefill", null, false),

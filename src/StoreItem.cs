@@ -277,7 +277,26 @@ public abstract class StoreItem : Item {
 	}
 	
 	public StoreItem(Belvaren belvaren, Dictionary<string, object> dict, int sortOrder, Evaluator expressionValidator)
-		: base(belvaren, dict, sortOrder, expressionValidator)
+		: base(dict, sortOrder)
 	{
+		// A real-money item names its in-app purchase by ID ("iap") and is priced in Money;
+		// others are priced in the "currency" named, basic unless it says premium.
+		Product = belvaren.InAppPurchases.Get(dict.Get("iap", -1));
+		Currency = Product != null ? CurrencyType.Money
+			: dict.Get("currency", "basic").Equals("premium", StringComparison.OrdinalIgnoreCase) ? CurrencyType.Premium : CurrencyType.Basic;
+		price = dict.Get("price", 0);
+		displayPrice = dict.Get<string>("displayPrice", Product != null ? null : ((int)price).ToString());
+		List<object> tags = dict.GetList("tags", ',');
+		Tags = tags == null ? new string[0] : tags.Select(t => t.ToString().Trim()).ToArray();
+		flag = StoreItemFlagInfo.MakeFlag(dict.Get<Dictionary<string, object>>("flag", null));
+
+		// The expiring item is the first expirable among the contents, as bundles list them.
+		foreach (var entry in dict.GetList("contents") ?? new List<object>()) {
+			var entryDict = entry as Dictionary<string, object>;
+			if (entryDict != null && entryDict.Get("expirable", -1) >= 0) {
+				ExpiringItem = belvaren.EphemeralInventory.Get(entryDict.Get("expirable", -1));
+				break;
+			}
+		}
 	}
 }

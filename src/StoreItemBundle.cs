@@ -195,7 +195,7 @@ public class StoreItemBundle : StoreItem
 
         // An empty bundle is only warned about; it still loads and awards nothing.
         if (newContents.Count == 0) {
-            Debug.LogWarning(StringUtil.Format("No contents for store item {0} ({1})", Name, ID));
+            Debug.LogWarning(string.Format("No contents for store item {0} ({1})", Name, ID));
         }
         QuantityDescription = dict.Get("quantityDescription", string.Empty);
         

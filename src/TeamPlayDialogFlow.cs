@@ -70,7 +70,7 @@ public class TeamPlayDialogFlow : MonoBehaviour
 				"OK",
 				null,
 				null));
-			new FacebookSigninFlow(Controller.SaveGame, TeamPlayDialogQueue).StartFlow();
+			new FacebookSigninFlow(Controller.SaveGame, TeamPlayDialogQueue, FacebookSigninFlow.Style.Normal, null).StartFlow();
 			NotificationCenter.DefaultCenter.AddObserver(OpenTeamPlayAfterLogin, "MessageQueueHasMessagesChanged", TeamPlayDialogQueue, false);
 		}
 		else if (IdentityProviderFacebook.Instance.AuthenticationState != IdentityProvider.State.Authenticated)

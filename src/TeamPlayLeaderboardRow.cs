@@ -147,10 +147,10 @@ public class TeamPlayLeaderboardRow : MonoBehaviour {
 			} else {
 				// Remote player's profile picture
 				// Right now, Facebook is the only supported SNS
-				if (score.MainSocialNetwork == SocialNetwork.Facebook && score.MainSocialNetwork.HasValue && !string.IsNullOrEmpty(score.SocialNetworkID)) {
+				if (score.MainSocialNetwork == SocialNetwork.Facebook && score.MainSocialNetwork.HasValue && !string.IsNullOrEmpty(score.GetSocialNetworkID(SocialNetwork.Facebook))) {
 					// 108 is the required size named by the constant; 512 is passed through as
 					// given.
-					FacebookProfilePicture.FetchFacebookPicture(score.SocialNetworkID, ProfilePictureRequiredSize, 512, delegate(Sprite sprite) {
+					FacebookProfilePicture.FetchFacebookPicture(score.GetSocialNetworkID(SocialNetwork.Facebook), ProfilePictureRequiredSize, 512, delegate(Sprite sprite) {
 						if (sprite != null && PlayerImage) {
 							PlayerImage.sprite = sprite;
 						}

@@ -49,7 +49,7 @@ public class TeamPlayNameChangeDialog : DialogOld {
             // balance and for a failed spend.
             if (SaveGame.Currency.Premium.Balance >= (int) ChangeNamePrice
                     && SaveGame.Currency.Premium.Spend((int) ChangeNamePrice,
-                        SaveGame.Currency.TransactSubtype.Misc, 1, SaveGame, "NameChange")) {
+                        -4, 1, SaveGame, "NameChange")) {
                 ChangeName();
             } else {
                 new PurchaseResultError(CurrencyType.Premium,

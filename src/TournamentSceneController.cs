@@ -59,7 +59,7 @@ public abstract class TournamentSceneController : SceneController
     /// Every path queues exactly one error dialog; a null error falls back to messageForNoError,
     /// then to a generic message.
     /// </summary>
-    public void DisplayTeamPlayError(Error error, string messageForNoError)
+    public void DisplayTeamPlayError(Error error, string messageForNoError = null)
     {
         string content;
         if (error == null)

@@ -12,7 +12,7 @@ public class SoundPlayer
 		VoiceOver,
 	}
 	
-	public AudioSource PlayClipAtPoint(AudioClip clip, Vector3 location, float volume, bool loop = false, ClipType type = ClipType.SoundEffect)
+	public AudioSource PlayClipAtPoint(AudioClip clip, Vector3 location, float volume = 1, bool loop = false, ClipType type = ClipType.SoundEffect)
 	{
 		if ((type == ClipType.SoundEffect && !SoundSettings.SoundsEnabled) ||
 		    (type == ClipType.VoiceOver && !SoundSettings.VOEnabled))

@@ -18,6 +18,15 @@ public class RatingsPromptManager {
         NeverRate = 2,
         DoNotRateForThisVersion = 3
     }
+
+    /// <summary>The in-game prompt's answers, as the response codes UnityDialogResponse takes.</summary>
+    public enum Result
+    {
+        Like = (int)RatingsPromptResults.OpenStore,
+        Later = (int)RatingsPromptResults.RateLater,
+        Dislike = (int)RatingsPromptResults.NeverRate,
+        Decline = (int)RatingsPromptResults.DoNotRateForThisVersion
+    }
 	
 	public static RatingsPromptManager Instance { get; private set; }
 	

@@ -27,7 +27,7 @@ namespace Rebar.Ui
 			this.tapCount = touch.tapCount;
 		}
 		
-		public ConcreteTouch (TouchPhase phase, Vector2 position, Vector2 previousPosition, Vector2 rawPosition, int tapCount)
+		public ConcreteTouch (TouchPhase phase, Vector2 position, Vector2 previousPosition, Vector2 rawPosition, int tapCount = 1)
 		{
 			Update (phase, position, previousPosition, rawPosition, tapCount);
 		}
@@ -77,7 +77,7 @@ namespace Rebar.Ui
 			Update (phase, position, this.position, rawPosition, tapCount);
 		}
 		
-		internal void Update (TouchPhase phase, Vector2 position, Vector2 previousPosition, Vector2 rawPosition, int tapCount)
+		internal void Update (TouchPhase phase, Vector2 position, Vector2 previousPosition, Vector2 rawPosition, int tapCount = 1)
 		{
 			this.phase = phase;
 			this.position = position;

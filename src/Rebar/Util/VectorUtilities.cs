@@ -27,7 +27,7 @@ namespace Rebar.Util
 		/// Reads "x, y, z" (or "x, y" with z = 0), optionally in parentheses, with invariant
 		/// number format. On failure result is zero and false is returned.
 		/// </summary>
-		public static bool TryParse(string text, out Vector3 result)
+		public static bool TryParse(this string text, out Vector3 result)
 		{
 			result = Vector3.zero;
 			if (string.IsNullOrEmpty(text))

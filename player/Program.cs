@@ -1,0 +1,39 @@
+// The start: does the Unity player's part and no more. It sets the data folder (Application.persistentDataPath),
+// registers the scenes and prefabs (GameScenes), loads the first scene and runs frames until the main menu is up or the
+// game quits. The log goes to the console (Debug writes there). Exit code 0 when the main menu came up, 1 otherwise.
+using System;
+using UnityEngine;
+
+namespace Player
+{
+	public static class Program
+	{
+		public const string DefaultDataFolder = "PlayerData";
+
+		public static int Main(string[] args)
+		{
+			string data = DefaultDataFolder;
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+				else if (args[i].StartsWith("--data=", StringComparison.Ordinal)) data = args[i].Substring("--data=".Length);
+				else
+				{
+					Console.Error.WriteLine("usage: dotnet run --project player [--data DIR]   (default data folder: ./" + DefaultDataFolder + ")");
+					return 2;
+				}
+			}
+			EngineHost.SetDataPath(data);
+			Console.WriteLine("Data folder: " + Application.persistentDataPath);
+
+			GameScenes.Register();
+			bool mainMenu = GameScenes.StartToMainMenu();
+
+			// The player closes the game: scripts get OnApplicationQuit, as on a device.
+			Application.Quit();
+			EngineHost.RunFrame();
+			Console.WriteLine(mainMenu ? "The main menu is up." : "The main menu did not come up.");
+			return mainMenu ? 0 : 1;
+		}
+	}
+}
