@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Rebar.Util;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Player
 {

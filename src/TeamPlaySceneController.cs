@@ -7,31 +7,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Left out: TeamPlayContentScreen.cs holds the fuller copy of this class (the same screens plus TeamMVPs and context info).
-#if TEAMPLAY_CONTENT_SCREEN_SHORT_COPY
-/// <summary>
-/// Describes one screen in the team-play content area. PlayerID is 0 when no player is given.
-/// </summary>
-public class TeamPlayContentScreen
-{
-	public enum Type
-	{
-		MyProfile,
-		TeamRankings,
-		LeagueMVPs,
-		Profile
-	}
-	public Type ContentType { get; private set; }
-	// For the Profile screen; this is the player to show.
-	public ulong PlayerID { get; private set; }
-	public TeamPlayContentScreen(Type contentType, Rebar.Sauron.TeamPlay.Player player)
-	{
-		ContentType = contentType;
-		PlayerID = player == null ? 0UL : player.PlayerID;
-	}
-}
-#endif
-
 public class TeamPlaySceneController : SceneController
 {
 	public const string LoadedNotification = "TeamPlaySceneLoaded";

@@ -15,7 +15,7 @@ public class TestTeamPlayServer : TestServer
 
 	public override TestResponse PrepareResponse(string url, byte[] postData, Dictionary<string, string> headers)
 	{
-		if (url.EndsWith("/checkRegistered"))
+		if (url.EndsWith("/checkRegistered") || url.EndsWith("/login"))
 		{
 			return PrepareResponse( postData, CheckRegistered );
 		}
@@ -50,8 +50,8 @@ public class TestTeamPlayServer : TestServer
 
 	/// <summary>
 	/// Frames one object as status byte, int length, then payload. The payload is buffered first
-	/// because its length must precede it, e.g. a 24-byte Timestamps body goes out as 2, 24, then
-	/// the 24 bytes.
+	/// because its length must precede it, e.g. a 12-byte Timestamps body goes out as 2, 12, then
+	/// the 12 bytes.
 	/// </summary>
 	private void WriteObject( ExtendedDataOutputStream actualStream, Func<ExtendedDataOutputStream, byte> writer )
 	{
@@ -73,13 +73,17 @@ public class TestTeamPlayServer : TestServer
 
 	private void CheckRegistered( ExtendedDataInputStream input, ExtendedDataOutputStream output )
 	{
-		// Frame order is fixed: timestamps (status 2), the player (status 3) only when one is set,
-		// then the schedule (status 4).
+		// Frame order is fixed: headers (status 2), the player (status 3) when one is set, else the
+		// "Player not found" error (status 1), then the schedule (status 4).
 		WriteObject( output, Timestamps );
 
 		if ( registeredPlayer != null )
 		{
 			WriteObject( output, registeredPlayer.Write );
+		}
+		else
+		{
+			WriteObject( output, delegate( ExtendedDataOutputStream s ) { return Error( s, "Player not found" ); } );
 		}
 
 		// Passes timestamp 0, so registered tournaments past their Up state are never sent by this
@@ -103,10 +107,11 @@ public class TestTeamPlayServer : TestServer
 
 	private byte Timestamps( ExtendedDataOutputStream output )
 	{
-		// Milliseconds since 1970; the same value is written into all three slots.
+		// Required action done, no upgrade warning or message, then the server time in milliseconds since 1970.
 		long timestamp = ( long ) ( TimeUtil.ToSecondsSince1970( TimeUtil.BestGuessCurrentDateTime ) * 1000 );
-		output.WriteLong( timestamp );
-		output.WriteLong( timestamp );
+		output.WriteByte( 1 );
+		output.WriteByte( 0 );
+		output.WriteUTF( string.Empty );
 		output.WriteLong( timestamp );
 		return 2;
 	}
@@ -125,18 +130,16 @@ public class TestTeamPlayServer : TestServer
 		}
 
 		/// <summary>
-		/// Each tournament is written after its own copy of the schedule header. An unsent
-		/// tournament leaves that header followed by whatever comes next. A zero ulong closes the
-		/// list.
+		/// The schedule header, then the tournaments that are sent. A zero ulong closes the
+		/// tournament list.
 		/// </summary>
 		public void Write( ExtendedDataOutputStream s, long timestamp )
 		{
+			s.WriteUnsignedLong( TournamentScheduleID );
+			s.WriteInt( TournamentType );
+			s.WriteUTF( TournamentScheduleData ?? string.Empty );
 			foreach ( Tournament tournament in Tournaments )
 			{
-				s.WriteUnsignedLong( TournamentScheduleID );
-				s.WriteInt( TournamentType );
-				s.WriteUTF( TournamentScheduleData );
-
 				// Sent when its state is below Up, or when the player registered and the
 				// tournament ends after the given millisecond timestamp. A non-positive timestamp
 				// disables the second case.
@@ -229,10 +232,12 @@ public class TestTeamPlayServer : TestServer
 			s.WriteLong( TournamentID );
 			s.WriteLong( ( long ) ( TimeUtil.ToSecondsSince1970( StartDate ) * 1000 ) );
 			s.WriteLong( ( long ) ( TimeUtil.ToSecondsSince1970( EndDate ) * 1000 ) );
+			s.WriteInt( int.MaxValue ); // no player limit
 			s.WriteByte( State );
 			s.WriteByte( ScoreType );
 			s.WriteLong( ScoreSeed );
-			s.WriteUTF( TournamentData );
+			s.WriteUTF( TournamentData ?? string.Empty );
+			s.WriteInt( PlayerRegistered ? 1 : 0 ); // the only player of this server
 
 			// The registered flag decides whether the clan, score and rank fields follow, so
 			// readers must branch the same way.
@@ -250,6 +255,8 @@ public class TestTeamPlayServer : TestServer
 				s.WriteInt( PlayerScoreClanRankChange );
 				s.WriteInt( PlayerScoreRank );
 				s.WriteInt( PlayerScoreRankChange );
+				s.WriteByte( 0 ); // no score data
+				s.WriteByte( 0 ); // no trophies
 			}
 		}
 	}
@@ -293,11 +300,15 @@ public class TestTeamPlayServer : TestServer
 			output.WriteUnsignedLong( PlayerID );
 			output.WriteUnsignedLong( ClanID );
 			output.WriteLong( LeagueID );
-			output.WriteUTF( PlayerName );
+			output.WriteUTF( PlayerName ?? string.Empty );
 			output.WriteByte( (byte) ( DisplaySocialImage ? 1 : 0 ) );
 			output.WriteByte( (byte) SocialNetwork );
 			output.WriteUTF( SocialNetworkID );
-			output.WriteUTF( ProfileData );
+			output.WriteByte( 1 ); // main network
+			output.WriteByte( 0 ); // end of networks
+			output.WriteLong( 0 ); // cheater type: none
+			output.WriteUTF( ProfileData ?? string.Empty );
+			output.WriteLong( ( long ) ( TimeUtil.ToSecondsSince1970( TimeUtil.BestGuessCurrentDateTime ) * 1000 ) ); // online now
 			output.WriteInt( ClanTrophiesWon );
 			output.WriteInt( MVPTrophiesWon );
 			output.WriteInt( ClanMVPTrophiesWon );
