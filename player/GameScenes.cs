@@ -10,7 +10,7 @@ using Rebar.Util;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-namespace Player
+namespace PlayerHost
 {
 	public static class GameScenes
 	{
@@ -25,16 +25,23 @@ namespace Player
 		{
 			EngineHost.RegisterScene(FirstScene, () => Scene<TelratraLoadMainScreen>(FirstScene).SceneName = LegalScene);
 			EngineHost.RegisterScene(LegalScene, BuildLegal);
-			EngineHost.RegisterScene("MainMenu", () => Scene<MainMenuSceneController>("MainMenu"));
+			EngineHost.RegisterScene("MainMenu", () => Scene<MainMenuSceneController>("MainMenu",
+				c => c.GameServicePrefab = Prefab("GameServicesMenu", typeof(GameServicesMenu), false).gameObject));
 			EngineHost.RegisterScene("LadderScene", () => Scene<LadderController>("LadderScene"));
 			EngineHost.RegisterScene("GameScene", () => Scene<GameSceneController>("GameScene"));
 			EngineHost.RegisterScene("LockerRoomScene", () => Scene<LockerRoomController>("LockerRoomScene"));
-			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay"));
-			EngineHost.RegisterScene("TournamentHomeScene", () => Scene<TournamentHomeSceneController>("TournamentHomeScene"));
+			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay",
+				c => c.Aspects = Aspects<TeamPlaySceneController.TeamPlayAspect, TeamPlayContentScreen.Type>(c,
+					t => t <= TeamPlayContentScreen.Type.Profile ? typeof(TeamPlayProfileController) : typeof(TeamPlayLeaderboardController))));
+			EngineHost.RegisterScene("TournamentHomeScene", () => Scene<TournamentHomeSceneController>("TournamentHomeScene",
+				c => c.EntryPrototype = Part<TournamentHomeEntry>(c, "EntryPrototype").gameObject));
 			EngineHost.RegisterScene("TournamentRegistrationScene", () => Scene<TournamentRegistrationSceneController>("TournamentRegistrationScene"));
-			EngineHost.RegisterScene("TournamentStandingsScene", () => Scene<TournamentStandingsSceneController>("TournamentStandingsScene"));
+			EngineHost.RegisterScene("TournamentStandingsScene", () => Scene<TournamentStandingsSceneController>("TournamentStandingsScene",
+				c => c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
+					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController))));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene"));
-			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen"));
+			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen",
+				c => c.CharacterEditors = new CharacterEditor[] { Part<VsPlayerOneCharacterEditor>(c, "PlayerOne"), Part<VsPlayerTwoCharacterEditor>(c, "PlayerTwo") }));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));
 			RegisterPrefabs();
 		}
@@ -58,7 +65,8 @@ namespace Player
 		/// <summary>The legal screen, and the object that initializes the game: every script that takes DoInitialization.</summary>
 		static void BuildLegal()
 		{
-			var legal = Scene<LegalSceneController>(LegalScene);
+			current = null;
+			var legal = new GameObject(LegalScene).AddComponent<LegalSceneController>();
 			var init = Child(legal.gameObject, "Initialization", false);
 			init.AddComponent<CrashHandlerInit>();
 			init.AddComponent<Rebar.Sauron.SauronBehaviour>();
@@ -70,36 +78,144 @@ namespace Player
 			init.AddComponent<RecoveryManager>();
 			init.AddComponent<ImmersiveMode>();
 			init.AddComponent<TimeWindowedRewardMonitor>();
+			Wire(legal, false);
 			foreach (var c in init.GetComponents<MonoBehaviour>()) Wire(c, false);
 		}
 
-		/// <summary>A scene: a root object named after it holding the controller, wired.</summary>
-		static T Scene<T>(string name) where T : Component
+		/// <summary>A scene: a root object named after it holding the controller; setup gives it what Wire cannot guess, then it is wired.</summary>
+		static T Scene<T>(string name, Action<T> setup = null) where T : Component
 		{
 			var controller = new GameObject(name).AddComponent<T>();
+			AddCompanions(controller.gameObject, typeof(T));
+			current = controller as SceneController;
+			setup?.Invoke(controller);
 			Wire(controller, false);
 			return controller;
 		}
 
+		/// <summary>A scene object under the controller's, holding a T, wired.</summary>
+		static T Part<T>(Component owner, string name) where T : Component
+		{
+			return (T)Make(typeof(T), name, owner.gameObject, false, WireDepth);
+		}
+
+		/// <summary>One aspect for each value of the enum, each with its own objects and a displayer of the type that shows that content.</summary>
+		static A[] Aspects<A, E>(Component owner, Func<E, Type> displayer) where A : GenericAspect<E>, new()
+		{
+			var values = (E[])Enum.GetValues(typeof(E));
+			var aspects = new A[values.Length];
+			for (int i = 0; i < values.Length; i++)
+			{
+				var go = Child(owner.gameObject, values[i].ToString(), false);
+				aspects[i] = new A { WhenToDisplay = values[i] };
+				typeof(A).GetField("Displayer").SetValue(aspects[i], Make(displayer(values[i]), "Displayer", go, false, WireDepth));
+				Fill(aspects[i], go, false, WireDepth);
+			}
+			return aspects;
+		}
+
 		// ---- prefabs ----
+
+		/// <summary>Prefabs the code loads by name, with the component it takes from each (null: it takes none).</summary>
+		static readonly Dictionary<string, Type> Prefabs = new Dictionary<string, Type>
+		{
+			{ "SceneLoadSpinner", null }, { "Ratings Prompt", typeof(RatingsPromptController) }, { "Store", typeof(StoreController) },
+			{ "SeasonGameCountdown", typeof(CountdownController) }, { "AnimatedAwardPucks", typeof(AnimatedAward) },
+			{ "AnimatedAwardShields", typeof(AnimatedAward) }, { "BundleTutorialDialog", typeof(BundleTutorial) },
+			{ "TeamPlayPointsContributed", typeof(TeamPlayPostGameBanner) }, { "tutorial_experiment", typeof(PeriodEndHint) },
+			// game scene additions, by game type
+			{ "TargetSmashGameAdditions", typeof(TargetSmashGameSceneAdditions) }, { "SeasonGameAdditions", typeof(SeasonGameSceneAdditions) },
+			{ "TutorialGameAdditions", typeof(TutorialGameSceneAdditions) }, { "VersusGameAdditions", typeof(VersusGameSceneAdditions) },
+			{ "IceBlockSmashGameAdditions", typeof(IceBlockSmashGameSceneAdditions) }, { "SiegeGameAdditions", typeof(SiegeGameSceneAdditions) },
+			{ "SharpShotGameAdditions", typeof(SharpShotGameSceneAdditions) }, { "HardestShotGameAdditions", null },
+			{ "OnslaughtGameAdditions", null }, { "BottleBashGameAdditions", null }, { "BullseyeGameAdditions", null },
+			// game scene screens (GameSceneController.QueueDeferred, the pause screen, trophies)
+			{ "SeasonGamePauseScreen", typeof(PauseScreen) }, { "VersusGamePauseScreen", typeof(PauseScreen) },
+			{ "SeasonGamePeriodPowerUpScreen", typeof(PeriodOneTwoOverScreen) }, { "VersusPeriodPowerUpScreen1", typeof(PeriodOneTwoOverScreen) },
+			{ "VersusPeriodPowerUpScreen2", typeof(PeriodOneTwoOverScreen) }, { "SeasonGameEndScreen", typeof(SeasonGameOverScreen) },
+			{ "VersusGameOverScreen", typeof(PeriodOverScreen) }, { "BonusGameEndSinglePrize", typeof(BonusGameEndSinglePrizeDialog) },
+			{ "DailySmashPrizeDialog", typeof(DailySmashPrizeDialog) }, { TrophyScreen.PrefabName, typeof(TrophyScreen) },
+			// dialogs (ScenePrefabDialogMessage takes a Dialog; a plain message one is a DialogOld, or a DialogNew in the new UI)
+			{ "WaitDialog", typeof(WaitDialog) }, { "ConfirmDialog", typeof(ConfirmDialog) }, { "Credits", typeof(CreditsDialog) },
+			{ "DailySmashCurrentDayDialog", typeof(DailySmashStartDialog) }, { "DownloadResourcesDialog", typeof(DownloadResourcesDialog) },
+			{ "MulliganDialog", typeof(MulliganDialog) }, { "StaminaDialogCanRefill", typeof(NoStaminaDialog) },
+			{ "PlayRewardDialog", typeof(PlayRewardDialog) }, { "RedeemDialog", typeof(PromoRedemptionDialog) },
+			{ "SignBackInDialog", typeof(SignInErrorDialog) }, { "StaminaTutorialDialog", typeof(StaminaTutorialDialog) },
+			{ "1TeamPlayIntro", typeof(TeamPlayIntroDialog) }, { "2TeamPlayRules", typeof(TeamPlayIntroDialog) },
+			{ "3TeamPlaySignup", typeof(TeamPlaySelectTeamDialog) }, { "TeamPlayJoinBonusDialog", typeof(TeamPlayJoinBonusDialog) },
+			{ "TeamPlayNameChange", typeof(TeamPlayNameChangeDialog) }, { "TeamPlaySummary", typeof(TournamentSummaryDialog) },
+			{ "TeamPlayInfo", typeof(TournamentTutorialDialog) }, { "tutorial_payout", typeof(TutorialPayoutDialog) },
+			{ "BonusGameDialog", typeof(BonusGameDialog) }, { "NewConnectDialog", typeof(FacebookConnectWithFriendsDialog) },
+			{ "NotEnoughDialogBasic", typeof(NotEnoughDialog) }, { "NotEnoughDialogPremium", typeof(NotEnoughDialog) },
+			{ "SignInDialog", typeof(DialogOld) }, { "SwitchAccountDialog", typeof(DialogOld) }, { "ShopTutorialDialog", typeof(DialogOld) },
+			{ "tutorial_coachintro", typeof(DialogOld) }, { "tutorial_consumables", typeof(DialogOld) }, { "tutorial_ladderintro", typeof(DialogOld) },
+			{ "tutorial_bonusgames", typeof(DialogOld) }, { "tutorial_toughteams", typeof(DialogOld) },
+			{ "tutorial_stanleycupplayoffs", typeof(DialogOld) }, { "tutorial_stanleycupfinal", typeof(DialogOld) },
+			{ "tutorial_changeteams", typeof(DialogOld) }, { "teamplayForeshadow_coach_0", typeof(DialogOld) },
+			{ "teamplayForeshadow_coach_2", typeof(DialogOld) }, { "teamplayForeshadow_coach_3", typeof(DialogOld) },
+			{ "bonusgame_win", typeof(DialogOld) }, { "bonusgame_lose", typeof(DialogOld) },
+		};
 
 		static void RegisterPrefabs()
 		{
+			foreach (var p in Prefabs) Prefab(p.Key, p.Value);
+			var logos = (TeamLogos)Prefab("CommonTeamResources", typeof(TeamLogos));
+			logos.UILogos = new Sprite[Team.Teams.Length];
+			for (int i = 0; i < logos.UILogos.Length; i++) logos.UILogos[i] = Blank<Sprite>("logo" + i);
+			foreach (var team in Team.Teams)
+			{
+				foreach (var name in new[] { team.HomeUniformSceneName, team.RoadUniformSceneName })
+				{
+					var uniform = (UniformResourceScript)Prefab(name, typeof(UniformResourceScript));
+					uniform.UniformTexture = uniform.HelmetTexture = Blank<Texture2D>(name);
+					uniform.NameBackground = uniform.NameBorder = Blank<Sprite>(name);
+				}
+				((GoalieResourceScript)Prefab(team.GoalieSceneName, typeof(GoalieResourceScript))).GoaliePadsTexture = Blank<Texture2D>(team.GoalieSceneName);
+				((HomeTeamArenaResourcesScript)Prefab(team.ArenaSceneName, typeof(HomeTeamArenaResourcesScript))).IceLogo = Blank<Texture2D>(team.ArenaSceneName);
+			}
+			// ScenePrefabLoader serves what asset bundles hold: the same prefabs, in a bundle of their own.
+			var banner = EngineHost.CreatePrefab("TeamPlayPointsContributed");
+			Wire(banner.AddComponent<TeamPlayPointsContributedBanner>(), true);
+			ScenePrefabLoader.AddAssetBundle(new AssetBundle(banner, logos.gameObject));
 		}
 
-		/// <summary>A prefab served by Resources.Load(name), with the component the code takes from it, wired.</summary>
-		static T Prefab<T>(string name) where T : Component
+		/// <summary>A prefab served by Resources.Load(name), with the component the code takes from it (if any), wired.</summary>
+		static Component Prefab(string name, Type component, bool register = true)
 		{
 			var prefab = EngineHost.CreatePrefab(name);
-			var c = prefab.AddComponent<T>();
+			if (register) EngineHost.RegisterAsset(name, prefab);
+			if (component is null) return null;
+			var c = prefab.AddComponent(component);
 			Wire(c, true);
-			EngineHost.RegisterAsset(name, prefab);
 			return c;
+		}
+
+		static T Blank<T>(string name) where T : Object
+		{
+			return (T)Make(typeof(T), name, null, true, 0);
 		}
 
 		// ---- wiring, as a scene file does it ----
 
 		const int WireDepth = 2;
+		/// <summary>The components a component takes from its own object with GetComponent (a scene object carries them).</summary>
+		static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
+		{
+			{ typeof(Rebar.Ui.NinePoint), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
+			{ typeof(Rebar.Ui.ScrollController), new[] { typeof(Rebar.Ui.SizeBehavior) } },
+			{ typeof(LockerRoomPlayerController), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior) } },
+			{ typeof(LadderController), new[] { typeof(Rebar.Ui.ActionRunner) } },
+			{ typeof(Rebar.Ui.EditText), new[] { typeof(Rebar.Ui.TextBox) } },
+		};
+		/// <summary>The controller of the scene being built: scene references of its type point to it.</summary>
+		static SceneController current;
+
+		static void AddCompanions(GameObject go, Type type)
+		{
+			for (var t = type; t != null; t = t.BaseType)
+				if (Companions.TryGetValue(t, out var more))
+					foreach (var m in more) if (go.GetComponent(m) == null) go.AddComponent(m);
+		}
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		static GameObject Child(GameObject parent, string name, bool asset)
@@ -147,13 +263,15 @@ namespace Player
 			if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(1, 1);
 			if (type == typeof(AudioClip)) return AudioClip.Create(name, 1, 1, 44100, false);
 			if (type == typeof(PhysicMaterial)) return new PhysicMaterial { name = name };
+			if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
+			if (typeof(SceneController).IsAssignableFrom(type)) return !asset && type.IsInstanceOfType(current) ? current : null;
 			if (depth <= 0 || type.IsAbstract) return null;
 			if (type == typeof(GameObject)) return Child(owner, name, asset);
 			if (type == typeof(Transform)) return Child(owner, name, asset).transform;
 			if (typeof(Component).IsAssignableFrom(type))
 			{
-				if (typeof(SceneController).IsAssignableFrom(type)) return null;
 				var c = Child(owner, name, asset).AddComponent(type);
+				AddCompanions(c.gameObject, type);
 				Fill(c, c.gameObject, asset, depth - 1);
 				return c;
 			}

@@ -4,7 +4,7 @@
 using System;
 using UnityEngine;
 
-namespace Player
+namespace PlayerHost
 {
 	public static class Program
 	{

@@ -107,6 +107,7 @@ public class Belvaren {
         if (root == null) {
             Debug.LogError("No valid belvaren. This is a very serious error!");
             DisplayErrorMessageUntilBelvarenLoads();
+            Instance = new Belvaren(new Dictionary<string, object>()); // until a valid one loads, every value keeps its default
         } else {
             Instance = new Belvaren(root);
         }

@@ -10,7 +10,7 @@ public class BelvarenOverride {
 		variable = variableName;
 		rpnExpression = Evaluator.ConvertInfixToRPN(expression);
 		bool shouldStore;
-		if(!evaluator.Validate(expression, out constantValue, out shouldStore)) {
+		if(!evaluator.Validate(rpnExpression, out constantValue, out shouldStore)) {
 			constantValue = 0;
 			rpnExpression = null;
 		} else if(shouldStore) {

@@ -18,7 +18,7 @@ public class InAppPurchaseDatabase : ItemDatabase<InAppPurchase> {
 		IAP.init(PublicKey);
 	}
 	
-	Dictionary<string, InAppPurchase> itemMap;
+	Dictionary<string, InAppPurchase> itemMap = new Dictionary<string, InAppPurchase>();
 	
 	/// <summary>
 	/// Event handlers are subscribed before the first refresh so a quick reply is not missed.

@@ -151,7 +151,7 @@ public class MainMenuSceneController : SceneController
 
 	void CheckPushManager()
 	{
-		if (PushManager.Instance.HasRemoteNotifications())
+		if (PushManager.Instance != null && PushManager.Instance.HasRemoteNotifications())
 		{
 			string pushMessage = PushManager.Instance.ConsumeRemoteNotificationAndGetAction();
 			if (!string.IsNullOrEmpty(pushMessage))

@@ -17,7 +17,20 @@ public class TestTeamPlayServer : TestServer
 	{
 		if (url.EndsWith("/checkRegistered") || url.EndsWith("/login"))
 		{
-			return PrepareResponse( postData, CheckRegistered );
+			bool login = url.EndsWith("/login");
+			return PrepareResponse( postData, ( input, output ) => CheckRegistered( input, output, login ) );
+		}
+		if (url.EndsWith("/register"))
+		{
+			return PrepareResponse( postData, Register );
+		}
+		if (url.EndsWith("/joinTournament"))
+		{
+			return PrepareResponse( postData, JoinTournament );
+		}
+		if (url.EndsWith("/getTournaments"))
+		{
+			return PrepareResponse( postData, GetTournaments );
 		}
 
 		return new TestResponse( null, "Error", new Dictionary<string, string>() );
@@ -69,10 +82,26 @@ public class TestTeamPlayServer : TestServer
 		}
 	}
 
-	Player registeredPlayer;
+	/// <summary>Registered players by player key; IDs are handed out from 1 on.</summary>
+	Dictionary<string, Player> players = new Dictionary<string, Player>();
 
-	private void CheckRegistered( ExtendedDataInputStream input, ExtendedDataOutputStream output )
+	/// <summary>
+	/// Reads the common request header (test database flag, app ID, required action) and returns
+	/// the player key: checkRegistered sends it first, login after the player ID.
+	/// </summary>
+	private string ReadPlayerKey( ExtendedDataInputStream input, bool afterPlayerID )
 	{
+		input.ReadByte();
+		input.ReadUTF();
+		input.ReadUTF();
+		if ( afterPlayerID ) input.ReadUnsignedLong();
+		return input.ReadUTF();
+	}
+
+	private void CheckRegistered( ExtendedDataInputStream input, ExtendedDataOutputStream output, bool login )
+	{
+		Player registeredPlayer;
+		players.TryGetValue( ReadPlayerKey( input, login ), out registeredPlayer );
 		// Frame order is fixed: headers (status 2), the player (status 3) when one is set, else the
 		// "Player not found" error (status 1), then the schedule (status 4).
 		WriteObject( output, Timestamps );
@@ -88,6 +117,55 @@ public class TestTeamPlayServer : TestServer
 
 		// Passes timestamp 0, so registered tournaments past their Up state are never sent by this
 		// path.
+		WriteObject( output, delegate( ExtendedDataOutputStream s ) { return RecentAndUpcomingTournaments( s, 0 ); } );
+	}
+
+	/// <summary>
+	/// Creates the player under its key and answers its new ID; a key already known is refused.
+	/// </summary>
+	private void Register( ExtendedDataInputStream input, ExtendedDataOutputStream output )
+	{
+		string playerKey = ReadPlayerKey( input, false );
+		WriteObject( output, Timestamps );
+		if ( players.ContainsKey( playerKey ) )
+		{
+			WriteObject( output, delegate( ExtendedDataOutputStream s ) { return Error( s, "Player already exists" ); } );
+			return;
+		}
+		Player player = new Player( (ulong) players.Count + 1, playerName: input.ReadUTF() );
+		players[playerKey] = player;
+		WriteObject( output, player.Write );
+	}
+
+	/// <summary>
+	/// Puts the player on the clan in a tournament that is still running and answers the schedule.
+	/// </summary>
+	private void JoinTournament( ExtendedDataInputStream input, ExtendedDataOutputStream output )
+	{
+		ReadPlayerKey( input, true );
+		long tournamentID = input.ReadLong();
+		ulong clanID = input.ReadUnsignedLong();
+		Tournament tournament = Schedule.Tournaments.Find( t => t.TournamentID == tournamentID );
+		WriteObject( output, Timestamps );
+		if ( tournament == null || tournament.State >= (int) TournamentState.Up )
+		{
+			WriteObject( output, delegate( ExtendedDataOutputStream s ) { return Error( s, tournament == null ? "Tournament not found" : "Tournament closed" ); } );
+			return;
+		}
+		if ( tournament.PlayerRegistered )
+		{
+			WriteObject( output, delegate( ExtendedDataOutputStream s ) { return Error( s, "Player already in tournament" ); } );
+			return;
+		}
+		tournament.PlayerRegistered = true;
+		tournament.PlayerClanID = clanID;
+		WriteObject( output, delegate( ExtendedDataOutputStream s ) { return RecentAndUpcomingTournaments( s, 0 ); } );
+	}
+
+	/// <summary>Answers the schedule as it stands.</summary>
+	private void GetTournaments( ExtendedDataInputStream input, ExtendedDataOutputStream output )
+	{
+		WriteObject( output, Timestamps );
 		WriteObject( output, delegate( ExtendedDataOutputStream s ) { return RecentAndUpcomingTournaments( s, 0 ); } );
 	}
 
@@ -116,7 +194,7 @@ public class TestTeamPlayServer : TestServer
 		return 2;
 	}
 
-	class TournamentSchedule
+	public class TournamentSchedule
 	{
 		public ulong TournamentScheduleID;
 		public int TournamentType = 1;
@@ -157,7 +235,7 @@ public class TestTeamPlayServer : TestServer
 		}
 	}
 
-	class Tournament
+	public class Tournament
 	{
 		public long TournamentID;
 		public DateTime StartDate, EndDate;
@@ -321,7 +399,7 @@ public class TestTeamPlayServer : TestServer
 	/// <summary>
 	/// Six back-to-back one-week tournaments; each end date equals the next start date.
 	/// </summary>
-	TournamentSchedule schedule = new TournamentSchedule(
+	public readonly TournamentSchedule Schedule = new TournamentSchedule(
 		1, // Tournament Schedule ID
 		new Tournament( 1, new DateTime( 2015, 3, 15, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 3, 22, 0, 0, 0, DateTimeKind.Utc ) ),
 		new Tournament( 2, new DateTime( 2015, 3, 22, 0, 0, 0, DateTimeKind.Utc ), new DateTime( 2015, 3, 29, 0, 0, 0, DateTimeKind.Utc ) ),
@@ -333,7 +411,7 @@ public class TestTeamPlayServer : TestServer
 
 	private byte RecentAndUpcomingTournaments( ExtendedDataOutputStream s, long timestamp )
 	{
-		schedule.Write( s, timestamp );
+		Schedule.Write( s, timestamp );
 		// A second zero ulong follows the one TournamentSchedule.Write already ends with.
 		s.WriteUnsignedLong( 0 );
 

@@ -66,7 +66,7 @@ public class RatingsPromptManager {
 	
 	private bool ShouldShowRatingsPrompt() {
 		bool ratingsEnabled = true;
-        Dictionary<string, object> config = Sauron.Instance.GetConfig(false);
+        Dictionary<string, object> config = Sauron.Instance == null ? null : Sauron.Instance.GetConfig(false);
         if (config != null) {
             config = config.GetChildDictionary("app");
             if (config != null) {

@@ -270,8 +270,8 @@ namespace Rebar.Saving
 
 		public bool CheckForSigninError ()
 		{
-			if (provider.AuthenticationState == IdentityProvider.State.NotAuthenticated ||
-				provider.AuthenticationState == IdentityProvider.State.PreviouslyAuthenticated) {
+			if (provider != null && (provider.AuthenticationState == IdentityProvider.State.NotAuthenticated ||
+				provider.AuthenticationState == IdentityProvider.State.PreviouslyAuthenticated)) {
 				if (!string.IsNullOrEmpty(currentSaveGame.Identity.ID)) {
 					return true;
 				}

@@ -567,8 +567,8 @@ namespace Rebar.Ui
 		private static Regex regex = new Regex(@"(\p{P})*(" +
 			@"\p{P}|" +// These are the punctuation symbols.
 			@"\p{IsCJKUnifiedIdeographs}|" + //These are the Japanese Kanji.
-			@"\p{Hiragana}|" + //These are the Japanese Sylllables
-			@"([^\p{Pd}\p{Pi}\p{Ps} \n\p{IsCJKUnifiedIdeographs}\p{Hiragana}])+)( *(\p{Pc}|\p{Pd}|\p{Pe}|\p{Pf})+)?"); //This section is for English Periods and Ellipsis.
+			@"\p{IsHiragana}|" + //These are the Japanese Sylllables
+			@"([^\p{Pd}\p{Pi}\p{Ps} \n\p{IsCJKUnifiedIdeographs}\p{IsHiragana}])+)( *(\p{Pc}|\p{Pd}|\p{Pe}|\p{Pf})+)?"); //This section is for English Periods and Ellipsis.
 
 		#region Editor support
 		/// <summary>
