@@ -25,11 +25,15 @@ namespace PlayerHost
 		{
 			EngineHost.RegisterScene(FirstScene, () => Scene<TelratraLoadMainScreen>(FirstScene).SceneName = LegalScene);
 			EngineHost.RegisterScene(LegalScene, BuildLegal);
-			EngineHost.RegisterScene("MainMenu", () => Scene<MainMenuSceneController>("MainMenu",
-				c => c.GameServicePrefab = Prefab("GameServicesMenu", typeof(GameServicesMenu), false).gameObject));
+			EngineHost.RegisterScene("MainMenu", () => Scene<MainMenuSceneController>("MainMenu", c =>
+			{
+				c.GameServicePrefab = Prefab("GameServicesMenu", typeof(GameServicesMenu), false).gameObject;
+				c.SettingsDisplayer = Part<OpenSettings>(c, "SettingsButton", o => o.SettingsPrefab = SettingsPrefab());
+				c.InboxDisplayer = Part<InboxOpener>(c, "InboxButton", o => o.InboxPrefab = Prefab("Inbox", typeof(Rebar.Sauron.InboxDisplayer), false).gameObject);
+			}));
 			EngineHost.RegisterScene("LadderScene", () => Scene<LadderController>("LadderScene"));
 			EngineHost.RegisterScene("GameScene", () => Scene<GameSceneController>("GameScene"));
-			EngineHost.RegisterScene("LockerRoomScene", () => Scene<LockerRoomController>("LockerRoomScene"));
+			EngineHost.RegisterScene("LockerRoomScene", () => Scene<LockerRoomController>("LockerRoomScene", depth: WireDepth + 1));
 			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay",
 				c => c.Aspects = Aspects<TeamPlaySceneController.TeamPlayAspect, TeamPlayContentScreen.Type>(c,
 					t => t <= TeamPlayContentScreen.Type.Profile ? typeof(TeamPlayProfileController) : typeof(TeamPlayLeaderboardController))));
@@ -72,31 +76,39 @@ namespace PlayerHost
 			init.AddComponent<Rebar.Sauron.SauronBehaviour>();
 			legal.InitializationScript = init.AddComponent<TelratraInitializationScript>();
 			init.AddComponent<MusicInitialization>();
-			init.AddComponent<DialogInitialization>();
+			init.AddComponent<DialogInitialization>().DialogPrefabs = AlertDialogs();
 			init.AddComponent<EvaluatorVariablesInitialization>();
 			init.AddComponent<TelratraLocalNotifications>();
 			init.AddComponent<RecoveryManager>();
 			init.AddComponent<ImmersiveMode>();
 			init.AddComponent<TimeWindowedRewardMonitor>();
 			Wire(legal, false);
+			Wire(Child(legal.gameObject, "DialogRoot", false).AddComponent<DialogRoot>(), false);
 			foreach (var c in init.GetComponents<MonoBehaviour>()) Wire(c, false);
 		}
 
-		/// <summary>A scene: a root object named after it holding the controller; setup gives it what Wire cannot guess, then it is wired.</summary>
-		static T Scene<T>(string name, Action<T> setup = null) where T : Component
+		/// <summary>
+		/// A scene: a root object named after it holding the controller and the root that dialogs show under; setup gives
+		/// the controller what Wire cannot guess, then it is wired (to depth, for scenes whose objects nest deeper).
+		/// </summary>
+		static T Scene<T>(string name, Action<T> setup = null, int depth = WireDepth) where T : Component
 		{
 			var controller = new GameObject(name).AddComponent<T>();
 			AddCompanions(controller.gameObject, typeof(T));
 			current = controller as SceneController;
 			setup?.Invoke(controller);
-			Wire(controller, false);
+			Fill(controller, controller.gameObject, false, depth);
+			Wire(Child(controller.gameObject, "DialogRoot", false).AddComponent<DialogRoot>(), false);
 			return controller;
 		}
 
-		/// <summary>A scene object under the controller's, holding a T, wired.</summary>
-		static T Part<T>(Component owner, string name) where T : Component
+		/// <summary>A scene object (or, in an asset, a part of it) under the owner's, holding a T; setup gives it what Wire cannot guess, then it is wired.</summary>
+		static T Part<T>(Component owner, string name, Action<T> setup = null, bool asset = false) where T : Component
 		{
-			return (T)Make(typeof(T), name, owner.gameObject, false, WireDepth);
+			var part = (T)Add(Child(owner.gameObject, name, asset), typeof(T), asset);
+			setup?.Invoke(part);
+			Fill(part, part.gameObject, asset, WireDepth - 1);
+			return part;
 		}
 
 		/// <summary>One aspect for each value of the enum, each with its own objects and a displayer of the type that shows that content.</summary>
@@ -119,7 +131,7 @@ namespace PlayerHost
 		/// <summary>Prefabs the code loads by name, with the component it takes from each (null: it takes none).</summary>
 		static readonly Dictionary<string, Type> Prefabs = new Dictionary<string, Type>
 		{
-			{ "SceneLoadSpinner", null }, { "Ratings Prompt", typeof(RatingsPromptController) }, { "Store", typeof(StoreController) },
+			{ "SceneLoadSpinner", null }, { "Ratings Prompt", typeof(RatingsPromptController) },
 			{ "SeasonGameCountdown", typeof(CountdownController) }, { "AnimatedAwardPucks", typeof(AnimatedAward) },
 			{ "AnimatedAwardShields", typeof(AnimatedAward) }, { "BundleTutorialDialog", typeof(BundleTutorial) },
 			{ "TeamPlayPointsContributed", typeof(TeamPlayPostGameBanner) }, { "tutorial_experiment", typeof(PeriodEndHint) },
@@ -159,6 +171,7 @@ namespace PlayerHost
 		static void RegisterPrefabs()
 		{
 			foreach (var p in Prefabs) Prefab(p.Key, p.Value);
+			StoreScreens((StoreController)Prefab("Store", typeof(StoreController)));
 			var logos = (TeamLogos)Prefab("CommonTeamResources", typeof(TeamLogos));
 			logos.UILogos = new Sprite[Team.Teams.Length];
 			for (int i = 0; i < logos.UILogos.Length; i++) logos.UILogos[i] = Blank<Sprite>("logo" + i);
@@ -179,13 +192,60 @@ namespace PlayerHost
 			ScenePrefabLoader.AddAssetBundle(new AssetBundle(banner, logos.gameObject));
 		}
 
+		/// <summary>The store tabs that the code opens (the tab of a store item is its first tag).</summary>
+		static readonly string[] StoreTabs = { "puck", "stick", "bundle", "silverpucks", "goldshields", "stamina" };
+
+		/// <summary>One screen for each store tab: its root object holding the tab's scroll view, and the tab's button.</summary>
+		static void StoreScreens(StoreController store)
+		{
+			store.Screens = Array.ConvertAll(StoreTabs, tab =>
+			{
+				var root = Child(store.gameObject, tab, true).transform;
+				return new StoreController.ScreenInfo
+				{
+					RootScreenObject = root.gameObject,
+					ScrollView = Part<DynamicContentStoreScrollView>(root, "ScrollView", null, true),
+					Tab = Part<StoreTabButton>(store, tab + "Tab", b => { b.Controller = store; b.TagToDisplay = tab; }, true),
+				};
+			});
+		}
+
+		/// <summary>The settings menu: a layout without and one with vibration, each switch a toggle button in each; its animator closes it.</summary>
+		static GameObject SettingsPrefab()
+		{
+			var menu = (SettingsMenu)Prefab("Settings", typeof(SettingsMenu), false);
+			menu.gameObject.AddComponent<Animator>();
+			menu.MenuVariations = new[] { Child(menu.gameObject, "Menu", true), Child(menu.gameObject, "MenuWithVibration", true) };
+			Rebar.Ui.Button Switch(int layout, string name) => Part<Rebar.Ui.Button>(menu.MenuVariations[layout].transform, name, b => b.Toggle = true, true);
+			menu.SFX = new[] { Switch(0, "SFX"), Switch(1, "SFX") };
+			menu.Music = new[] { Switch(0, "Music"), Switch(1, "Music") };
+			menu.VO = new[] { Switch(0, "VO"), Switch(1, "VO") };
+			menu.Vibration = new[] { null, Switch(1, "Vibration") };
+			return menu.gameObject;
+		}
+
+		/// <summary>The alert dialogs that Dialog.ShowAlert picks by the number of buttons (none, one, two), each button with its label.</summary>
+		static GameObject[] AlertDialogs()
+		{
+			var prefabs = new GameObject[3];
+			for (int n = 0; n < prefabs.Length; n++)
+			{
+				var dialog = (DialogOld)Prefab("AlertDialog" + n, typeof(DialogOld), false);
+				dialog.Buttons = new Rebar.Ui.NinePointButton[n];
+				for (int i = 0; i < n; i++)
+					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, "Button" + i, b => Part<Rebar.Ui.TextBox>(b, "Label", null, true), true);
+				prefabs[n] = dialog.gameObject;
+			}
+			return prefabs;
+		}
+
 		/// <summary>A prefab served by Resources.Load(name), with the component the code takes from it (if any), wired.</summary>
 		static Component Prefab(string name, Type component, bool register = true)
 		{
 			var prefab = EngineHost.CreatePrefab(name);
 			if (register) EngineHost.RegisterAsset(name, prefab);
 			if (component is null) return null;
-			var c = prefab.AddComponent(component);
+			var c = Add(prefab, component, true);
 			Wire(c, true);
 			return c;
 		}
@@ -206,9 +266,30 @@ namespace PlayerHost
 			{ typeof(LockerRoomPlayerController), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior) } },
 			{ typeof(LadderController), new[] { typeof(Rebar.Ui.ActionRunner) } },
 			{ typeof(Rebar.Ui.EditText), new[] { typeof(Rebar.Ui.TextBox) } },
+			{ typeof(TeamSelector), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior) } },
 		};
 		/// <summary>The controller of the scene being built: scene references of its type point to it.</summary>
 		static SceneController current;
+
+		/// <summary>What a scene file gives a component of these types beyond what Wire guesses (done before it is wired).</summary>
+		static readonly Dictionary<Type, Action<Component, bool>> Setups = new Dictionary<Type, Action<Component, bool>>
+		{
+			// each team's page is a copy of the prototype showing the team's logo
+			{ typeof(TeamSelector), (c, asset) => ((TeamSelector)c).Prototype = Child(c.gameObject, "Prototype", asset).AddComponent<SpriteRenderer>().gameObject },
+			// the cells of a store tab are copies of its store item prototype
+			// the inbox's messages are laid out in its container
+			{ typeof(Rebar.Sauron.InboxDisplayer), (c, asset) => ((Rebar.Sauron.InboxDisplayer)c).MessageContainer = Part<Rebar.Ui.SizeBehavior>(c, "MessageContainer", null, asset).gameObject },
+			{ typeof(DynamicContentStoreScrollView), (c, asset) => ((DynamicContentScrollView)c).DefaultPrototypeContentItem = Part<SimpleDynamicStoreItem>(c, "Item", null, asset) },
+		};
+
+		/// <summary>Adds a component of the type with its companions and its setup.</summary>
+		static Component Add(GameObject go, Type type, bool asset)
+		{
+			var c = go.AddComponent(type);
+			AddCompanions(go, type);
+			if (Setups.TryGetValue(type, out var setup)) setup(c, asset);
+			return c;
+		}
 
 		static void AddCompanions(GameObject go, Type type)
 		{
@@ -270,8 +351,7 @@ namespace PlayerHost
 			if (type == typeof(Transform)) return Child(owner, name, asset).transform;
 			if (typeof(Component).IsAssignableFrom(type))
 			{
-				var c = Child(owner, name, asset).AddComponent(type);
-				AddCompanions(c.gameObject, type);
+				var c = Add(Child(owner, name, asset), type, asset);
 				Fill(c, c.gameObject, asset, depth - 1);
 				return c;
 			}

@@ -444,7 +444,11 @@ public class Belvaren {
         // Public key exponent: 65537
         rsaParams.Exponent = new byte[] {0x01,0x00,0x01};
         // Now we have a public key, so we can use a formatter to verify the signature.
-        csp.ImportParameters(rsaParams);
+        try {
+            csp.ImportParameters(rsaParams);
+        } catch (CryptographicException) {
+            return false; // a key that cannot be imported checks no signature
+        }
         var formatter = new RSAPKCS1SignatureDeformatter(csp);
         formatter.SetHashAlgorithm("SHA512");
         return formatter.VerifySignature(hash, signature);

@@ -386,17 +386,30 @@ namespace UnityEngine
 				}
 		}
 
+		static bool IsSerializedStruct(Type type)
+		{
+			return type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute), false)
+				&& (type.Namespace ?? "") != "UnityEngine";
+		}
+
 		static object RemapValue(object v, Dictionary<Object, Object> map)
 		{
 			if (v is Object o) return map.TryGetValue(o, out var n) ? n : v;
 			if (v is Array a && a.Rank == 1)
 			{
 				var copy = (Array)a.Clone();
-				if (!a.GetType().GetElementType().IsValueType)
+				if (!a.GetType().GetElementType().IsValueType || IsSerializedStruct(a.GetType().GetElementType()))
 					for (int i = 0; i < copy.Length; i++) copy.SetValue(RemapValue(copy.GetValue(i), map), i);
 				return copy;
 			}
 			var type = v?.GetType();
+			if (type != null && IsSerializedStruct(type))
+			{
+				// a serialized struct is copied with its references remapped, as Unity does
+				var copy = System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(v);
+				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) f.SetValue(copy, RemapValue(f.GetValue(copy), map));
+				return copy;
+			}
 			if (type != null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				var copy = (IList)Activator.CreateInstance(type, v);

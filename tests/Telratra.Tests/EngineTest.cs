@@ -1,12 +1,15 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The engine stand-in is one static world: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Base of the tests that run the game's code in the engine: each starts with a clean engine and an
-/// empty data folder. The folder is one per run, as the game keeps the first data path it reads.
+/// Base of the tests that run the game's code in the engine: each starts with a clean engine, an
+/// empty data folder and a new run of the game. The folder is one per process, as the game keeps the
+/// first data path it reads.
 /// </summary>
 public abstract class EngineTest : IDisposable
 {
@@ -18,6 +21,50 @@ public abstract class EngineTest : IDisposable
 		if (Directory.Exists(DataFolder))
 			Directory.Delete(DataFolder, true);
 		EngineHost.SetDataPath(DataFolder);
+		EndGameRun();
+	}
+
+	/// <summary>The evaluator's function tables, with the names that they hold before any run.</summary>
+	static readonly List<(System.Collections.IDictionary, List<object>)> EvaluatorFunctions = typeof(Rebar.Util.Evaluator)
+		.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Select(f => f.GetValue(null)).OfType<System.Collections.IDictionary>()
+		.Select(t => (t, t.Keys.Cast<object>().ToList())).ToList();
+
+	/// <summary>
+	/// Ends the game's run as a new process would: the save manager, made once per run (it refuses a second), its
+	/// saving switch and the data path the game keeps are forgotten. The next TelratraSaveManager is the next run's.
+	/// </summary>
+	protected static void EndGameRun()
+	{
+		const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+		var saveManager = typeof(Rebar.Saving.SaveManager<MainData, SaveGame>);
+		saveManager.GetField("instance", Static).SetValue(null, null);
+		saveManager.GetField("savingDisabled", Static).SetValue(null, false);
+		typeof(Rebar.Util.ApplicationUtils).GetField("path", Static).SetValue(null, null);
+		// The analytics client, set once per run.
+		typeof(Rebar.Analytics.Analytics).GetField("instance", Static).SetValue(null, null);
+		typeof(Rebar.Analytics.Analytics).GetField("fastStartAnalytics", Static).SetValue(null, null);
+		// The evaluator's functions: the start's initialization adds its own to the built-in ones once per run.
+		foreach (var (table, builtIn) in EvaluatorFunctions)
+			foreach (var name in table.Keys.Cast<object>().Except(builtIn).ToList()) table.Remove(name);
+		// Messages queued or shown in the run before are gone with it (their callbacks belong to that run).
+		const BindingFlags Instance = BindingFlags.Instance | BindingFlags.NonPublic;
+		var queues = (System.Collections.IList)typeof(MessageQueue).GetField("activeMessageQueues", Static).GetValue(null);
+		foreach (var queue in queues)
+		{
+			((System.Collections.IList)typeof(MessageQueue).GetField("messages", Instance).GetValue(queue)).Clear();
+			typeof(MessageQueue).GetField("queued", Instance).SetValue(queue, false);
+		}
+		queues.Clear();
+		foreach (var name in new[] { "currentMessage", "dialogRoot", "newUIDialogRoot", "updating", "needsAnotherUpdate" })
+			typeof(MessageQueue).GetField(name, Static).SetValue(null, name.EndsWith("Update") || name == "updating" ? false : null);
+		// Aragog, made once per run with its object, drops the pause and shutdown handlers of the run before.
+		var aragog = Rebar.Util.Aragog.Instance;
+		var fresh = Activator.CreateInstance(typeof(Rebar.Util.Aragog), true);
+		foreach (var f in typeof(Rebar.Util.Aragog).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			if (f.GetValue(aragog) is Component old && old != null) Object.Destroy(old.gameObject);
+			f.SetValue(aragog, f.GetValue(fresh));
+		}
 	}
 
 	public virtual void Dispose()

@@ -59,7 +59,7 @@ namespace Rebar.Sauron
 
 			// Setting the opposite value first makes the next line always a change of value. The
 			// button ends up equal to ArePushesEnabled().
-			PushNotifications.Selected = !PushManager.Instance.ArePushesEnabled();
+			PushNotifications.Selected = !(PushManager.Instance != null && PushManager.Instance.ArePushesEnabled());
 			PushNotifications.Selected = !PushNotifications.Selected;
 		}
 

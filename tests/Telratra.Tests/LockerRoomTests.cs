@@ -1,0 +1,57 @@
+using Rebar.Ui;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class LockerRoomTests : StartedGameTest
+{
+	LockerRoomController OpenLockerRoom()
+	{
+		// The bad-word list is a text resource of the build; this one holds a single word.
+		EngineHost.RegisterAsset("swearfilter", new TextAsset("heck"));
+		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
+		EngineHost.RunFrames(3);
+		return Object.FindObjectOfType<LockerRoomController>();
+	}
+
+	[Fact]
+	public void TheLockerRoomChangesThePlayersLookAndTheNextLaunchHasIt()
+	{
+		var room = OpenLockerRoom();
+		var editor = room.CharacterEditor;
+		editor.Name = "Gordie";
+		editor.Name = "Heckler";   // refused by the bad-word filter
+		editor.Number = "a09";
+		editor.SetSkinColor(2);
+		Assert.Equal("Gordie", editor.Name);
+		Assert.Equal("That name is unavailable", Shown.Single().Substring("ERROR".Length));
+
+		room.GotoMainMenu();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<MainMenuSceneController>() != null, 300));
+		EngineHost.SetPaused(true);   // the player leaves the game, which saves
+		EngineHost.RunFrame();
+
+		EndGameRun();   // and launches it again
+		PlayerHost.GameScenes.Register();
+		Assert.True(PlayerHost.GameScenes.StartToMainMenu());
+		var saved = TelratraSaveManager.Instance.CurrentSaveGame;
+		Assert.Equal("Gordie", saved.PreferencesData.PlayerName);
+		Assert.Equal("9", saved.PreferencesData.PlayerNumber);
+		Assert.Equal(2, saved.PreferencesData.SkinColor);
+	}
+
+	[Fact]
+	public void TheStatsPageShowsTheSavedRecord()
+	{
+		Save.Stats.Data.GamesPlayed = 8;
+		Save.Stats.Data.GameWins = 3;
+		var room = OpenLockerRoom();
+		var stats = new GameObject("Stats").AddComponent<LockerRoomStatsController>();
+		PlayerHost.GameScenes.Wire(stats, false);
+		stats.Controller = room;
+		EngineHost.RunFrames(2);
+		Assert.Equal("8", stats.GamesPlayed.Text);
+		Assert.Equal("37.50", stats.WinLossPercent.Text);
+	}
+}
