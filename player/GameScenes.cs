@@ -32,7 +32,14 @@ namespace PlayerHost
 				c.InboxDisplayer = Part<InboxOpener>(c, "InboxButton", o => o.InboxPrefab = Prefab("Inbox", typeof(Rebar.Sauron.InboxDisplayer), false).gameObject);
 			}));
 			EngineHost.RegisterScene("LadderScene", () => Scene<LadderController>("LadderScene"));
-			EngineHost.RegisterScene("GameScene", () => Scene<GameSceneController>("GameScene"));
+			EngineHost.RegisterScene("GameScene", () => Scene<GameSceneController>("GameScene", c =>
+			{
+				// the player sees the game through the game camera; the puck is a rigid body; the HUD hides in intermissions
+				c.GameCamera = Part<CameraController>(c, "GameCamera", o => o.gameObject.tag = "MainCamera");
+				c.Hud = Part<Hud>(c, "Hud", h => Wire(h.gameObject.AddComponent<HudHider>(), false));
+				c.Puck = Child(c.gameObject, "Puck", false);
+				c.Puck.AddComponent<Rigidbody>();
+			}));
 			EngineHost.RegisterScene("LockerRoomScene", () => Scene<LockerRoomController>("LockerRoomScene", depth: WireDepth + 1));
 			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay",
 				c => c.Aspects = Aspects<TeamPlaySceneController.TeamPlayAspect, TeamPlayContentScreen.Type>(c,
@@ -85,6 +92,23 @@ namespace PlayerHost
 			Wire(legal, false);
 			Wire(Child(legal.gameObject, "DialogRoot", false).AddComponent<DialogRoot>(), false);
 			foreach (var c in init.GetComponents<MonoBehaviour>()) Wire(c, false);
+			SauronSettings(init.GetComponent<Rebar.Sauron.SauronBehaviour>());
+		}
+
+		/// <summary>
+		/// What the scene file gives the Legal scene's SauronBehaviour: the app's ID and build type (analytics starts with
+		/// them) and the default Android app config, shipped as player/AppConfig/DefaultAndroidAppConfig.bytes: a version
+		/// byte, a big-endian length and a plain binary property list (adPoints: an AdMob interstitial between games and
+		/// AdMob video for each rewarded ad point; app: the ratings prompt on). The config is not encrypted, so there is
+		/// no key: with any key, "" too, the config reader first tries to decrypt it.
+		/// </summary>
+		static void SauronSettings(Rebar.Sauron.SauronBehaviour sauron)
+		{
+			sauron.AppID = "telratra";
+			sauron.BuildType = "release";
+			sauron.encryptionKey = null;
+			sauron.defaultAndroidAppConfigFile = new TextAsset(System.IO.File.ReadAllBytes(
+				System.IO.Path.Combine(AppContext.BaseDirectory, "AppConfig", "DefaultAndroidAppConfig.bytes")));
 		}
 
 		/// <summary>
@@ -95,7 +119,7 @@ namespace PlayerHost
 		{
 			var controller = new GameObject(name).AddComponent<T>();
 			AddCompanions(controller.gameObject, typeof(T));
-			current = controller as SceneController;
+			(current, currentAsset) = (controller as SceneController, false);
 			setup?.Invoke(controller);
 			Fill(controller, controller.gameObject, false, depth);
 			Wire(Child(controller.gameObject, "DialogRoot", false).AddComponent<DialogRoot>(), false);
@@ -112,16 +136,16 @@ namespace PlayerHost
 		}
 
 		/// <summary>One aspect for each value of the enum, each with its own objects and a displayer of the type that shows that content.</summary>
-		static A[] Aspects<A, E>(Component owner, Func<E, Type> displayer) where A : GenericAspect<E>, new()
+		static A[] Aspects<A, E>(Component owner, Func<E, Type> displayer = null, bool asset = false) where A : GenericAspect<E>, new()
 		{
 			var values = (E[])Enum.GetValues(typeof(E));
 			var aspects = new A[values.Length];
 			for (int i = 0; i < values.Length; i++)
 			{
-				var go = Child(owner.gameObject, values[i].ToString(), false);
+				var go = Child(owner.gameObject, values[i].ToString(), asset);
 				aspects[i] = new A { WhenToDisplay = values[i] };
-				typeof(A).GetField("Displayer").SetValue(aspects[i], Make(displayer(values[i]), "Displayer", go, false, WireDepth));
-				Fill(aspects[i], go, false, WireDepth);
+				if (displayer != null) typeof(A).GetField("Displayer").SetValue(aspects[i], Make(displayer(values[i]), "Displayer", go, asset, WireDepth));
+				Fill(aspects[i], go, asset, WireDepth);
 			}
 			return aspects;
 		}
@@ -190,6 +214,9 @@ namespace PlayerHost
 			var banner = EngineHost.CreatePrefab("TeamPlayPointsContributed");
 			Wire(banner.AddComponent<TeamPlayPointsContributedBanner>(), true);
 			ScenePrefabLoader.AddAssetBundle(new AssetBundle(banner, logos.gameObject));
+			// the icons of the team-play trophies, one for each count of trophies won
+			foreach (var trophy in new[] { "MVP", "LMVP", "Won" })
+				for (int i = 0; i < 6; i++) ((ItemResources)Prefab("TrophyIcon" + trophy + i, typeof(ItemResources))).Icon = Blank<Sprite>(trophy + i);
 		}
 
 		/// <summary>The store tabs that the code opens (the tab of a store item is its first tag).</summary>
@@ -245,9 +272,33 @@ namespace PlayerHost
 			var prefab = EngineHost.CreatePrefab(name);
 			if (register) EngineHost.RegisterAsset(name, prefab);
 			if (component is null) return null;
+			var outer = (current, currentAsset);
 			var c = Add(prefab, component, true);
 			Wire(c, true);
+			(current, currentAsset) = outer;
 			return c;
+		}
+
+		/// <summary>Count parts holding a T, named name0, name1...</summary>
+		static T[] Parts<T>(Component owner, string name, int count, bool asset) where T : Component
+		{
+			var parts = new T[count];
+			for (int i = 0; i < count; i++) parts[i] = Part<T>(owner, name + i, null, asset);
+			return parts;
+		}
+
+		/// <summary>The goalie in the goal mouth, and the points of his left foot, crotch and right foot (the gap between his legs).</summary>
+		static GameObject Goalie(Transform root, bool asset, out TargetSmashPuckAnalyzer.TestPoint[] legs)
+		{
+			var goalie = Child(root.gameObject, "Goalie", asset);
+			goalie.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(0.4f, 0f, 0f);
+			legs = Array.ConvertAll(new[] { new Vector3(0f, 0f, -0.35f), new Vector3(0f, 0.45f, 0f), new Vector3(0f, 0f, 0.35f) }, p =>
+			{
+				var point = Child(goalie, "Leg", asset).transform;
+				point.localPosition = p;
+				return new TargetSmashPuckAnalyzer.TestPoint { Transform = point };
+			});
+			return goalie;
 		}
 
 		static T Blank<T>(string name) where T : Object
@@ -267,9 +318,21 @@ namespace PlayerHost
 			{ typeof(LadderController), new[] { typeof(Rebar.Ui.ActionRunner) } },
 			{ typeof(Rebar.Ui.EditText), new[] { typeof(Rebar.Ui.TextBox) } },
 			{ typeof(TeamSelector), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior) } },
+			{ typeof(CameraController), new[] { typeof(Camera), typeof(Animator), typeof(AudioListener) } },
+			{ typeof(IndicatorSprite), new[] { typeof(SpriteRenderer) } },
+			{ typeof(DefenderController), new[] { typeof(Animator) } },
 		};
-		/// <summary>The controller of the scene being built: scene references of its type point to it.</summary>
+		/// <summary>
+		/// The controller of the scene being built, or of the prefab being built that carries one (an asset): references
+		/// of its type in the same scene or prefab point to it.
+		/// </summary>
 		static SceneController current;
+		static bool currentAsset;
+		/// <summary>Fields a scene file leaves empty: what they would name comes with a prefab.</summary>
+		static readonly HashSet<(Type, string)> Empty = new HashSet<(Type, string)>
+		{
+			(typeof(GameSceneController), nameof(GameSceneController.GoalTargetDisplayer)),   // the target smash additions show the targets
+		};
 
 		/// <summary>What a scene file gives a component of these types beyond what Wire guesses (done before it is wired).</summary>
 		static readonly Dictionary<Type, Action<Component, bool>> Setups = new Dictionary<Type, Action<Component, bool>>
@@ -280,6 +343,83 @@ namespace PlayerHost
 			// the inbox's messages are laid out in its container
 			{ typeof(Rebar.Sauron.InboxDisplayer), (c, asset) => ((Rebar.Sauron.InboxDisplayer)c).MessageContainer = Part<Rebar.Ui.SizeBehavior>(c, "MessageContainer", null, asset).gameObject },
 			{ typeof(DynamicContentStoreScrollView), (c, asset) => ((DynamicContentScrollView)c).DefaultPrototypeContentItem = Part<SimpleDynamicStoreItem>(c, "Item", null, asset) },
+			// the target smash additions: the goalie, whose feet and legs the puck analyzer knows, the scoreboard, and the targets in the goal
+			{ typeof(TargetSmashGameSceneAdditions), (c, asset) =>
+			{
+				var additions = (TargetSmashGameSceneAdditions)c;
+				additions.Root3D = Child(c.gameObject, "Root3D", asset).transform;
+				additions.Goalie = Goalie(additions.Root3D, asset, out var legs);
+				additions.PuckAnalyzer = Part<TargetSmashPuckAnalyzer>(additions, "PuckAnalyzer", a =>
+				{
+					a.Goalie = additions.Goalie;
+					a.GoalieLeftFoot = legs[0];
+					a.GoalieRightFoot = legs[2];
+					a.GoalieLegLoop = legs;
+				}, asset);
+				additions.ScoreBoardTransform = Part<Rebar.Ui.SizeBehavior>(additions, "ScoreBoard", null, asset).transform;
+				Part<GoalTargetDisplayer>(additions.Root3D, "GoalTargetDisplayer", null, asset);
+			} },
+			// a target prefab for each target style (by its value), and the pop-up of a goal; a target's score pops up over it
+			{ typeof(GoalTargetDisplayer), (c, asset) =>
+			{
+				var displayer = (GoalTargetDisplayer)c;
+				displayer.TargetPrefabs = Array.ConvertAll((TargetStyle[])Enum.GetValues(typeof(TargetStyle)), s => Prefab(s + "Target", typeof(TargetBehavior), false).gameObject);
+				displayer.GoalEffectPrefab = Prefab("GoalEffect", typeof(TargetTextEffect), false).gameObject;
+			} },
+			{ typeof(TargetBehavior), (c, asset) => ((TargetBehavior)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
+			// the days of a streak's week and the day's three smashes, each lit or not
+			{ typeof(DailySmashStartDialog), (c, asset) =>
+			{
+				var dialog = (DailySmashStartDialog)c;
+				dialog.Indicators = Parts<IndicatorSprite>(dialog, "Day", 7, asset);
+				dialog.SmashesLeftIndicators = Parts<IndicatorSprite>(dialog, "SmashLeft", 3, asset);
+			} },
+			{ typeof(IndicatorSprite), (c, asset) => ((IndicatorSprite)c).States = new[] { Blank<Sprite>("Off"), Blank<Sprite>("On") } },
+			// a sprite naming each period; the puck's and the stick's power-up: its picker, buttons and icon
+			{ typeof(PeriodOneTwoOverScreen), (c, asset) =>
+			{
+				var screen = (PeriodOneTwoOverScreen)c;
+				screen.PeriodSprites = new[] { Blank<Sprite>("Period1"), Blank<Sprite>("Period2"), Blank<Sprite>("Period3") };
+				screen.PowerupItems = Array.ConvertAll(new[] { "Puck", "Stick" }, item => new PeriodOneTwoOverScreen.PowerupUI
+				{
+					PickerPrefab = Prefab(item + "Picker", typeof(PowerupScreenPickerScreen), false).gameObject,
+					SelectButton = Part<Rebar.Ui.SpriteButton>(screen, "Select" + item, null, asset).gameObject,
+					ReselectButton = Child(screen.gameObject, "Reselect" + item, asset),
+					SelectedIcon = Part<SpriteRenderer>(screen, item + "Icon", null, asset),
+				});
+			} },
+			// the pause screen: both teams' logos and scores (three periods and the total), a sprite naming each period, a background for each side shooting
+			{ typeof(PauseScreen), (c, asset) =>
+			{
+				var screen = (PauseScreen)c;
+				screen.Logos = Parts<SpriteRenderer>(screen, "Logo", 2, asset);
+				screen.AwayPlayerScores = Parts<Rebar.Ui.TextBox>(screen, "AwayScore", 4, asset);
+				screen.HomePlayerScores = Parts<Rebar.Ui.TextBox>(screen, "HomeScore", 4, asset);
+				screen.PeriodSprites = new[] { Blank<Sprite>("Period1"), Blank<Sprite>("Period2"), Blank<Sprite>("Period3") };
+				screen.Backgrounds = new[] { Blank<Sprite>("Away"), Blank<Sprite>("Home") };
+			} },
+			// the bonus game's end dialog looks as its prize and its outcome ask
+			{ typeof(BonusGameEndSinglePrizeDialog), (c, asset) =>
+			{
+				var dialog = (BonusGameEndSinglePrizeDialog)c;
+				dialog.PrizeAspects = Aspects<BonusGameEndSinglePrizeDialog.PrizeAspect, Prize.Type>(dialog, null, asset);
+				dialog.DialogAspects = Aspects<BonusGameEndSinglePrizeDialog.DialogAspect, BonusGameEndSinglePrizeDialog.Situation>(dialog, null, asset);
+			} },
+			// a leaderboard's rows look as the content shown asks
+			{ typeof(TeamPlayLeaderboardController), (c, asset) => ((TeamPlayLeaderboardController)c).Aspects = Aspects<TeamPlayLeaderboardController.LeaderboardAspect, TeamPlayContentScreen.Type>(c) },
+			// the friends header shows with the friend rankings only (inactive in the scene until then)
+			{ typeof(TournamentLeaderboardController), (c, asset) =>
+			{
+				var board = (TournamentLeaderboardController)c;
+				var header = Child(board.gameObject, "FriendsHeader", asset);
+				header.SetActive(false);
+				board.FriendsHeader = (TournamentFriendsHeaderController)Add(header, typeof(TournamentFriendsHeaderController), asset);
+				Fill(board.FriendsHeader, header, asset, WireDepth - 1);
+				board.Aspects = Aspects<TournamentLeaderboardController.LeaderboardAspect, TournamentContentScreen.Type>(board);
+				foreach (var aspect in board.Aspects)
+					if (aspect.WhenToDisplay == TournamentContentScreen.Type.FriendRankings) aspect.ShowWhenUsed = new[] { header };
+					else aspect.HideWhenUsed = new[] { header };
+			} },
 		};
 
 		/// <summary>Adds a component of the type with its companions and its setup.</summary>
@@ -287,6 +427,7 @@ namespace PlayerHost
 		{
 			var c = go.AddComponent(type);
 			AddCompanions(go, type);
+			if (asset && c is SceneController own) (current, currentAsset) = (own, true);   // a prefab's controller (Prefab restores the scene's)
 			if (Setups.TryGetValue(type, out var setup)) setup(c, asset);
 			return c;
 		}
@@ -326,7 +467,7 @@ namespace PlayerHost
 				if ((t.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal)) continue;
 				foreach (var f in t.GetFields(Fields))
 				{
-					if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+					if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || Empty.Contains((t, f.Name))) continue;
 					object value = f.GetValue(target);
 					if (value is Object o ? o != null : value != null) continue;
 					value = Make(f.FieldType, f.Name, owner, asset, depth);
@@ -345,7 +486,8 @@ namespace PlayerHost
 			if (type == typeof(AudioClip)) return AudioClip.Create(name, 1, 1, 44100, false);
 			if (type == typeof(PhysicMaterial)) return new PhysicMaterial { name = name };
 			if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
-			if (typeof(SceneController).IsAssignableFrom(type)) return !asset && type.IsInstanceOfType(current) ? current : null;
+			if (type == typeof(Font)) return new Font { name = name };
+			if (typeof(SceneController).IsAssignableFrom(type)) return asset == currentAsset && type.IsInstanceOfType(current) ? current : null;
 			if (depth <= 0 || type.IsAbstract) return null;
 			if (type == typeof(GameObject)) return Child(owner, name, asset);
 			if (type == typeof(Transform)) return Child(owner, name, asset).transform;

@@ -43,6 +43,14 @@ public abstract class EngineTest : IDisposable
 		// The analytics client, set once per run.
 		typeof(Rebar.Analytics.Analytics).GetField("instance", Static).SetValue(null, null);
 		typeof(Rebar.Analytics.Analytics).GetField("fastStartAnalytics", Static).SetValue(null, null);
+		// Sauron and the managers it starts, once per run (the start's SauronBehaviour), with the observers they added.
+		foreach (var type in new[] { typeof(Rebar.Sauron.Sauron), typeof(Rebar.Sauron.AdManager), typeof(Rebar.Sauron.PushManager), typeof(Rebar.Sauron.VersionManager) })
+		{
+			var instance = type.GetProperty("Instance", Static | BindingFlags.Public);
+			Rebar.Util.NotificationCenter.DefaultCenter.RemoveObserver(instance.GetValue(null));
+			instance.SetValue(null, null);
+		}
+		typeof(Rebar.Sauron.InboxManager).GetField("instance", Static).SetValue(null, null);
 		// The evaluator's functions: the start's initialization adds its own to the built-in ones once per run.
 		foreach (var (table, builtIn) in EvaluatorFunctions)
 			foreach (var name in table.Keys.Cast<object>().Except(builtIn).ToList()) table.Remove(name);

@@ -45,24 +45,7 @@ static class GameRun
 			new Dictionary<string, object> { { "GameInstance", game } });
 		Assert.True(EngineHost.RunUntil(() => controller != null, 100));
 		EngineHost.FrameStep = 0.1f;   // game time passes faster; the clock runs on Time.deltaTime
-		// As the additions prefabs hold them (GameScenes leaves abstract-typed references unset): each
-		// analyzer and pause controller belongs to the additions it comes with.
-		foreach (var analyzer in UnityEngine.Object.FindObjectsOfType<GoalPuckAnalyzer>())
-			if (!analyzer.AdditionsController) analyzer.AdditionsController = analyzer.GetComponentInParent<GameSceneAdditions>();
-		foreach (var analyzer in UnityEngine.Object.FindObjectsOfType<TargetSmashPuckAnalyzer>())
-			if (analyzer.GoalieLeftFoot.Transform == null) {
-				// the goalie's feet, here at the back of the net, out of the pucks' way
-				analyzer.GoalieLeftFoot.Transform = new GameObject("LeftFoot").transform;
-				analyzer.GoalieRightFoot.Transform = new GameObject("RightFoot").transform;
-				var goal = controller.ArenaConstants.GoalLocation;
-				analyzer.GoalieLeftFoot.Transform.position = goal + new Vector3(-3f, 0f, -0.4f);
-				analyzer.GoalieRightFoot.Transform.position = goal + new Vector3(-3f, 0f, 0.4f);
-			}
-		foreach (var pause in UnityEngine.Object.FindObjectsOfType<PauseScreenController>())
-			if (!pause.Additions) pause.Additions = pause.GetComponentInParent<GameSceneAdditions>();
 		EngineHost.RunFrames(2);
-		// The puck of the scene file is a rigid body (GameScenes wires the field as a plain object).
-		if (!controller.Puck.GetComponent<Rigidbody>()) controller.Puck.AddComponent<Rigidbody>();
 		return controller;
 	}
 
@@ -148,11 +131,56 @@ public class GameModeTests : EngineTest
 		scene.Shoot(ShotType.Wrist);
 		game.HitTarget(target, Vector3.zero);
 		int multiplier = game.CurrentMultiplier;
-		game.Scored(new Dictionary<string, object>());
+		game.Scored(new Dictionary<string, object> { { "TouchedPipe", false }, { GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f) } });
 
 		Assert.Equal(100 * multiplier + multiplier, game.CurrentPeriodScore);
 		Assert.Equal(1, game.GetTargetsBroken(0, 0, false));
 		Assert.Empty(game.AllPlays.SelectMany(p => p.Targets));
+	}
+
+	[Fact]
+	public void SwingingTargetMovesInTheGoalUntilAPerkStopsTheTargets()
+	{
+		var config = GameRun.Config();
+		((List<object>)((Dictionary<string, object>)config["targets"])["movements"])[0] = D(("type", "Swing"), ("startDelta", 0));
+		var save = GameRun.Start(config);
+		var game = new SeasonGame(save);
+		GameRun.OpenScene(save, game);
+		game.StartPeriod();
+		EngineHost.RunFrame();
+		var target = game.AllPlays.SelectMany(p => p.Targets).Single();
+		var swing = UnityEngine.Object.FindObjectOfType<TargetMovementBehaviorSwing>();
+		var start = target.Position;
+		EngineHost.RunFrames(5);
+		Assert.NotEqual(start, target.Position);
+		Assert.Equal(swing.transform.position, target.Position);
+
+		// a stick's perk that sets the targets' global speed to nothing
+		Perk.MakePerk(D(("type", "changeValue"), ("name", TargetMovementBehavior.GlobalSpeedKey), ("value", "0")), game.Evaluator).Activate(game);
+		var held = target.Position;
+		EngineHost.RunFrames(5);
+		Assert.Equal(held, target.Position);
+	}
+
+	[Fact]
+	public void TutorialPracticeModulePaysAndThePayoutDialogShowsThePayout()
+	{
+		var save = GameRun.Start(GameRun.Config(D(("Payouts", D(("TutorialCompleted", D(("Basic", GameRun.Value(150)))))))));
+		long basicBefore = save.Currency.Basic.Balance;
+		var game = new TutorialGame(save);
+		GameRun.OpenScene(save, game);
+		game.StartPeriod();
+		var module = new GameObject("Practice").AddComponent<PracticeTutorialModule>();
+		PlayerHost.GameScenes.Wire(module, false);
+		module.GameAdditions = UnityEngine.Object.FindObjectOfType<TutorialGameSceneAdditions>();
+		module.ShowModule();
+		EngineHost.RunFrames(5);
+		Assert.Equal(basicBefore + 150, save.Currency.Basic.Balance);
+		Assert.True(save.Prefs.PlayedTutorial);
+
+		GameRun.RunOutClock(game);   // practice complete
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<TutorialPayoutDialog>() != null, 100));
+		Assert.Equal("150", UnityEngine.Object.FindObjectOfType<TutorialPayoutDialog>().BasicPayout.Text);
 	}
 
 	[Fact]

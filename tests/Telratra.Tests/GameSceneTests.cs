@@ -130,6 +130,22 @@ public class GameSceneTests : EngineTest
 	}
 
 	[Fact]
+	public void PauseScreenForfeitEndsTheGameAndGoesToTheMainMenu()
+	{
+		OpenSeasonGame();
+		Object.FindObjectOfType<PauseScreenController>().ShowPauseScreen();
+		EngineHost.RunFrames(2);
+		Assert.True(scene.Paused);
+		bool menu = false;
+		NotificationCenter.DefaultCenter.AddObserver(n => menu = true, MainMenuSceneController.LoadedNotification);
+
+		Object.FindObjectOfType<PauseScreen>().GotoMainMenu();
+		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("AlertDialog2")).Yes();   // "Forfeit Game: Are you sure?"
+		Assert.True(EngineHost.RunUntil(() => menu, 200));
+		Assert.Equal(1, game.SaveGame.Stats.Data.CurrentLosingGameStreak);   // counted a loss
+	}
+
+	[Fact]
 	public void PeriodOverScreenShowsThePeriodScoresAndContinueClosesIt()
 	{
 		OpenSeasonGame();

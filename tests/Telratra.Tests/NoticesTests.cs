@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>J26: local notifications and the ratings prompt's rule, as the game's start sets them up.</summary>
+/// <summary>J26: local notifications, the ratings prompt's rule, the version check, the inbox and the push switch, as the game's start sets them up.</summary>
 public class NoticesTests : EngineTest
 {
 	[Fact]
@@ -35,5 +35,80 @@ public class NoticesTests : EngineTest
 		RatingsPromptManager.Instance.ShowRatingsPromptMessage(true);   // the design console's "show now"
 		EngineHost.RunFrames(2);
 		Assert.NotNull(Object.FindObjectOfType<RatingsPromptController>());
+	}
+
+	static MainMenuSceneController Start()
+	{
+		GameScenes.Register();
+		Assert.True(GameScenes.StartToMainMenu());
+		return Object.FindObjectOfType<MainMenuSceneController>();
+	}
+
+	[Fact]
+	public void ACriticalExpiredEntryInANewAppConfigSendsThePlayerToTheStoreAndEndsTheGame()
+	{
+		var opened = new List<string>();
+		Application.LogCallback logged = (condition, stack, type) => { if (condition.StartsWith("Application.OpenURL: ")) opened.Add(condition); };
+		Application.logMessageReceived += logged;
+		try
+		{
+			Start();
+			// A session request's answer brings a new app config, posted as the analytics client posts it (without the file's version and length).
+			var config = SauronTests.AppConfigFile(new Dictionary<string, object> { { "expired", new Dictionary<string, object> { { "critical", true } } } })[5..];
+			NotificationCenter.DefaultCenter.PostNotification("SessionControlResponseNotification", null,
+				new Dictionary<string, object> { { "AppConfigKey", new Rebar.Analytics.AppConfig(2, config) } });
+			EngineHost.RunFrames(2);
+			Assert.Equal("Application.OpenURL: market://details?id=com.example.game", Assert.Single(opened));
+			Assert.True(EngineHost.QuitRequested);
+		}
+		finally
+		{
+			Application.logMessageReceived -= logged;
+		}
+	}
+
+	[Fact]
+	public void InboxCountsUnreadMessagesAndKeepsTheReadOnesForTheNextRun()
+	{
+		// The inbox as the game keeps the server's last list: message 1 already read.
+		string path = Path.Combine(DataFolder, "Inbox", "messages.json");
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		File.WriteAllText(path, "{\"messages\": [{\"messageID\": 1, \"title\": \"Welcome\"}, {\"messageID\": 2, \"title\": \"New season\"}], \"read\": \"1\"}");
+		var opener = Start().InboxDisplayer;
+		Assert.Equal("1", opener.UnreadMessageDisplay.Text);
+		Assert.True(opener.UnreadMessageCounter.activeSelf);
+
+		InboxManager.Instance.GetAvailableMessages()[1].IsRead = true;   // as the inbox does when it shows the message
+		Application.Quit();
+		EngineHost.RunFrame();
+		EngineHost.Reset();
+		EndGameRun();
+		opener = Start().InboxDisplayer;
+		Assert.Equal(0, InboxManager.Instance.CountUnreadMessages());
+		Assert.Equal(2, InboxManager.Instance.GetAvailableMessages().Count);
+		Assert.False(opener.UnreadMessageCounter.activeSelf);
+	}
+
+	[Fact]
+	public void InboxPushSwitchTellsTheServerToUnregisterUntilItIsOnAgain()
+	{
+		Start().InboxDisplayer.OpenInbox();
+		EngineHost.RunFrames(5);
+		var inbox = Object.FindObjectOfType<InboxDisplayer>();
+		Assert.True(inbox.PushNotifications.Selected);
+
+		Dictionary<string, string> Switch(bool on)
+		{
+			inbox.PushNotifications.Selected = on;
+			inbox.SendMessage("TogglePushNotifications");   // the switch's click
+			EngineHost.RunFrames(60);   // taken after a second
+			var parameters = new Dictionary<string, string>();
+			Rebar.Analytics.RequestParameters.Instance.GetParametersForServer(false, false, parameters, Rebar.Analytics.ConcreteAnalytics.GetAppInstanceManager(), out _, true);
+			return parameters;
+		}
+		Assert.Equal("true", Switch(false)["unregisterSNS"]);
+		Assert.False(PushManager.Instance.ArePushesEnabled());
+		Assert.DoesNotContain("unregisterSNS", Switch(true).Keys);
+		Assert.True(PushManager.Instance.ArePushesEnabled());
 	}
 }

@@ -86,8 +86,8 @@ public class SauronTests : EngineTest
 			{ id, new Dictionary<string, object> { { "type", type }, { keyName, "test-unit-" + id } } } } } };
 	}
 
-	/// <summary>The bundled config file: a version byte, a big-endian length and a binary property list of dictionaries and strings.</summary>
-	static byte[] AppConfigFile(Dictionary<string, object> root)
+	/// <summary>The bundled config file: a version byte, a big-endian length and a binary property list of dictionaries, strings and booleans.</summary>
+	internal static byte[] AppConfigFile(Dictionary<string, object> root)
 	{
 		var objects = new List<byte[]>();
 		int Add(object value)
@@ -96,6 +96,8 @@ public class SauronTests : EngineTest
 			objects.Add(null);
 			if (value is string s)
 				objects[index] = Marker(0x50, s.Length).Concat(Encoding.ASCII.GetBytes(s)).ToArray();
+			else if (value is bool b)
+				objects[index] = new[] { (byte)(b ? 0x09 : 0x08) };
 			else
 			{
 				var dict = (Dictionary<string, object>)value;

@@ -108,8 +108,6 @@ public class TeamPlayTests : EngineTest
 		save.GameData.TeamPlay.JoinTournament(7);
 		var tournament = (TelratraTournament)save.TeamPlay.Session.TournamentFactory.GetCached(7);
 		int basic = save.Currency.Basic.Balance, premium = save.Currency.Premium.Balance;
-		foreach (var icon in new[] { "MVP", "LMVP", "Won" })   // the trophy icons the dialog shows
-			for (int i = 0; i < 6; i++) EngineHost.RegisterAsset("TrophyIcon" + icon + i, EngineHost.CreatePrefab("TrophyIcon" + icon + i));
 		TournamentSummaryDialog dialog = null;
 		PrefabLoader.Load("TeamPlaySummary", go => dialog = Object.Instantiate(go).GetComponent<TournamentSummaryDialog>(), false);
 

@@ -50,7 +50,7 @@ public class PushManager
 	private void RegisterForPushNotifications( string googleRegistrationID )
 	{
 		needsToRegisterFromSessionController = NeedsAndroidRegistration();
-		needsToUnregisterFromSessionController = ArePushesEnabled();
+		needsToUnregisterFromSessionController = !ArePushesEnabled();
 
 		using( AndroidJavaObject gcmBridge = new AndroidJavaClass( "com.valdarel.unityjavabridge.GcmBridge" ).CallStatic<AndroidJavaObject>( "getInstance" ) )
 		{
