@@ -29,7 +29,10 @@ namespace PlayerHost
 			{
 				c.GameServicePrefab = Prefab("GameServicesMenu", typeof(GameServicesMenu), false).gameObject;
 				c.SettingsDisplayer = Part<OpenSettings>(c, "SettingsButton", o => o.SettingsPrefab = SettingsPrefab());
-				c.InboxDisplayer = Part<InboxOpener>(c, "InboxButton", o => o.InboxPrefab = Prefab("Inbox", typeof(Rebar.Sauron.InboxDisplayer), false).gameObject);
+				// the inbox opener is on the menu's own object: opening the inbox tells the menu (InboxOpened) to close the settings
+				c.InboxDisplayer = c.gameObject.AddComponent<InboxOpener>();
+				c.InboxDisplayer.InboxPrefab = Prefab("Inbox", typeof(Rebar.Sauron.InboxDisplayer), false).gameObject;
+				Wire(c.InboxDisplayer, false);
 			}));
 			EngineHost.RegisterScene("LadderScene", () => Scene<LadderController>("LadderScene"));
 			EngineHost.RegisterScene("GameScene", () => Scene<GameSceneController>("GameScene", c =>
@@ -309,7 +312,7 @@ namespace PlayerHost
 		// ---- wiring, as a scene file does it ----
 
 		const int WireDepth = 2;
-		/// <summary>The components a component takes from its own object with GetComponent (a scene object carries them).</summary>
+		/// <summary>The components that a component, or the code holding it, takes from its object with GetComponent (a scene object carries them).</summary>
 		static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
 		{
 			{ typeof(Rebar.Ui.NinePoint), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
@@ -321,6 +324,8 @@ namespace PlayerHost
 			{ typeof(CameraController), new[] { typeof(Camera), typeof(Animator), typeof(AudioListener) } },
 			{ typeof(IndicatorSprite), new[] { typeof(SpriteRenderer) } },
 			{ typeof(DefenderController), new[] { typeof(Animator) } },
+			{ typeof(Rebar.Sauron.InboxMessageDisplayer), new[] { typeof(Rebar.Ui.SizeBehavior) } },   // the inbox lays a message out by its size
+			{ typeof(TargetDisplayer), new[] { typeof(BoxCollider) } },   // the puck hits it
 		};
 		/// <summary>
 		/// The controller of the scene being built, or of the prefab being built that carries one (an asset): references
@@ -332,6 +337,7 @@ namespace PlayerHost
 		static readonly HashSet<(Type, string)> Empty = new HashSet<(Type, string)>
 		{
 			(typeof(GameSceneController), nameof(GameSceneController.GoalTargetDisplayer)),   // the target smash additions show the targets
+			(typeof(TargetDisplayer), nameof(TargetDisplayer.Additions)),   // the sharp shot additions give it to the targets they spawn
 		};
 
 		/// <summary>What a scene file gives a component of these types beyond what Wire guesses (done before it is wired).</summary>
@@ -341,7 +347,17 @@ namespace PlayerHost
 			{ typeof(TeamSelector), (c, asset) => ((TeamSelector)c).Prototype = Child(c.gameObject, "Prototype", asset).AddComponent<SpriteRenderer>().gameObject },
 			// the cells of a store tab are copies of its store item prototype
 			// the inbox's messages are laid out in its container
-			{ typeof(Rebar.Sauron.InboxDisplayer), (c, asset) => ((Rebar.Sauron.InboxDisplayer)c).MessageContainer = Part<Rebar.Ui.SizeBehavior>(c, "MessageContainer", null, asset).gameObject },
+			// and each shows in a copy of a placeholder (loading or not, with an action or not) that holds its displayer
+			{ typeof(Rebar.Sauron.InboxDisplayer), (c, asset) =>
+			{
+				var inbox = (Rebar.Sauron.InboxDisplayer)c;
+				inbox.MessageContainer = Part<Rebar.Ui.SizeBehavior>(c, "MessageContainer", null, asset).gameObject;
+				GameObject Placeholder(string name) => Prefab(name, typeof(Rebar.Sauron.InboxMessageDisplayer), false).gameObject;
+				inbox.LoadingNoActionPrefab = Placeholder("LoadingNoAction");
+				inbox.LoadingActionPrefab = Placeholder("LoadingAction");
+				inbox.NoActionPrefab = Placeholder("NoAction");
+				inbox.ActionPrefab = Placeholder("Action");
+			} },
 			{ typeof(DynamicContentStoreScrollView), (c, asset) => ((DynamicContentScrollView)c).DefaultPrototypeContentItem = Part<SimpleDynamicStoreItem>(c, "Item", null, asset) },
 			// the target smash additions: the goalie, whose feet and legs the puck analyzer knows, the scoreboard, and the targets in the goal
 			{ typeof(TargetSmashGameSceneAdditions), (c, asset) =>
@@ -367,6 +383,17 @@ namespace PlayerHost
 				displayer.GoalEffectPrefab = Prefab("GoalEffect", typeof(TargetTextEffect), false).gameObject;
 			} },
 			{ typeof(TargetBehavior), (c, asset) => ((TargetBehavior)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
+			// the games without a goal ("only targets score") judge no shot: their analyzer follows the puck, the shooter's finish ends a shot
+			{ typeof(SiegeGameSceneAdditions), (c, asset) => ((SiegeGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset) },
+			{ typeof(IceBlockSmashGameSceneAdditions), (c, asset) => ((IceBlockSmashGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset) },
+			// the sharp shot spawns targets of two kinds in turn (never the same kind twice); a target's score pops up where it is hit
+			{ typeof(SharpShotGameSceneAdditions), (c, asset) =>
+			{
+				var additions = (SharpShotGameSceneAdditions)c;
+				additions.PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset);
+				additions.TargetPrefabs = Array.ConvertAll(new[] { "SharpShotTarget0", "SharpShotTarget1" }, name => Prefab(name, typeof(TargetDisplayer), false).gameObject);
+			} },
+			{ typeof(TargetDisplayer), (c, asset) => ((TargetDisplayer)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
 			// the days of a streak's week and the day's three smashes, each lit or not
 			{ typeof(DailySmashStartDialog), (c, asset) =>
 			{
@@ -398,6 +425,8 @@ namespace PlayerHost
 				screen.PeriodSprites = new[] { Blank<Sprite>("Period1"), Blank<Sprite>("Period2"), Blank<Sprite>("Period3") };
 				screen.Backgrounds = new[] { Blank<Sprite>("Away"), Blank<Sprite>("Home") };
 			} },
+			// the bonus game dialog's spinner tells it when it stops
+			{ typeof(BonusGameDialog), (c, asset) => ((BonusGameDialog)c).Spinner = Part<BonusGameSpinScroller>(c, "Spinner", s => s.Dialog = (BonusGameDialog)c, asset) },
 			// the bonus game's end dialog looks as its prize and its outcome ask
 			{ typeof(BonusGameEndSinglePrizeDialog), (c, asset) =>
 			{

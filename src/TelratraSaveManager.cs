@@ -42,6 +42,7 @@ public class TelratraSaveManager : SaveManager<MainData, SaveGame>
     {
         Metadata.DeviceNameAtLaunch = SystemInfo.deviceName;
         Aragog.Instance.OnResume += HandleOnResume;
+        IdentityProvider = Rebar.Saving.IdentityProviderFacebook.Instance;
     }
     
     public void UpdateTapjoyCurrency(string currencyName, int newTotalCurrency)

@@ -49,11 +49,19 @@ static class GameRun
 		return controller;
 	}
 
+	/// <summary>A verdict as the puck analyzer gives it: it always tells whether the puck touched a pipe.</summary>
+	public static Dictionary<string, object> Verdict(params (string, object)[] details)
+	{
+		var verdict = D(details);
+		verdict["TouchedPipe"] = false;
+		return verdict;
+	}
+
 	/// <summary>One shot as the scene takes it: shot, judged by the puck analyzer, reset when the puck is done.</summary>
 	public static void Shot(GameSceneController scene, bool goal, Dictionary<string, object> judged = null)
 	{
 		scene.Shoot(ShotType.Wrist);
-		judged ??= new Dictionary<string, object> { { "TouchedPipe", false }, { GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f) } };
+		judged ??= Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f)));
 		if (goal) scene.Game.Scored(judged); else scene.Game.GoalNotScored(judged);
 		EngineHost.RunUntil(() => !scene.WaitingForShotToFinish, 100);
 	}
@@ -131,7 +139,7 @@ public class GameModeTests : EngineTest
 		scene.Shoot(ShotType.Wrist);
 		game.HitTarget(target, Vector3.zero);
 		int multiplier = game.CurrentMultiplier;
-		game.Scored(new Dictionary<string, object> { { "TouchedPipe", false }, { GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f) } });
+		game.Scored(GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f))));
 
 		Assert.Equal(100 * multiplier + multiplier, game.CurrentPeriodScore);
 		Assert.Equal(1, game.GetTargetsBroken(0, 0, false));
@@ -170,7 +178,9 @@ public class GameModeTests : EngineTest
 		var game = new TutorialGame(save);
 		GameRun.OpenScene(save, game);
 		game.StartPeriod();
-		var module = new GameObject("Practice").AddComponent<PracticeTutorialModule>();
+		var go = new GameObject("Practice");
+		go.SetActive(false);   // as in its prefab, wired before it wakes; showing the module activates it
+		var module = go.AddComponent<PracticeTutorialModule>();
 		PlayerHost.GameScenes.Wire(module, false);
 		module.GameAdditions = UnityEngine.Object.FindObjectOfType<TutorialGameSceneAdditions>();
 		module.ShowModule();
@@ -303,7 +313,7 @@ public class GameModeTests : EngineTest
 		game.Shoot(ShotType.Slap, 45f);
 		game.GoalNotScored(new Dictionary<string, object>());   // a miss does not count, however hard
 		game.Shoot(ShotType.Slap, 30f);
-		game.Scored(new Dictionary<string, object>());
+		game.Scored(GameRun.Verdict());
 		Assert.Equal(30f, game.HardestShot);
 		Assert.Equal(100, (int)game.Prize.Quantity);
 	}
@@ -317,8 +327,8 @@ public class GameModeTests : EngineTest
 		game.StartPeriod();
 		for (int i = 0; i < 2; i++) {
 			game.Shoot(ShotType.Wrist, 20f);
-			game.Scored(new Dictionary<string, object>());
-			game.Scored(new Dictionary<string, object>());   // one verdict per shot
+			game.Scored(GameRun.Verdict());
+			game.Scored(GameRun.Verdict());   // one verdict per shot
 		}
 		Assert.Equal(2, game.Goals);
 		Assert.Equal(200, (int)game.Prize.Quantity);
@@ -335,7 +345,7 @@ public class GameModeTests : EngineTest
 		game.GoalNotScored(new Dictionary<string, object> { { GameEvents.TouchedWaterBottleKey, true } });
 		Assert.False(game.Won);
 		game.Shoot(ShotType.Wrist, 20f);
-		game.Scored(new Dictionary<string, object> { { GameEvents.TouchedWaterBottleKey, true } });
+		game.Scored(GameRun.Verdict((GameEvents.TouchedWaterBottleKey, true)));
 		Assert.Equal(2, game.BottlesHit);
 		Assert.True(game.Won);
 	}
@@ -348,9 +358,9 @@ public class GameModeTests : EngineTest
 		Assert.Equal(GameType.Bullseye, GameRun.OpenScene(save, game).Type);
 		game.StartPeriod();
 		game.Shoot(ShotType.Wrist, 20f);
-		game.Scored(new Dictionary<string, object> { { GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.55f) } });
+		game.Scored(GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.55f))));
 		game.Shoot(ShotType.Wrist, 20f);
-		game.Scored(new Dictionary<string, object> { { GameEvents.LocationInGoalKey, new Vector2(0.95f, 0.5f) } });
+		game.Scored(GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.95f, 0.5f))));
 		Assert.Equal(55, game.Points);
 		Assert.Equal(Prize.Type.CurrencyBasic, game.Prize.PrizeType);
 		Assert.Equal(55, (int)game.Prize.Quantity);

@@ -78,7 +78,8 @@ public class NoticesTests : EngineTest
 		Assert.Equal("1", opener.UnreadMessageDisplay.Text);
 		Assert.True(opener.UnreadMessageCounter.activeSelf);
 
-		InboxManager.Instance.GetAvailableMessages()[1].IsRead = true;   // as the inbox does when it shows the message
+		opener.OpenInbox();   // the player opens the inbox: it shows the messages
+		EngineHost.RunFrames(5);
 		Application.Quit();
 		EngineHost.RunFrame();
 		EngineHost.Reset();
