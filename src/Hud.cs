@@ -10,7 +10,6 @@ using Rebar.Util;
 public class Hud : MonoBehaviour
 {
 	public const string StoreWillOpenNotification = "HudStoreWillOpen";
-	public const string StoreDidCloseNotification = "HudStoreDidClose";
 
 	public static Hud ActiveHud { get; private set; }
 
@@ -90,7 +89,6 @@ public class Hud : MonoBehaviour
 		if (store != null) Destroy(store);
 		store = null;
 		if (!handled && SceneController != null) SceneController.MainContentHidden = false;
-		NotificationCenter.DefaultCenter.PostNotification(StoreDidCloseNotification, this);
 	}
 
 	private SceneController SceneController

@@ -110,7 +110,7 @@ public class IceBlockDisplayer : MonoBehaviour
 		float force = collision.relativeVelocity.magnitude;
 		if(type == MaterialType.Puck)
 		{
-			// Special material takes damage only from very hard hits above 20; a slap shot does
+			// A puck does damage only on very hard hits above 20; a slap shot does
 			// double damage and throws extra snow.
 			if(force > 20f)
 			{

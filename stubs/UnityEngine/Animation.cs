@@ -1,28 +1,14 @@
 // Stand-in for the Unity engine: animation (legacy Animation, Animator and its state machine types).
-// Nothing is animated: the state asked for, the parameters and the speed are kept and read back.
-using System.Collections.Generic;
-
+// Nothing is animated: Play, SetBool and SetTrigger change nothing; the speed is kept.
 namespace UnityEngine
 {
 	public class RuntimeAnimatorController : Object
 	{
 	}
 
-	// The state an Animator is in: here the one last asked for with Play, at the time it was asked for.
+	// The state an Animator is in; passed to state machine behaviours, none of which runs headless.
 	public struct AnimatorStateInfo
 	{
-		private readonly string m_Name;
-		private readonly float m_NormalizedTime;
-
-		internal AnimatorStateInfo(string name, float normalizedTime)
-		{
-			m_Name = name;
-			m_NormalizedTime = normalizedTime;
-		}
-
-		public float normalizedTime { get { return m_NormalizedTime; } }
-
-		public bool IsName(string name) { return m_Name != null && m_Name == name; }
 	}
 
 	public abstract class StateMachineBehaviour : Object
@@ -35,44 +21,17 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		// Replaced on each change, so a shallow clone (Instantiate) never shares later changes.
-		private Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
 		public float speed = 1f;
 		public RuntimeAnimatorController runtimeAnimatorController;
 
-		// The state most recently asked for with Play, per layer (-1, "any layer", counts as layer 0).
-		private Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
+		// No state machine runs headless: states, bools and triggers asked for change nothing.
+		public void Play(string stateName) { }
 
-		public void Play(string stateName) { Play(stateName, -1, 0f); }
+		public void Play(string stateName, int layer, float normalizedTime) { }
 
-		public void Play(string stateName, int layer, float normalizedTime)
-		{
-			states = new Dictionary<int, AnimatorStateInfo>(states);
-			states[layer < 0 ? 0 : layer] = new AnimatorStateInfo(stateName, normalizedTime);
-		}
+		public void SetBool(string name, bool value) { }
 
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-		{
-			AnimatorStateInfo info;
-			return states.TryGetValue(layerIndex, out info) ? info : new AnimatorStateInfo();
-		}
-
-		public void SetBool(string name, bool value)
-		{
-			bools = new Dictionary<string, bool>(bools);
-			bools[name] = value;
-		}
-
-		public bool GetBool(string name)
-		{
-			bool value;
-			return bools.TryGetValue(name, out value) && value;
-		}
-
-		// A trigger is a bool that a transition resets when it fires; no transitions run here, so it
-		// stays set (GetBool reads it, as in Unity).
-		public void SetTrigger(string name) { SetBool(name, true); }
+		public void SetTrigger(string name) { }
 	}
 
 	public class Animation : Behaviour

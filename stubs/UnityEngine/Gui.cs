@@ -134,15 +134,9 @@ namespace UnityEngine
 
 		public static void Space(float pixels) { }
 
-		public static void FlexibleSpace() { }
-
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 
 		public static void EndHorizontal() { }
-
-		public static void BeginVertical(params GUILayoutOption[] options) { }
-
-		public static void EndVertical() { }
 
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
 
@@ -155,8 +149,6 @@ namespace UnityEngine
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
 
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
-
-		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
 
 		// The window's contents run, as in a layout pass; the window keeps the place it was given.
 		public static Rect Window(int id, Rect clientRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options)

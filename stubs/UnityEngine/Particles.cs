@@ -1,32 +1,22 @@
-// Stand-in for the Unity engine: ParticleSystem. Nothing is simulated or drawn; play state, emission
-// switch, playback time and the count of particles asked for are kept.
+// Stand-in for the Unity engine: ParticleSystem. Nothing is simulated or drawn: playing, stopping,
+// clearing and emitting change nothing; the emission switch and the playback time are kept.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
 	{
-		private bool playing;
 		private bool emissionEnabled = true;
-		private int particles;
 
 		public float time;
 
-		public bool isPlaying { get { return playing; } }
-
-		// Particles emitted by Emit and not yet cleared (no lifetime runs out here).
-		public int particleCount { get { return particles; } }
-
 		public EmissionModule emission { get { return new EmissionModule(this); } }
 
-		public void Play() { playing = true; }
+		public void Play() { }
 
-		public void Stop() { playing = false; }
+		public void Stop() { }
 
-		public void Clear() { particles = 0; }
+		public void Clear() { }
 
-		public void Emit(int count)
-		{
-			if (count > 0) particles += count;
-		}
+		public void Emit(int count) { }
 
 		// A view on its system, as in Unity: setting enabled on a copy changes the system.
 		public struct EmissionModule

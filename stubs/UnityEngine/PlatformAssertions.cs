@@ -1,13 +1,8 @@
-// Stand-in for the Unity engine: UnityEngine.Assertions. A failed assertion is logged as an error, as Unity
-// logs it, and the program goes on.
+// Stand-in for the Unity engine: the UnityEngine.Assertions namespace, which src/ imports (IdentityProvider)
+// but calls nothing of.
 namespace UnityEngine.Assertions
 {
 	public static class Assert
 	{
-		public static void IsTrue(bool condition, string message)
-		{
-			if (!condition)
-				Debug.LogError("Assertion failed: " + message);
-		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Shader, Material and MaterialPropertyBlock. Shaders do not run; the
-// property values set on a material or block are kept by property id and read back.
+// property values set on a material are kept by property id and read back.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -41,7 +41,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Property values by id, for Material and MaterialPropertyBlock. A set makes a new table, so a
+	// Property values by id, for Material. A set makes a new table, so a
 	// shallow copy of an owner (as Instantiate makes) never shares later changes with the original.
 	internal static class ShaderProperties
 	{
@@ -88,36 +88,25 @@ namespace UnityEngine
 		public Texture mainTexture { get { return GetTexture(MainTexId); } set { SetTexture(MainTexId, value); } }
 		public Vector2 mainTextureOffset { get { return m_MainTextureOffset; } set { m_MainTextureOffset = value; } }
 
-		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { properties = ShaderProperties.With(properties, nameID, value); }
-		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 		public Color GetColor(int nameID) { return ShaderProperties.Get(properties, nameID, nameID == ColorId ? Color.white : Color.clear); }
 
-		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { properties = ShaderProperties.With(properties, nameID, value); }
-		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { return ShaderProperties.Get(properties, nameID, 0f); }
 
 		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 		public void SetTexture(int nameID, Texture value) { properties = ShaderProperties.With(properties, nameID, value); }
-		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
 		public Texture GetTexture(int nameID) { return ShaderProperties.Get<Texture>(properties, nameID, null); }
 	}
 
+	// Nothing is drawn, so the values a block is given are not kept.
 	public sealed class MaterialPropertyBlock
 	{
-		private Dictionary<int, object> properties = ShaderProperties.Empty;
+		public void Clear() { }
 
-		public void Clear() { properties = ShaderProperties.Empty; }
+		public void SetColor(string name, Color value) { }
+		public void SetColor(int nameID, Color value) { }
 
-		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-		public void SetColor(int nameID, Color value) { properties = ShaderProperties.With(properties, nameID, value); }
-		public Color GetColor(int nameID) { return ShaderProperties.Get(properties, nameID, Color.clear); }
-
-		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-		public void SetTexture(int nameID, Texture value) { properties = ShaderProperties.With(properties, nameID, value); }
-		public Texture GetTexture(int nameID) { return ShaderProperties.Get<Texture>(properties, nameID, null); }
-
-		internal void CopyFrom(MaterialPropertyBlock other) { properties = other != null ? other.properties : ShaderProperties.Empty; }
+		public void SetTexture(string name, Texture value) { }
+		public void SetTexture(int nameID, Texture value) { }
 	}
 }

@@ -31,7 +31,6 @@ namespace UnityEngine
 
 		// Instance id of the renderer that made sharedMaterial its own copy (a clone's id differs).
 		private int materialOwnerId;
-		private MaterialPropertyBlock propertyBlock;
 
 		public string sortingLayerName
 		{
@@ -77,16 +76,8 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetPropertyBlock(MaterialPropertyBlock properties)
-		{
-			propertyBlock = new MaterialPropertyBlock();
-			propertyBlock.CopyFrom(properties);
-		}
-
-		public void GetPropertyBlock(MaterialPropertyBlock dest)
-		{
-			dest.CopyFrom(propertyBlock);
-		}
+		// Nothing is drawn, so a property block changes nothing.
+		public void SetPropertyBlock(MaterialPropertyBlock properties) { }
 
 		// World-space box around what would be drawn.
 		public Bounds bounds

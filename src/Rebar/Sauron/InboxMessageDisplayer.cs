@@ -3,8 +3,7 @@ using UnityEngine;
 namespace Rebar.Sauron
 {
 	/// <summary>
-	/// Component on a message's object in the inbox: tells the inbox when it shows and goes, and
-	/// runs the message's action.
+	/// Component on a message's object in the inbox: tells the inbox when it shows and goes.
 	/// </summary>
 	public class InboxMessageDisplayer : MonoBehaviour
 	{
@@ -32,13 +31,6 @@ namespace Rebar.Sauron
 				oldInbox.MessageHidden(this);
 			}
 			Destroy(gameObject);
-		}
-
-		/// <summary>Button handler: runs the message's action, if it has one.</summary>
-		public void PerformAction()
-		{
-			if (Message != null && !string.IsNullOrEmpty(Message.AppAction))
-				AdvertisingEvents.Instance.ActivateAdvertisingAction(Message, Message.AppAction);
 		}
 	}
 }

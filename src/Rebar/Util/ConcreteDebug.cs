@@ -14,23 +14,12 @@ namespace Rebar.Util
 
 		public ConcreteDebug(string category)
 		{
-			Category = category;
 			lock (byCategory)
 			{
 				List<ConcreteDebug> list;
 				if (!byCategory.TryGetValue(category, out list))
 					byCategory[category] = list = new List<ConcreteDebug>();
 				list.Add(this);
-			}
-		}
-
-		public string Category { get; private set; }
-
-		public void AddEntry(string entry)
-		{
-			lock (entries)
-			{
-				entries.Add(entry);
 			}
 		}
 

@@ -39,8 +39,6 @@ namespace GalsaVio.Components.SNTP
 
     public LeapIndicator LeapIndicator { get { return (LeapIndicator)(data[0] >> 6); } }
 
-    public VersionNumber VersionNumber { get { return (VersionNumber)((data[0] >> 3) & 7); } }
-
     /// <summary>4 for a server answer, 5 for a broadcast.</summary>
     public int Mode { get { return data[0] & 7; } }
 
@@ -54,12 +52,6 @@ namespace GalsaVio.Components.SNTP
     public DateTime TransmitDateTime { get { return ReadTimestamp(40); } }
 
     public DateTime DestinationDateTime { get; private set; }
-
-    /// <summary>Network round trip, less the time the server held the query.</summary>
-    public TimeSpan RoundTripDelay
-    {
-      get { return (DestinationDateTime - OriginateDateTime) - (TransmitDateTime - ReceiveDateTime); }
-    }
 
     /// <summary>How far the local clock is behind the server's (add it to local time).</summary>
     public TimeSpan LocalClockOffset
