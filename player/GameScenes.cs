@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace PlayerHost
 {
-	public static class GameScenes
+	public static partial class GameScenes
 	{
 		public const string FirstScene = "LoadingScene";
 		/// <summary>The scene that LoadingScene's TelratraLoadMainScreen loads when it is done.</summary>
@@ -42,6 +42,10 @@ namespace PlayerHost
 				c.Hud = Part<Hud>(c, "Hud", h => Wire(h.gameObject.AddComponent<HudHider>(), false));
 				c.Puck = Child(c.gameObject, "Puck", false);
 				c.Puck.AddComponent<Rigidbody>();
+				c.Puck.AddComponent<BoxCollider>().size = new Vector3(0.0762f, 0.0254f, 0.0762f);   // a puck: 3 in across, 1 in high
+				// the overlay shown over the VS / power-up screens is dismissed through its animator
+				c.Overlay = Child(c.gameObject, "Overlay", true);
+				c.Overlay.AddComponent<Animator>();
 			}));
 			EngineHost.RegisterScene("LockerRoomScene", () => Scene<LockerRoomController>("LockerRoomScene", depth: WireDepth + 1));
 			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay",
@@ -57,8 +61,22 @@ namespace PlayerHost
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen",
 				c => c.CharacterEditors = new CharacterEditor[] { Part<VsPlayerOneCharacterEditor>(c, "PlayerOne"), Part<VsPlayerTwoCharacterEditor>(c, "PlayerTwo") }));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));
+			// the parts of each area, in their own files: they add to the tables below before the prefabs are made
+			GameParts();
+			BonusGameParts();
+			DialogParts();
+			MenuParts();
+			TournamentParts();
+			ServerParts();
 			RegisterPrefabs();
 		}
+
+		static partial void GameParts();
+		static partial void BonusGameParts();
+		static partial void DialogParts();
+		static partial void MenuParts();
+		static partial void TournamentParts();
+		static partial void ServerParts();
 
 		/// <summary>
 		/// Loads the first scene and runs frames until the main menu has loaded and started, or the game quits.
@@ -324,6 +342,7 @@ namespace PlayerHost
 			{ typeof(CameraController), new[] { typeof(Camera), typeof(Animator), typeof(AudioListener) } },
 			{ typeof(IndicatorSprite), new[] { typeof(SpriteRenderer) } },
 			{ typeof(DefenderController), new[] { typeof(Animator) } },
+			{ typeof(CountdownController), new[] { typeof(Animator) } },   // a game pause freezes the countdown's animator
 			{ typeof(Rebar.Sauron.InboxMessageDisplayer), new[] { typeof(Rebar.Ui.SizeBehavior) } },   // the inbox lays a message out by its size
 			{ typeof(TargetDisplayer), new[] { typeof(BoxCollider) } },   // the puck hits it
 		};
