@@ -524,6 +524,9 @@ namespace PlayerHost
 			}
 		}
 
+		/// <summary>Physic materials are assets: a scene and a prefab that name the same one share it (the puck tells what it touched by its material).</summary>
+		static readonly Dictionary<string, PhysicMaterial> PhysicMaterials = new Dictionary<string, PhysicMaterial>();
+
 		static object Make(Type type, string name, GameObject owner, bool asset, int depth)
 		{
 			if (type == typeof(string)) return "";
@@ -532,7 +535,7 @@ namespace PlayerHost
 			if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f), 100f);
 			if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(1, 1);
 			if (type == typeof(AudioClip)) return AudioClip.Create(name, 1, 1, 44100, false);
-			if (type == typeof(PhysicMaterial)) return new PhysicMaterial { name = name };
+			if (type == typeof(PhysicMaterial)) return PhysicMaterials.TryGetValue(name, out var m) && m != null ? m : PhysicMaterials[name] = new PhysicMaterial { name = name };
 			if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
 			if (type == typeof(Font)) return new Font { name = name };
 			if (typeof(SceneController).IsAssignableFrom(type)) return asset == currentAsset && type.IsInstanceOfType(current) ? current : null;

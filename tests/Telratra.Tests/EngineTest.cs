@@ -51,6 +51,11 @@ public abstract class EngineTest : IDisposable
 			instance.SetValue(null, null);
 		}
 		typeof(Rebar.Sauron.InboxManager).GetField("instance", Static).SetValue(null, null);
+		// Scene loads that the run before waited for (SceneLoadHelper.RunOnLoad) are gone with it.
+		foreach (var observer in SceneLoadHelper.retainedObjects) Rebar.Util.NotificationCenter.DefaultCenter.RemoveObserver(observer);
+		SceneLoadHelper.retainedObjects.Clear();
+		// The ladder offers the optional away-uniform download once per run.
+		typeof(LadderController).GetField("PromptedOptionalDownload", Static).SetValue(null, false);
 		// The evaluator's functions: the start's initialization adds its own to the built-in ones once per run.
 		foreach (var (table, builtIn) in EvaluatorFunctions)
 			foreach (var name in table.Keys.Cast<object>().Except(builtIn).ToList()) table.Remove(name);

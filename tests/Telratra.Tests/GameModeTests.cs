@@ -383,7 +383,6 @@ public class GameModeTests : EngineTest
 		Assert.True(game.GameOver);
 		Assert.Equal(1, season.BonusGameTries);
 		Assert.True(season.FinishedBonusGame);
-		game.Prize.Award(save);
-		Assert.Equal(basicBefore + 400, save.Currency.Basic.Balance);
+		Assert.Equal(basicBefore + 400, save.Currency.Basic.Balance);   // paid by the end dialog
 	}
 }

@@ -1,0 +1,150 @@
+using PlayerHost;
+using Rebar.Util;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// J12 the bonus games shot at the goal (hardest shot, onslaught, bottle bash, bullseye), each from the ladder's
+/// bonus rung: the bonus game dialog, the game scene with its additions, the camera intro and the countdown that
+/// start the period, shots judged by the additions' analyzer (physics is not simulated: the test places the puck
+/// each physics step and sends the puck's contacts), the end dialog paying the prize and the way back to the ladder.
+/// </summary>
+public class BonusGameTests : EngineTest
+{
+	readonly List<string> exceptions = new List<string>();
+	SaveGame save;
+	GameSceneController scene;
+
+	public BonusGameTests() { Application.logMessageReceived += Logged; }
+
+	void Logged(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); }
+
+	public override void Dispose()
+	{
+		Application.logMessageReceived -= Logged;
+		base.Dispose();
+	}
+
+	static Dictionary<string, object> Coins(int quantity) => GameRun.D(("currency", "basic"), ("quantity", quantity));
+
+	/// <summary>
+	/// A returning player at the season's first bonus rung; the ladder picks the bonus game from the team, the season
+	/// and the scores so far, so the first score is one that picks the kind. Play on the ladder shows the bonus game
+	/// dialog, its Play button loads the game; the camera intro and the countdown (their animations' end events)
+	/// start the period.
+	/// </summary>
+	void PlayFromLadder(BonusGame.Kind kind, Dictionary<string, object> configuration)
+	{
+		save = GameRun.Start(GameRun.Config(null, ("bonusGames", configuration)));
+		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "LadderIntroDialog", "BonusGameIntroDialog" })
+			save.Prefs.SetHasSeenTutorial(seen, true);
+		save.Prefs.PlayedTutorial = true;
+		var season = save.GameData.Season;
+		season.SeriesNumber = 7;
+		int seed = (save.GameData.PlayerTeamIdentifier * 1000 + season.SeasonNumber) * 1000;
+		season.RegularSeasonPlayerScores[0] = Enumerable.Range(0, 1000).First(score => new System.Random(seed + score).Next(7) == (int)kind);
+
+		Assert.True(Reach("LadderSceneLoaded", () => Object.FindObjectOfType<MainMenuSceneController>().GotoCareer()));
+		Object.FindObjectOfType<LadderController>().StartGame();
+		EngineHost.RunFrames(2);
+		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("AlertDialog2")).No();   // "Content Available": Later
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 200));
+		var dialog = Object.FindObjectOfType<BonusGameDialog>();
+		Assert.Equal((int)kind, dialog.Spinner.SelectedGame);
+		Assert.True(Reach(GameSceneController.GameSceneLoadedNotification, dialog.Yes));
+		scene = Object.FindObjectOfType<GameSceneController>();
+		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
+		EngineHost.RunFrames(2);
+		scene.GameCamera.CameraAnimationFinished();
+		EngineHost.RunFrames(2);
+		Object.FindObjectOfType<CountdownController>().CountdownFinished();
+		Assert.True(scene.Game.PeriodStarted);
+	}
+
+	bool Reach(string notification, Action action, int frames = 500)
+	{
+		bool reached = false;
+		NotificationCenter.DefaultCenter.AddObserver(n => reached = true, notification);
+		action();
+		return EngineHost.RunUntil(() => reached, frames);
+	}
+
+	Vector3 Goal => scene.ArenaConstants.GoalLocation;
+
+	/// <summary>A shot as the swipe takes it, the puck then placed through the goal line at the height and side given, one physics step at a time.</summary>
+	void ShootInto(float height, float side, float speed = 30f, Collider touched = null)
+	{
+		var velocity = new Vector3(-speed, 0f, 0f);
+		scene.PlayerController.Shoot(ShotType.Slap, velocity, new ShotProperties { Speed = speed });
+		if (touched != null) scene.PuckCollisions.SendMessage("OnCollisionEnter", new Collision(touched, velocity));
+		var body = scene.Puck.GetComponent<Rigidbody>();
+		foreach (var dx in new[] { 3f, 1f, -0.5f })
+		{
+			body.position = Goal + new Vector3(dx, height, side);
+			body.velocity = velocity;
+			EngineHost.RunFrame();
+		}
+		Assert.True(EngineHost.RunUntil(() => !scene.WaitingForShotToFinish && scene.Game.GamePhase == GamePhase.Aiming, 200));
+	}
+
+	/// <summary>The clock runs out: the end dialog shows what was won; its Continue goes back to the ladder.</summary>
+	void FinishAtTheLadder(long basicBefore, long prize)
+	{
+		GameRun.RunOutClock(scene.Game);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 200));
+		Assert.Equal(basicBefore + prize, save.Currency.Basic.Balance);
+		Assert.True(save.GameData.Season.FinishedBonusGame);
+		Assert.True(Reach("LadderSceneLoaded", () => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>().Continue()));
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void HardestShotPaysForTheHardestGoal()
+	{
+		PlayFromLadder(BonusGame.Kind.HardestShot, GameRun.D(("hardestShot", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100), Coins(200))), ("speeds", GameRun.L(20, 40))))));
+		long basic = save.Currency.Basic.Balance;
+		ShootInto(0.5f, 0f, 25f);
+		ShootInto(0.5f, 3f, 45f);   // wide: a miss does not count
+		Assert.Equal(25f, ((HardestShotGame)scene.Game).HardestShot);
+		FinishAtTheLadder(basic, 100);
+	}
+
+	[Fact]
+	public void OnslaughtSendsBothDefendersAfterTheFirstShotAndPaysForGoals()
+	{
+		PlayFromLadder(BonusGame.Kind.Onslaught, GameRun.D(("onslaught", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100), Coins(200))), ("goals", GameRun.L(1, 2))))));
+		long basic = save.Currency.Basic.Balance;
+		var defenders = scene.DefenderSpawnController;
+		Assert.False(defenders.Defender1.gameObject.activeSelf);
+		ShootInto(0.5f, 0f);
+		Assert.True(defenders.Defender1.gameObject.activeSelf && defenders.Defender2.gameObject.activeSelf);
+		ShootInto(0.5f, 0.3f);
+		Assert.Equal(2, ((OnslaughtGame)scene.Game).Goals);
+		FinishAtTheLadder(basic, 200);
+	}
+
+	[Fact]
+	public void BottleBashCountsShotsThatTouchABottleOnTheGoal()
+	{
+		PlayFromLadder(BonusGame.Kind.BottleBash, GameRun.D(("bottleBash", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100), Coins(200))), ("bottles", GameRun.L(1, 2))))));
+		long basic = save.Currency.Basic.Balance;
+		var bottle = GameObject.Find("WaterBottle1").GetComponent<Collider>();
+		ShootInto(scene.ArenaConstants.GoalSize.y + 0.1f, 0f, touched: bottle);   // over the crossbar, through the bottle
+		ShootInto(0.5f, 0f);   // a goal that touched no bottle
+		Assert.Equal(1, ((BottleBashGame)scene.Game).BottlesHit);
+		FinishAtTheLadder(basic, 100);
+	}
+
+	[Fact]
+	public void BullseyeScoresEachGoalByItsRingAndPaysThePoints()
+	{
+		PlayFromLadder(BonusGame.Kind.Bullseye, GameRun.D(("bullseye", GameRun.D(("time", 5), ("ringPoints", GameRun.L(50, 20, 5))))));
+		long basic = save.Currency.Basic.Balance;
+		float middle = scene.ArenaConstants.GoalSize.y / 2;
+		ShootInto(middle, 0f);      // the bullseye
+		ShootInto(middle, 0.8f);    // next to the post: the outer ring
+		Assert.Equal(55, ((BullseyeGame)scene.Game).Points);
+		FinishAtTheLadder(basic, 55);
+	}
+}
