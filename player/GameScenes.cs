@@ -249,6 +249,7 @@ namespace PlayerHost
 			store.Screens = Array.ConvertAll(StoreTabs, tab =>
 			{
 				var root = Child(store.gameObject, tab, true).transform;
+				if (tab == "stamina") StaminaScreen(store, root);
 				return new StoreController.ScreenInfo
 				{
 					RootScreenObject = root.gameObject,
@@ -258,17 +259,21 @@ namespace PlayerHost
 			});
 		}
 
-		/// <summary>The settings menu: a layout without and one with vibration, each switch a toggle button in each; its animator closes it.</summary>
+		/// <summary>
+		/// The settings menu: a layout without and one with vibration, each switch a toggle button in each and the credits
+		/// button, each telling the menu; its animator closes it.
+		/// </summary>
 		static GameObject SettingsPrefab()
 		{
 			var menu = (SettingsMenu)Prefab("Settings", typeof(SettingsMenu), false);
 			menu.gameObject.AddComponent<Animator>();
 			menu.MenuVariations = new[] { Child(menu.gameObject, "Menu", true), Child(menu.gameObject, "MenuWithVibration", true) };
-			Rebar.Ui.Button Switch(int layout, string name) => Part<Rebar.Ui.Button>(menu.MenuVariations[layout].transform, name, b => b.Toggle = true, true);
+			Rebar.Ui.Button Switch(int layout, string name) => Part<Rebar.Ui.Button>(menu.MenuVariations[layout].transform, name, b => { b.Toggle = true; Relay(b, menu, "Toggle" + name); }, true);
 			menu.SFX = new[] { Switch(0, "SFX"), Switch(1, "SFX") };
 			menu.Music = new[] { Switch(0, "Music"), Switch(1, "Music") };
 			menu.VO = new[] { Switch(0, "VO"), Switch(1, "VO") };
 			menu.Vibration = new[] { null, Switch(1, "Vibration") };
+			foreach (var layout in menu.MenuVariations) Part<Rebar.Ui.Button>(layout.transform, "Credits", b => Relay(b, menu, "ShowCredits"), true);
 			return menu.gameObject;
 		}
 
@@ -376,6 +381,8 @@ namespace PlayerHost
 				inbox.LoadingActionPrefab = Placeholder("LoadingAction");
 				inbox.NoActionPrefab = Placeholder("NoAction");
 				inbox.ActionPrefab = Placeholder("Action");
+				// the push switch: a toggle telling the inbox
+				inbox.PushNotifications = Part<Rebar.Ui.Button>(c, "PushNotifications", b => { b.Toggle = true; Relay(b, c, "TogglePushNotifications"); }, asset);
 			} },
 			{ typeof(DynamicContentStoreScrollView), (c, asset) => ((DynamicContentScrollView)c).DefaultPrototypeContentItem = Part<SimpleDynamicStoreItem>(c, "Item", null, asset) },
 			// the target smash additions: the goalie, whose feet and legs the puck analyzer knows, the scoreboard, and the targets in the goal

@@ -62,10 +62,11 @@ public class SimpleDynamicStoreItem : DynamicContentItem {
 
     /// The user attempted to purchase. Forward this to the store item.
     public void Buy() {
-        // Buys a quantity of one, with the HUD's store source recorded as the source.
+        // Buys a quantity of one, with the HUD's store source recorded as the source. A paid
+        // purchase is announced to the store's tutorial.
         item.Purchase(SaveGame, Hud.ActiveHud.StoreSource, 1)
             .HandlePurchaseResult(SaveGame,
-                null, null, null);
+                () => NotificationCenter.DefaultCenter.PostNotification("DynamicStoreItemBoughtItem", this), null, null);
 
     }
 }

@@ -79,6 +79,7 @@ namespace UnityEngine
 		// ---- the frame ----
 		internal static void Frame()
 		{
+			DestroyDue();   // a host's call between frames stands for one in the frame before: what it destroyed is gone now
 			inFrame = true;
 			frameCount++;
 			delta = EngineHost.FrameStep * timeScale;
@@ -117,10 +118,15 @@ namespace UnityEngine
 			}
 		}
 
-		static void EndOfFrame()
+		static void DestroyDue()
 		{
 			foreach (var d in destroyQueue.ToArray())
 				if (d.Value <= time + Epsilon) { destroyQueue.Remove(d); DestroyNow(d.Key); }
+		}
+
+		static void EndOfFrame()
+		{
+			DestroyDue();
 			while (sceneQueue.Count > 0)
 			{
 				var load = sceneQueue[0];

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen (a fixed 1920x1080 phone screen) and SystemInfo (this machine's real values; no graphics device).
+// Stand-in for the Unity engine: Screen (a fixed 1920x1080 phone screen) and SystemInfo (this machine's real values; no graphics device; a phone's vibrator).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -67,10 +67,10 @@ namespace UnityEngine
 		public static bool supportsSparseTextures { get { return false; } }
 		public static bool supportsStencil { get { return false; } }
 
-		// No sensors and no vibrator on this machine.
+		// No sensors on this machine; a vibrator, as the Android phones the game is built for have.
 		public static bool supportsAccelerometer { get { return false; } }
 		public static bool supportsGyroscope { get { return false; } }
 		public static bool supportsLocationService { get { return false; } }
-		public static bool supportsVibration { get { return false; } }
+		public static bool supportsVibration { get { return true; } }
 	}
 }

@@ -7,8 +7,6 @@ public class LockerRoomTests : StartedGameTest
 {
 	LockerRoomController OpenLockerRoom()
 	{
-		// The bad-word list is a text resource of the build; this one holds a single word.
-		EngineHost.RegisterAsset("swearfilter", new TextAsset("heck"));
 		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
 		EngineHost.RunFrames(3);
@@ -21,7 +19,7 @@ public class LockerRoomTests : StartedGameTest
 		var room = OpenLockerRoom();
 		var editor = room.CharacterEditor;
 		editor.Name = "Gordie";
-		editor.Name = "Heckler";   // refused by the bad-word filter
+		editor.Name = "Pisshead";   // refused by the build's bad-word list
 		editor.Number = "a09";
 		editor.SetSkinColor(2);
 		Assert.Equal("Gordie", editor.Name);

@@ -100,8 +100,8 @@ public class NoticesTests : EngineTest
 
 		Dictionary<string, string> Switch(bool on)
 		{
-			inbox.PushNotifications.Selected = on;
-			inbox.SendMessage("TogglePushNotifications");   // the switch's click
+			inbox.PushNotifications.Click();
+			Assert.Equal(on, inbox.PushNotifications.Selected);
 			EngineHost.RunFrames(60);   // taken after a second
 			var parameters = new Dictionary<string, string>();
 			Rebar.Analytics.RequestParameters.Instance.GetParametersForServer(false, false, parameters, Rebar.Analytics.ConcreteAnalytics.GetAppInstanceManager(), out _, true);

@@ -1,0 +1,127 @@
+using Rebar.Ui;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>The store (J16, J17), the play reward dialog (J21) and the wait dialog (J29) as the start's prefabs hold them.</summary>
+public class DialogPartsTests : StartedGameTest
+{
+	readonly List<string> exceptions = new List<string>();
+
+	public DialogPartsTests()
+	{
+		Application.logMessageReceived += Logged;
+	}
+
+	void Logged(string condition, string stackTrace, LogType type)
+	{
+		if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
+	}
+
+	public override void Dispose()
+	{
+		Application.logMessageReceived -= Logged;
+		base.Dispose();
+	}
+
+	/// <summary>The catalogue with the stick bundle on sale and among the bundles, each store item with an icon the build holds.</summary>
+	protected override Dictionary<string, object> Catalogue()
+	{
+		var catalogue = base.Catalogue();
+		foreach (Dictionary<string, object> item in (List<object>)catalogue["store"]) item["icon"] = "TrophyIconWon1";
+		((Dictionary<string, object>)((List<object>)catalogue["store"])[0])["tags"] = "bundle,stick";
+		catalogue["sale"] = D(("featuredItems", L(StickBundle.ToString())));
+		return catalogue;
+	}
+
+	StoreController OpenStore(StoreItem item)
+	{
+		Hud.ActiveHud.OpenStore(item, "test");
+		EngineHost.RunFrames(3);
+		return Object.FindObjectOfType<StoreController>();
+	}
+
+	static SimpleDynamicStoreItem[] Cells(Component screen) =>
+		screen.GetComponentsInChildren<SimpleDynamicStoreItem>().Where(c => c.gameObject.activeInHierarchy).ToArray();
+
+	[Fact]
+	public void TheStoreShowsTheSaleAndEachTabsItems()
+	{
+		var store = OpenStore(null);
+		var sale = Assert.Single(Cells(store.SaleScreen.transform));
+		Assert.Equal("Vector Blade x3", sale.Name.Text);
+		Assert.Equal("300", sale.Price.Text);
+
+		store.Screens.Single(s => s.Tab.TagToDisplay == "goldshields").Tab.Click();
+		EngineHost.RunFrames(2);
+		Assert.Equal("Gold pack", Assert.Single(Cells(store.Screens.Single(s => s.Tab.TagToDisplay == "goldshields").ScrollView)).Name.Text);
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void TheBundleTutorialEndsWithAPurchaseAndDoesNotComeBack()
+	{
+		Save.Prefs.PlayedTutorial = true;
+		Save.Currency.Basic.AwardInGame(300);
+		var bundle = Belvaren.Instance.Store.GetItems("bundle")[0];
+		var store = OpenStore(bundle);   // as the main menu's "ShopTutorialDialog" does
+		Assert.Same(store, Object.FindObjectOfType<BundleTutorial>().Controller);
+
+		Cells(store.Screens.Single(s => s.Tab.TagToDisplay == "bundle").ScrollView)[0].GetComponentInChildren<NinePointButton>().Click();
+		Assert.Equal(3, Save.Inventory[VectorBlade]);
+		Assert.True(Save.Prefs.GetHasSeenTutorial("ShopTutorialDialog"));
+		Hud.ActiveHud.CloseStore();
+		EngineHost.RunFrames(2);
+		OpenStore(bundle);
+		Assert.Null(Object.FindObjectOfType<BundleTutorial>());
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void TheStaminaTabsDrinkButtonDrinksAnEnergyDrinkUntilStaminaIsFull()
+	{
+		var store = OpenStore(null);
+		store.Screens.Single(s => s.Tab.TagToDisplay == "stamina").Tab.Click();
+		Save.GameData.Stamina.Stamina = Save.GameData.Stamina.MaxStamina - 1;
+		EngineHost.RunFrames(2);
+		var drink = Object.FindObjectOfType<DrinkButton>().GetComponent<NinePointButton>();
+		var count = Object.FindObjectOfType<StaminaScreenController>().DrinkCountDisplayer.Text;
+		Assert.Equal("6", count.Text);
+		drink.Click();
+		EngineHost.RunFrames(2);
+		Assert.Equal("5", count.Text);
+		Assert.Equal(Save.GameData.Stamina.MaxStamina, Save.GameData.Stamina.Stamina);
+		Assert.True(drink.Disabled);
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void APlayRewardShowsItsPrizesAspect()
+	{
+		var redeem = Object.Instantiate(Resources.Load<GameObject>("RedeemDialog")).GetComponent<PromoRedemptionDialog>();
+		redeem.Setup(Save, Hud.ActiveHud);
+		redeem.InputTextBox.Text = "FREEPUCKS";
+		redeem.Yes();
+		EngineHost.RunFrames(5);
+		var aspects = Object.FindObjectOfType<PlayRewardDialog>().Aspects;
+		var shown = Assert.Single(aspects, a => a.ShowWhenUsed[0].activeSelf);
+		Assert.Equal(Prize.Type.CurrencyBasic, shown.WhenToDisplay);
+		Assert.Equal("500", shown.QuantityOrNameAndQuantityTextBox.Text);
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void ARewardedVideoWaitsInTheWaitDialogWhichCanBeCancelled()
+	{
+		var store = OpenStore(null);
+		store.WatchVideo();
+		EngineHost.RunFrames(1);
+		var wait = Object.FindObjectOfType<WaitDialog>();
+		Assert.True(wait.CancelButtonVisible);
+		wait.Buttons[1].Click();
+		Assert.True(wait.Dismissed);
+		EngineHost.RunFrames(30);
+		Assert.Null(Object.FindObjectOfType<WaitDialog>());
+		Assert.Empty(exceptions);
+	}
+}
