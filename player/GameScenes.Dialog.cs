@@ -1,6 +1,6 @@
 // The dialogs' and the store's parts, as their prefabs hold them: the wait dialog's cancel button, the word list that
 // the swear filter loads, the store's cells, sale screen, stamina tab and bundle tutorial, the play reward's prize
-// aspects, and the switches of the settings menu and the inbox, each relaying its click to its handler.
+// aspects; and the relay by which a button (the settings menu's and the inbox's switches too) tells its handler.
 using System;
 using System.IO;
 using Rebar.Ui;
@@ -14,7 +14,7 @@ namespace PlayerHost
 		{
 			// a wait dialog has nothing to confirm: only the second button of a dialog's pair, which cancels the wait
 			Setups[typeof(WaitDialog)] = (c, asset) =>
-				((WaitDialog)c).Buttons = new NinePointButton[] { null, Part<NinePointButton>(c, "Cancel", b => Relay(b, c, "Cancel"), asset) };
+				((WaitDialog)c).Buttons = new NinePointButton[] { null, Part<NinePointButton>(c, "Cancel", b => RelayClick(b, c, "Cancel"), asset) };
 			// the names a player may not take, one a line (SwearFilter loads the "swearfilter" text resource)
 			EngineHost.RegisterAsset("swearfilter", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "swearfilter.txt"))));
 			// a store cell lays out by its size, shows a sprite for each currency (in CurrencyType's order) and has a buy button
@@ -22,7 +22,7 @@ namespace PlayerHost
 			Setups[typeof(SimpleDynamicStoreItem)] = (c, asset) =>
 			{
 				((SimpleDynamicStoreItem)c).CurrencySprites = Array.ConvertAll(Enum.GetNames(typeof(CurrencyType)), Blank<Sprite>);
-				Part<NinePointButton>(c, "BuyButton", b => Relay(b, c, "Buy"), asset);
+				Part<NinePointButton>(c, "BuyButton", b => RelayClick(b, c, "Buy"), asset);
 			};
 			Setups[typeof(DynamicContentSaleScrollView)] = Setups[typeof(DynamicContentStoreScrollView)];
 			// the sale screen, shown by StoreController.Initialize (inactive until then): the sale's items in their scroll view
@@ -64,7 +64,7 @@ namespace PlayerHost
 		}
 
 		/// <summary>A button's click sent on to a handler of the target, as SendMessageOnClick does in a scene.</summary>
-		static void Relay(Component button, Component target, string handler)
+		static void RelayClick(Component button, Component target, string handler)
 		{
 			var send = button.gameObject.AddComponent<SendMessageOnClick>();
 			send.Target = target;

@@ -268,12 +268,12 @@ namespace PlayerHost
 			var menu = (SettingsMenu)Prefab("Settings", typeof(SettingsMenu), false);
 			menu.gameObject.AddComponent<Animator>();
 			menu.MenuVariations = new[] { Child(menu.gameObject, "Menu", true), Child(menu.gameObject, "MenuWithVibration", true) };
-			Rebar.Ui.Button Switch(int layout, string name) => Part<Rebar.Ui.Button>(menu.MenuVariations[layout].transform, name, b => { b.Toggle = true; Relay(b, menu, "Toggle" + name); }, true);
+			Rebar.Ui.Button Switch(int layout, string name) => Part<Rebar.Ui.Button>(menu.MenuVariations[layout].transform, name, b => { b.Toggle = true; RelayClick(b, menu, "Toggle" + name); }, true);
 			menu.SFX = new[] { Switch(0, "SFX"), Switch(1, "SFX") };
 			menu.Music = new[] { Switch(0, "Music"), Switch(1, "Music") };
 			menu.VO = new[] { Switch(0, "VO"), Switch(1, "VO") };
 			menu.Vibration = new[] { null, Switch(1, "Vibration") };
-			foreach (var layout in menu.MenuVariations) Part<Rebar.Ui.Button>(layout.transform, "Credits", b => Relay(b, menu, "ShowCredits"), true);
+			foreach (var layout in menu.MenuVariations) Part<Rebar.Ui.Button>(layout.transform, "Credits", b => RelayClick(b, menu, "ShowCredits"), true);
 			return menu.gameObject;
 		}
 
@@ -382,7 +382,7 @@ namespace PlayerHost
 				inbox.NoActionPrefab = Placeholder("NoAction");
 				inbox.ActionPrefab = Placeholder("Action");
 				// the push switch: a toggle telling the inbox
-				inbox.PushNotifications = Part<Rebar.Ui.Button>(c, "PushNotifications", b => { b.Toggle = true; Relay(b, c, "TogglePushNotifications"); }, asset);
+				inbox.PushNotifications = Part<Rebar.Ui.Button>(c, "PushNotifications", b => { b.Toggle = true; RelayClick(b, c, "TogglePushNotifications"); }, asset);
 			} },
 			{ typeof(DynamicContentStoreScrollView), (c, asset) => ((DynamicContentScrollView)c).DefaultPrototypeContentItem = Part<SimpleDynamicStoreItem>(c, "Item", null, asset) },
 			// the target smash additions: the goalie, whose feet and legs the puck analyzer knows, the scoreboard, and the targets in the goal
