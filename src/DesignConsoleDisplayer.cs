@@ -61,6 +61,7 @@ public class DesignConsoleDisplayer : MonoBehaviour
         if (top == null) return;
         top.OnDisappear();
         top.OnPop();
+        GameplayConfigurationConstants.SaveFile();   // the edits made on it, to the active save slot
         screens.RemoveAt(screens.Count - 1);
         scrollPosition = Vector2.zero;
         if (CurrentScreen != null)
@@ -82,6 +83,7 @@ public class DesignConsoleDisplayer : MonoBehaviour
         {
             CurrentScreen.OnHide();
         }
+        GameplayConfigurationConstants.SaveFile();
     }
 
     private void ShowConsole()

@@ -99,20 +99,12 @@ public class GameQuests
 
     private GameServicesAward ApplyAward(JSONObject reward, QuestEventArgs e)
     {
-        GameServicesAward award = this.ParseReward(reward);
-
-        if(award != null)
-        {
-            award.ApplyAward(this.Game, GameServicesAwardSource.Quest);
-        }
-
-        return award;
+        return this.ParseReward(reward);
     }
 
     /// <summary>
-    /// Returns only the last change that produced an award; earlier changes are still applied to
-    /// the game only if they were experience, which is written directly here, while currency and
-    /// items reach the game solely through the returned award.
+    /// Pays each change as it is read and returns the last award made; experience is written
+    /// directly and makes no award.
     /// </summary>
     private GameServicesAward ParseReward(JSONObject reward)
     {
@@ -211,6 +203,7 @@ public class GameQuests
                         if(amount > 0)
                         {
                             award = new GameServicesAward(GameServicesAwardType.PremiumCurrency, 0, amount);
+                            award.ApplyAward(this.Game, GameServicesAwardSource.Quest);
                         }
                     }
                     else if("puck".Equals(awardType) && isNumberAmount)
@@ -223,6 +216,7 @@ public class GameQuests
                         if(amount > 0)
                         {
                             award = new GameServicesAward(GameServicesAwardType.BasicCurrency, 0, amount);
+                            award.ApplyAward(this.Game, GameServicesAwardSource.Quest);
                         }
                     }
                     else if("exp".Equals(awardType) && isNumberAmount)
@@ -337,8 +331,9 @@ public class GameQuests
                                 continue;
                             }
                             
-                            // With several items only the last recognised one survives in award.
+                            // Each item is paid; award keeps the last one.
                             award = new GameServicesAward(type, itemID, itemQuantity);
+                            award.ApplyAward(this.Game, GameServicesAwardSource.Quest);
                             
 						}
 

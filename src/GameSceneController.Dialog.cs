@@ -14,16 +14,13 @@ public partial class GameSceneController : SceneController {
 
 	public MessageQueue DialogQueue { get { return dialogQueue; } }
 
-	/// <summary>
-	/// The callback parameter is accepted but not forwarded to the queued message.
-	/// </summary>
 	public void QueueDeferred(string sceneName, Action<GameObject> customConfigureCallback = null, MessageQueue.MessageCallback callback = null) {
 		DialogQueue.QueueMessage(new ScenePrefabMessage(sceneName, (go) => {
 			go.transform.SetParent(UiRoot);
 			if (customConfigureCallback != null) customConfigureCallback(go);
 			GameSceneDialog screen = go.GetComponent<GameSceneDialog>();
 			screen.SetController(this);
-		}));
+		}), callback);
 	}
 
 	/// <summary>

@@ -25,9 +25,7 @@ public class PurchaseResultDeferred : PurchaseResult
 	}
 
 	/// <summary>
-	/// Whichever of Finish and HandlePurchaseResult comes second triggers the result. The callbacks
-	/// are only stored when HandlePurchaseResult comes first, so finishing before then runs with
-	/// null callbacks.
+	/// Whichever of Finish and HandlePurchaseResult comes second triggers the result.
 	/// </summary>
 	public void Finish(PurchaseResultDeferredState state, string errorMessage = null)
 	{
@@ -50,15 +48,13 @@ public class PurchaseResultDeferred : PurchaseResult
 		                                      System.Func<bool> returnToPointOfPurchase = 
 		                                      null)
 	{
-		// The parameters are ignored once the result has finished, so onSuccess and onFailure are
-		// not run in that case.
+		OnSuccess = onSuccess;
+		OnFailure = onFailure;
 		if (Finished) {
 			HandleResult(State);
 		}
 		else {
 			HandleCalled = true;
-			OnSuccess = onSuccess;
-			OnFailure = onFailure;
 		}
 	}
 

@@ -234,7 +234,7 @@ public class TargetBreakIntegrationTest : MonoBehaviour
                 touches[0] = currentTouch;
                 gameSceneController.ShootControls.TouchEvent(e, touches);
                 previousPosition = pos;
-                time += 0.1f;
+                time = Mathf.Round((time + 0.1f) * 10f) / 10f;   // whole tenths, so the last step is exactly 1
             } else {
                 // Past the end of the swipe, this tells Update to begin another swipe on the next
                 // frame.

@@ -211,7 +211,7 @@ public class TournamentStandingsSceneController : TournamentSceneController
 			this.screenStack.RemoveAt(this.screenStack.Count - 1);
 			return;
 		}
-		SceneLoadHelper.LoadWithBusyIndicator("TournamentHomeScene", "MainMenuLoaded", this.SaveGame);
+		SceneLoadHelper.LoadWithBusyIndicator("TournamentHomeScene", TournamentHomeSceneController.LoadedNotification, this.SaveGame);
 	}
 
     private void ConfigureForTournament(Tournament tournament)

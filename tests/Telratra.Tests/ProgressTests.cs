@@ -64,7 +64,7 @@ public class ProgressTests : StartedGameTest
 	}
 
 	/// <summary>What Google Play Games reports back to the plug-in (not signed in here, it never does by itself).</summary>
-	static void GameServicesReport(string eventName, object argument)
+	internal static void GameServicesReport(string eventName, object argument)
 	{
 		var handler = (Delegate)typeof(GPGManager).GetField(eventName, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 		handler?.DynamicInvoke(argument);

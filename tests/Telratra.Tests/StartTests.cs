@@ -71,7 +71,7 @@ public class StartTests : EngineTest
 	}
 
 	/// <summary>The team-play server's stand-in (the code's TestTeamPlayServer) and the analytics client that writes its request header.</summary>
-	static void TeamPlayServer(SaveGame save)
+	internal static void TeamPlayServer(SaveGame save)
 	{
 		Rebar.Analytics.Analytics.SetAnalytics(new LimitedConcreteAnalytics("testapp", "test", Rebar.Analytics.AppStore.Generic, 1, false));
 		typeof(Rebar.Sauron.TeamPlay.TeamPlaySession).GetField("testServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)

@@ -84,6 +84,7 @@ namespace Rebar.Sauron
 
 		void HandleAdFailedToLoad (object sender, AdFailedToLoadEventArgs e)
 		{
+			ad = null;   // the request is over: the next LoadAd sends another
 			if (e.Message.ToLower ().IndexOf ("fill") > -1) {
 				FailedToLoadAd (e.Message, false, AdAnalytics.AdapterEventTypes.AdNotFilled);
 			} else {

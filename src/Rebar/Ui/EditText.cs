@@ -30,6 +30,19 @@ namespace Rebar.Ui
 
         public void ToggleEdit()
         {
+            if (editing)
+            {
+                // A second toggle ends the open edit, keeping what was typed as Done does.
+                textBox.Text = textEntryKeyboard.text.Length == 0 ? DefaultText : textEntryKeyboard.text;
+                if (TextChanged != null)
+                {
+                    TextChanged(textBox.Text);
+                }
+                editing = false;
+                textEntryKeyboard = null;
+                return;
+            }
+            currentEditText = this;
             textEntryKeyboard = TouchScreenKeyboard.Open(textBox.Text, KeyboardType, false, false, false, false,
                                                          Placeholder);
             editing = true;
@@ -45,11 +58,14 @@ namespace Rebar.Ui
             }
         }
 
+        private static EditText currentEditText;
+
+        /// <summary>The field whose edit was opened last.</summary>
         public static EditText CurrentEditText
         {
             get
             {
-                return null;
+                return currentEditText;
             }
         }
 

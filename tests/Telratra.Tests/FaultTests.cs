@@ -1,0 +1,233 @@
+using System.Reflection;
+using PlayerHost;
+using Prime31;
+using Rebar.Util;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Issue 15: faults in the jobs' own code, each driven as the program joins the job.</summary>
+public class FaultGameTests : EngineTest
+{
+	public override void Dispose()
+	{
+		GameplayConfigurationConstants.ResetToDefaults();   // the console's edits are the process's
+		base.Dispose();
+	}
+
+	/// <summary>The controls of a design console screen, those of its shown groups included.</summary>
+	static IEnumerable<DesignConsoleControl> Controls(object holder) =>
+		((IEnumerable<DesignConsoleControl>)(holder is DesignConsoleScreen ? typeof(DesignConsoleScreen) : holder.GetType()).GetField("controls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(holder))
+		.SelectMany(c => c is DesignConsoleControlGroup ? Controls(c) : new[] { c });
+
+	static void Press(DesignConsoleDisplayer console, string title) =>
+		Controls(console.CurrentScreen).OfType<DesignConsoleButtonControl>().First(b => b.Title == title).Click(console, console.CurrentScreen);
+
+	/// <summary>The design console, opened by its opener's click (the main menu holds none yet: issue 14).</summary>
+	static DesignConsoleDisplayer OpenConsole()
+	{
+		var opener = new GameObject("ConsoleButton").AddComponent<Rebar.Ui.Button>();
+		opener.gameObject.AddComponent<ShowConsole>();
+		opener.Click();
+		return opener.GetComponent<DesignConsoleDisplayer>();
+	}
+
+	[Fact]
+	public void SeasonGameEndScreensNextAllowsBannersAgain()
+	{
+		var save = GameRun.Start(GameRun.Config());
+		save.Prefs.SetHasSeenTutorial("UsePowerupsTutorialDialog", true);   // a player who knows the power-ups
+		var game = new SeasonGame(save);
+		var scene = GameRun.OpenScene(save, game);
+		// the player taps through the screens before each period; the animations' events (not simulated) end the intro and the countdown
+		while (!game.GameOver)
+		{
+			for (int i = 0; i < 10 && !(game.PeriodStarted && !game.PeriodOver); i++)
+			{
+				EngineHost.RunFrames(3);
+				var shown = Object.FindObjectOfType<GameSceneDialogScreen>();
+				if (shown != null) { shown.Continue(); continue; }
+				if (game.PeriodsFinished == 0) scene.GameCamera.SendMessage("CameraAnimationFinished");
+				EngineHost.RunFrames(3);
+				Object.FindObjectOfType<CountdownController>()?.SendMessage("CountdownFinished");
+			}
+			GameRun.RunOutClock(game);
+		}
+		Assert.False(BannerOverlays.AllowBanners);   // held over the end screen
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<SeasonGameOverScreen>() != null, 500));
+		for (int i = 0; i < 3 && Object.FindObjectOfType<SeasonGameOverScreen>() != null; i++, EngineHost.RunFrames(2))
+			Object.FindObjectOfType<SeasonGameOverScreen>().Next();   // the first tap ends its animations
+		Assert.Null(Object.FindObjectOfType<SeasonGameOverScreen>());
+		Assert.True(BannerOverlays.AllowBanners);
+	}
+
+	/// <summary>
+	/// The integration test's swipe, on a season game's scene: its Start needs target types and movements that only the signed
+	/// live configuration holds (Belvaren.Initialize replaces the test data), so the test sets up what Start would and sends
+	/// the swipe's touches as Update does.
+	/// </summary>
+	[Fact]
+	public void TargetBreakIntegrationTestsSwipeEndsInAShot()
+	{
+		var save = GameRun.Start(GameRun.Config());
+		var game = new SeasonGame(save);
+		var scene = GameRun.OpenScene(save, game);
+		game.StartPeriod();
+		scene.ShootControls.InteractionEnabled = true;
+		int shots = 0;
+		NotificationCenter.DefaultCenter.AddObserver(n => shots++, GameEvents.PuckShotNotification, game.Events);
+		// the scene's UI camera has no TouchDispatcher yet (issue 14): one as the scene file holds it
+		if (Object.FindObjectOfType<Rebar.Ui.TouchDispatcher>() == null)
+		{
+			var camera = new GameObject("UICamera");
+			camera.SetActive(false);
+			GameScenes.Wire(camera.AddComponent<Rebar.Ui.TouchDispatcher>(), false);
+			camera.SetActive(true);
+		}
+
+		var holder = new GameObject("Tests");
+		holder.SetActive(false);
+		var test = holder.AddComponent<TargetBreakIntegrationTest>();
+		void Set(string field, object value) => typeof(TargetBreakIntegrationTest).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(test, value);
+		var flags = Activator.CreateInstance(typeof(TargetBreakIntegrationTest).GetNestedType("Flags", BindingFlags.NonPublic));
+		flags.GetType().GetField("BeginGeneratingTouch").SetValue(flags, true);
+		flags.GetType().GetField("AttemptingHit").SetValue(flags, true);
+		Set("TestFlags", flags);
+		Set("gameSceneController", scene);
+		Set("startSwipe", new Vector2(0, -6));
+		Set("endSwipeHit", new Vector2(0, -2));
+		for (int touch = 0; touch < 11; touch++)
+			typeof(TargetBreakIntegrationTest).GetMethod("GenerateNextTouchEvent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(test, null);
+		Assert.Equal(1, shots);
+	}
+
+	[Fact]
+	public void DesignConsoleCameraScreenJumpsTheGameCamera()
+	{
+		var save = GameRun.Start(GameRun.Config());
+		var scene = GameRun.OpenScene(save, new SeasonGame(save));
+		var console = OpenConsole();
+		Press(console, "Cameras");
+		Press(console, "Game Over Camera");
+		Press(console, "Jump to this camera");
+		Assert.Equal((int)CameraController.SceneType.Gameplay_GameOver, scene.GameCamera.CameraIndex);
+	}
+
+	[Fact]
+	public void DesignConsoleEditsAreSavedToTheActiveSlot()
+	{
+		GameScenes.Register();
+		Assert.True(GameScenes.StartToMainMenu());
+		var console = OpenConsole();
+		Press(console, "Save: Not Saving Changes");
+		Press(console, "Slot 1...");
+		Press(console, "Use slot");   // saves the configuration to slot 1 and writes there from now on
+		console.PopScreen();
+		console.PopScreen();
+		Press(console, "Game Play");
+		Press(console, "Make Time Per Game Really Long");
+		console.HideConsole();
+
+		GameplayConfigurationConstants.ResetToDefaults();
+		Assert.True(GameplayConfigurationConstants.LoadFile(1));   // as the next launch loads the slot
+		Assert.Equal(60f * 60f * 24f * 30f, GameplayConfigurationConstants.Instance.TimeAllowed);
+	}
+}
+
+/// <summary>Issue 15: faults in the economy, quests, ads and locker room, from the started game with its catalogue.</summary>
+public class FaultEconomyTests : StartedGameTest
+{
+	static void CompleteQuest(string reward)
+	{
+		var milestone = new GPGQuestMilestone { questMilestoneId = "m" + reward.GetHashCode(), rewardData = reward };
+		ProgressTests.GameServicesReport("questCompletedEvent", new GPGQuest { name = "Play a game", questDescription = "", currentMilestone = milestone });
+		ProgressTests.GameServicesReport("questClaimedRewardsForQuestMilestoneEvent", milestone);
+	}
+
+	[Fact]
+	public void AQuestRewardOfTwoChangesPaysBoth()
+	{
+		Save.Quests.IncrementEvent("EVENT_GAME_PLAYED");
+		CompleteQuest("{\"awd\":[{\"typ\":\"shld\",\"+\":10},{\"typ\":\"puck\",\"+\":200}]}");
+		Assert.Equal(10, Save.Currency.Premium.Balance);
+		Assert.Equal(200, Save.Currency.Basic.Balance);
+	}
+
+	[Fact]
+	public void ACompletedQuestShowsItsBannerOnceBannersAreAllowed()
+	{
+		Save.Quests.IncrementEvent("EVENT_GAME_PLAYED");
+		BannerOverlays.AllowBanners = false;   // as over a game's end screen
+		CompleteQuest("{\"awd\":{\"typ\":\"shld\",\"+\":10}}");
+		EngineHost.RunFrames(3);
+		Assert.Empty(Shown);
+		BannerOverlays.AllowBanners = true;
+		EngineHost.RunFrames(3);
+		Assert.Equal(new[] { "Quest CompletePlay a game" }, Shown);
+	}
+
+	[Fact]
+	public void AnInAppPurchaseThatEndsAtOnceStillReachesItsFailureHandler()
+	{
+		bool paid = false, failed = false;
+		Belvaren.Instance.Store.Get(GoldPack).Purchase(Save, "store").HandlePurchaseResult(Save, () => paid = true, () => failed = true);
+		Assert.False(paid);
+		Assert.True(failed);
+	}
+
+	[Fact]
+	public void ASecondRewardedVideoIsRequestedToo()
+	{
+		// what the store's IncentivizedVideoLoader asks (its "Loading Video" wait dialog lacks its buttons: issue 14)
+		for (int video = 0; video < 2; video++)
+		{
+			Rebar.Sauron.IncentivizedAdResult? result = null;
+			Rebar.Sauron.AdManager.Instance.LoadAndShowIncentivizedInterstitial("shopVideo", r => result = r);
+			Assert.True(EngineHost.RunUntil(() => result != null, 3000));
+			Assert.Equal(Rebar.Sauron.IncentivizedAdResult.ContentUnavailable, result);
+		}
+	}
+
+	[Fact]
+	public void LeavingTheLockerRoomCommitsTheOpenNameEdit()
+	{
+		EngineHost.RegisterAsset("swearfilter", new TextAsset("heck"));   // the bad-word list (issue 14)
+		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
+		EngineHost.RunFrames(3);
+		var room = Object.FindObjectOfType<LockerRoomController>();
+		room.CharacterEditor.SendMessage("EditName");   // the name button
+		var keyboard = (TouchScreenKeyboard)typeof(Rebar.Ui.EditText).GetField("textEntryKeyboard", BindingFlags.Instance | BindingFlags.NonPublic)
+			.GetValue(room.CharacterEditor.NameField);
+		keyboard.text = "Wayne";   // the player types, and leaves without pressing Done
+		room.GotoMainMenu();
+		Assert.Equal("Wayne", Save.PreferencesData.PlayerName);
+	}
+}
+
+/// <summary>Issue 15: the tournament standings' way back.</summary>
+public class FaultTournamentTests : EngineTest
+{
+	[Fact]
+	public void StandingsBackReachesTheHomeSceneWithItsSaveGame()
+	{
+		GameScenes.Register();
+		Assert.True(GameScenes.StartToMainMenu());
+		var menu = Object.FindObjectOfType<MainMenuSceneController>();
+		StartTests.TeamPlayServer(menu.SaveGame);
+		menu.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true;
+		menu.GotoTeamPlay();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TournamentHomeSceneController>() != null, 500));
+		// the home profile's "view profile" (TournamentHomeProfileController.ViewProfile)
+		SceneLoadHelper.LoadWithBusyIndicator("TournamentStandingsScene", TournamentStandingsSceneController.LoadedNotification, menu.SaveGame,
+			TournamentStandingsSceneController.Settings(null, menu.SaveGame.TeamPlay.Session.LocalPlayer));
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TournamentStandingsSceneController>() != null, 500));
+		EngineHost.RunFrames(2);
+
+		int waiting = SceneLoadHelper.retainedObjects.Count;
+		Object.FindObjectOfType<TournamentStandingsSceneController>().NavigateBack();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TournamentHomeSceneController>() != null, 500));
+		Assert.Equal(waiting, SceneLoadHelper.retainedObjects.Count);   // the home scene's load was answered, with the save game; none waits on
+		Assert.Same(menu.SaveGame, Object.FindObjectOfType<TournamentHomeSceneController>().SaveGame);
+	}
+}
