@@ -40,6 +40,15 @@ namespace Cognito
 		private delegate void SyncSuccessCallback([MarshalAs(UnmanagedType.LPWStr)] string datasetName);
 		private delegate void SyncFailedCallback([MarshalAs(UnmanagedType.LPWStr)] string errorMsg);
 
+		private static readonly ConflictCallback conflictCallback = OniOSConflict;
+		private static readonly DatasetDeletedCallback datasetDeletedCallback = OnDatasetDeleted;
+		private static readonly DatasetMergedCallback datasetMergedCallback = OnDatasetsMerged;
+		private static readonly SyncSuccessCallback syncSuccessCallback = OnSyncSucceeded;
+		private static readonly SyncFailedCallback syncFailedCallback = OnSyncFailed;
+
+		[DllImport(DllName, EntryPoint = "CognitoBridgeSetCallbacks")]
+		private static extern void CognitoBridgeSetCallbacks(ConflictCallback conflict, DatasetDeletedCallback datasetDeleted,
+			DatasetMergedCallback datasetMerged, SyncSuccessCallback syncSucceeded, SyncFailedCallback syncFailed);
 
 		[DllImport(DllName, EntryPoint = "CognitoBridgeInitialize")]
 		private static extern bool CognitoBridgeInitialize(string cognitoAppID, string cognitoPoolID);
@@ -320,17 +329,10 @@ namespace Cognito
 			}
 			else
 			{
+				CognitoBridgeSetCallbacks(conflictCallback, datasetDeletedCallback, datasetMergedCallback, syncSuccessCallback, syncFailedCallback);
 				// A failed native init disables Cognito for good, because supported is never set
 				// back to true.
-				try
-				{
-					supported = CognitoBridgeInitialize(cognitoAppID, cognitoPoolID);
-				}
-				catch (DllNotFoundException)
-				{
-					// The native bridge is not on this machine.
-					supported = false;
-				}
+				supported = CognitoBridgeInitialize(cognitoAppID, cognitoPoolID);
 				if (!supported)
 				{
 					Debug.LogError("Error initializing cognito. Cognito will be disabled.");

@@ -21,7 +21,12 @@ namespace UnityEngine
 			dataFolder = Path.GetFullPath(folder);
 			Directory.CreateDirectory(dataFolder);
 			PlayerPrefs.ClearCache();
+			// Native plug-ins (the Cognito bridge) find the folder in the process environment, as the OS tells them on a device.
+			setenv("UNITY_PERSISTENT_DATA_PATH", dataFolder, 1);
 		}
+
+		[System.Runtime.InteropServices.DllImport("libc")]
+		static extern int setenv(string name, string value, int overwrite);
 
 		internal static void ResetState()
 		{

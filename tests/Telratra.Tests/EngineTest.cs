@@ -37,6 +37,9 @@ public abstract class EngineTest : IDisposable
 	{
 		const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
 		var saveManager = typeof(Rebar.Saving.SaveManager<MainData, SaveGame>);
+		// The run's Cognito backing stops observing the bridge's sync notifications; the providers it linked go with it.
+		if (TelratraSaveManager.Instance != null) Rebar.Util.NotificationCenter.DefaultCenter.RemoveObserver(TelratraSaveManager.Instance.Backing);
+		Cognito.Cognito.IdentityProviders.Clear();
 		saveManager.GetField("instance", Static).SetValue(null, null);
 		saveManager.GetField("savingDisabled", Static).SetValue(null, false);
 		typeof(Rebar.Util.ApplicationUtils).GetField("path", Static).SetValue(null, null);

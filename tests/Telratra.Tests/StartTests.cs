@@ -30,7 +30,7 @@ public class StartTests : EngineTest
 		base.Dispose();
 	}
 
-	static string SaveFile => Path.Combine(DataFolder, "FakeCognito", "Main", "Main");
+	static string SaveFile => Path.Combine(DataFolder, "CognitoSync", "datasets", "Main", "records", "Main");
 
 	MainMenuSceneController Start()
 	{
@@ -56,7 +56,7 @@ public class StartTests : EngineTest
 		menu.SaveGame.GameData.SetPlayerTeamIdentifier(7);
 		Quit();
 		Assert.True(File.Exists(SaveFile));
-		string saved = File.ReadAllText(SaveFile);
+		string saved = TelratraSaveManager.Instance.Backing.GetData();
 
 		EngineHost.Reset();
 		EndGameRun();
