@@ -68,7 +68,6 @@ namespace PlayerHost
 			MenuParts();
 			TournamentParts();
 			ServerParts();
-			CognitoParts();
 			RegisterPrefabs();
 		}
 
@@ -78,7 +77,6 @@ namespace PlayerHost
 		static partial void MenuParts();
 		static partial void TournamentParts();
 		static partial void ServerParts();
-		static partial void CognitoParts();
 
 		/// <summary>
 		/// Loads the first scene and runs frames until the main menu has loaded and started, or the game quits.
