@@ -52,12 +52,13 @@ namespace PlayerHost
 				c => c.Aspects = Aspects<TeamPlaySceneController.TeamPlayAspect, TeamPlayContentScreen.Type>(c,
 					t => t <= TeamPlayContentScreen.Type.Profile ? typeof(TeamPlayProfileController) : typeof(TeamPlayLeaderboardController))));
 			EngineHost.RegisterScene("TournamentHomeScene", () => Scene<TournamentHomeSceneController>("TournamentHomeScene",
-				c => c.EntryPrototype = Part<TournamentHomeEntry>(c, "EntryPrototype").gameObject));
-			EngineHost.RegisterScene("TournamentRegistrationScene", () => Scene<TournamentRegistrationSceneController>("TournamentRegistrationScene"));
+				c => { c.EntryPrototype = Part<TournamentHomeEntry>(c, "EntryPrototype").gameObject; TournamentRewards(c); }));
+			EngineHost.RegisterScene("TournamentRegistrationScene", () => Scene<TournamentRegistrationSceneController>("TournamentRegistrationScene",
+				c => Part<RegistrationScreenController>(c, "RegistrationScreen")));
 			EngineHost.RegisterScene("TournamentStandingsScene", () => Scene<TournamentStandingsSceneController>("TournamentStandingsScene",
-				c => c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
-					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController))));
-			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene"));
+				c => { c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
+					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); }));
+			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentRewards));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen",
 				c => c.CharacterEditors = new CharacterEditor[] { Part<VsPlayerOneCharacterEditor>(c, "PlayerOne"), Part<VsPlayerTwoCharacterEditor>(c, "PlayerTwo") }));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));

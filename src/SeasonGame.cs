@@ -377,6 +377,11 @@ public class SeasonGame : TargetSmashGame
 		if(this.SaveGame.TeamPlay.RegisteredForTeamPlay)
 		{
 			this.SaveGame.TeamPlay.UpdateProfileIfNecessary(null);
+			// The game's points go to the player's team in each tournament he has joined.
+			if(!forfeit)
+			{
+				this.SaveGame.TeamPlay.SubmitPoints(GetScoreAfterAllBonuses(HumanPlayerIndex));
+			}
 		}
 		
 		if(!forfeit)

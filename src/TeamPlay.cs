@@ -113,7 +113,8 @@ public class TeamPlay {
 	public TeamPlaySession Session {
 		get {
 			if (session == null) {
-				session = new TeamPlaySession("nhlsmash", null);
+				// The design console's "Use Test Team Play Server" hands the code's own test server to the session.
+				session = new TeamPlaySession("nhlsmash", GameplayConfigurationConstants.Instance.UseTestTeamPlayServer ? new TestTeamPlayServer() : null);
 				session.ClanFactory = new TeamFactory(session);
 				session.TournamentFactory = new TelratraTournamentFactory(session);
 				
@@ -623,7 +624,8 @@ public class TeamPlay {
 		bool error = false;
 		List<Tournament> tournaments = new List<Tournament>();
 		
-		foreach (long tournamentID in SaveGame.GameData.TeamPlay.Tournaments)
+		// The tournaments the player is in (TournamentData; the old Tournaments list is only read when loading old saves).
+		foreach (long tournamentID in SaveGame.GameData.TeamPlay.KnownTournaments.Where(SaveGame.GameData.TeamPlay.IsInTournament).ToList())
 		{
 			long myTournamentID = tournamentID; // this cannot be modified and is used in a callback below
 			

@@ -70,14 +70,6 @@ public class StartTests : EngineTest
 		Assert.Empty(exceptions);
 	}
 
-	/// <summary>The team-play server's stand-in (the code's TestTeamPlayServer) and the analytics client that writes its request header.</summary>
-	static void TeamPlayServer(SaveGame save)
-	{
-		Rebar.Analytics.Analytics.SetAnalytics(new LimitedConcreteAnalytics("testapp", "test", Rebar.Analytics.AppStore.Generic, 1, false));
-		typeof(Rebar.Sauron.TeamPlay.TeamPlaySession).GetField("testServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			.SetValue(save.TeamPlay.Session, new TestTeamPlayServer());
-	}
-
 	/// <summary>A live configuration with a daily smash (the signed download is not available here): one prize each day.</summary>
 	static void DailySmashConfig()
 	{
@@ -94,7 +86,7 @@ public class StartTests : EngineTest
 			"LadderSceneLoaded", typeof(LadderController)),
 		["locker room"] = (m => m.GotoLockerRoomScene(), "LockerRoomSceneLoaded", typeof(LockerRoomController)),
 		["team play"] = (m => m.GotoTeamPlay(), "teamplayForeshadow_coach_0", typeof(DialogOld)),
-		["tournaments"] = (m => { TeamPlayServer(m.SaveGame); m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; m.GotoTeamPlay(); }, "TournamentHomeSceneLoaded", typeof(TournamentHomeSceneController)),
+		["tournaments"] = (m => { m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; m.GotoTeamPlay(); }, "TournamentHomeSceneLoaded", typeof(TournamentHomeSceneController)),
 		["versus"] = (m => m.GotoVersusScreen(), "Download RequiredA download is required to play versus mode.", typeof(Dialog)),
 		["daily smash"] = (m => { DailySmashConfig(); m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); m.DailySmash(); }, "GameSceneLoaded", typeof(GameSceneController)),
 		["store"] = (m => m.Hud.AddBasicCurrency("MainMenu"), Hud.StoreWillOpenNotification, typeof(StoreController)),

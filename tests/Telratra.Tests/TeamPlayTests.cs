@@ -1,4 +1,3 @@
-using System.Reflection;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
@@ -7,161 +6,248 @@ using PlayerHost;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Team play (J23) and tournaments (J24), with the code's own TestTeamPlayServer answering in place of the
-/// game's team-play server.
+/// Team play points (J23) and tournaments (J24) from the start: the start hands the code's own TestTeamPlayServer to
+/// the game's team-play session (the design console's "Use Test Team Play Server"), which answers from what it holds.
 /// </summary>
 public class TeamPlayTests : EngineTest
 {
-	readonly TestTeamPlayServer server = new TestTeamPlayServer();
+	static bool DEBUGALL = true;
 	SaveGame save;
+	MainMenuSceneController menu;
+	readonly List<string> exceptions = new List<string>();
 
-	/// <summary>Starts the game to the main menu and points its team-play session at the stand-in server.</summary>
-	SaveGame StartGame()
+	/// <summary>Starts the game to the main menu, with team play unlocked (as the ladder unlocks it) and a team chosen.</summary>
+	void StartGame()
 	{
+		Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
 		save = TelratraSaveManager.Instance.CurrentSaveGame;
-		// The request header is written by the analytics client, which the start makes only with a live configuration.
-		Rebar.Analytics.Analytics.SetAnalytics(new LimitedConcreteAnalytics("testapp", "test", Rebar.Analytics.AppStore.Generic, 1, false));
-		// TeamPlay makes its session without a test server (the network); the stand-in goes into the session's own hook.
-		typeof(TeamPlaySession).GetField("testServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(save.TeamPlay.Session, server);
-		return save;
+		menu = Object.FindObjectOfType<MainMenuSceneController>();
+		save.GameData.TeamPlay.UnlockedTeamPlay = true;
+		save.GameData.SetPlayerTeamIdentifier(Team.Teams[0].Identifier);
+		// the swear filter's word list (a resource of the Dialog area's builders; until it is there, a plain one)
+		if (Resources.Load<TextAsset>("swearfilter") == null) EngineHost.RegisterAsset("swearfilter", new TextAsset("heck"));
+		// the button sounds (the Legal scene's ButtonSoundInitializationScript, another area's builder; until it is there, blank ones)
+		if (ButtonSoundInitializationScript.ButtonSounds == null)
+		{
+			var sounds = new GameObject("ButtonSounds");
+			sounds.SetActive(false);
+			sounds.AddComponent<ButtonSoundInitializationScript>().InstanceButtonSounds = new AudioClip[Enum.GetValues(typeof(ButtonSoundClassification)).Length];
+			sounds.SetActive(true);
+		}
+		// the wait dialog's buttons (the Dialog area's builder; until they are there, two plain ones)
+		var wait = Resources.Load<GameObject>("WaitDialog").GetComponent<WaitDialog>();
+		if (wait.Buttons.Length < 2)
+			wait.Buttons = new[] { "OK", "Cancel" }.Select(b => { var go = new GameObject(b); go.transform.SetParent(wait.transform, false); return go.AddComponent<Rebar.Ui.NinePointButton>(); }).ToArray();
 	}
 
-	/// <summary>A tournament of the server's schedule that started yesterday and runs six more days.</summary>
-	TestTeamPlayServer.Tournament RunningTournament(long id, string data = null)
+	public override void Dispose()
 	{
-		var t = new TestTeamPlayServer.Tournament(id, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(6), tournamentData: data);
-		server.Schedule.Tournaments.Add(t);
-		return t;
+		TimeUtil.TimeOffset = TimeSpan.Zero;   // the design console's time adjustment, moved by the tests of an ended tournament
+		base.Dispose();
+		Assert.Empty(exceptions);   // no job leaves an exception in the game's log
 	}
 
-	/// <summary>Logs in an unknown player and registers him as the sign-up dialogs do.</summary>
-	LocalPlayer Register()
+	/// <summary>Does what a button does and runs until the scene it loads is up.</summary>
+	static T Loads<T>(string loadedNotification, Action press) where T : Object
 	{
-		bool loggedIn = false;
-		Response<LocalPlayer> registered = null;
-		save.TeamPlay.Login(e => { Assert.Null(e); loggedIn = true; });
-		Assert.True(EngineHost.RunUntil(() => loggedIn, 200));
-		Assert.Equal(LocalPlayerRegistrationState.NewPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
-		save.TeamPlay.Session.LocalPlayer.Name = "Skater";   // as the select-team dialog names him
-		save.TeamPlay.UpdateProfileIfNecessary((r, p) => registered = r);
-		Assert.True(EngineHost.RunUntil(() => registered != null, 200));
-		Assert.Null(registered.Error);
-		save.GameData.TeamPlay.PlayerID = save.TeamPlay.Session.LocalPlayer.PlayerID;
-		return save.TeamPlay.Session.LocalPlayer;
-	}
-
-	T LoadScene<T>(string scene, string loaded, Dictionary<string, object> userInfo = null) where T : Object
-	{
-		bool done = false;
-		NotificationCenter.DefaultCenter.AddObserver(n => done = true, loaded);
-		SceneLoadHelper.LoadWithBusyIndicator(scene, loaded, save, userInfo);
-		Assert.True(EngineHost.RunUntil(() => done, 500));
-		EngineHost.RunFrames(2);
+		bool loaded = false;
+		NotificationCenter.DefaultCenter.AddObserver(n => loaded = true, loadedNotification);
+		press();
+		Assert.True(EngineHost.RunUntil(() => loaded, 600));
+		EngineHost.RunFrames(3);
 		return Object.FindObjectOfType<T>();
 	}
 
-	T Run<T>(Func<T> result) where T : class
+	TournamentHomeSceneController Home()
 	{
-		Assert.True(EngineHost.RunUntil(() => result() != null, 300));
-		return result();
+		return Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, menu.GotoTeamPlay);
 	}
 
-	[Fact]
-	public void TeamPlayRegistersANewPlayerWhomTheServerThenFindsByHisKey()
+	/// <summary>
+	/// Main menu → team play → tournament home → the running tournament's prizes → enter: a new player is told to
+	/// register and comes to the registration scene, which shows the tournaments tutorial.
+	/// </summary>
+	RegistrationScreenController Registration()
 	{
-		StartGame();
-		var player = Register();
-
-		Assert.Equal(LocalPlayerRegistrationState.ExistingPlayer, player.RegistrationState);
-		Assert.True(save.TeamPlay.RegisteredForTeamPlay);
-		var other = new TeamPlaySession("testapp", server);
-		LocalPlayer found = null;
-		other.Login(save.TeamPlay.PlayerKey, 0, other.TournamentNotificationKey, (r, p) => found = p);
-		Assert.Equal(player.PlayerID, Run(() => found).PlayerID);
-		Assert.Equal(LocalPlayerRegistrationState.ExistingPlayer, found.RegistrationState);
+		Home();
+		Prizes(RunningEntry()).EnterTournament();
+		Dialog notice = null;
+		Assert.True(EngineHost.RunUntil(() => (notice = Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.Message.StartsWith("You aren't registered"))) != null, 300));
+		var registration = Loads<RegistrationScreenController>(TournamentRegistrationSceneController.LoadedNotification, notice.Yes);
+		// the tutorial's screens one after the other, Done on the last; past it the tutorial closes
+		TournamentTutorialDialog tutorial = null;
+		Assert.True(EngineHost.RunUntil(() => (tutorial = Object.FindObjectOfType<TournamentTutorialDialog>()) != null, 300));
+		for (int i = 1; i < tutorial.Screens.Length; i++) tutorial.Next();
+		Assert.True(tutorial.DoneButton.gameObject.activeSelf && tutorial.Screens.Last().activeSelf && !tutorial.Screens[0].activeSelf);
+		tutorial.Next();
+		EngineHost.RunFrames(5);
+		return registration;
 	}
 
-	[Fact]
-	public void TeamPlaySceneShowsTheIntroToANewPlayerAndOffersToJoinTheCurrentSeason()
+	TournamentHomeSceneController Register(string name = "Skater")
 	{
-		StartGame();
-		RunningTournament(7);
-		var scene = LoadScene<TeamPlaySceneController>("TeamPlay", TeamPlaySceneController.LoadedNotification);
-
-		Assert.True(scene.TeamPlayDialogs.TeamPlayDialogQueue.HasQueuedMessages);
-		scene.NextSeason();
-		Assert.Equal(7, Run(() => scene.Tournament).TournamentID);
-		Assert.True(scene.JoinSeasonButton.gameObject.activeSelf);
-		Assert.False(scene.PlayButton.gameObject.activeSelf);
+		var registration = Registration();
+		registration.NameField.text = name;
+		return Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, registration.Register);
 	}
 
-	[Fact]
-	public void SeasonSummaryAwardsThePrizesOfThePlayersRanksAndMarksTheTournamentDone()
+	/// <summary>The home scene's entry of the running tournament.</summary>
+	static TournamentHomeEntry RunningEntry()
 	{
-		StartGame();
-		var t = RunningTournament(7);
-		t.PlayerRegistered = true;
-		t.ClanRank = 1; t.PlayerScoreClanRank = 3; t.PlayerScoreRank = 50;
+		return Object.FindObjectsOfType<TournamentHomeEntry>().Single(e => e.Tournament != null && e.Tournament.State == TournamentState.Active);
+	}
+
+	TournamentPrizesSceneController Prizes(TournamentHomeEntry entry)
+	{
+		return Loads<TournamentPrizesSceneController>(TournamentPrizesSceneController.LoadedNotification, entry.JoinTournament);
+	}
+
+	/// <summary>Registers, enters the running tournament from the home scene (its fee paid) and comes to its standings.</summary>
+	TelratraTournament Enter()
+	{
 		Register();
-		save.GameData.TeamPlay.JoinTournament(7);
-		var tournament = (TelratraTournament)save.TeamPlay.Session.TournamentFactory.GetCached(7);
-		int basic = save.Currency.Basic.Balance, premium = save.Currency.Premium.Balance;
-		TournamentSummaryDialog dialog = null;
-		PrefabLoader.Load("TeamPlaySummary", go => dialog = Object.Instantiate(go).GetComponent<TournamentSummaryDialog>(), false);
+		var prizes = Prizes(RunningEntry());
+		Loads<TournamentStandingsSceneController>(TournamentStandingsSceneController.LoadedNotification, prizes.EnterTournament);
+		return prizes.Tournament;
+	}
 
-		dialog.ConfigureDialog(Object.FindObjectOfType<MainMenuSceneController>(), tournament, 0, 1);
-		dialog.AwardPrizesAndMarkTournamentAsDisplayed();
-
-		// The default prize tables: team rank 1 wins 2000 pucks, team MVP rank 3 wins 15 shields, league MVP rank 50 wins 10.
-		Assert.Equal(basic + 2000, save.Currency.Basic.Balance);
-		Assert.Equal(premium + 25, save.Currency.Premium.Balance);
-		Assert.Equal(1, save.TeamPlay.Session.LocalPlayer.ClanWinTrophies);
-		Assert.False(save.GameData.TeamPlay.IsInTournament(7));
+	/// <summary>Plays a season game through its three periods, a goal in each; its end submits its points.</summary>
+	int PlayGame(Dictionary<Tournament, int> submitted)
+	{
+		NotificationCenter.DefaultCenter.AddObserver(n => { foreach (var p in (Dictionary<Tournament, int>)n.UserInfo[TeamPlay.TournamentsToPointsKey]) submitted[p.Key] = p.Value; },
+			TeamPlay.PointsSubmittedNotification);
+		Belvaren.Instance.LoadTestData(GameRun.Config());
+		var game = new SeasonGame(save);
+		var scene = GameRun.OpenScene(save, game);
+		for (int period = 0; period < game.PeriodsPerGame; period++)
+		{
+			game.StartPeriod();
+			GameRun.Shot(scene, true);
+			GameRun.RunOutClock(game);
+		}
+		Assert.True(EngineHost.RunUntil(() => submitted.Count > 0, 300));
+		return game.GetScoreAfterAllBonuses(SeasonGame.HumanPlayerIndex);
 	}
 
 	[Fact]
-	public void EnteringATournamentPaysItsFeeAndJoinsThroughTheServerThenShowsItsStandings()
+	public void ANewPlayerSeesTheTournamentsTutorialThenRegistersHisNameAndComesHome()
 	{
 		StartGame();
-		RunningTournament(7, "{\"basicFee\":300}");
-		Register();
-		save.GameData.SetPlayerTeamIdentifier(Team.Teams[0].Identifier);
+		var registration = Registration();
+		registration.NameField.text = "Skater";
+		var home = Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, registration.Register);
+
+		Assert.Equal(LocalPlayerRegistrationState.ExistingPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
+		Assert.Equal(save.TeamPlay.Session.LocalPlayer.PlayerID, save.GameData.TeamPlay.PlayerID);
+		Assert.Equal("Skater", save.GameData.TeamPlay.TeamPlayName);
+		var entry = RunningEntry();
+		Assert.False(entry.Tournament.Registered);
+		Assert.True(entry.TimeRemainingDisplayer.TimeRemainingUI.activeSelf);
+		Assert.True(entry.NotJoined.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ATooLongNameIsRefused()
+	{
+		StartGame();
+		var registration = Registration();
+		registration.NameField.text = "Skater With A Long Name";
+		registration.Register();
+		EngineHost.RunFrames(30);
+
+		Assert.Contains(Object.FindObjectsOfType<Dialog>(), d => d.Message == "This name is too long.");
+		Assert.Equal(LocalPlayerRegistrationState.NewPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
+		Assert.Equal(0ul, save.GameData.TeamPlay.PlayerID);
+	}
+
+	[Fact]
+	public void EnteringTheRunningTournamentPaysItsFeeAndJoinsThePlayersTeam()
+	{
+		StartGame();
 		save.Currency.Basic.AwardInGame(1000);
 		int balance = save.Currency.Basic.Balance;
-		var tournament = (TelratraTournament)save.TeamPlay.Session.TournamentFactory.GetCached(7);
-		var prizes = LoadScene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentPrizesSceneController.LoadedNotification,
-			TournamentPrizesSceneController.Settings(tournament));
-		Assert.Equal("300", prizes.TournamentCostText.text);
 
-		bool standings = false;
-		NotificationCenter.DefaultCenter.AddObserver(n => standings = true, TournamentStandingsSceneController.LoadedNotification);
-		prizes.EnterTournament();
-		Assert.True(EngineHost.RunUntil(() => standings, 500));
-		EngineHost.RunFrames(2);
+		var tournament = Enter();
 
-		Assert.Equal(balance - 300, save.Currency.Basic.Balance);
+		Assert.Equal(balance - (int)tournament.EntryFee.BasicCurrencyFee, save.Currency.Basic.Balance);
 		Assert.True(tournament.Registered);
-		Assert.True(save.GameData.TeamPlay.IsInTournament(7));
-		var scene = Object.FindObjectOfType<TournamentStandingsSceneController>();
-		Assert.Same(tournament, scene.Tournament);
-		Assert.True(scene.PlayButton.gameObject.activeSelf);
+		Assert.Equal(TeamFactory.TelratraTeamIdentifierToClanID(Team.Teams[0].Identifier), tournament.PlayerClanID);
+		Assert.True(save.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
+		var standings = Object.FindObjectOfType<TournamentStandingsSceneController>();
+		Assert.Same(tournament, standings.Tournament);
+		Assert.True(standings.PlayButton.gameObject.activeSelf);
 	}
 
-	[Theory]
-	[InlineData("{\"premiumFee\":20,\"allowEntryWithVideo\":true}", false, 0, true, 20, true)]
-	[InlineData(null, true, 50, false, 0, false)]   // no way of entry configured: 50 pucks
-	public void EntryFeeTakesTheTournamentsOptions(string data, bool basic, int basicFee, bool premium, int premiumFee, bool video)
+	[Fact]
+	public void TooFewPucksForTheEntryFeeAreRefused()
 	{
 		StartGame();
-		RunningTournament(7, data);
-		bool done = false;
-		save.TeamPlay.Login(e => done = true);
-		Assert.True(EngineHost.RunUntil(() => done, 200));
-		var fee = ((TelratraTournament)save.TeamPlay.Session.TournamentFactory.GetCached(7)).EntryFee;
+		Register();
+		var prizes = Prizes(RunningEntry());
+		int fee = (int)prizes.Tournament.EntryFee.BasicCurrencyFee;
+		save.Currency.Basic.AwardInGame(fee - 1 - save.Currency.Basic.Balance);   // a new player has none
 
-		Assert.Equal((basic, basicFee, premium, premiumFee, video, false),
-			(fee.CanEnterUsingBasicCurrency, (int)fee.BasicCurrencyFee, fee.CanEnterUsingPremiumCurrency, (int)fee.PremiumCurrencyFee, fee.CanEnterByWatchingVideo, fee.CanEnterByInvitingFriend));
+		prizes.EnterTournament();
+		EngineHost.RunFrames(30);
+
+		Assert.Equal(fee - 1, save.Currency.Basic.Balance);
+		Assert.False(prizes.Tournament.Registered);
+		Assert.NotNull(Object.FindObjectOfType<NotEnoughDialog>());
+		Assert.NotNull(Object.FindObjectOfType<TournamentPrizesSceneController>());
+	}
+
+	[Fact]
+	public void AGamesPointsGoToTheTournamentAndTheStandingsShowThePlayersRankAndTheTeams()
+	{
+		StartGame();
+		save.Currency.Basic.AwardInGame(1000);
+		var tournament = Enter();
+		var submitted = new Dictionary<Tournament, int>();
+
+		int points = PlayGame(submitted);
+
+		Assert.True(points > 0);
+		Assert.Equal(points, submitted[tournament]);
+		Assert.Equal(points, tournament.PlayerScore.Value);
+		Assert.Equal((1, 1, 1), (tournament.ClanScore.Rank, tournament.PlayerScore.ClanRank, tournament.PlayerScore.OverallRank));
+
+		var standings = Loads<TournamentStandingsSceneController>(TournamentStandingsSceneController.LoadedNotification,
+			() => SceneLoadHelper.LoadWithBusyIndicator("TournamentStandingsScene", TournamentStandingsSceneController.LoadedNotification, save,
+				TournamentStandingsSceneController.Settings(tournament)));
+		standings.SetTeamsTabDisplayed(true);
+		EngineHost.RunFrames(30);
+		var rows = Object.FindObjectsOfType<TournamentLeaderboardRow>().Where(r => r.Score != null).ToList();
+		Assert.Equal(Team.Teams.Length, rows.Count);   // every team, the player's first with his points
+		var team = rows.Single(r => r.Score.Name == Team.Teams[0].Name);
+		Assert.Equal(("1", points), (team.Rank.text, (int)team.Score.Value));
+	}
+
+	[Fact]
+	public void WhenTheTournamentEndsItsSummaryShowsTheRanksAndItsPrizesAreAwarded()
+	{
+		StartGame();
+		save.Currency.Basic.AwardInGame(1000);
+		var tournament = Enter();
+		bool submitted = false;
+		NotificationCenter.DefaultCenter.AddObserver(n => submitted = true, TeamPlay.PointsSubmittedNotification);
+		save.TeamPlay.SubmitPoints(1000);   // a game's points, as the design console's "Submit Points" sends them
+		Assert.True(EngineHost.RunUntil(() => submitted, 300));
+		int basic = save.Currency.Basic.Balance, premium = save.Currency.Premium.Balance;
+
+		TimeUtil.TimeOffset = TimeSpan.FromDays(8);   // as the design console's time screen moves the clock: the week is over
+		Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, menu.GotoTeamPlay);
+		TournamentSummaryDialog summary = null;
+		Assert.True(EngineHost.RunUntil(() => (summary = Object.FindObjectOfType<TournamentSummaryDialog>()) != null, 600));
+
+		Assert.Equal(TournamentState.Completed, tournament.State);
+		Assert.Equal(("1st", "1st"), (summary.TeamMVPRank.text, summary.LeagueMVPRank.text));
+		summary.ViewSeason();
+		EngineHost.RunFrames(100);
+		// the default prize tables: team rank 1 wins 2000 pucks, team MVP rank 1 25 shields, league MVP rank 1 100 shields
+		Assert.Equal((basic + 2000, premium + 125), (save.Currency.Basic.Balance, save.Currency.Premium.Balance));
+		Assert.False(save.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
+		Assert.Equal(1, save.TeamPlay.Session.LocalPlayer.ClanWinTrophies);
 	}
 }

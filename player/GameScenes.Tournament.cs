@@ -1,0 +1,76 @@
+// The tournament scenes' parts (TournamentHomeScene, TournamentRegistrationScene, TournamentStandingsScene,
+// TournamentPrizesScene) and the team-play server the start hands in: what their scene files and prefabs would hold.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PlayerHost
+{
+	public static partial class GameScenes
+	{
+		/// <summary>Screens of the "TeamPlayInfo" tutorial (how tournaments work, teams and points, prizes).</summary>
+		const int TournamentTutorialScreens = 3;
+		/// <summary>Dots of a tournament's prize meter.</summary>
+		const int PrizeDots = 5;
+		/// <summary>A profile's displayers of single-player trophies (the season's trophies that a player owns).</summary>
+		const int ProfileTrophyDisplayers = 4;
+
+		static partial void TournamentParts()
+		{
+			// The start turns on the design console's "Use Test Team Play Server": the session of the running game answers
+			// through the code's own TestTeamPlayServer (the game's team-play server is not here).
+			GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
+
+			// an award (a tournament's prizes) flies to the HUD as particles
+			Companions[typeof(AnimatedAward)] = new[] { typeof(ParticleSystem) };
+			// an entry's countdown shows one of its three states
+			Setups[typeof(TournamentTimeRemainingDisplay)] = (c, asset) => Fill(c, c.gameObject, asset, 1);
+			// a tournament's prize level in dots
+			Setups[typeof(TournamentPrizeMeter)] = (c, asset) => ((TournamentPrizeMeter)c).PrizeDots = Parts<Image>(c, "PrizeDot", PrizeDots, asset);
+			// the registration screen: the name field, the swear filter that checks it, the button
+			Setups[typeof(RegistrationScreenController)] = (c, asset) => Fill(c, c.gameObject, asset, 1);
+			// the tutorial's screens, one lit step light each; the first shows, with Next (Done on the last)
+			Setups[typeof(TournamentTutorialDialog)] = (c, asset) =>
+			{
+				var dialog = (TournamentTutorialDialog)c;
+				dialog.Screens = new GameObject[TournamentTutorialScreens];
+				dialog.ScreenLights = Parts<Image>(dialog, "ScreenLight", TournamentTutorialScreens, asset);
+				for (int i = 0; i < TournamentTutorialScreens; i++)
+				{
+					dialog.Screens[i] = Child(dialog.gameObject, "Screen" + i, asset);
+					dialog.Screens[i].SetActive(i == 0);
+				}
+				dialog.DoneButton = Part<Button>(dialog, "DoneButton", b => b.gameObject.SetActive(false), asset);
+			};
+			// the profile's team-play trophies (team MVP, league MVP, winning team) and its single-player trophies
+			Setups[typeof(TournamentProfileController)] = (c, asset) =>
+			{
+				var profile = (TournamentProfileController)c;
+				profile.TeamPlayTrophies = Parts<NewTrophyDisplayer>(profile, "TeamPlayTrophy", 3, asset);
+				profile.SinglePlayerTrophies = Parts<NewTrophyDisplayer>(profile, "Trophy", ProfileTrophyDisplayers, asset);
+			};
+			// a leaderboard's rows (the player's own too) are copies of prototypes that show a score
+			var leaderboard = Setups[typeof(TournamentLeaderboardController)];
+			Setups[typeof(TournamentLeaderboardController)] = (c, asset) =>
+			{
+				var board = (TournamentLeaderboardController)c;
+				leaderboard(c, asset);
+				// the rows lie in the scroll view's content, which scrolls the player's own row into view
+				board.ScrollView = Part<ScrollRect>(board, "ScrollView", s => s.gameObject.AddComponent<RectTransform>(), asset);
+				board.ScrollView.content = Child(board.ScrollView.gameObject, "Content", asset).AddComponent<RectTransform>();
+				board.ScrollViewContent = board.ScrollView.content;
+				board.RowPrototype = Part<TournamentLeaderboardRow>(board.ScrollViewContent, "RowPrototype", r => r.gameObject.AddComponent<RectTransform>(), asset).gameObject;
+				board.MyRowPrototype = Part<TournamentLeaderboardRow>(board.ScrollViewContent, "MyRowPrototype", r => r.gameObject.AddComponent<RectTransform>(), asset).gameObject;
+			};
+		}
+
+		/// <summary>
+		/// The tournament scenes that a player may see first in a session tell him of rewards and of an ended tournament
+		/// (its summary): they hold a RewardNotifier.
+		/// </summary>
+		static void TournamentRewards(TournamentSceneController scene)
+		{
+			Wire(scene.gameObject.AddComponent<RewardNotifier>(), false);
+		}
+	}
+}
