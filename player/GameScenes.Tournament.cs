@@ -65,6 +65,20 @@ namespace PlayerHost
 		}
 
 		/// <summary>
+		/// The home scene's canvas holds the scroller whose content holds the entries, copies of the prototype; the first
+		/// running tournament's entry is scrolled into view.
+		/// </summary>
+		static void TournamentHome(TournamentHomeSceneController home)
+		{
+			home.gameObject.AddComponent<RectTransform>();
+			home.gameObject.AddComponent<Canvas>();
+			home.Scroller = Part<ScrollRect>(home, "Scroller", s => s.gameObject.AddComponent<RectTransform>());
+			home.Scroller.content = Child(home.Scroller.gameObject, "Content", false).AddComponent<RectTransform>();
+			home.EntryPrototype = Part<TournamentHomeEntry>(home.Scroller.content, "EntryPrototype", e => e.gameObject.AddComponent<RectTransform>()).gameObject;
+			TournamentRewards(home);
+		}
+
+		/// <summary>
 		/// The tournament scenes that a player may see first in a session tell him of rewards and of an ended tournament
 		/// (its summary): they hold a RewardNotifier.
 		/// </summary>

@@ -52,7 +52,7 @@ namespace PlayerHost
 				c => c.Aspects = Aspects<TeamPlaySceneController.TeamPlayAspect, TeamPlayContentScreen.Type>(c,
 					t => t <= TeamPlayContentScreen.Type.Profile ? typeof(TeamPlayProfileController) : typeof(TeamPlayLeaderboardController))));
 			EngineHost.RegisterScene("TournamentHomeScene", () => Scene<TournamentHomeSceneController>("TournamentHomeScene",
-				c => { c.EntryPrototype = Part<TournamentHomeEntry>(c, "EntryPrototype").gameObject; TournamentRewards(c); }));
+				TournamentHome));
 			EngineHost.RegisterScene("TournamentRegistrationScene", () => Scene<TournamentRegistrationSceneController>("TournamentRegistrationScene",
 				c => Part<RegistrationScreenController>(c, "RegistrationScreen")));
 			EngineHost.RegisterScene("TournamentStandingsScene", () => Scene<TournamentStandingsSceneController>("TournamentStandingsScene",

@@ -222,6 +222,16 @@ public class TeamPlayTests : EngineTest
 		Assert.Equal(Team.Teams.Length, rows.Count);   // every team, the player's first with his points
 		var team = rows.Single(r => r.Score.Name == Team.Teams[0].Name);
 		Assert.Equal(("1", points), (team.Rank.text, (int)team.Score.Value));
+
+		team.Click();   // the team's MVPs
+		EngineHost.RunFrames(30);
+		var mvp = Object.FindObjectsOfType<TournamentLeaderboardRow>().Single(r => r.Score is PlayerScore);
+		Assert.Equal(("Skater", "1", points), (mvp.Score.Name, mvp.Rank.text, (int)mvp.Score.Value));
+		mvp.Click();   // his profile, with the trophies he has won and the tournaments he has played
+		EngineHost.RunFrames(30);
+		var profile = (TournamentProfileController)standings.Aspects.Single(a => a.WhenToDisplay == TournamentContentScreen.Type.Profile).Displayer;
+		Assert.Equal(("Skater", "1", "0"), (profile.Name.text, profile.SeasonsPlayed.text, profile.SeasonsWon.text));
+		Assert.Equal(TeamPlayTrophy.WinningTeamTrophy.Name, profile.TeamPlayTrophies[2].TrophyName.text);
 	}
 
 	[Fact]
