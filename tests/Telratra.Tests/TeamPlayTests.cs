@@ -11,15 +11,15 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class TeamPlayTests : EngineTest
 {
-	static bool DEBUGALL = true;
 	SaveGame save;
 	MainMenuSceneController menu;
 	readonly List<string> exceptions = new List<string>();
+	Application.LogCallback log;
 
 	/// <summary>Starts the game to the main menu, with team play unlocked (as the ladder unlocks it) and a team chosen.</summary>
 	void StartGame()
 	{
-		Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
+		Application.logMessageReceived += log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
 		save = TelratraSaveManager.Instance.CurrentSaveGame;
@@ -45,6 +45,7 @@ public class TeamPlayTests : EngineTest
 	public override void Dispose()
 	{
 		TimeUtil.TimeOffset = TimeSpan.Zero;   // the design console's time adjustment, moved by the tests of an ended tournament
+		Application.logMessageReceived -= log;
 		base.Dispose();
 		Assert.Empty(exceptions);   // no job leaves an exception in the game's log
 	}
