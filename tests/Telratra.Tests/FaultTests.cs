@@ -191,7 +191,6 @@ public class FaultEconomyTests : StartedGameTest
 	[Fact]
 	public void LeavingTheLockerRoomCommitsTheOpenNameEdit()
 	{
-		EngineHost.RegisterAsset("swearfilter", new TextAsset("heck"));   // the bad-word list (issue 14)
 		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
 		EngineHost.RunFrames(3);
@@ -214,7 +213,6 @@ public class FaultTournamentTests : EngineTest
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
 		var menu = Object.FindObjectOfType<MainMenuSceneController>();
-		StartTests.TeamPlayServer(menu.SaveGame);
 		menu.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true;
 		menu.GotoTeamPlay();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TournamentHomeSceneController>() != null, 500));
