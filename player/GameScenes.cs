@@ -33,8 +33,9 @@ namespace PlayerHost
 				c.InboxDisplayer = c.gameObject.AddComponent<InboxOpener>();
 				c.InboxDisplayer.InboxPrefab = Prefab("Inbox", typeof(Rebar.Sauron.InboxDisplayer), false).gameObject;
 				Wire(c.InboxDisplayer, false);
+				MainMenuParts(c);
 			}));
-			EngineHost.RegisterScene("LadderScene", () => Scene<LadderController>("LadderScene"));
+			EngineHost.RegisterScene("LadderScene", () => Scene<LadderController>("LadderScene", LadderParts));
 			EngineHost.RegisterScene("GameScene", () => Scene<GameSceneController>("GameScene", c =>
 			{
 				// the player sees the game through the game camera; the puck is a rigid body; the HUD hides in intermissions
@@ -47,7 +48,7 @@ namespace PlayerHost
 				c.Overlay = Child(c.gameObject, "Overlay", true);
 				c.Overlay.AddComponent<Animator>();
 			}));
-			EngineHost.RegisterScene("LockerRoomScene", () => Scene<LockerRoomController>("LockerRoomScene", depth: WireDepth + 1));
+			EngineHost.RegisterScene("LockerRoomScene", () => LockerRoomParts(Scene<LockerRoomController>("LockerRoomScene", depth: WireDepth + 1)));
 			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay",
 				c => c.Aspects = Aspects<TeamPlaySceneController.TeamPlayAspect, TeamPlayContentScreen.Type>(c,
 					t => t <= TeamPlayContentScreen.Type.Profile ? typeof(TeamPlayProfileController) : typeof(TeamPlayLeaderboardController))));
@@ -59,7 +60,7 @@ namespace PlayerHost
 					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController))));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene"));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen",
-				c => c.CharacterEditors = new CharacterEditor[] { Part<VsPlayerOneCharacterEditor>(c, "PlayerOne"), Part<VsPlayerTwoCharacterEditor>(c, "PlayerTwo") }));
+				c => c.CharacterEditors = new CharacterEditor[] { Editor<VsPlayerOneCharacterEditor>(c, "PlayerOne"), Editor<VsPlayerTwoCharacterEditor>(c, "PlayerTwo") }));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));
 			// the parts of each area, in their own files: they add to the tables below before the prefabs are made
 			GameParts();
@@ -98,8 +99,8 @@ namespace PlayerHost
 		static void BuildLegal()
 		{
 			current = null;
-			var legal = new GameObject(LegalScene).AddComponent<LegalSceneController>();
-			var init = Child(legal.gameObject, "Initialization", false);
+			var legal = new GameObject("LegalScene").AddComponent<LegalSceneController>();
+			var init = new GameObject("Initialization");
 			init.AddComponent<CrashHandlerInit>();
 			init.AddComponent<Rebar.Sauron.SauronBehaviour>();
 			legal.InitializationScript = init.AddComponent<TelratraInitializationScript>();
@@ -110,6 +111,7 @@ namespace PlayerHost
 			init.AddComponent<RecoveryManager>();
 			init.AddComponent<ImmersiveMode>();
 			init.AddComponent<TimeWindowedRewardMonitor>();
+			LegalParts(init);
 			Wire(legal, false);
 			Wire(Child(legal.gameObject, "DialogRoot", false).AddComponent<DialogRoot>(), false);
 			foreach (var c in init.GetComponents<MonoBehaviour>()) Wire(c, false);

@@ -43,6 +43,8 @@ namespace UnityEngine
 			Engine.Broadcast("OnApplicationPause", paused);
 			Engine.Broadcast("OnApplicationFocus", !paused);
 		}
+		/// <summary>The player types text on the keyboard last opened and presses done.</summary>
+		public static void TypeOnKeyboard(string text) { TouchScreenKeyboard.opened.text = text; TouchScreenKeyboard.opened.finished = true; }
 		public static void Reset() { Engine.Reset(); }
 	}
 

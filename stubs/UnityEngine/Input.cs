@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: input (Input, Touch, TouchPhase, KeyCode, TouchScreenKeyboard). There is no
-// screen or keyboard here: no touch is reported and no key goes up; an opened keyboard keeps its text and stays open.
+// screen or keyboard here: no touch is reported and no key goes up; an opened keyboard keeps its text and stays open
+// until the host types on it (EngineHost.TypeOnKeyboard: the player enters text and presses done).
 namespace UnityEngine
 {
 	public enum TouchPhase
@@ -53,6 +54,8 @@ namespace UnityEngine
 	public class TouchScreenKeyboard
 	{
 		private string content;
+		internal static TouchScreenKeyboard opened;
+		internal bool finished;
 
 		private TouchScreenKeyboard(string text)
 		{
@@ -62,7 +65,7 @@ namespace UnityEngine
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection,
 			bool multiline, bool secure, bool alert, string textPlaceholder)
 		{
-			return new TouchScreenKeyboard(text);
+			return opened = new TouchScreenKeyboard(text);
 		}
 
 		public string text
@@ -73,7 +76,7 @@ namespace UnityEngine
 
 		public bool done
 		{
-			get { return false; }
+			get { return finished; }
 		}
 
 		public bool wasCanceled

@@ -11,10 +11,13 @@ public class ProgressTests : StartedGameTest
 	{
 		var catalogue = base.Catalogue();
 		catalogue["quests"] = D(("game", L(D(("expression", "1"), ("event", "EVENT_GAME_PLAYED")))));
-		catalogue["playRewards"] = L(D(("id", 7), ("startDate", "2015/1/1"), ("endDate", "2099/12/31"), ("repeat", D(("duration", 24f), ("period", 24f))),
-			("rewards", L(D(("currency", "premium"), ("quantity", 5)))), ("dialog", D(("text", "Thanks for playing today!")))));
+		catalogue["playRewards"] = DailyReward();
 		return catalogue;
 	}
+
+	/// <summary>A play reward of 5 premium each day, with its dialog's text.</summary>
+	internal static List<object> DailyReward() => L(D(("id", 7), ("startDate", "2015/1/1"), ("endDate", "2099/12/31"), ("repeat", D(("duration", 24f), ("period", 24f))),
+		("rewards", L(D(("currency", "premium"), ("quantity", 5)))), ("dialog", D(("text", "Thanks for playing today!")))));
 
 	/// <summary>The player leaves the game and comes back: the game checks its time-windowed rewards.</summary>
 	static void ComeBackToTheGame()

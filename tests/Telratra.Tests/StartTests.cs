@@ -24,8 +24,11 @@ public class StartTests : EngineTest
 		if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
 	}
 
+	void HandInTeamPlayServer(Notification note) => TeamPlayServer(TelratraSaveManager.Instance.CurrentSaveGame);
+
 	public override void Dispose()
 	{
+		NotificationCenter.DefaultCenter.RemoveObserver(this);
 		Application.logMessageReceived -= Logged;
 		base.Dispose();
 	}
@@ -35,6 +38,8 @@ public class StartTests : EngineTest
 	MainMenuSceneController Start()
 	{
 		GameScenes.Register();
+		// the team-play server as the main menu loads, before its reward notifier logs in
+		NotificationCenter.DefaultCenter.AddObserver(HandInTeamPlayServer, MainMenuSceneController.LoadedNotification);
 		Assert.True(GameScenes.StartToMainMenu());
 		return Object.FindObjectOfType<MainMenuSceneController>();
 	}
@@ -79,7 +84,7 @@ public class StartTests : EngineTest
 	}
 
 	/// <summary>A live configuration with a daily smash (the signed download is not available here): one prize each day.</summary>
-	static void DailySmashConfig()
+	internal static void DailySmashConfig()
 	{
 		var day = GameRun.L(GameRun.D(("weight", 1.0), ("coins", 1)));
 		var prize = GameRun.D(("currency", "basic"), ("quantity", 100));
@@ -94,7 +99,8 @@ public class StartTests : EngineTest
 			"LadderSceneLoaded", typeof(LadderController)),
 		["locker room"] = (m => m.GotoLockerRoomScene(), "LockerRoomSceneLoaded", typeof(LockerRoomController)),
 		["team play"] = (m => m.GotoTeamPlay(), "teamplayForeshadow_coach_0", typeof(DialogOld)),
-		["tournaments"] = (m => { TeamPlayServer(m.SaveGame); m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; m.GotoTeamPlay(); }, "TournamentHomeSceneLoaded", typeof(TournamentHomeSceneController)),
+		// a new player (the main menu has logged him in to team play) registers first
+		["tournaments"] = (m => { m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; m.GotoTeamPlay(); }, TournamentRegistrationSceneController.LoadedNotification, typeof(TournamentRegistrationSceneController)),
 		["versus"] = (m => m.GotoVersusScreen(), "Download RequiredA download is required to play versus mode.", typeof(Dialog)),
 		["daily smash"] = (m => { DailySmashConfig(); m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); m.DailySmash(); }, "GameSceneLoaded", typeof(GameSceneController)),
 		["store"] = (m => m.Hud.AddBasicCurrency("MainMenu"), Hud.StoreWillOpenNotification, typeof(StoreController)),

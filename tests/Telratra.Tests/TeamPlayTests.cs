@@ -19,12 +19,17 @@ public class TeamPlayTests : EngineTest
 	SaveGame StartGame()
 	{
 		GameScenes.Register();
+		// As the main menu loads (before its reward notifier logs in to look for ended tournaments):
+		NotificationCenter.DefaultCenter.AddObserver(n =>
+		{
+			save = TelratraSaveManager.Instance.CurrentSaveGame;
+			// The request header is written by the analytics client, which the start makes only with a live configuration.
+			Rebar.Analytics.Analytics.SetAnalytics(new LimitedConcreteAnalytics("testapp", "test", Rebar.Analytics.AppStore.Generic, 1, false));
+			// TeamPlay makes its session without a test server (the network); the stand-in goes into the session's own hook.
+			typeof(TeamPlaySession).GetField("testServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(save.TeamPlay.Session, server);
+		}, MainMenuSceneController.LoadedNotification);
 		Assert.True(GameScenes.StartToMainMenu());
-		save = TelratraSaveManager.Instance.CurrentSaveGame;
-		// The request header is written by the analytics client, which the start makes only with a live configuration.
-		Rebar.Analytics.Analytics.SetAnalytics(new LimitedConcreteAnalytics("testapp", "test", Rebar.Analytics.AppStore.Generic, 1, false));
-		// TeamPlay makes its session without a test server (the network); the stand-in goes into the session's own hook.
-		typeof(TeamPlaySession).GetField("testServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(save.TeamPlay.Session, server);
+		NotificationCenter.DefaultCenter.RemoveObserver(this, MainMenuSceneController.LoadedNotification);
 		return save;
 	}
 
@@ -154,8 +159,8 @@ public class TeamPlayTests : EngineTest
 	[InlineData(null, true, 50, false, 0, false)]   // no way of entry configured: 50 pucks
 	public void EntryFeeTakesTheTournamentsOptions(string data, bool basic, int basicFee, bool premium, int premiumFee, bool video)
 	{
-		StartGame();
 		RunningTournament(7, data);
+		StartGame();
 		bool done = false;
 		save.TeamPlay.Login(e => done = true);
 		Assert.True(EngineHost.RunUntil(() => done, 200));

@@ -1,0 +1,158 @@
+// The menu scenes' parts: what the Legal, MainMenu, LadderScene, LockerRoomScene and VersusScreen scene files hold
+// beyond their controllers (see GameScenes.cs): the kept initialization object and its button sounds, the main menu's
+// buttons, reward notifier, daily smash button and design console openers, the ladder's rungs, the locker room's
+// skills, stats and text fields, and the character editors wired to their render parts.
+using System;
+using System.Collections.Generic;
+using Rebar.Ui;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace PlayerHost
+{
+	public static partial class GameScenes
+	{
+		static partial void MenuParts()
+		{
+			// a ladder rung shows its state through its animator; the daily smash button plays its own
+			Companions[typeof(LadderRung)] = new[] { typeof(Animator) };
+			Companions[typeof(DailySmashButtonController)] = new[] { typeof(Animator) };
+			// a rung's logos are sprites; its scores show once it has them
+			Setups[typeof(LadderRung)] = (c, asset) =>
+			{
+				var rung = (LadderRung)c;
+				rung.PlayerTeamLogo = Part<SpriteRenderer>(rung, "PlayerTeamLogo", null, asset).gameObject;
+				rung.OpposingTeamLogo = Part<SpriteRenderer>(rung, "OpposingTeamLogo", null, asset).gameObject;
+				TextBox Hidden(string name) { var box = Part<TextBox>(rung, name, null, asset); box.gameObject.SetActive(false); return box; }
+				(rung.PlayerScore, rung.OpponentScore, rung.PlayerWins, rung.OpponentWins) = (Hidden("PlayerScore"), Hidden("OpponentScore"), Hidden("PlayerWins"), Hidden("OpponentWins"));
+			};
+			// the profiling screens instantiate these prefabs; the physics test sets their bodies and colliders
+			Setups[typeof(ShowProfilingControls)] = (c, asset) =>
+			{
+				foreach (var f in typeof(ShowProfilingControls).GetFields())
+				{
+					if (f.FieldType != typeof(GameObject)) continue;
+					var prefab = EngineHost.CreatePrefab(f.Name);
+					if (f.Name.EndsWith("PhysicsObject", StringComparison.Ordinal)) prefab.AddComponent<Rigidbody>();
+					else if (f.Name.EndsWith("Collider", StringComparison.Ordinal)) prefab.AddComponent<BoxCollider>();
+					f.SetValue(c, prefab);
+				}
+			};
+			// a text field scrolls the page it is on (the locker room's) into view, where a scene has one
+			Empty.Add((typeof(EditText), nameof(EditText.Scroller)));
+		}
+
+		/// <summary>
+		/// The Legal scene's initialization object: kept for the whole game, as the observers its scripts add (the
+		/// time-windowed rewards) and Aragog's calls to them expect; and the button sounds, one clip per sound (none for None).
+		/// </summary>
+		static void LegalParts(GameObject init)
+		{
+			Object.DontDestroyOnLoad(init);
+			var sounds = (ButtonSoundClassification[])Enum.GetValues(typeof(ButtonSoundClassification));
+			init.AddComponent<ButtonSoundInitializationScript>().InstanceButtonSounds =
+				Array.ConvertAll(sounds, s => s == ButtonSoundClassification.None ? null : Blank<AudioClip>(s.ToString()));
+		}
+
+		/// <summary>A button on the object, whose click (OnClick) reaches the object's script.</summary>
+		static void MenuClickable(Component script)
+		{
+			Wire(Add(script.gameObject, typeof(Button), false), false);
+		}
+
+		/// <summary>A button of the menu scenes whose click calls the target's method (as its SendMessageOnClick does).</summary>
+		static T MenuButton<T>(Component owner, string name, Component target, string method, bool asset = false) where T : Button
+		{
+			return Part<T>(owner, name, b =>
+			{
+				var relay = b.gameObject.AddComponent<SendMessageOnClick>();
+				relay.Target = target;
+				relay.MethodName = method;
+			}, asset);
+		}
+
+		/// <summary>
+		/// The main menu's buttons (named as LowMemoryIntegrationTest finds them), the reward notifier, the daily smash
+		/// button, and the design console's opener with the profiling controls' under it (hidden while the console is off).
+		/// </summary>
+		static void MainMenuParts(MainMenuSceneController menu)
+		{
+			menu.SettingsDisplayer.name = "button_settings";
+			MenuClickable(menu.SettingsDisplayer);   // its click opens or closes the settings
+			menu.SettingsDisplayer.SettingsPrefab.name = "menu_settings";
+			MenuButton<Button>(menu, "inbox_hitarea", menu.InboxDisplayer, nameof(InboxOpener.OpenInbox));
+			var inbox = menu.InboxDisplayer.InboxPrefab.GetComponent<Rebar.Sauron.InboxDisplayer>();
+			MenuButton<Button>(inbox, "Close", inbox, nameof(Rebar.Sauron.InboxDisplayer.Close), true);
+			MenuButton<Button>(menu, "button_lockerroom", menu, nameof(MainMenuSceneController.GotoLockerRoomScene));
+			MenuButton<Button>(menu, "button_play", menu, nameof(MainMenuSceneController.GotoCareer));
+			menu.VersusModeButton = MenuButton<Button>(menu, "button_versus", menu, nameof(MainMenuSceneController.GotoVersusScreen));
+			menu.TeamPlayButton = MenuButton<Button>(menu, "button_teamplay", menu, nameof(MainMenuSceneController.GotoTeamPlay));
+			menu.SignInButton = MenuButton<Button>(menu, "button_signin", menu, nameof(MainMenuSceneController.FacebookSignIn));
+			var smash = MenuButton<NinePointButton>(menu, "button_dailysmash", menu, nameof(MainMenuSceneController.DailySmash));
+			var smashController = (DailySmashButtonController)Add(smash.gameObject, typeof(DailySmashButtonController), false);
+			(smashController.Controller, smashController.Button, smashController.Animator) = (menu, smash, smash.GetComponent<Animator>());
+			Part<RewardNotifier>(menu, "RewardNotifier", n => n.Controller = menu);
+			var console = Part<Button>(menu, "button_console", b => b.gameObject.AddComponent<ShowConsole>());
+			Part<Button>(console, "button_profiling", b => Wire(Add(b.gameObject, typeof(ShowProfilingControls), false), false));
+		}
+
+		/// <summary>
+		/// The ladder: its scroller's content holds a rung for each series of the season from the bottom (a bonus rung
+		/// before each series with a bonus game), the team-play rung at its place, and the play button.
+		/// </summary>
+		static void LadderParts(LadderController ladder)
+		{
+			ladder.Scroller = Part<ScrollController>(ladder, "Scroller");
+			ladder.ScrollerContent = Part<SizeBehavior>(ladder.Scroller, "Content", c => c.gameObject.AddComponent<ScrollableGameObject>());
+			var rungs = new List<LadderRung>();
+			for (int series = 0; series < Season.TotalLength; series++)
+			{
+				if (Season.HasBonusGame(series)) rungs.Add(Part<LadderRung>(ladder.ScrollerContent, "Bonus" + series, r => r.IsBonus = true));
+				rungs.Add(Part<LadderRung>(ladder.ScrollerContent, "Series" + series));
+			}
+			rungs.Insert(LadderController.TeamPlayUnlockedLadderRungIndex, Part<LadderRung>(ladder.ScrollerContent, "TeamPlay", r => r.IsTeamPlay = true));
+			for (int i = 0; i < rungs.Count; i++) rungs[i].transform.localPosition = new Vector3(0f, i, 0f);
+			ladder.RungsInOrderFromBottomToTop = rungs.ToArray();
+			MenuButton<Button>(ladder, "button_smash", ladder, nameof(LadderController.StartGame));
+		}
+
+		/// <summary>
+		/// The locker room (the career screen LowMemoryIntegrationTest waits for): a skill bar for each skill, each a
+		/// button; the stats page; the name and number fields on the page its scroller scrolls; the button to the ladder.
+		/// </summary>
+		static void LockerRoomParts(LockerRoomController room)
+		{
+			room.name = "CareerScene";
+			room.Skills = Array.ConvertAll((Skill[])Enum.GetValues(typeof(Skill)), skill => Part<SkillBar>(room, skill.ToString(), b =>
+			{
+				b.Skill = skill;
+				MenuClickable(b);
+			}));
+			Part<LockerRoomStatsController>(room, "Stats", s => s.Controller = room);
+			var page = Part<ScrollableGameObject>(room.scrollController, "Page");
+			foreach (var field in new[] { room.CharacterEditor.NameField, room.CharacterEditor.NumberField })
+			{
+				field.Scroller = room.scrollController;
+				field.transform.SetParent(page.transform, false);
+			}
+			CharacterEditorParts(room.CharacterEditor);
+			MenuButton<Button>(room, "button_next", room, nameof(LockerRoomController.GotoLadderScene));
+		}
+
+		/// <summary>A character editor with its team selector, render parts and fields, wired to their depth.</summary>
+		static T Editor<T>(Component owner, string name) where T : CharacterEditor
+		{
+			var editor = (T)Add(Child(owner.gameObject, name, false), typeof(T), false);
+			Fill(editor, editor.gameObject, false, WireDepth);
+			CharacterEditorParts(editor);
+			return editor;
+		}
+
+		/// <summary>The team list scrolls with the team selector and holds the team pages (copies of the prototype).</summary>
+		static void CharacterEditorParts(CharacterEditor editor)
+		{
+			editor.TeamList.transform.SetParent(editor.PlayerTeamSelector.transform, false);
+			editor.PlayerTeamSelector.Prototype.transform.SetParent(editor.TeamList.transform, false);
+		}
+	}
+}
