@@ -16,10 +16,14 @@ public class DesignConsoleTests : EngineTest
 	[Fact]
 	public void ConsoleBrowsesToThePreferencesAndItsControlsEditTheSaveGame()
 	{
-		new TelratraSaveManager(false);
+		PlayerHost.GameScenes.Register();
+		Assert.True(PlayerHost.GameScenes.StartToMainMenu());
 		var save = TelratraSaveManager.Instance.CurrentSaveGame;
-		var opener = new GameObject("ConsoleButton").AddComponent<Button>();
-		opener.gameObject.AddComponent<ShowConsole>();
+		Assert.Null(GameObject.Find("button_console"));   // hidden while the console is off
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does; the openers show from the next scene on
+		SceneLoadHelper.LoadWithBusyIndicator("MainMenu", MainMenuSceneController.LoadedNotification, save);
+		Assert.True(EngineHost.RunUntil(() => GameObject.Find("button_console") != null, 300));
+		var opener = GameObject.Find("button_console").GetComponent<Button>();
 		opener.Click();
 		var console = opener.GetComponent<DesignConsoleDisplayer>();
 		Assert.IsType<DesignConsoleMainScreen>(console.CurrentScreen);
@@ -38,5 +42,9 @@ public class DesignConsoleTests : EngineTest
 
 		console.PopScreen();
 		Assert.Equal("Browse Data", console.CurrentScreen.WindowTitle);
+
+		var profiling = GameObject.Find("button_profiling").GetComponent<Button>();   // the profiling controls' opener, beside it
+		profiling.Click();
+		Assert.IsType<ProfilingControlsScreen>(profiling.GetComponent<DesignConsoleDisplayer>().CurrentScreen);
 	}
 }

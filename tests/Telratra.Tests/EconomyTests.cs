@@ -149,10 +149,10 @@ public class EconomyTests : StartedGameTest
 		// Skill points are bought in the store and put into a skill in the locker room's skill bar.
 		Save.Currency.Premium.AwardInGame(25);
 		for (int i = 0; i < 5; i++) Item(SkillPointOffer).Purchase(Save, "store");
-		var bar = new GameObject("MoreStamina").AddComponent<SkillBar>();
-		bar.Skill = Skill.MoreStamina;
-		bar.SaveGame = Save;
-		for (int i = 0; i < 6; i++) bar.SendMessage("OnClick");
+		UnityEngine.Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<LockerRoomController>() != null, 300));
+		var bar = UnityEngine.Object.FindObjectOfType<LockerRoomController>().Skills.Single(s => s.Skill == Skill.MoreStamina);
+		for (int i = 0; i < 6; i++) bar.GetComponent<Rebar.Ui.Button>().Click();
 		Assert.Equal(5, Save.GameData.PlayerAttributes.GetAllocatedSkillPoints(Skill.MoreStamina));
 		Assert.Equal(0, Save.Inventory[SkillPoint]);
 		Assert.Equal(1, SkillManager.GetLevel(Skill.MoreStamina, 5));

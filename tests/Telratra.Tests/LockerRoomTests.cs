@@ -46,11 +46,8 @@ public class LockerRoomTests : StartedGameTest
 	{
 		Save.Stats.Data.GamesPlayed = 8;
 		Save.Stats.Data.GameWins = 3;
-		var room = OpenLockerRoom();
-		var stats = new GameObject("Stats").AddComponent<LockerRoomStatsController>();
-		PlayerHost.GameScenes.Wire(stats, false);
-		stats.Controller = room;
-		EngineHost.RunFrames(2);
+		OpenLockerRoom();
+		var stats = Object.FindObjectOfType<LockerRoomStatsController>();
 		Assert.Equal("8", stats.GamesPlayed.Text);
 		Assert.Equal("37.50", stats.WinLossPercent.Text);
 	}

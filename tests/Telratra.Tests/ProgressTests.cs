@@ -109,9 +109,7 @@ public class ProgressTests : StartedGameTest
 		ComeBackToTheGame();   // the same period pays once
 		Assert.Equal(5, Save.Currency.Premium.Balance);
 
-		var notifier = UnityEngine.Object.FindObjectOfType<MainMenuSceneController>().gameObject.AddComponent<RewardNotifier>();
-		notifier.Controller = UnityEngine.Object.FindObjectOfType<MainMenuSceneController>();
-		EngineHost.RunFrames(3);
+		EngineHost.RunFrames(3);   // the main menu's reward notifier shows it
 		Assert.Equal(new[] { "PlayRewardDialog" }, Shown);
 		Assert.Empty(Save.GameData.PlayRewards.RewardsNeedingNotification);
 		Assert.Equal("Thanks for playing today!", UnityEngine.Object.FindObjectOfType<PlayRewardDialog>().Message);
