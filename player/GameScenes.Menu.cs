@@ -61,14 +61,15 @@ namespace PlayerHost
 		}
 
 		/// <summary>A button of the menu scenes whose click calls the target's method (as its SendMessageOnClick does).</summary>
-		static T MenuButton<T>(Component owner, string name, Component target, string method, bool asset = false) where T : Button
+		static T MenuButton<T>(Component owner, string name, Component target, string method, bool asset = false, int argument = 0) where T : Button
 		{
-			return Part<T>(owner, name, b =>
-			{
-				var relay = b.gameObject.AddComponent<SendMessageOnClick>();
-				relay.Target = target;
-				relay.MethodName = method;
-			}, asset);
+			return Part<T>(owner, name, b => MenuRelay(b, target, method, argument), asset);
+		}
+
+		static void MenuRelay(Button button, Component target, string method, int argument = 0)
+		{
+			var relay = button.gameObject.AddComponent<SendMessageOnClick>();
+			(relay.Target, relay.MethodName, relay.IntArgument) = (target, method, argument);
 		}
 
 		/// <summary>
@@ -148,11 +149,19 @@ namespace PlayerHost
 			return editor;
 		}
 
-		/// <summary>The team list scrolls with the team selector and holds the team pages (copies of the prototype).</summary>
+		/// <summary>
+		/// The team list scrolls with the team selector and holds the team pages (copies of the prototype); the name and
+		/// number buttons open their fields; a button for each skin color (0 to 3, as the design console offers) picks it.
+		/// </summary>
 		static void CharacterEditorParts(CharacterEditor editor)
 		{
 			editor.TeamList.transform.SetParent(editor.PlayerTeamSelector.transform, false);
 			editor.PlayerTeamSelector.Prototype.transform.SetParent(editor.TeamList.transform, false);
+			MenuRelay(editor.NameButton, editor, nameof(CharacterEditor.EditName));
+			MenuRelay(editor.NumberButton, editor, nameof(CharacterEditor.EditNumber));
+			editor.SkinColorButtons = new NinePointButton[4];
+			for (int i = 0; i < editor.SkinColorButtons.Length; i++)
+				editor.SkinColorButtons[i] = MenuButton<NinePointButton>(editor, "SkinColor" + i, editor, nameof(CharacterEditor.SetSkinColor), argument: i);
 		}
 	}
 }

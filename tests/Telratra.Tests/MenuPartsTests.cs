@@ -76,14 +76,16 @@ public class MenuPartsTests : StartedGameTest
 	}
 
 	[Fact]
-	public void TheLockerRoomEditsTheNumberOnItsScrollingPageAndHasABarForEachSkill()
+	public void TheLockerRoomEditsTheNumberOnItsScrollingPageAndTheSkinAndHasABarForEachSkill()
 	{
 		var room = Press<LockerRoomController>("button_lockerroom");
-		room.CharacterEditor.EditNumber();
+		room.CharacterEditor.NumberButton.Click();
 		EngineHost.TypeOnKeyboard("a19");
 		EngineHost.RunFrames(2);
 		Assert.Equal("19", Save.PreferencesData.PlayerNumber);
 		Assert.Equal("19", room.CharacterEditor.NumberField.GetComponent<TextBox>().Text);
+		room.CharacterEditor.SkinColorButtons[3].Click();
+		Assert.Equal(3, Save.PreferencesData.SkinColor);
 		Assert.Equal(Enum.GetValues<Skill>(), room.Skills.Select(s => s.Skill));
 		Assert.Empty(exceptions);
 	}
