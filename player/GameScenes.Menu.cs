@@ -140,6 +140,13 @@ namespace PlayerHost
 			MenuButton<Button>(room, "button_next", room, nameof(LockerRoomController.GotoLadderScene));
 		}
 
+		/// <summary>The versus screen: a character editor for each player, and the button that starts the game.</summary>
+		static void VersusParts(VersusSceneController versus)
+		{
+			versus.CharacterEditors = new CharacterEditor[] { Editor<VsPlayerOneCharacterEditor>(versus, "PlayerOne"), Editor<VsPlayerTwoCharacterEditor>(versus, "PlayerTwo") };
+			MenuButton<Button>(versus, "button_smash", versus, nameof(VersusSceneController.StartGame));
+		}
+
 		/// <summary>A character editor with its team selector, render parts and fields, wired to their depth.</summary>
 		static T Editor<T>(Component owner, string name) where T : CharacterEditor
 		{

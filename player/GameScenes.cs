@@ -59,8 +59,7 @@ namespace PlayerHost
 				c => c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
 					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController))));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene"));
-			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen",
-				c => c.CharacterEditors = new CharacterEditor[] { Editor<VsPlayerOneCharacterEditor>(c, "PlayerOne"), Editor<VsPlayerTwoCharacterEditor>(c, "PlayerTwo") }));
+			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));
 			// the parts of each area, in their own files: they add to the tables below before the prefabs are made
 			GameParts();

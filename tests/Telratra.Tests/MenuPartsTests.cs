@@ -102,9 +102,7 @@ public class MenuPartsTests : StartedGameTest
 		EngineHost.RunFrame();
 		Assert.Empty(exceptions);
 
-		versus.StartGame();
-		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<GameSceneController>() != null, 300));
-		var players = Object.FindObjectOfType<GameSceneController>().Game.Players;
+		var players = Press<GameSceneController>("button_smash").Game.Players;
 		Assert.Equal("Ann", players[0].Name);
 		Assert.Same(Team.Teams[3], players[1].Team);
 	}
