@@ -213,8 +213,8 @@ public class FaultTournamentTests : EngineTest
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
 		var menu = Object.FindObjectOfType<MainMenuSceneController>();
-		menu.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true;
-		menu.GotoTeamPlay();
+		// the home scene, as a registered player comes to it
+		SceneLoadHelper.LoadWithBusyIndicator("TournamentHomeScene", TournamentHomeSceneController.LoadedNotification, menu.SaveGame);
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TournamentHomeSceneController>() != null, 500));
 		// the home profile's "view profile" (TournamentHomeProfileController.ViewProfile)
 		SceneLoadHelper.LoadWithBusyIndicator("TournamentStandingsScene", TournamentStandingsSceneController.LoadedNotification, menu.SaveGame,

@@ -11,10 +11,13 @@ public class ProgressTests : StartedGameTest
 	{
 		var catalogue = base.Catalogue();
 		catalogue["quests"] = D(("game", L(D(("expression", "1"), ("event", "EVENT_GAME_PLAYED")))));
-		catalogue["playRewards"] = L(D(("id", 7), ("startDate", "2015/1/1"), ("endDate", "2099/12/31"), ("repeat", D(("duration", 24f), ("period", 24f))),
-			("rewards", L(D(("currency", "premium"), ("quantity", 5)))), ("dialog", D(("text", "Thanks for playing today!")))));
+		catalogue["playRewards"] = DailyReward();
 		return catalogue;
 	}
+
+	/// <summary>A play reward of 5 premium each day, with its dialog's text.</summary>
+	internal static List<object> DailyReward() => L(D(("id", 7), ("startDate", "2015/1/1"), ("endDate", "2099/12/31"), ("repeat", D(("duration", 24f), ("period", 24f))),
+		("rewards", L(D(("currency", "premium"), ("quantity", 5)))), ("dialog", D(("text", "Thanks for playing today!")))));
 
 	/// <summary>The player leaves the game and comes back: the game checks its time-windowed rewards.</summary>
 	static void ComeBackToTheGame()
@@ -106,9 +109,7 @@ public class ProgressTests : StartedGameTest
 		ComeBackToTheGame();   // the same period pays once
 		Assert.Equal(5, Save.Currency.Premium.Balance);
 
-		var notifier = UnityEngine.Object.FindObjectOfType<MainMenuSceneController>().gameObject.AddComponent<RewardNotifier>();
-		notifier.Controller = UnityEngine.Object.FindObjectOfType<MainMenuSceneController>();
-		EngineHost.RunFrames(3);
+		EngineHost.RunFrames(3);   // the main menu's reward notifier shows it
 		Assert.Equal(new[] { "PlayRewardDialog" }, Shown);
 		Assert.Empty(Save.GameData.PlayRewards.RewardsNeedingNotification);
 		Assert.Equal("Thanks for playing today!", UnityEngine.Object.FindObjectOfType<PlayRewardDialog>().Message);

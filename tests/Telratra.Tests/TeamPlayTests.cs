@@ -26,20 +26,6 @@ public class TeamPlayTests : EngineTest
 		menu = Object.FindObjectOfType<MainMenuSceneController>();
 		save.GameData.TeamPlay.UnlockedTeamPlay = true;
 		save.GameData.SetPlayerTeamIdentifier(Team.Teams[0].Identifier);
-		// the swear filter's word list (a resource of the Dialog area's builders; until it is there, a plain one)
-		if (Resources.Load<TextAsset>("swearfilter") == null) EngineHost.RegisterAsset("swearfilter", new TextAsset("heck"));
-		// the button sounds (the Legal scene's ButtonSoundInitializationScript, another area's builder; until it is there, blank ones)
-		if (ButtonSoundInitializationScript.ButtonSounds == null)
-		{
-			var sounds = new GameObject("ButtonSounds");
-			sounds.SetActive(false);
-			sounds.AddComponent<ButtonSoundInitializationScript>().InstanceButtonSounds = new AudioClip[Enum.GetValues(typeof(ButtonSoundClassification)).Length];
-			sounds.SetActive(true);
-		}
-		// the wait dialog's buttons (the Dialog area's builder; until they are there, two plain ones)
-		var wait = Resources.Load<GameObject>("WaitDialog").GetComponent<WaitDialog>();
-		if (wait.Buttons.Length < 2)
-			wait.Buttons = new[] { "OK", "Cancel" }.Select(b => { var go = new GameObject(b); go.transform.SetParent(wait.transform, false); return go.AddComponent<Rebar.Ui.NinePointButton>(); }).ToArray();
 	}
 
 	public override void Dispose()
@@ -61,22 +47,13 @@ public class TeamPlayTests : EngineTest
 		return Object.FindObjectOfType<T>();
 	}
 
-	TournamentHomeSceneController Home()
-	{
-		return Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, menu.GotoTeamPlay);
-	}
-
 	/// <summary>
-	/// Main menu → team play → tournament home → the running tournament's prizes → enter: a new player is told to
-	/// register and comes to the registration scene, which shows the tournaments tutorial.
+	/// Main menu → team play: a new player (the main menu's reward notifier has logged him in) comes to the registration
+	/// scene, which shows the tournaments tutorial.
 	/// </summary>
 	RegistrationScreenController Registration()
 	{
-		Home();
-		Prizes(RunningEntry()).EnterTournament();
-		Dialog notice = null;
-		Assert.True(EngineHost.RunUntil(() => (notice = Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.Message.StartsWith("You aren't registered"))) != null, 300));
-		var registration = Loads<RegistrationScreenController>(TournamentRegistrationSceneController.LoadedNotification, notice.Yes);
+		var registration = Loads<RegistrationScreenController>(TournamentRegistrationSceneController.LoadedNotification, menu.GotoTeamPlay);
 		// the tutorial's screens one after the other, Done on the last; past it the tutorial closes
 		TournamentTutorialDialog tutorial = null;
 		Assert.True(EngineHost.RunUntil(() => (tutorial = Object.FindObjectOfType<TournamentTutorialDialog>()) != null, 300));
