@@ -222,12 +222,7 @@ namespace PlayerHost
 			for (int i = 0; i < logos.UILogos.Length; i++) logos.UILogos[i] = Blank<Sprite>("logo" + i);
 			foreach (var team in Team.Teams)
 			{
-				foreach (var name in new[] { team.HomeUniformSceneName, team.RoadUniformSceneName })
-				{
-					var uniform = (UniformResourceScript)Prefab(name, typeof(UniformResourceScript));
-					uniform.UniformTexture = uniform.HelmetTexture = Blank<Texture2D>(name);
-					uniform.NameBackground = uniform.NameBorder = Blank<Sprite>(name);
-				}
+				Uniform(team.HomeUniformSceneName, true);   // the road uniforms come with the away-uniform bundle (ServerParts)
 				((GoalieResourceScript)Prefab(team.GoalieSceneName, typeof(GoalieResourceScript))).GoaliePadsTexture = Blank<Texture2D>(team.GoalieSceneName);
 				((HomeTeamArenaResourcesScript)Prefab(team.ArenaSceneName, typeof(HomeTeamArenaResourcesScript))).IceLogo = Blank<Texture2D>(team.ArenaSceneName);
 			}

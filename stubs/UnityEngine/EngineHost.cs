@@ -19,6 +19,11 @@ namespace UnityEngine
 			if (!Engine.assets.TryGetValue(path, out var list)) Engine.assets[path] = list = new List<Object>();
 			list.Add(asset);
 		}
+		/// <summary>
+		/// Answers WWW requests to a host in-process, as a server of the game would (the handler takes the URL and the
+		/// posted data, null for a GET, and gives an HTTP status and a body); a host without one is asked over the network.
+		/// </summary>
+		public static void RegisterHost(string hostName, Func<string, byte[], (int status, byte[] body)> handler) { Engine.hosts[hostName] = handler; }
 		public static GameObject CreatePrefab(string name) { return new GameObject(name, false); }
 		public static void LoadFirstScene(string name) { Engine.LoadScene(name, false); }
 		public static void RunFrame() { Engine.Frame(); }
@@ -54,6 +59,7 @@ namespace UnityEngine
 
 		internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		internal static readonly Dictionary<string, List<Object>> assets = new Dictionary<string, List<Object>>(StringComparer.OrdinalIgnoreCase);
+		internal static readonly Dictionary<string, Func<string, byte[], (int, byte[])>> hosts = new Dictionary<string, Func<string, byte[], (int, byte[])>>(StringComparer.OrdinalIgnoreCase);
 		static readonly List<GameObject> sceneObjects = new List<GameObject>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
@@ -552,7 +558,7 @@ namespace UnityEngine
 			foreach (var go in sceneObjects.ToArray())
 				if (go.transform.parent is null) DestroyNow(go);
 			sceneObjects.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); sceneQueue.Clear();
-			scenes.Clear(); assets.Clear(); methods.Clear();
+			scenes.Clear(); assets.Clear(); hosts.Clear(); methods.Clear();
 			pendingAwake = null;
 			quitRequested = quitSent = inFrame = inFixed = false;
 			time = fixedTime = realtime = delta = 0;

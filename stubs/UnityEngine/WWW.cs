@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: WWW (real HTTP through HttpClient, asynchronously), WWWForm and the asset bundle Caching.
+// Stand-in for the Unity engine: WWW (real HTTP through HttpClient, asynchronously; hosts the engine's host answers in-process), WWWForm and the asset bundle Caching.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +45,12 @@ namespace UnityEngine
 				if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) throw new ArgumentException("Malformed URL: " + url);
 				if (uri.IsFile) data = await File.ReadAllBytesAsync(uri.LocalPath, cancel.Token);
 				else if (uri.Scheme != "http" && uri.Scheme != "https") err = "Unsupported protocol: " + uri.Scheme;
+				else if (Engine.hosts.TryGetValue(uri.Host, out var host))
+				{
+					int status;
+					(status, data) = host(url, postData);
+					if (status >= 300) err = status + " " + new HttpResponseMessage((HttpStatusCode)status).ReasonPhrase;
+				}
 				// Nothing listens on a phone's own loopback address: the request fails as it would there.
 				else if (IPAddress.TryParse(uri.Host, out var ip) && IPAddress.IsLoopback(ip)) err = "Cannot connect to destination host";
 				else

@@ -51,6 +51,10 @@ public abstract class EngineTest : IDisposable
 			instance.SetValue(null, null);
 		}
 		typeof(Rebar.Sauron.InboxManager).GetField("instance", Static).SetValue(null, null);
+		// The remote bundles the run knew (tokens, bundles loaded and handed to the prefab loader).
+		typeof(Rebar.Util.RemoteBundleManager).GetField("instance", Static).SetValue(null, Activator.CreateInstance(typeof(Rebar.Util.RemoteBundleManager), true));
+		typeof(RemoteResourceDownloader).GetField("instance", Static).SetValue(null, Activator.CreateInstance(typeof(RemoteResourceDownloader), true));
+		((System.Collections.IList)typeof(Rebar.Util.PrefabLoader).GetField("assetBundles", Static).GetValue(null)).Clear();
 		// The evaluator's functions: the start's initialization adds its own to the built-in ones once per run.
 		foreach (var (table, builtIn) in EvaluatorFunctions)
 			foreach (var name in table.Keys.Cast<object>().Except(builtIn).ToList()) table.Remove(name);

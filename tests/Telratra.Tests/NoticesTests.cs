@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>J26: local notifications, the ratings prompt's rule, the version check, the inbox and the push switch, as the game's start sets them up.</summary>
+/// <summary>J26: local notifications, the ratings prompt's rule, the inbox and the push switch, as the game's start sets them up (the version check: ServerTests).</summary>
 public class NoticesTests : EngineTest
 {
 	[Fact]
@@ -42,29 +42,6 @@ public class NoticesTests : EngineTest
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
 		return Object.FindObjectOfType<MainMenuSceneController>();
-	}
-
-	[Fact]
-	public void ACriticalExpiredEntryInANewAppConfigSendsThePlayerToTheStoreAndEndsTheGame()
-	{
-		var opened = new List<string>();
-		Application.LogCallback logged = (condition, stack, type) => { if (condition.StartsWith("Application.OpenURL: ")) opened.Add(condition); };
-		Application.logMessageReceived += logged;
-		try
-		{
-			Start();
-			// A session request's answer brings a new app config, posted as the analytics client posts it (without the file's version and length).
-			var config = SauronTests.AppConfigFile(new Dictionary<string, object> { { "expired", new Dictionary<string, object> { { "critical", true } } } })[5..];
-			NotificationCenter.DefaultCenter.PostNotification("SessionControlResponseNotification", null,
-				new Dictionary<string, object> { { "AppConfigKey", new Rebar.Analytics.AppConfig(2, config) } });
-			EngineHost.RunFrames(2);
-			Assert.Equal("Application.OpenURL: market://details?id=com.example.game", Assert.Single(opened));
-			Assert.True(EngineHost.QuitRequested);
-		}
-		finally
-		{
-			Application.logMessageReceived -= logged;
-		}
 	}
 
 	[Fact]
