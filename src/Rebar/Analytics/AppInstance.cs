@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Rebar.Util;
@@ -160,7 +161,8 @@ namespace Rebar.Analytics {
 		public long Check(Object checkInfo) {
 			return
 			(Version == 0 ? 0 : Version / 2) +
-			(DeviceType == null ? 0 : DeviceType.GetHashCode()) +
+			// a string hash that is the same in every run, as the check is kept in a file
+			(DeviceType == null ? 0 : DeviceType.Aggregate(0, (h, c) => 31 * h + c)) +
 			(OsVersion == 0 ? 0 : OsVersion % 17) +
 			(ScreenWidth == 0 ? 0 : ScreenWidth / 7) +
 			(ScreenHeight == 0 ? 0 : ScreenHeight / 5) +
