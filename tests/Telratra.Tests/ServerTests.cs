@@ -83,6 +83,7 @@ public class ServerTests : EngineTest
 			GameRun.RunOutClock(game);
 		}
 		Assert.Equal(1, game.GetWinner());
+		Assert.DoesNotContain(logs, l => l.StartsWith("Exception"));
 	}
 
 	[Fact]
