@@ -44,8 +44,8 @@ public class DesignConsoleEditCameraScreen : DesignConsoleScreen
 			})
 		});
 
-		AddControl(new DesignConsoleButtonControl("Transition to this camera", SetCamera, true));
-		AddControl(new DesignConsoleButtonControl("Jump to this camera", SetCamera, false));
+		AddControl(new DesignConsoleButtonControl("Transition to this camera", SetCamera, false));
+		AddControl(new DesignConsoleButtonControl("Jump to this camera", SetCamera, true));
 	}
 
 	public static string GetCameraName(int cameraIndex)
