@@ -93,6 +93,9 @@ namespace UnityEngine
 			}
 			inFixed = false;
 			foreach (var mb in Live(true)) Message(mb, "Update");
+			foreach (var go in sceneObjects.ToArray())
+				if (!go.destroyed && go.activeInHierarchy)
+					foreach (var c in go.components.ToArray()) if (c is Animator animator && !c.destroyed) animator.Step((float)delta);
 			RunInvokes();
 			Resume(c => c.frame < frameCount && (c.waitKind == WaitFrame || (c.waitKind == WaitTime && time + Epsilon >= c.until)
 				|| (c.waitKind == WaitCondition && c.condition())));

@@ -1,0 +1,77 @@
+using Rebar.Util;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>The game scene's parts that the builders hold, each job run from the start through the handlers its buttons call.</summary>
+public class GameScenePartsTests : EngineTest
+{
+	readonly List<string> exceptions = new List<string>();
+
+	public GameScenePartsTests() => Application.logMessageReceived += Logged;
+
+	void Logged(string condition, string stackTrace, LogType type)
+	{
+		if (type == LogType.Exception) exceptions.Add(condition + " " + stackTrace.Split('\n').Skip(1).FirstOrDefault());
+	}
+
+	public override void Dispose()
+	{
+		Application.logMessageReceived -= Logged;
+		base.Dispose();
+	}
+
+	/// <summary>The player taps each plain dialog that comes up away ("OK", "Later").</summary>
+	static void CloseDialogs()
+	{
+		for (int i = 0; i < 10; i++)
+		{
+			EngineHost.RunFrames(10);
+			foreach (var d in Object.FindObjectsOfType<DialogOld>()) d.No();
+		}
+	}
+
+	/// <summary>The player taps each game-scene screen shown (VS, power-ups, game over) on until none is left.</summary>
+	static void ContinueScreens()
+	{
+		for (int i = 0; i < 20; i++)
+		{
+			EngineHost.RunFrames(10);
+			foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) s.Continue();
+		}
+	}
+
+	/// <summary>Starts the game to the main menu as a player back for another game (the first visit's hints seen).</summary>
+	static SaveGame ReturningPlayer(Dictionary<string, object> config = null)
+	{
+		var save = GameRun.Start(config ?? GameRun.Config());
+		MessageQueue.SystemMessages.Clear();   // "No Game Data": the signed configuration is not here
+		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "UsePowerupsTutorialDialog" }) save.Prefs.SetHasSeenTutorial(seen, true);
+		save.Prefs.PlayedTutorial = true;
+		return save;
+	}
+
+	static void Pause(bool paused) => NotificationCenter.DefaultCenter.PostNotification(PauseScreenController.PauseGameNotification, null,
+		new Dictionary<string, object> { { PauseScreenController.PauseGameStateKey, paused } });
+
+	[Fact]
+	public void SeasonGameFromTheLadderStartsItsPeriodAfterTheIntroScreensAndPauses()
+	{
+		ReturningPlayer();
+		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
+		CloseDialogs();
+		Object.FindObjectOfType<LadderController>().StartGame();
+		CloseDialogs();   // "Content Available": later
+		var scene = Object.FindObjectOfType<GameSceneController>();
+		Assert.IsType<SeasonGame>(scene.Game);
+		ContinueScreens();   // VS, power-ups
+		Pause(true);   // during the countdown: it holds
+		EngineHost.RunFrames(300);
+		Assert.False(scene.Game.PeriodStarted);
+		Pause(false);
+		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));   // the camera's intro, then the countdown
+		Assert.Equal(GamePhase.Aiming, scene.Game.GamePhase);
+		Assert.Empty(exceptions);
+	}
+}
