@@ -11,15 +11,32 @@ namespace PlayerHost
 		static partial void GameParts()
 		{
 			// the camera's intro tells the scene when it has flown in; the countdown counts three, says "go" and starts the period
-			Setups[typeof(CameraController)] = (c, asset) => Clips(c, ("intro", 2f, new[] { (1.9f, "CameraAnimationFinished") }));
-			Setups[typeof(CountdownController)] = (c, asset) => Clips(c, ("countdown", 3.5f,
+			Setups[typeof(CameraController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = CameraIntro();
+			Setups[typeof(CountdownController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = Clips(("countdown", 3.5f,
 				new[] { (0f, "PlayCount"), (0f, "PlayFire"), (1f, "PlayCount"), (2f, "PlayCount"), (3f, "PlayGo"), (3.4f, "CountdownFinished") }));
+
+			// sharp shot: its own camera intro; two kinds of target (1 and 2 points: twenty win); the score shown in three digits
+			var sharpShot = Setups[typeof(SharpShotGameSceneAdditions)];
+			Setups[typeof(SharpShotGameSceneAdditions)] = (c, asset) =>
+			{
+				sharpShot(c, asset);
+				var additions = (SharpShotGameSceneAdditions)c;
+				additions.CameraAnimationController = CameraIntro();
+				for (int i = 0; i < additions.TargetPrefabs.Length; i++) additions.TargetPrefabs[i].GetComponent<TargetDisplayer>().BaseScore = i + 1;
+				Part<SharpShotUpdateHud>(additions, "ScoreHud", hud =>
+				{
+					hud.Controller = additions;
+					hud.ScoreCounter = Part<CharacterArrayTextField>(hud, "ScoreCounter", f => f.Characters = Parts<Rebar.Ui.TextBox>(f, "Digit", 3, asset), asset).gameObject;
+				}, asset);
+			};
 		}
 
-		/// <summary>The object's animator controller: clips by state name, each with its length and its animation events.</summary>
-		static void Clips(Component c, params (string name, float length, (float time, string function)[] events)[] clips)
+		static RuntimeAnimatorController CameraIntro() => Clips(("intro", 2f, new[] { (1.9f, "CameraAnimationFinished") }));
+
+		/// <summary>An animator controller: clips by state name, each with its length and its animation events.</summary>
+		static RuntimeAnimatorController Clips(params (string name, float length, (float time, string function)[] events)[] clips)
 		{
-			c.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+			return new RuntimeAnimatorController
 			{
 				animationClips = Array.ConvertAll(clips, clip => new AnimationClip
 				{

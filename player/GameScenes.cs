@@ -41,8 +41,13 @@ namespace PlayerHost
 				c.GameCamera = Part<CameraController>(c, "GameCamera", o => o.gameObject.tag = "MainCamera");
 				c.Hud = Part<Hud>(c, "Hud", h => Wire(h.gameObject.AddComponent<HudHider>(), false));
 				c.Puck = Child(c.gameObject, "Puck", false);
+				c.Puck.layer = LayerMask.NameToLayer("Puck");
 				c.Puck.AddComponent<Rigidbody>();
-				c.Puck.AddComponent<BoxCollider>().size = new Vector3(0.0762f, 0.0254f, 0.0762f);   // a puck: 3 in across, 1 in high
+				var puckCollider = c.Puck.AddComponent<BoxCollider>();
+				puckCollider.size = new Vector3(0.0762f, 0.0254f, 0.0762f);   // a puck: 3 in across, 1 in high
+				puckCollider.sharedMaterial = c.PuckMaterial = new PhysicMaterial { name = "Puck" };
+				c.PuckCollisions = c.Puck.AddComponent<PuckCollisionMonitor>();   // it sits on the puck: the puck's contacts reach it
+				Wire(c.PuckCollisions, false);
 				// the overlay shown over the VS / power-up screens is dismissed through its animator
 				c.Overlay = Child(c.gameObject, "Overlay", true);
 				c.Overlay.AddComponent<Animator>();

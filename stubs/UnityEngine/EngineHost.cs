@@ -90,6 +90,7 @@ namespace UnityEngine
 			{
 				fixedTime += fixedDeltaTime;
 				foreach (var mb in Live(true)) Message(mb, "FixedUpdate");
+				Physics.Step(sceneObjects.ToArray());
 			}
 			inFixed = false;
 			foreach (var mb in Live(true)) Message(mb, "Update");

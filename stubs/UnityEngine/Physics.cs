@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the 3D physics API (Physics, Rigidbody, colliders, collisions, physic
 // materials, layers). There is no physics world: bodies keep the values set on them and are not moved,
-// a raycast hits nothing, no collision is reported unless the host delivers one.
+// a raycast hits nothing. Contacts only: each physics step, when a body's collider comes to overlap another
+// enabled collider (their bounds), both objects get OnCollisionEnter once for that contact.
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +12,47 @@ namespace UnityEngine
 		private static Vector3 gravityValue = new Vector3(0f, -9.81f, 0f);
 
 		public static Vector3 gravity { get { return gravityValue; } set { gravityValue = value; } }
+
+		// The pairs of colliders touching after the last step: a contact begins once.
+		private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+		// Called by the player loop each physics step.
+		internal static void Step(GameObject[] objects)
+		{
+			var colliders = new List<Collider>();
+			foreach (var go in objects)
+				if (!go.destroyed && go.activeInHierarchy)
+					foreach (var c in go.components) if (c is Collider collider && collider.enabled && !c.destroyed) colliders.Add(collider);
+			var now = new HashSet<(Collider, Collider)>();
+			for (int i = 0; i < colliders.Count; i++)
+				for (int j = i + 1; j < colliders.Count; j++)
+				{
+					Collider a = colliders[i], b = colliders[j];
+					Rigidbody bodyA = a.GetComponentInParent<Rigidbody>(), bodyB = b.GetComponentInParent<Rigidbody>();
+					if ((bodyA == null && bodyB == null) || bodyA == bodyB || !Overlap(a.bounds, b.bounds, out Vector3 point)) continue;
+					now.Add((a, b));
+					if (touching.Contains((a, b))) continue;
+					Vector3 va = bodyA != null ? bodyA.velocity : Vector3.zero, vb = bodyB != null ? bodyB.velocity : Vector3.zero;
+					Enter(a, bodyA, b, vb - va, point);
+					Enter(b, bodyB, a, va - vb, point);
+				}
+			touching = now;
+		}
+
+		private static bool Overlap(Bounds a, Bounds b, out Vector3 point)
+		{
+			Vector3 min = Vector3.Max(a.min, b.min), max = Vector3.Min(a.max, b.max);
+			point = (min + max) * 0.5f;
+			return min.x <= max.x && min.y <= max.y && min.z <= max.z;
+		}
+
+		// The collider's object and its body's get the contact with the other collider.
+		private static void Enter(Collider self, Rigidbody body, Collider other, Vector3 relativeVelocity, Vector3 point)
+		{
+			var collision = new Collision(other, relativeVelocity, new ContactPoint(point, (self.bounds.center - other.bounds.center).normalized));
+			self.gameObject.SendMessage("OnCollisionEnter", collision, SendMessageOptions.DontRequireReceiver);
+			if (body != null && body.gameObject != self.gameObject) body.gameObject.SendMessage("OnCollisionEnter", collision, SendMessageOptions.DontRequireReceiver);
+		}
 
 		// No colliders are simulated, so no ray hits anything.
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo)

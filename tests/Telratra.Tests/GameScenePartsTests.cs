@@ -74,4 +74,42 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal(GamePhase.Aiming, scene.Game.GamePhase);
 		Assert.Empty(exceptions);
 	}
+
+	/// <summary>Opens the game scene with the game, as the ladder does, and waits until its period has started (camera intro, countdown).</summary>
+	static GameSceneController Play(SaveGame save, Game game)
+	{
+		var scene = GameRun.OpenScene(save, game);
+		ContinueScreens();
+		Assert.True(EngineHost.RunUntil(() => game.PeriodStarted, 500));
+		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
+		return scene;
+	}
+
+	/// <summary>The puck, shot, is where the given collider is, moving at the velocity.</summary>
+	static void PuckAt(GameSceneController scene, Component at, Vector3 velocity)
+	{
+		scene.Shoot(ShotType.Slap);
+		var body = scene.Puck.GetComponent<Rigidbody>();
+		body.position = at.GetComponent<Collider>().bounds.center;
+		body.velocity = velocity;
+		EngineHost.RunFrame();
+	}
+
+	[Fact]
+	public void SharpShotTargetHitByThePuckScoresItsValueOnTheHud()
+	{
+		var save = ReturningPlayer(GameRun.Config(null, ("bonusGames", GameRun.D(("sharpShot", GameRun.D(("prizes", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 300))))))))));
+		var game = (SharpShotGame)BonusGame.NewInstance(BonusGame.Kind.SharpShot, save);
+		var scene = Play(save, game);
+		var target = Object.FindObjectOfType<TargetDisplayer>();
+		Assert.True(target.BaseScore > 0);
+
+		PuckAt(scene, target, new Vector3(-30f, 0f, 0f));
+		Assert.Equal(target.BaseScore, game.CurrentScore);
+		Assert.True(target == null);   // shattered
+		EngineHost.RunFrame();
+		var digits = Object.FindObjectOfType<SharpShotUpdateHud>().ScoreCounter.GetComponent<CharacterArrayTextField>();
+		Assert.Equal(game.CurrentScore.ToString(), digits.Text);
+		Assert.Empty(exceptions);
+	}
 }
