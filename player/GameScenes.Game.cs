@@ -29,6 +29,57 @@ namespace PlayerHost
 					hud.ScoreCounter = Part<CharacterArrayTextField>(hud, "ScoreCounter", f => f.Characters = Parts<Rebar.Ui.TextBox>(f, "Digit", 3, asset), asset).gameObject;
 				}, asset);
 			};
+
+			// the daily smash: two layouts of its ten ice blocks in front of the goal (one is picked); the prize dialog puts
+			// each prize won in a slot (at most one a block), shown by a copy of its prototype in the prize's aspect
+			var iceBlockSmash = Setups[typeof(IceBlockSmashGameSceneAdditions)];
+			Setups[typeof(IceBlockSmashGameSceneAdditions)] = (c, asset) =>
+			{
+				iceBlockSmash(c, asset);
+				var additions = (IceBlockSmashGameSceneAdditions)c;
+				additions.IceBlockDebrisDisplayer = Part<IceBlockDebrisDisplayer>(additions, "Debris", null, asset);
+				additions.IceBlockConfigurations = new[]
+				{
+					IceBlocks(additions, "Layout0", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0f, 0.2f + 0.4f * (i / 5), 0.7f * (i % 5 - 2))),
+					IceBlocks(additions, "Layout1", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0.7f * (i / 5), 0.2f, 0.7f * (i % 5 - 2))),
+				};
+			};
+			Setups[typeof(DailySmashPrizeDialog)] = (c, asset) =>
+			{
+				var dialog = (DailySmashPrizeDialog)c;
+				dialog.slots = Array.ConvertAll(new int[10], i => Child(dialog.gameObject, "Slot", asset).transform);
+				dialog.RemainingTriesIndicators = Parts<SpriteRenderer>(dialog, "TryLeft", 3, asset);
+				dialog.PrizeDisplayerPrototype = Part<DailySmashPrizeDialogPrizeDisplayer>(dialog, "PrizePrototype", d =>
+					d.Aspects = Aspects<DailySmashPrizeDialogPrizeDisplayer.DailySmashPrizeAspect, Prize.Type>(d, null, asset), asset);
+				dialog.PrizeDisplayerPrototype.gameObject.SetActive(false);   // its copies show
+			};
+		}
+
+		/// <summary>
+		/// A layout of ice blocks (each a body with a box collider, the four models it breaks through and a prize model
+		/// for each prize type), placed before the goal; the daily smash's blocks take the game's blocks by index.
+		/// </summary>
+		static GameObject IceBlocks(GameSceneAdditions additions, string name, IceBlockDebrisDisplayer debris, int count, Func<int, Vector3> place, bool daily = true)
+		{
+			bool asset = true;
+			var layout = Child(additions.gameObject, name, asset);
+			layout.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(1.5f, 0f, 0f);
+			var models = Array.ConvertAll(new int[4], i => EngineHost.CreatePrefab("IceBlockModel"));
+			var prizes = Array.ConvertAll((Prize.Type[])Enum.GetValues(typeof(Prize.Type)), t => Prefab("IceBlockPrize" + t, typeof(DailySmashPrizeDisplayer), false).gameObject);
+			for (int i = 0; i < count; i++)
+			{
+				var go = Child(layout, "IceBlock" + i, asset);
+				go.transform.localPosition = place(i);
+				go.AddComponent<Rigidbody>();
+				go.AddComponent<BoxCollider>().size = new Vector3(0.564f, 0.35f, 0.6f);
+				var block = daily ? go.AddComponent<DailySmashIceBlockDisplayer>() : go.AddComponent<IceBlockDisplayer>();
+				if (block is DailySmashIceBlockDisplayer dailyBlock) dailyBlock.Index = i;
+				block.DebrisDisplayer = debris;
+				block.IceBlockPrefabs = models;
+				block.PrizePrefabs = prizes;
+				Fill(block, go, asset, WireDepth - 1);
+			}
+			return layout;
 		}
 
 		static RuntimeAnimatorController CameraIntro() => Clips(("intro", 2f, new[] { (1.9f, "CameraAnimationFinished") }));

@@ -112,4 +112,43 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal(game.CurrentScore.ToString(), digits.Text);
 		Assert.Empty(exceptions);
 	}
+
+	/// <summary>The shot ends as the puck analyzer ends it, the puck back in place.</summary>
+	static void ShotOver(GameSceneController scene)
+	{
+		scene.Puck.GetComponent<Rigidbody>().position = Vector3.zero;
+		scene.Game.GoalNotScored(new Dictionary<string, object>());
+		Assert.True(EngineHost.RunUntil(() => !scene.WaitingForShotToFinish, 100));
+	}
+
+	[Fact]
+	public void DailySmashIceBlockBrokenByThePuckEndsTheSmashWithItsPrizeShown()
+	{
+		var day = GameRun.L(GameRun.D(("weight", 1.0), ("coins", 1)));
+		var save = ReturningPlayer(GameRun.Config(null, ("dailySmash", GameRun.D(("prizeLists", GameRun.D(("coins", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 500)))))),
+			("days", GameRun.L(day, day, day, day, day, day, day))))));
+		long basicBefore = save.Currency.Basic.Balance;
+		Object.FindObjectOfType<MainMenuSceneController>().DailySmash();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashStartDialog>() != null, 500));
+		var scene = Object.FindObjectOfType<GameSceneController>();
+		EngineHost.RunFrames(10);
+		Object.FindObjectOfType<DailySmashStartDialog>().Yes();   // "Smash!"
+		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
+		EngineHost.FrameStep = Time.fixedDeltaTime;
+		var block = Object.FindObjectsOfType<DailySmashIceBlockDisplayer>().Single(b => b.IceBlock.Prize != null);
+
+		for (int shot = 0; shot < 3; shot++)   // a slap shot takes two of its six points
+		{
+			PuckAt(scene, block, new Vector3(-30f, 0f, 0f));
+			ShotOver(scene);
+		}
+		Assert.Equal(0, block.IceBlock.HitPoints);
+		Assert.False(block.gameObject.activeSelf);   // broken
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashPrizeDialogPrizeDisplayer>() != null, 300));
+		EngineHost.RunFrames(20);
+		var shown = Object.FindObjectsOfType<DailySmashPrizeDialogPrizeDisplayer>().Single();
+		Assert.Equal("1", shown.Aspects.Single(a => a.WhenToDisplay == Prize.Type.CurrencyBasic).QuantityText.Text);
+		Assert.Equal(basicBefore + 500, save.Currency.Basic.Balance);
+		Assert.Empty(exceptions);
+	}
 }
