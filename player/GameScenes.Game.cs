@@ -15,35 +15,6 @@ namespace PlayerHost
 			Setups[typeof(CountdownController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = Clips(("countdown", 3.5f,
 				new[] { (0f, "PlayCount"), (0f, "PlayFire"), (1f, "PlayCount"), (2f, "PlayCount"), (3f, "PlayGo"), (3.4f, "CountdownFinished") }));
 
-			// sharp shot: its own camera intro; two kinds of target (1 and 2 points: twenty win); the score shown in three digits
-			var sharpShot = Setups[typeof(SharpShotGameSceneAdditions)];
-			Setups[typeof(SharpShotGameSceneAdditions)] = (c, asset) =>
-			{
-				sharpShot(c, asset);
-				var additions = (SharpShotGameSceneAdditions)c;
-				additions.CameraAnimationController = CameraIntro();
-				for (int i = 0; i < additions.TargetPrefabs.Length; i++) additions.TargetPrefabs[i].GetComponent<TargetDisplayer>().BaseScore = i + 1;
-				Part<SharpShotUpdateHud>(additions, "ScoreHud", hud =>
-				{
-					hud.Controller = additions;
-					hud.ScoreCounter = Part<CharacterArrayTextField>(hud, "ScoreCounter", f => f.Characters = Parts<Rebar.Ui.TextBox>(f, "Digit", 3, asset), asset).gameObject;
-				}, asset);
-			};
-
-			// the daily smash: two layouts of its ten ice blocks in front of the goal (one is picked); the prize dialog puts
-			// each prize won in a slot (at most one a block), shown by a copy of its prototype in the prize's aspect
-			var iceBlockSmash = Setups[typeof(IceBlockSmashGameSceneAdditions)];
-			Setups[typeof(IceBlockSmashGameSceneAdditions)] = (c, asset) =>
-			{
-				iceBlockSmash(c, asset);
-				var additions = (IceBlockSmashGameSceneAdditions)c;
-				additions.IceBlockDebrisDisplayer = Part<IceBlockDebrisDisplayer>(additions, "Debris", null, asset);
-				additions.IceBlockConfigurations = new[]
-				{
-					IceBlocks(additions, "Layout0", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0f, 0.2f + 0.4f * (i / 5), 0.7f * (i % 5 - 2))),
-					IceBlocks(additions, "Layout1", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0.7f * (i / 5), 0.2f, 0.7f * (i % 5 - 2))),
-				};
-			};
 			Setups[typeof(DailySmashPrizeDialog)] = (c, asset) =>
 			{
 				var dialog = (DailySmashPrizeDialog)c;
@@ -59,10 +30,9 @@ namespace PlayerHost
 		/// A layout of ice blocks (each a body with a box collider, the four models it breaks through and a prize model
 		/// for each prize type), placed before the goal; the daily smash's blocks take the game's blocks by index.
 		/// </summary>
-		static GameObject IceBlocks(GameSceneAdditions additions, string name, IceBlockDebrisDisplayer debris, int count, Func<int, Vector3> place, bool daily = true)
+		static GameObject IceBlocks(Component owner, string name, IceBlockDebrisDisplayer debris, int count, Func<int, Vector3> place, bool asset, bool daily)
 		{
-			bool asset = true;
-			var layout = Child(additions.gameObject, name, asset);
+			var layout = Child(owner.gameObject, name, asset);
 			layout.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(1.5f, 0f, 0f);
 			var models = Array.ConvertAll(new int[4], i => EngineHost.CreatePrefab("IceBlockModel"));
 			var prizes = Array.ConvertAll((Prize.Type[])Enum.GetValues(typeof(Prize.Type)), t => Prefab("IceBlockPrize" + t, typeof(DailySmashPrizeDisplayer), false).gameObject);
@@ -80,6 +50,47 @@ namespace PlayerHost
 				Fill(block, go, asset, WireDepth - 1);
 			}
 			return layout;
+		}
+
+		/// <summary>The sharp shot's own camera intro; two kinds of target (1 and 2 points: twenty win); the score shown in three digits.</summary>
+		static void SharpShotParts(SharpShotGameSceneAdditions additions, bool asset)
+		{
+			additions.CameraAnimationController = CameraIntro();
+			for (int i = 0; i < additions.TargetPrefabs.Length; i++) additions.TargetPrefabs[i].GetComponent<TargetDisplayer>().BaseScore = i + 1;
+			Part<SharpShotUpdateHud>(additions, "ScoreHud", hud =>
+			{
+				hud.Controller = additions;
+				hud.ScoreCounter = Part<CharacterArrayTextField>(hud, "ScoreCounter", f => f.Characters = Parts<Rebar.Ui.TextBox>(f, "Digit", 3, asset), asset).gameObject;
+			}, asset);
+		}
+
+		/// <summary>The daily smash's two layouts of its ten ice blocks in front of the goal (one is picked).</summary>
+		static void IceBlockSmashParts(IceBlockSmashGameSceneAdditions additions, bool asset)
+		{
+			additions.IceBlockDebrisDisplayer = Part<IceBlockDebrisDisplayer>(additions, "Debris", null, asset);
+			additions.IceBlockConfigurations = new[]
+			{
+				IceBlocks(additions, "Layout0", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0f, 0.2f + 0.4f * (i / 5), 0.7f * (i % 5 - 2)), asset, true),
+				IceBlocks(additions, "Layout1", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0.7f * (i / 5), 0.2f, 0.7f * (i % 5 - 2)), asset, true),
+			};
+		}
+
+		/// <summary>
+		/// The siege: the treasure chest in the goal mouth (the puck opens it) behind a wall of ice blocks, in one of two
+		/// layouts that the picker chooses from.
+		/// </summary>
+		static void SiegeParts(SiegeGameSceneAdditions additions, bool asset)
+		{
+			var debris = Part<IceBlockDebrisDisplayer>(additions, "Debris", null, asset);
+			Part<SiegeGameConfigurationPicker>(additions, "Layouts", picker => picker.Configurations = new[]
+			{
+				IceBlocks(picker, "Wall", debris, 6, i => new Vector3(0f, 0.2f + 0.4f * (i / 3), 0.7f * (i % 3 - 1)), asset, false),
+				IceBlocks(picker, "Scattered", debris, 6, i => new Vector3(0.8f * (i % 2), 0.2f, 0.7f * (i / 2 - 1) + 0.35f * (i % 2)), asset, false),
+			}, asset);
+			// after the layouts: the chest finds the blocks of the one picked
+			var chest = Part<SiegeTreasureChestDisplayer>(additions, "TreasureChest", null, asset);
+			chest.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(0f, 0.3f, 0f);
+			chest.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 1.2f);
 		}
 
 		static RuntimeAnimatorController CameraIntro() => Clips(("intro", 2f, new[] { (1.9f, "CameraAnimationFinished") }));

@@ -408,14 +408,23 @@ namespace PlayerHost
 			} },
 			{ typeof(TargetBehavior), (c, asset) => ((TargetBehavior)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
 			// the games without a goal ("only targets score") judge no shot: their analyzer follows the puck, the shooter's finish ends a shot
-			{ typeof(SiegeGameSceneAdditions), (c, asset) => ((SiegeGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset) },
-			{ typeof(IceBlockSmashGameSceneAdditions), (c, asset) => ((IceBlockSmashGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset) },
+			{ typeof(SiegeGameSceneAdditions), (c, asset) =>
+			{
+				((SiegeGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset);
+				SiegeParts((SiegeGameSceneAdditions)c, asset);
+			} },
+			{ typeof(IceBlockSmashGameSceneAdditions), (c, asset) =>
+			{
+				((IceBlockSmashGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset);
+				IceBlockSmashParts((IceBlockSmashGameSceneAdditions)c, asset);
+			} },
 			// the sharp shot spawns targets of two kinds in turn (never the same kind twice); a target's score pops up where it is hit
 			{ typeof(SharpShotGameSceneAdditions), (c, asset) =>
 			{
 				var additions = (SharpShotGameSceneAdditions)c;
 				additions.PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset);
 				additions.TargetPrefabs = Array.ConvertAll(new[] { "SharpShotTarget0", "SharpShotTarget1" }, name => Prefab(name, typeof(TargetDisplayer), false).gameObject);
+				SharpShotParts(additions, asset);
 			} },
 			{ typeof(TargetDisplayer), (c, asset) => ((TargetDisplayer)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
 			// the days of a streak's week and the day's three smashes, each lit or not

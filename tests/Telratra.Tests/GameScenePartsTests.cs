@@ -151,4 +151,21 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal(basicBefore + 500, save.Currency.Basic.Balance);
 		Assert.Empty(exceptions);
 	}
+
+	[Fact]
+	public void SiegeIsWonByThePuckReachingTheTreasureBehindTheIce()
+	{
+		var save = ReturningPlayer(GameRun.Config(null, ("bonusGames", GameRun.D(("siege", GameRun.D(("prizes", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 300)))), ("times", GameRun.L(60))))))));
+		var game = (SiegeGame)BonusGame.NewInstance(BonusGame.Kind.Siege, save);
+		var scene = Play(save, game);
+		var blocks = Object.FindObjectsOfType<IceBlockDisplayer>();
+		Assert.NotEmpty(blocks);
+
+		PuckAt(scene, Object.FindObjectOfType<SiegeTreasureChestDisplayer>(), new Vector3(-30f, 0f, 0f));
+		Assert.Equal(300, (int)game.Prize.Quantity);
+		ShotOver(scene);
+		Assert.True(EngineHost.RunUntil(() => game.PeriodOver, 5));   // taken: the siege ends with the shot
+		Assert.Contains(blocks, b => b.IceBlock.HitPoints == 0);   // the blast broke the blocks near the chest
+		Assert.Empty(exceptions);
+	}
 }
