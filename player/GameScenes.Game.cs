@@ -15,6 +15,22 @@ namespace PlayerHost
 			Setups[typeof(CountdownController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = Clips(("countdown", 3.5f,
 				new[] { (0f, "PlayCount"), (0f, "PlayFire"), (1f, "PlayCount"), (2f, "PlayCount"), (3f, "PlayGo"), (3.4f, "CountdownFinished") }));
 
+			// the bonus game spinner: an icon, name and description for each bonus game; five icons in its strip; its spin
+			// plays as it shows and tells the dialog when it stops
+			Companions[typeof(BonusGameSpinScroller)] = new[] { typeof(Animator) };
+			Setups[typeof(BonusGameSpinScroller)] = (c, asset) =>
+			{
+				var spinner = (BonusGameSpinScroller)c;
+				spinner.Info = Array.ConvertAll((BonusGame.Kind[])Enum.GetValues(typeof(BonusGame.Kind)), kind => new BonusGameSpinScroller.BonusGameInfo
+				{
+					Icon = Blank<Sprite>(kind.ToString()), Name = kind.ToString(), Description = "",
+				});
+				spinner.scrollable = Part<ScrollableGameObjectTransformChildren>(spinner, "Strip", null, asset);
+				spinner.Displayers = Parts<SpriteRenderer>(spinner.scrollable, "Icon", 5, asset);
+				var spin = Clips(("spin", 3f, new[] { (2.9f, "GameSelected") }));
+				spin.entryState = "spin";
+				c.GetComponent<Animator>().runtimeAnimatorController = spin;
+			};
 			Setups[typeof(DailySmashPrizeDialog)] = (c, asset) =>
 			{
 				var dialog = (DailySmashPrizeDialog)c;

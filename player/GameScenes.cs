@@ -459,7 +459,11 @@ namespace PlayerHost
 				screen.Backgrounds = new[] { Blank<Sprite>("Away"), Blank<Sprite>("Home") };
 			} },
 			// the bonus game dialog's spinner tells it when it stops
-			{ typeof(BonusGameDialog), (c, asset) => ((BonusGameDialog)c).Spinner = Part<BonusGameSpinScroller>(c, "Spinner", s => s.Dialog = (BonusGameDialog)c, asset) },
+			{ typeof(BonusGameDialog), (c, asset) =>
+			{
+				((BonusGameDialog)c).Spinner = Part<BonusGameSpinScroller>(c, "Spinner", s => s.Dialog = (BonusGameDialog)c, asset);
+				((BonusGameDialog)c).Buttons = new[] { Part<UnityEngine.UI.Button>(c, "Play", null, asset) };   // it starts the game picked
+			} },
 			// the bonus game's end dialog looks as its prize and its outcome ask
 			{ typeof(BonusGameEndSinglePrizeDialog), (c, asset) =>
 			{

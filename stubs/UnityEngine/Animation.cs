@@ -6,6 +6,7 @@ namespace UnityEngine
 	public class RuntimeAnimatorController : Object
 	{
 		public AnimationClip[] animationClips = new AnimationClip[0];
+		public string entryState;   // the clip the animator starts in (Unity: the layer's default state), if any
 	}
 
 	public class AnimationClip : Object
@@ -41,6 +42,7 @@ namespace UnityEngine
 
 		private AnimationClip playing;
 		private float clipTime;
+		private bool entered;
 		private string[] triggered = new string[0];   // replaced, never changed: a copy made by Instantiate keeps its own
 
 		// No state machine runs headless: a state or trigger plays the controller's clip of that name, bools change nothing.
@@ -68,7 +70,10 @@ namespace UnityEngine
 		// Called each frame by the player loop: the clip moves on and sends the events it passes.
 		internal void Step(float deltaTime)
 		{
-			if (playing == null || !enabled) return;
+			if (!enabled) return;
+			if (!entered && (entered = true) && playing == null && runtimeAnimatorController != null && runtimeAnimatorController.entryState != null)
+				Play(runtimeAnimatorController.entryState);
+			if (playing == null) return;
 			AnimationClip clip = playing;
 			float from = clipTime;
 			clipTime += deltaTime * speed;

@@ -168,4 +168,28 @@ public class GameScenePartsTests : EngineTest
 		Assert.Contains(blocks, b => b.IceBlock.HitPoints == 0);   // the blast broke the blocks near the chest
 		Assert.Empty(exceptions);
 	}
+
+	[Fact]
+	public void BonusGameDialogOnTheLadderSpinsToTheSeriesGameThenItsPlayButtonStartsIt()
+	{
+		var save = ReturningPlayer();
+		save.GameData.Season.SeriesNumber = 7;   // the ladder's first bonus game
+		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
+		CloseDialogs();
+		Object.FindObjectOfType<LadderController>().StartGame();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>() != null, 300));
+		Object.FindObjectOfType<DialogOld>().No();   // "Content Available": later
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 300));
+		var dialog = Object.FindObjectOfType<BonusGameDialog>();
+		Assert.False(dialog.Buttons.Single().interactable);   // spinning
+		Assert.True(EngineHost.RunUntil(() => dialog.Buttons.Single().interactable, 300));
+		Assert.Equal(dialog.Spinner.Info[dialog.Spinner.SelectedGame].Name, dialog.Spinner.GameNameTextBox.Text);
+		Assert.Same(dialog.Spinner.Info[dialog.Spinner.SelectedGame].Icon, dialog.Spinner.Displayers[2].sprite);
+
+		dialog.Yes();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<GameSceneController>() != null, 300));
+		Assert.Equal(((BonusGame.Kind)dialog.Spinner.SelectedGame).ToString(), Object.FindObjectOfType<GameSceneController>().Game.GetType().Name.Replace("Game", ""));
+		Assert.Empty(exceptions);
+	}
 }

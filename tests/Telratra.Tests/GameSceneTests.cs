@@ -172,16 +172,9 @@ public class GameSceneTests : EngineTest
 	public void BonusGameSpinStopsOnThePickedGameAndNamesIt()
 	{
 		GameRun.Start(GameRun.Config());
-		var go = new GameObject("Spinner");
-		go.SetActive(false);
-		var spinner = go.AddComponent<BonusGameSpinScroller>();
-		PlayerHost.GameScenes.Wire(spinner, false);
-		var kinds = (BonusGame.Kind[])Enum.GetValues(typeof(BonusGame.Kind));
-		spinner.Info = kinds.Select(k => new BonusGameSpinScroller.BonusGameInfo {
-			Icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero, 100f), Name = k.ToString(), Description = "" }).ToArray();
-		spinner.Displayers = Enumerable.Range(0, 5).Select(i => new GameObject("D" + i).AddComponent<SpriteRenderer>()).ToArray();
+		var dialog = (GameObject)Object.Instantiate(Resources.Load("BonusGameDialog"));   // as the ladder shows it
+		var spinner = dialog.GetComponent<BonusGameDialog>().Spinner;
 		spinner.SelectedGame = (int)BonusGame.Kind.Siege;
-		go.SetActive(true);
 
 		spinner.AnimatedClicks = 7.4f;   // still spinning: the middle shows another game
 		EngineHost.RunFrames(2);
