@@ -178,8 +178,8 @@ public class GameScenePartsTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
 		CloseDialogs();
 		Object.FindObjectOfType<LadderController>().StartGame();
-		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>() != null, 300));
-		Object.FindObjectOfType<DialogOld>().No();   // "Content Available": later
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<Dialog>() != null, 300));
+		Object.FindObjectOfType<DialogOld>()?.No();   // "Content Available" (once a run): later
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 300));
 		var dialog = Object.FindObjectOfType<BonusGameDialog>();
 		Assert.False(dialog.Buttons.Single().interactable);   // spinning
