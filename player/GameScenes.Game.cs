@@ -15,6 +15,15 @@ namespace PlayerHost
 			Setups[typeof(CountdownController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = Clips(("countdown", 3.5f,
 				new[] { (0f, "PlayCount"), (0f, "PlayFire"), (1f, "PlayCount"), (2f, "PlayCount"), (3f, "PlayGo"), (3.4f, "CountdownFinished") }));
 
+			// the season game's tutorial screen shows the tutorial dialog that the season game loads for the first target,
+			// stick or defender of a kind; a level-up screen for each level gained
+			Prefabs["SeasonGameTutorialDialog"] = typeof(SeasonGameTutorialDialog);
+			Prefabs["SeasonGameLevelUpScreen"] = typeof(SeasonGameLevelUpScreen);
+			foreach (var tutorial in new[] { "Defender", "DefenderStick", "ShieldTarget", "ShieldStick", "Goalie", "GoalieStick", "Waterbottle",
+				"WaterbottleStick", "CurrencyTarget", "CurrencyStick", "TimeTarget", "NegativeTarget", "NegativeStick", "NegativeTimeTarget",
+				"FreezeTargetsStick", "IceTarget", "ArmorTarget", "PowerStick" })
+				Prefabs[tutorial + "TutorialDialog"] = typeof(TutorialDialogResources);
+
 			// the bonus game spinner: an icon, name and description for each bonus game; five icons in its strip; its spin
 			// plays as it shows and tells the dialog when it stops
 			Companions[typeof(BonusGameSpinScroller)] = new[] { typeof(Animator) };

@@ -57,7 +57,10 @@ public class GameScenePartsTests : EngineTest
 	[Fact]
 	public void SeasonGameFromTheLadderStartsItsPeriodAfterTheIntroScreensAndPauses()
 	{
-		ReturningPlayer();
+		// a stick unlocked from the first game on: the game's first period comes with its tutorial
+		ReturningPlayer(GameRun.Config(GameRun.D(("StoreItem", GameRun.D(("1005", GameRun.D(("Unlocked", GameRun.Value(1))))))))));
+		var shown = new List<string>();
+		NotificationCenter.DefaultCenter.AddObserver(n => shown.Add(((IQueueableMessage)n.UserInfo[MessageQueue.MessageKey]).ID), MessageQueue.WillDisplayMessageNotification);
 		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
 		CloseDialogs();
@@ -65,7 +68,8 @@ public class GameScenePartsTests : EngineTest
 		CloseDialogs();   // "Content Available": later
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		Assert.IsType<SeasonGame>(scene.Game);
-		ContinueScreens();   // VS, power-ups
+		ContinueScreens();   // VS, power-ups, the stick's tutorial
+		Assert.Equal(new[] { "VsScreen", "SeasonGamePeriodPowerUpScreen", "SeasonGameTutorialDialog" }, shown.Where(id => id.StartsWith("V") || id.StartsWith("Season")));
 		Pause(true);   // during the countdown: it holds
 		EngineHost.RunFrames(300);
 		Assert.False(scene.Game.PeriodStarted);
