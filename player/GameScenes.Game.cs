@@ -24,6 +24,9 @@ namespace PlayerHost
 				"FreezeTargetsStick", "IceTarget", "ArmorTarget", "PowerStick" })
 				Prefabs[tutorial + "TutorialDialog"] = typeof(TutorialDialogResources);
 
+			Companions[typeof(Rebar.Ui.TouchDispatcher)] = new[] { typeof(Camera) };   // it scales touches by its camera
+			Setups[typeof(Rebar.Ui.TouchDispatcher)] = (c, asset) => c.GetComponent<Camera>().orthographic = true;
+
 			// the bonus game spinner: an icon, name and description for each bonus game; five icons in its strip; its spin
 			// plays as it shows and tells the dialog when it stops
 			Companions[typeof(BonusGameSpinScroller)] = new[] { typeof(Animator) };

@@ -48,6 +48,9 @@ namespace PlayerHost
 				puckCollider.sharedMaterial = c.PuckMaterial = new PhysicMaterial { name = "Puck" };
 				c.PuckCollisions = c.Puck.AddComponent<PuckCollisionMonitor>();   // it sits on the puck: the puck's contacts reach it
 				Wire(c.PuckCollisions, false);
+				// the UI is seen through its own camera, whose touch dispatcher hands touches to the controls under the UI root
+				c.UiRoot = Part<Rebar.Ui.SizeBehavior>(c, "UiRoot").transform;
+				Part<Rebar.Ui.TouchDispatcher>(c, "UiCamera", d => d.rootObject = c.UiRoot.gameObject);
 				// the overlay shown over the VS / power-up screens is dismissed through its animator
 				c.Overlay = Child(c.gameObject, "Overlay", true);
 				c.Overlay.AddComponent<Animator>();

@@ -58,7 +58,7 @@ public class GameScenePartsTests : EngineTest
 	public void SeasonGameFromTheLadderStartsItsPeriodAfterTheIntroScreensAndPauses()
 	{
 		// a stick unlocked from the first game on: the game's first period comes with its tutorial
-		ReturningPlayer(GameRun.Config(GameRun.D(("StoreItem", GameRun.D(("1005", GameRun.D(("Unlocked", GameRun.Value(1))))))))));
+		ReturningPlayer(GameRun.Config(GameRun.D(("StoreItem", GameRun.D(("1005", GameRun.D(("Unlocked", GameRun.Value(1)))))))));
 		var shown = new List<string>();
 		NotificationCenter.DefaultCenter.AddObserver(n => shown.Add(((IQueueableMessage)n.UserInfo[MessageQueue.MessageKey]).ID), MessageQueue.WillDisplayMessageNotification);
 		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
