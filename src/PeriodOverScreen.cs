@@ -56,7 +56,8 @@ public class PeriodOverScreen : GameSceneDialogScreen {
 		TargetSmashGame game = (TargetSmashGame) Controller.Game;
 
 		if (StreakShotsLabel) {
-			StreakShotsLabel.Text = string.Format(MultiplierFormat, game.GetCurrentStreakMultiplier(game.NextPlayer));
+			// At game over there is no next turn: the streak is that of the player who shot last.
+			StreakShotsLabel.Text = string.Format(MultiplierFormat, game.GetCurrentStreakMultiplier(game.GameOver ? game.ActivePlayerIndex : game.NextPlayer));
 		}
 
 		// When this team animates now, its total starts one period back so the animation can count

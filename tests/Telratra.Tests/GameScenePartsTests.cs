@@ -196,4 +196,25 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal(((BonusGame.Kind)dialog.Spinner.SelectedGame).ToString(), Object.FindObjectOfType<GameSceneController>().Game.GetType().Name.Replace("Game", ""));
 		Assert.Empty(exceptions);
 	}
+
+	[Fact]
+	public void VersusGameOverScreenShowsTheLastShootersStreak()
+	{
+		var save = ReturningPlayer();
+		var game = new VersusGame(save);
+		var scene = GameRun.OpenScene(save, game);
+		while (!game.GameOver)
+		{
+			ContinueScreens();   // the next player's power-ups
+			Assert.True(EngineHost.RunUntil(() => game.PeriodStarted, 500));
+			GameRun.Shot(scene, true);
+			GameRun.Shot(scene, true);
+			GameRun.RunOutClock(game);
+		}
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PeriodOverScreen>() != null, 300));
+		var screen = Object.FindObjectOfType<PeriodOverScreen>();
+		EngineHost.RunFrames(100);
+		Assert.Equal("x" + game.GetCurrentStreakMultiplier(1), screen.StreakShotsLabel.Text);   // two goals in a row
+		Assert.Empty(exceptions);
+	}
 }

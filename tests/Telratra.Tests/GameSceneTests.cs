@@ -153,8 +153,7 @@ public class GameSceneTests : EngineTest
 		int score = game.CurrentPeriodScore;
 		GameRun.RunOutClock(game);
 
-		var screen = new GameObject("PeriodOverScreen").AddComponent<PeriodOverScreen>();
-		PlayerHost.GameScenes.Wire(screen, false);
+		var screen = ((GameObject)Object.Instantiate(Resources.Load("VersusGameOverScreen"))).GetComponent<PeriodOverScreen>();
 		screen.SetController(scene);
 		((IQueueableMessage)screen).Show();
 		Assert.Equal("0", screen.ScoreLabelP1.Text);   // the period just shot counts up
