@@ -27,6 +27,37 @@ namespace PlayerHost
 			Companions[typeof(Rebar.Ui.TouchDispatcher)] = new[] { typeof(Camera) };   // it scales touches by its camera
 			Setups[typeof(Rebar.Ui.TouchDispatcher)] = (c, asset) => c.GetComponent<Camera>().orthographic = true;
 
+			// the tutorial's modules, shown in turn (each prefab inactive until shown): any shot, a wrist shot, a slap shot,
+			// three targets hit, a streak of three goals, then practice until the clock runs out (five shots hide its hint)
+			var modules = new[] { typeof(AnyShotTutorialModule), typeof(WristShotTutorialModule), typeof(SlapShotTutorialModule),
+				typeof(HitTargetTutorialModule), typeof(StreakTutorialModule), typeof(PracticeTutorialModule) };
+			foreach (var module in modules) Prefabs[module.Name] = module;
+			Setups[typeof(TutorialGameSceneAdditions)] = (c, asset) =>
+			{
+				((TutorialGameSceneAdditions)c).ModuleNames = Array.ConvertAll(modules, m => m.Name);
+				((TutorialGameSceneAdditions)c).ShowModuleUnconditionally = true;   // they are the tutorial: no "seen" flag skips one
+			};
+			foreach (var module in modules) Setups[module] = (c, asset) => c.gameObject.SetActive(false);
+			Setups[typeof(HitTargetTutorialModule)] = (c, asset) =>
+			{
+				var module = (HitTargetTutorialModule)c;
+				module.gameObject.SetActive(false);   // as each module
+				module.TargetPositions = module.HandPositions = new[] { new Vector2(-0.5f, 0.6f), new Vector2(0.5f, 0.6f), new Vector2(0f, 0.9f) };
+				module.HandAnimatorStateOrder = new[] { "Left", "Right", "Top" };
+			};
+			Setups[typeof(StreakTutorialModule)] = (c, asset) =>
+			{
+				var module = (StreakTutorialModule)c;
+				module.gameObject.SetActive(false);
+				module.StreakGoal = 3;
+				module.PerShotDialogs = Array.ConvertAll(new int[3], i => Child(c.gameObject, "Streak", asset));
+			};
+			Setups[typeof(PracticeTutorialModule)] = (c, asset) =>
+			{
+				c.gameObject.SetActive(false);
+				((PracticeTutorialModule)c).shotGoal = 5;
+			};
+
 			// the bonus game spinner: an icon, name and description for each bonus game; five icons in its strip; its spin
 			// plays as it shows and tells the dialog when it stops
 			Companions[typeof(BonusGameSpinScroller)] = new[] { typeof(Animator) };

@@ -178,10 +178,8 @@ public class GameModeTests : EngineTest
 		var game = new TutorialGame(save);
 		GameRun.OpenScene(save, game);
 		game.StartPeriod();
-		var go = new GameObject("Practice");
-		go.SetActive(false);   // as in its prefab, wired before it wakes; showing the module activates it
-		var module = go.AddComponent<PracticeTutorialModule>();
-		PlayerHost.GameScenes.Wire(module, false);
+		// the tutorial's practice module, inactive in its prefab; showing the module activates it
+		var module = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("PracticeTutorialModule"))).GetComponent<PracticeTutorialModule>();
 		module.GameAdditions = UnityEngine.Object.FindObjectOfType<TutorialGameSceneAdditions>();
 		module.ShowModule();
 		EngineHost.RunFrames(5);

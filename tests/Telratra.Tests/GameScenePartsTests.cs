@@ -217,4 +217,51 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal("x" + game.GetCurrentStreakMultiplier(1), screen.StreakShotsLabel.Text);   // two goals in a row
 		Assert.Empty(exceptions);
 	}
+
+	/// <summary>The player swipes a shot (the shooting controls hand it to the player), the puck analyzer judges it, the shot ends.</summary>
+	static void Shoot(GameSceneController scene, ShotType type, bool goal, TargetInstance hit = null)
+	{
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
+		var shot = GameplayConfigurationConstants.Instance.ShotPropertiesArray[GameplayConfigurationConstants.ShotPowerMinIndex][(int)type];
+		scene.PlayerController.Shoot(type, new Vector3(-30f, 1f, 0f), shot);
+		if (hit != null) ((TargetSmashGame)scene.Game).HitTarget(hit, Vector3.zero);
+		var verdict = GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f)));
+		if (goal) scene.Game.Scored(verdict); else scene.Game.GoalNotScored(verdict);
+		Assert.True(EngineHost.RunUntil(() => !scene.WaitingForShotToFinish, 300));
+	}
+
+	[Fact]
+	public void TutorialRunsThroughItsModulesToThePayoutAndTheLadder()
+	{
+		var save = GameRun.Start(GameRun.Config());
+		MessageQueue.SystemMessages.Clear();
+		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();   // a new player: the locker room first
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 500));
+		EngineHost.RunFrames(10);
+		Object.FindObjectOfType<LockerRoomController>().GotoLadderScene();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<GameSceneController>() != null, 500));
+		var scene = Object.FindObjectOfType<GameSceneController>();
+		var game = Assert.IsType<TutorialGame>(scene.Game);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>() != null, 500));   // the coach's intro
+		Object.FindObjectOfType<DialogOld>().Yes();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TutorialModule>() is AnyShotTutorialModule, 100));
+
+		Shoot(scene, ShotType.Wrist, false);   // any shot
+		Assert.IsType<WristShotTutorialModule>(Object.FindObjectOfType<TutorialModule>());
+		Shoot(scene, ShotType.Wrist, false);
+		Shoot(scene, ShotType.Slap, false);
+		for (int i = 0; i < 3; i++) Shoot(scene, ShotType.Wrist, false, game.AllPlays.SelectMany(p => p.Targets).Last());
+		Assert.IsType<StreakTutorialModule>(Object.FindObjectOfType<TutorialModule>());
+		for (int i = 0; i < 3; i++) Shoot(scene, ShotType.Wrist, true);
+		Assert.IsType<PracticeTutorialModule>(Object.FindObjectOfType<TutorialModule>());
+		Assert.True(save.Prefs.PlayedTutorial);
+
+		bool ladder = false;
+		NotificationCenter.DefaultCenter.AddObserver(n => ladder = true, "LadderSceneLoaded");
+		GameRun.RunOutClock(game);   // practice complete: the payout
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TutorialPayoutDialog>() != null, 300));
+		Object.FindObjectOfType<TutorialPayoutDialog>().Yes();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
+		Assert.Empty(exceptions);
+	}
 }
