@@ -8,8 +8,12 @@ namespace PlayerHost
 {
 	public static partial class GameScenes
 	{
+		/// <summary>The goalie pads' material, shared by the game scene and the goalie in its additions (an asset both name).</summary>
+		static PhysicMaterial goaliePadMaterial;
+
 		static partial void GameParts()
 		{
+			goaliePadMaterial = new PhysicMaterial { name = "GoaliePad" };
 			// the camera's intro tells the scene when it has flown in; the countdown counts three, says "go" and starts the period
 			Setups[typeof(CameraController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = CameraIntro();
 			Setups[typeof(CountdownController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = Clips(("countdown", 3.5f,
@@ -150,6 +154,18 @@ namespace PlayerHost
 			var chest = Part<SiegeTreasureChestDisplayer>(additions, "TreasureChest", null, asset);
 			chest.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(0f, 0.3f, 0f);
 			chest.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 1.2f);
+		}
+
+		/// <summary>The goalie's two leg pads, either side of the gap between his legs: the puck bounces off them.</summary>
+		static void GoaliePads(GameObject goalie, bool asset)
+		{
+			foreach (float z in new[] { -0.35f, 0.35f })
+			{
+				var pad = Child(goalie, "Pad", asset).AddComponent<BoxCollider>();
+				pad.transform.localPosition = new Vector3(0f, 0.4f, z);
+				pad.size = new Vector3(0.3f, 0.8f, 0.3f);
+				pad.sharedMaterial = goaliePadMaterial;
+			}
 		}
 
 		static RuntimeAnimatorController CameraIntro() => Clips(("intro", 2f, new[] { (1.9f, "CameraAnimationFinished") }));

@@ -46,6 +46,7 @@ namespace PlayerHost
 				var puckCollider = c.Puck.AddComponent<BoxCollider>();
 				puckCollider.size = new Vector3(0.0762f, 0.0254f, 0.0762f);   // a puck: 3 in across, 1 in high
 				puckCollider.sharedMaterial = c.PuckMaterial = new PhysicMaterial { name = "Puck" };
+				c.GoaliePadMaterial = goaliePadMaterial;   // the goalie's pads (in the additions) are of it
 				c.PuckCollisions = c.Puck.AddComponent<PuckCollisionMonitor>();   // it sits on the puck: the puck's contacts reach it
 				Wire(c.PuckCollisions, false);
 				// the UI is seen through its own camera, whose touch dispatcher hands touches to the controls under the UI root
@@ -327,6 +328,7 @@ namespace PlayerHost
 				point.localPosition = p;
 				return new TargetSmashPuckAnalyzer.TestPoint { Transform = point };
 			});
+			GoaliePads(goalie, asset);
 			return goalie;
 		}
 

@@ -77,10 +77,7 @@ public class GameSceneTests : EngineTest
 	{
 		OpenSeasonGame();
 		var toward = new Vector3(-30f, 0.5f, 0f);
-		ShootThrough((Goal + new Vector3(3f, 0.3f, 0f), toward), (Goal + new Vector3(1f, 0.3f, 0f), toward));
-		var pad = new GameObject("Pad").AddComponent<BoxCollider>();
-		pad.sharedMaterial = GameSceneController.GetMaterial(MaterialType.GoaliePad);
-		scene.PuckCollisions.SendMessage("OnCollisionEnter", new Collision(pad, toward));
+		ShootThrough((Goal + new Vector3(3f, 0.3f, 0.35f), toward), (Goal + new Vector3(1f, 0.3f, 0.35f), toward), (Goal + new Vector3(0.4f, 0.3f, 0.35f), toward));   // on the goalie's pad
 		MoveThrough((Goal + new Vector3(1.2f, 0f, 0f), new Vector3(4f, 0f, 0f)), (Goal + new Vector3(1.3f, 0f, 0f), Vector3.zero));
 		EngineHost.RunFrame();
 
