@@ -411,7 +411,11 @@ namespace PlayerHost
 				displayer.TargetPrefabs = Array.ConvertAll((TargetStyle[])Enum.GetValues(typeof(TargetStyle)), s => Prefab(s + "Target", typeof(TargetBehavior), false).gameObject);
 				displayer.GoalEffectPrefab = Prefab("GoalEffect", typeof(TargetTextEffect), false).gameObject;
 			} },
-			{ typeof(TargetBehavior), (c, asset) => ((TargetBehavior)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
+			{ typeof(TargetBehavior), (c, asset) =>
+			{
+				((TargetBehavior)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject;
+				c.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.4f);   // the puck hits it
+			} },
 			// the games without a goal ("only targets score") judge no shot: their analyzer follows the puck, the shooter's finish ends a shot
 			{ typeof(SiegeGameSceneAdditions), (c, asset) =>
 			{

@@ -134,11 +134,16 @@ public class GameModeTests : EngineTest
 		var game = new SeasonGame(save);
 		var scene = GameRun.OpenScene(save, game);
 		game.StartPeriod();
+		EngineHost.RunFrame();   // the target takes its place in the goal
 		var target = game.AllPlays.SelectMany(p => p.Targets).Single();
 
 		scene.Shoot(ShotType.Wrist);
-		game.HitTarget(target, Vector3.zero);
 		int multiplier = game.CurrentMultiplier;
+		// the puck hits it (its front, short of the goal line)
+		var puck = scene.Puck.GetComponent<Rigidbody>();
+		puck.position = UnityEngine.Object.FindObjectOfType<TargetBehavior>().transform.position + new Vector3(0.05f, 0f, 0f);
+		puck.velocity = new Vector3(-30f, 0f, 0f);
+		EngineHost.RunFrame();
 		game.Scored(GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f))));
 
 		Assert.Equal(100 * multiplier + multiplier, game.CurrentPeriodScore);
