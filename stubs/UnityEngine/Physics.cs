@@ -262,8 +262,8 @@ namespace UnityEngine
 		private readonly Vector3 m_RelativeVelocity;
 		private readonly ContactPoint[] m_Contacts;
 
-		// No physics world reports collisions; a host or test that wants one to happen sends
-		// OnCollisionEnter with a Collision made here.
+		// The contact step makes one for each side of a contact (the other collider, its velocity
+		// relative to this side, the middle of the overlap).
 		public Collision(Collider collider, Vector3 relativeVelocity, params ContactPoint[] contacts)
 		{
 			m_Collider = collider;
