@@ -55,7 +55,7 @@ public class GameScenePartsTests : EngineTest
 		new Dictionary<string, object> { { PauseScreenController.PauseGameStateKey, paused } });
 
 	[Fact]
-	public void SeasonGameFromTheLadderStartsItsPeriodAfterTheIntroScreensAndPauses()
+	public void SeasonGameFromTheLadderStartsEachPeriodAfterItsScreensAndEnds()
 	{
 		// a stick unlocked from the first game on: the game's first period comes with its tutorial
 		ReturningPlayer(GameRun.Config(GameRun.D(("StoreItem", GameRun.D(("1005", GameRun.D(("Unlocked", GameRun.Value(1)))))))));
@@ -76,6 +76,17 @@ public class GameScenePartsTests : EngineTest
 		Pause(false);
 		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));   // the camera's intro, then the countdown
 		Assert.Equal(GamePhase.Aiming, scene.Game.GamePhase);
+
+		EngineHost.FrameStep = 0.1f;   // game time passes faster
+		while (true)   // each period: a goal, the clock runs out; between periods the power-ups, then the countdown
+		{
+			GameRun.Shot(scene, true);
+			GameRun.RunOutClock(scene.Game);
+			if (scene.Game.GameOver) break;
+			ContinueScreens();
+			Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
+		}
+		Assert.True(EngineHost.RunUntil(() => shown.Contains("SeasonGameEndScreen"), 300));
 		Assert.Empty(exceptions);
 	}
 
