@@ -42,8 +42,17 @@ namespace PlayerHost
 				c.GameCamera = Part<CameraController>(c, "GameCamera", o => o.gameObject.tag = "MainCamera");
 				c.Hud = Part<Hud>(c, "Hud", h => Wire(h.gameObject.AddComponent<HudHider>(), false));
 				c.Puck = Child(c.gameObject, "Puck", false);
+				c.Puck.layer = LayerMask.NameToLayer("Puck");
 				c.Puck.AddComponent<Rigidbody>();
-				c.Puck.AddComponent<BoxCollider>().size = new Vector3(0.0762f, 0.0254f, 0.0762f);   // a puck: 3 in across, 1 in high
+				var puckCollider = c.Puck.AddComponent<BoxCollider>();
+				puckCollider.size = new Vector3(0.0762f, 0.0254f, 0.0762f);   // a puck: 3 in across, 1 in high
+				puckCollider.sharedMaterial = c.PuckMaterial = new PhysicMaterial { name = "Puck" };
+				c.GoaliePadMaterial = goaliePadMaterial;   // the goalie's pads (in the additions) are of it
+				c.PuckCollisions = c.Puck.AddComponent<PuckCollisionMonitor>();   // it sits on the puck: the puck's contacts reach it
+				Wire(c.PuckCollisions, false);
+				// the UI is seen through its own camera, whose touch dispatcher hands touches to the controls under the UI root
+				c.UiRoot = Part<Rebar.Ui.SizeBehavior>(c, "UiRoot").transform;
+				Part<Rebar.Ui.TouchDispatcher>(c, "UiCamera", d => d.rootObject = c.UiRoot.gameObject);
 				// the overlay shown over the VS / power-up screens is dismissed through its animator
 				c.Overlay = Child(c.gameObject, "Overlay", true);
 				c.Overlay.AddComponent<Animator>();
@@ -321,6 +330,7 @@ namespace PlayerHost
 				point.localPosition = p;
 				return new TargetSmashPuckAnalyzer.TestPoint { Transform = point };
 			});
+			GoaliePads(goalie, asset);
 			return goalie;
 		}
 
@@ -405,16 +415,29 @@ namespace PlayerHost
 				displayer.TargetPrefabs = Array.ConvertAll((TargetStyle[])Enum.GetValues(typeof(TargetStyle)), s => Prefab(s + "Target", typeof(TargetBehavior), false).gameObject);
 				displayer.GoalEffectPrefab = Prefab("GoalEffect", typeof(TargetTextEffect), false).gameObject;
 			} },
-			{ typeof(TargetBehavior), (c, asset) => ((TargetBehavior)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
+			{ typeof(TargetBehavior), (c, asset) =>
+			{
+				((TargetBehavior)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject;
+				c.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.4f, 0.4f);   // the puck hits it
+			} },
 			// the games without a goal ("only targets score") judge no shot: their analyzer follows the puck, the shooter's finish ends a shot
-			{ typeof(SiegeGameSceneAdditions), (c, asset) => ((SiegeGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset) },
-			{ typeof(IceBlockSmashGameSceneAdditions), (c, asset) => ((IceBlockSmashGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset) },
+			{ typeof(SiegeGameSceneAdditions), (c, asset) =>
+			{
+				((SiegeGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset);
+				SiegeParts((SiegeGameSceneAdditions)c, asset);
+			} },
+			{ typeof(IceBlockSmashGameSceneAdditions), (c, asset) =>
+			{
+				((IceBlockSmashGameSceneAdditions)c).PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset);
+				IceBlockSmashParts((IceBlockSmashGameSceneAdditions)c, asset);
+			} },
 			// the sharp shot spawns targets of two kinds in turn (never the same kind twice); a target's score pops up where it is hit
 			{ typeof(SharpShotGameSceneAdditions), (c, asset) =>
 			{
 				var additions = (SharpShotGameSceneAdditions)c;
 				additions.PuckAnalyzer = Part<DailySmashPuckAnalyzer>(c, "PuckAnalyzer", null, asset);
 				additions.TargetPrefabs = Array.ConvertAll(new[] { "SharpShotTarget0", "SharpShotTarget1" }, name => Prefab(name, typeof(TargetDisplayer), false).gameObject);
+				SharpShotParts(additions, asset);
 			} },
 			{ typeof(TargetDisplayer), (c, asset) => ((TargetDisplayer)c).ScoreEffectPrefab = Prefab("ScoreEffect", typeof(TargetTextEffect), false).gameObject },
 			// the days of a streak's week and the day's three smashes, each lit or not
@@ -449,7 +472,11 @@ namespace PlayerHost
 				screen.Backgrounds = new[] { Blank<Sprite>("Away"), Blank<Sprite>("Home") };
 			} },
 			// the bonus game dialog's spinner tells it when it stops
-			{ typeof(BonusGameDialog), (c, asset) => ((BonusGameDialog)c).Spinner = Part<BonusGameSpinScroller>(c, "Spinner", s => s.Dialog = (BonusGameDialog)c, asset) },
+			{ typeof(BonusGameDialog), (c, asset) =>
+			{
+				((BonusGameDialog)c).Spinner = Part<BonusGameSpinScroller>(c, "Spinner", s => s.Dialog = (BonusGameDialog)c, asset);
+				((BonusGameDialog)c).Buttons = new[] { Part<UnityEngine.UI.Button>(c, "Play", null, asset) };   // it starts the game picked
+			} },
 			// the bonus game's end dialog looks as its prize and its outcome ask
 			{ typeof(BonusGameEndSinglePrizeDialog), (c, asset) =>
 			{

@@ -77,10 +77,7 @@ public class GameSceneTests : EngineTest
 	{
 		OpenSeasonGame();
 		var toward = new Vector3(-30f, 0.5f, 0f);
-		ShootThrough((Goal + new Vector3(3f, 0.3f, 0f), toward), (Goal + new Vector3(1f, 0.3f, 0f), toward));
-		var pad = new GameObject("Pad").AddComponent<BoxCollider>();
-		pad.sharedMaterial = GameSceneController.GetMaterial(MaterialType.GoaliePad);
-		scene.PuckCollisions.SendMessage("OnCollisionEnter", new Collision(pad, toward));
+		ShootThrough((Goal + new Vector3(3f, 0.3f, 0.35f), toward), (Goal + new Vector3(1f, 0.3f, 0.35f), toward), (Goal + new Vector3(0.4f, 0.3f, 0.35f), toward));   // on the goalie's pad
 		MoveThrough((Goal + new Vector3(1.2f, 0f, 0f), new Vector3(4f, 0f, 0f)), (Goal + new Vector3(1.3f, 0f, 0f), Vector3.zero));
 		EngineHost.RunFrame();
 
@@ -153,8 +150,7 @@ public class GameSceneTests : EngineTest
 		int score = game.CurrentPeriodScore;
 		GameRun.RunOutClock(game);
 
-		var screen = new GameObject("PeriodOverScreen").AddComponent<PeriodOverScreen>();
-		PlayerHost.GameScenes.Wire(screen, false);
+		var screen = ((GameObject)Object.Instantiate(Resources.Load("VersusGameOverScreen"))).GetComponent<PeriodOverScreen>();
 		screen.SetController(scene);
 		((IQueueableMessage)screen).Show();
 		Assert.Equal("0", screen.ScoreLabelP1.Text);   // the period just shot counts up
@@ -172,16 +168,9 @@ public class GameSceneTests : EngineTest
 	public void BonusGameSpinStopsOnThePickedGameAndNamesIt()
 	{
 		GameRun.Start(GameRun.Config());
-		var go = new GameObject("Spinner");
-		go.SetActive(false);
-		var spinner = go.AddComponent<BonusGameSpinScroller>();
-		PlayerHost.GameScenes.Wire(spinner, false);
-		var kinds = (BonusGame.Kind[])Enum.GetValues(typeof(BonusGame.Kind));
-		spinner.Info = kinds.Select(k => new BonusGameSpinScroller.BonusGameInfo {
-			Icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero, 100f), Name = k.ToString(), Description = "" }).ToArray();
-		spinner.Displayers = Enumerable.Range(0, 5).Select(i => new GameObject("D" + i).AddComponent<SpriteRenderer>()).ToArray();
+		var dialog = (GameObject)Object.Instantiate(Resources.Load("BonusGameDialog"));   // as the ladder shows it
+		var spinner = dialog.GetComponent<BonusGameDialog>().Spinner;
 		spinner.SelectedGame = (int)BonusGame.Kind.Siege;
-		go.SetActive(true);
 
 		spinner.AnimatedClicks = 7.4f;   // still spinning: the middle shows another game
 		EngineHost.RunFrames(2);

@@ -1,0 +1,187 @@
+// The game scene's parts (every game mode): what the scene file and the prefabs of GameScene hold beyond the
+// controller: the clips whose animation events drive the camera intro and the countdown, the puck's contacts, the
+// tutorial modules and dialogs, the game modes' additions and end screens.
+using System;
+using UnityEngine;
+
+namespace PlayerHost
+{
+	public static partial class GameScenes
+	{
+		/// <summary>The goalie pads' material, shared by the game scene and the goalie in its additions (an asset both name).</summary>
+		static PhysicMaterial goaliePadMaterial;
+
+		static partial void GameParts()
+		{
+			goaliePadMaterial = new PhysicMaterial { name = "GoaliePad" };
+			// the camera's intro tells the scene when it has flown in; the countdown counts three, says "go" and starts the period
+			Setups[typeof(CameraController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = CameraIntro();
+			Setups[typeof(CountdownController)] = (c, asset) => c.GetComponent<Animator>().runtimeAnimatorController = Clips(("countdown", 3.5f,
+				new[] { (0f, "PlayCount"), (0f, "PlayFire"), (1f, "PlayCount"), (2f, "PlayCount"), (3f, "PlayGo"), (3.4f, "CountdownFinished") }));
+
+			// the season game's tutorial screen shows the tutorial dialog that the season game loads for the first target,
+			// stick or defender of a kind; a level-up screen for each level gained
+			Prefabs["SeasonGameTutorialDialog"] = typeof(SeasonGameTutorialDialog);
+			Prefabs["SeasonGameLevelUpScreen"] = typeof(SeasonGameLevelUpScreen);
+			foreach (var tutorial in new[] { "Defender", "DefenderStick", "ShieldTarget", "ShieldStick", "Goalie", "GoalieStick", "Waterbottle",
+				"WaterbottleStick", "CurrencyTarget", "CurrencyStick", "TimeTarget", "NegativeTarget", "NegativeStick", "NegativeTimeTarget",
+				"FreezeTargetsStick", "IceTarget", "ArmorTarget", "PowerStick" })
+				Prefabs[tutorial + "TutorialDialog"] = typeof(TutorialDialogResources);
+
+			Companions[typeof(Rebar.Ui.TouchDispatcher)] = new[] { typeof(Camera) };   // it scales touches by its camera
+			Setups[typeof(Rebar.Ui.TouchDispatcher)] = (c, asset) => c.GetComponent<Camera>().orthographic = true;
+
+			// the tutorial's modules, shown in turn (each prefab inactive until shown): any shot, a wrist shot, a slap shot,
+			// three targets hit, a streak of three goals, then practice until the clock runs out (five shots hide its hint)
+			var modules = new[] { typeof(AnyShotTutorialModule), typeof(WristShotTutorialModule), typeof(SlapShotTutorialModule),
+				typeof(HitTargetTutorialModule), typeof(StreakTutorialModule), typeof(PracticeTutorialModule) };
+			foreach (var module in modules) Prefabs[module.Name] = module;
+			Setups[typeof(TutorialGameSceneAdditions)] = (c, asset) =>
+			{
+				((TutorialGameSceneAdditions)c).ModuleNames = Array.ConvertAll(modules, m => m.Name);
+				((TutorialGameSceneAdditions)c).ShowModuleUnconditionally = true;   // they are the tutorial: no "seen" flag skips one
+			};
+			foreach (var module in modules) Setups[module] = (c, asset) => c.gameObject.SetActive(false);
+			Setups[typeof(HitTargetTutorialModule)] = (c, asset) =>
+			{
+				var module = (HitTargetTutorialModule)c;
+				module.gameObject.SetActive(false);   // as each module
+				module.TargetPositions = module.HandPositions = new[] { new Vector2(-0.5f, 0.6f), new Vector2(0.5f, 0.6f), new Vector2(0f, 0.9f) };
+				module.HandAnimatorStateOrder = new[] { "Left", "Right", "Top" };
+			};
+			Setups[typeof(StreakTutorialModule)] = (c, asset) =>
+			{
+				var module = (StreakTutorialModule)c;
+				module.gameObject.SetActive(false);
+				module.StreakGoal = 3;
+				module.PerShotDialogs = Array.ConvertAll(new int[3], i => Child(c.gameObject, "Streak", asset));
+			};
+			Setups[typeof(PracticeTutorialModule)] = (c, asset) =>
+			{
+				c.gameObject.SetActive(false);
+				((PracticeTutorialModule)c).shotGoal = 5;
+			};
+
+			// the bonus game spinner: an icon, name and description for each bonus game; five icons in its strip; its spin
+			// plays as it shows and tells the dialog when it stops
+			Companions[typeof(BonusGameSpinScroller)] = new[] { typeof(Animator) };
+			Setups[typeof(BonusGameSpinScroller)] = (c, asset) =>
+			{
+				var spinner = (BonusGameSpinScroller)c;
+				spinner.Info = Array.ConvertAll((BonusGame.Kind[])Enum.GetValues(typeof(BonusGame.Kind)), kind => new BonusGameSpinScroller.BonusGameInfo
+				{
+					Icon = Blank<Sprite>(kind.ToString()), Name = kind.ToString(), Description = "",
+				});
+				spinner.scrollable = Part<ScrollableGameObjectTransformChildren>(spinner, "Strip", null, asset);
+				spinner.Displayers = Parts<SpriteRenderer>(spinner.scrollable, "Icon", 5, asset);
+				var spin = Clips(("spin", 3f, new[] { (2.9f, "GameSelected") }));
+				spin.entryState = "spin";
+				c.GetComponent<Animator>().runtimeAnimatorController = spin;
+			};
+			Setups[typeof(DailySmashPrizeDialog)] = (c, asset) =>
+			{
+				var dialog = (DailySmashPrizeDialog)c;
+				dialog.slots = Array.ConvertAll(new int[10], i => Child(dialog.gameObject, "Slot", asset).transform);
+				dialog.RemainingTriesIndicators = Parts<SpriteRenderer>(dialog, "TryLeft", 3, asset);
+				dialog.PrizeDisplayerPrototype = Part<DailySmashPrizeDialogPrizeDisplayer>(dialog, "PrizePrototype", d =>
+					d.Aspects = Aspects<DailySmashPrizeDialogPrizeDisplayer.DailySmashPrizeAspect, Prize.Type>(d, null, asset), asset);
+				dialog.PrizeDisplayerPrototype.gameObject.SetActive(false);   // its copies show
+			};
+		}
+
+		/// <summary>
+		/// A layout of ice blocks (each a body with a box collider, the four models it breaks through and a prize model
+		/// for each prize type), placed before the goal; the daily smash's blocks take the game's blocks by index.
+		/// </summary>
+		static GameObject IceBlocks(Component owner, string name, IceBlockDebrisDisplayer debris, int count, Func<int, Vector3> place, bool asset, bool daily)
+		{
+			var layout = Child(owner.gameObject, name, asset);
+			layout.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(1.5f, 0f, 0f);
+			var models = Array.ConvertAll(new int[4], i => EngineHost.CreatePrefab("IceBlockModel"));
+			var prizes = Array.ConvertAll((Prize.Type[])Enum.GetValues(typeof(Prize.Type)), t => Prefab("IceBlockPrize" + t, typeof(DailySmashPrizeDisplayer), false).gameObject);
+			for (int i = 0; i < count; i++)
+			{
+				var go = Child(layout, "IceBlock" + i, asset);
+				go.transform.localPosition = place(i);
+				go.AddComponent<Rigidbody>();
+				go.AddComponent<BoxCollider>().size = new Vector3(0.564f, 0.35f, 0.6f);
+				var block = daily ? go.AddComponent<DailySmashIceBlockDisplayer>() : go.AddComponent<IceBlockDisplayer>();
+				if (block is DailySmashIceBlockDisplayer dailyBlock) dailyBlock.Index = i;
+				block.DebrisDisplayer = debris;
+				block.IceBlockPrefabs = models;
+				block.PrizePrefabs = prizes;
+				Fill(block, go, asset, WireDepth - 1);
+			}
+			return layout;
+		}
+
+		/// <summary>The sharp shot's own camera intro; two kinds of target (1 and 2 points: twenty win); the score shown in three digits.</summary>
+		static void SharpShotParts(SharpShotGameSceneAdditions additions, bool asset)
+		{
+			additions.CameraAnimationController = CameraIntro();
+			for (int i = 0; i < additions.TargetPrefabs.Length; i++) additions.TargetPrefabs[i].GetComponent<TargetDisplayer>().BaseScore = i + 1;
+			Part<SharpShotUpdateHud>(additions, "ScoreHud", hud =>
+			{
+				hud.Controller = additions;
+				hud.ScoreCounter = Part<CharacterArrayTextField>(hud, "ScoreCounter", f => f.Characters = Parts<Rebar.Ui.TextBox>(f, "Digit", 3, asset), asset).gameObject;
+			}, asset);
+		}
+
+		/// <summary>The daily smash's two layouts of its ten ice blocks in front of the goal (one is picked).</summary>
+		static void IceBlockSmashParts(IceBlockSmashGameSceneAdditions additions, bool asset)
+		{
+			additions.IceBlockDebrisDisplayer = Part<IceBlockDebrisDisplayer>(additions, "Debris", null, asset);
+			additions.IceBlockConfigurations = new[]
+			{
+				IceBlocks(additions, "Layout0", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0f, 0.2f + 0.4f * (i / 5), 0.7f * (i % 5 - 2)), asset, true),
+				IceBlocks(additions, "Layout1", additions.IceBlockDebrisDisplayer, 10, i => new Vector3(0.7f * (i / 5), 0.2f, 0.7f * (i % 5 - 2)), asset, true),
+			};
+		}
+
+		/// <summary>
+		/// The siege: the treasure chest in the goal mouth (the puck opens it) behind a wall of ice blocks, in one of two
+		/// layouts that the picker chooses from.
+		/// </summary>
+		static void SiegeParts(SiegeGameSceneAdditions additions, bool asset)
+		{
+			var debris = Part<IceBlockDebrisDisplayer>(additions, "Debris", null, asset);
+			Part<SiegeGameConfigurationPicker>(additions, "Layouts", picker => picker.Configurations = new[]
+			{
+				IceBlocks(picker, "Wall", debris, 6, i => new Vector3(0f, 0.2f + 0.4f * (i / 3), 0.7f * (i % 3 - 1)), asset, false),
+				IceBlocks(picker, "Scattered", debris, 6, i => new Vector3(0.8f * (i % 2), 0.2f, 0.7f * (i / 2 - 1) + 0.35f * (i % 2)), asset, false),
+			}, asset);
+			// after the layouts: the chest finds the blocks of the one picked
+			var chest = Part<SiegeTreasureChestDisplayer>(additions, "TreasureChest", null, asset);
+			chest.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(0f, 0.3f, 0f);
+			chest.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 1.2f);
+		}
+
+		/// <summary>The goalie's two leg pads, either side of the gap between his legs: the puck bounces off them.</summary>
+		static void GoaliePads(GameObject goalie, bool asset)
+		{
+			foreach (float z in new[] { -0.35f, 0.35f })
+			{
+				var pad = Child(goalie, "Pad", asset).AddComponent<BoxCollider>();
+				pad.transform.localPosition = new Vector3(0f, 0.4f, z);
+				pad.size = new Vector3(0.3f, 0.8f, 0.3f);
+				pad.sharedMaterial = goaliePadMaterial;
+			}
+		}
+
+		static RuntimeAnimatorController CameraIntro() => Clips(("intro", 2f, new[] { (1.9f, "CameraAnimationFinished") }));
+
+		/// <summary>An animator controller: clips by state name, each with its length and its animation events.</summary>
+		static RuntimeAnimatorController Clips(params (string name, float length, (float time, string function)[] events)[] clips)
+		{
+			return new RuntimeAnimatorController
+			{
+				animationClips = Array.ConvertAll(clips, clip => new AnimationClip
+				{
+					name = clip.name,
+					length = clip.length,
+					events = Array.ConvertAll(clip.events, e => new AnimationEvent { time = e.time, functionName = e.function }),
+				}),
+			};
+		}
+	}
+}
