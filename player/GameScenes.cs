@@ -41,6 +41,7 @@ namespace PlayerHost
 				// the player sees the game through the game camera; the puck is a rigid body; the HUD hides in intermissions
 				c.GameCamera = Part<CameraController>(c, "GameCamera", o => o.gameObject.tag = "MainCamera");
 				c.Hud = Part<Hud>(c, "Hud", h => Wire(h.gameObject.AddComponent<HudHider>(), false));
+				Part<Rebar.Ui.Button>(c, "button_console", b => b.gameObject.AddComponent<ShowConsole>());   // the design console's cameras and physics tune the game
 				c.Puck = Child(c.gameObject, "Puck", false);
 				c.Puck.layer = LayerMask.NameToLayer("Puck");
 				c.Puck.AddComponent<Rigidbody>();

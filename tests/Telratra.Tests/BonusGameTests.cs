@@ -52,14 +52,11 @@ public class BonusGameTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 200));
 		var dialog = Object.FindObjectOfType<BonusGameDialog>();
 		Assert.Equal((int)kind, dialog.Spinner.SelectedGame);
+		Assert.True(EngineHost.RunUntil(() => dialog.Buttons.Single().interactable, 300));   // the spinner stops
 		Assert.True(Reach(GameSceneController.GameSceneLoadedNotification, dialog.Yes));
 		scene = Object.FindObjectOfType<GameSceneController>();
+		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 1000));   // the camera intro, then the countdown
 		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
-		EngineHost.RunFrames(2);
-		scene.GameCamera.CameraAnimationFinished();
-		EngineHost.RunFrames(2);
-		Object.FindObjectOfType<CountdownController>().CountdownFinished();
-		Assert.True(scene.Game.PeriodStarted);
 	}
 
 	bool Reach(string notification, Action action, int frames = 500)
@@ -72,14 +69,16 @@ public class BonusGameTests : EngineTest
 
 	Vector3 Goal => scene.ArenaConstants.GoalLocation;
 
-	/// <summary>A shot as the swipe takes it, the puck then placed through the goal line at the height and side given, one physics step at a time.</summary>
+	/// <summary>
+	/// A shot as the swipe takes it, the puck then placed through the goal line at the height and side given, one physics
+	/// step at a time (and through what it touches on the way, if anything).
+	/// </summary>
 	void ShootInto(float height, float side, float speed = 30f, Collider touched = null)
 	{
 		var velocity = new Vector3(-speed, 0f, 0f);
 		scene.PlayerController.Shoot(ShotType.Slap, velocity, new ShotProperties { Speed = speed });
-		if (touched != null) scene.PuckCollisions.SendMessage("OnCollisionEnter", new Collision(touched, velocity));
 		var body = scene.Puck.GetComponent<Rigidbody>();
-		foreach (var dx in new[] { 3f, 1f, -0.5f })
+		foreach (var dx in touched != null ? new[] { 3f, 1f, touched.transform.position.x - Goal.x, -0.5f } : new[] { 3f, 1f, -0.5f })
 		{
 			body.position = Goal + new Vector3(dx, height, side);
 			body.velocity = velocity;

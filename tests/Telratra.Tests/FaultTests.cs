@@ -23,11 +23,10 @@ public class FaultGameTests : EngineTest
 	static void Press(DesignConsoleDisplayer console, string title) =>
 		Controls(console.CurrentScreen).OfType<DesignConsoleButtonControl>().First(b => b.Title == title).Click(console, console.CurrentScreen);
 
-	/// <summary>The design console, opened by its opener's click (the main menu holds none yet: issue 14).</summary>
+	/// <summary>The design console, opened by the scene's opener (shown when the console was on as the scene loaded).</summary>
 	static DesignConsoleDisplayer OpenConsole()
 	{
-		var opener = new GameObject("ConsoleButton").AddComponent<Rebar.Ui.Button>();
-		opener.gameObject.AddComponent<ShowConsole>();
+		var opener = GameObject.Find("button_console").GetComponent<Rebar.Ui.Button>();
 		opener.Click();
 		return opener.GetComponent<DesignConsoleDisplayer>();
 	}
@@ -76,14 +75,7 @@ public class FaultGameTests : EngineTest
 		scene.ShootControls.InteractionEnabled = true;
 		int shots = 0;
 		NotificationCenter.DefaultCenter.AddObserver(n => shots++, GameEvents.PuckShotNotification, game.Events);
-		// the scene's UI camera has no TouchDispatcher yet (issue 14): one as the scene file holds it
-		if (Object.FindObjectOfType<Rebar.Ui.TouchDispatcher>() == null)
-		{
-			var camera = new GameObject("UICamera");
-			camera.SetActive(false);
-			GameScenes.Wire(camera.AddComponent<Rebar.Ui.TouchDispatcher>(), false);
-			camera.SetActive(true);
-		}
+		Assert.NotNull(Object.FindObjectOfType<Rebar.Ui.TouchDispatcher>());   // on the scene's UI camera
 
 		var holder = new GameObject("Tests");
 		holder.SetActive(false);
@@ -105,6 +97,7 @@ public class FaultGameTests : EngineTest
 	public void DesignConsoleCameraScreenJumpsTheGameCamera()
 	{
 		var save = GameRun.Start(GameRun.Config());
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
 		var scene = GameRun.OpenScene(save, new SeasonGame(save));
 		var console = OpenConsole();
 		Press(console, "Cameras");
@@ -117,6 +110,7 @@ public class FaultGameTests : EngineTest
 	public void DesignConsoleEditsAreSavedToTheActiveSlot()
 	{
 		GameScenes.Register();
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
 		Assert.True(GameScenes.StartToMainMenu());
 		var console = OpenConsole();
 		Press(console, "Save: Not Saving Changes");
