@@ -36,6 +36,12 @@ namespace PlayerHost
 					s.ScrollView = Part<DynamicContentSaleScrollView>(s, "ScrollView", null, asset);
 				}, asset).gameObject;
 			};
+			// out of stamina: a light for each of the day's three videos, and the button that watches one
+			Setups[typeof(NoStaminaDialog)] = (c, asset) =>
+			{
+				((NoStaminaDialog)c).videoLights = Parts<SpriteRenderer>(c, "VideoLight", 3, asset);
+				Part<NinePointButton>(c, "WatchVideo", b => RelayClick(b, c, nameof(NoStaminaDialog.WatchVideo)), asset);
+			};
 			// the bundle tutorial belongs to the store that shows it (StoreController sets it)
 			Empty.Add((typeof(BundleTutorial), nameof(BundleTutorial.Controller)));
 			// each prize type shows its own objects

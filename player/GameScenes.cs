@@ -208,6 +208,7 @@ namespace PlayerHost
 			{ "WaitDialog", typeof(WaitDialog) }, { "ConfirmDialog", typeof(ConfirmDialog) }, { "Credits", typeof(CreditsDialog) },
 			{ "DailySmashCurrentDayDialog", typeof(DailySmashStartDialog) }, { "DownloadResourcesDialog", typeof(DownloadResourcesDialog) },
 			{ "MulliganDialog", typeof(MulliganDialog) }, { "StaminaDialogCanRefill", typeof(NoStaminaDialog) },
+			{ "StaminaDialogCannotRefill", typeof(NoStaminaDialog) },
 			{ "PlayRewardDialog", typeof(PlayRewardDialog) }, { "RedeemDialog", typeof(PromoRedemptionDialog) },
 			{ "SignBackInDialog", typeof(SignInErrorDialog) }, { "StaminaTutorialDialog", typeof(StaminaTutorialDialog) },
 			{ "1TeamPlayIntro", typeof(TeamPlayIntroDialog) }, { "2TeamPlayRules", typeof(TeamPlayIntroDialog) },

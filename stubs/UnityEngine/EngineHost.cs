@@ -69,6 +69,9 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<string, AsyncOperation>> sceneQueue = new List<KeyValuePair<string, AsyncOperation>>();
 		static readonly Dictionary<(Type, string, Type), MethodInfo> methods = new Dictionary<(Type, string, Type), MethodInfo>();
 		static List<MonoBehaviour> pendingAwake;
+		/// <summary>Destroyed while a scene loads (in its Awake): gone after that scene's first Start and Update, as in Unity.</summary>
+		static readonly HashSet<Object> loadDestroys = new HashSet<Object>();
+		static bool loading;
 		internal static bool quitRequested;
 		static bool inFrame, quitSent, inFixed;
 		internal static double time, fixedTime, realtime, delta;
@@ -87,7 +90,7 @@ namespace UnityEngine
 		// ---- the frame ----
 		internal static void Frame()
 		{
-			DestroyDue();   // a host's call between frames stands for one in the frame before: what it destroyed is gone now
+			DestroyDue(true);   // a host's call between frames stands for one in the frame before: what it destroyed is gone now
 			inFrame = true;
 			frameCount++;
 			delta = EngineHost.FrameStep * timeScale;
@@ -130,15 +133,16 @@ namespace UnityEngine
 			}
 		}
 
-		static void DestroyDue()
+		static void DestroyDue(bool frameStart = false)
 		{
 			foreach (var d in destroyQueue.ToArray())
-				if (d.Value <= time + Epsilon) { destroyQueue.Remove(d); DestroyNow(d.Key); }
+				if (d.Value <= time + Epsilon && !(frameStart && loadDestroys.Contains(d.Key))) { destroyQueue.Remove(d); DestroyNow(d.Key); }
 		}
 
 		static void EndOfFrame()
 		{
 			DestroyDue();
+			loadDestroys.Clear();
 			while (sceneQueue.Count > 0)
 			{
 				var load = sceneQueue[0];
@@ -286,6 +290,7 @@ namespace UnityEngine
 		{
 			if (obj is null || obj.destroyed) return;
 			destroyQueue.Add(new KeyValuePair<Object, double>(obj, time + Math.Max(0f, delay)));
+			if (loading) loadDestroys.Add(obj);
 		}
 
 		internal static void DestroyNow(Object obj)
@@ -557,11 +562,13 @@ namespace UnityEngine
 					if (go.transform.parent is null && !go.keepOnLoad) DestroyNow(go);
 			sceneName = name;
 			var pending = pendingAwake = new List<MonoBehaviour>();
+			loading = true;
 			try { builder(); }
 			catch (Exception e) { Debug.LogException(e); }
 			finally { pendingAwake = null; }
 			foreach (var mb in pending)
 				if (!mb.destroyed && mb.gameObject.activeInHierarchy) TryActivate(mb);
+			loading = false;
 		}
 
 		// ---- reset ----
@@ -572,6 +579,7 @@ namespace UnityEngine
 			sceneObjects.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); sceneQueue.Clear();
 			scenes.Clear(); assets.Clear(); hosts.Clear(); methods.Clear();
 			pendingAwake = null;
+			loadDestroys.Clear(); loading = false;
 			quitRequested = quitSent = inFrame = inFixed = false;
 			time = fixedTime = realtime = delta = 0;
 			frameCount = 0;

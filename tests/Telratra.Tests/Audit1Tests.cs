@@ -1,0 +1,39 @@
+using PlayerHost;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Gaps found by trying J1–J17 from the start: each fails without its mend.</summary>
+public class Audit1Tests : StartedGameTest
+{
+	readonly List<string> errors = new List<string>();
+
+	public Audit1Tests() => Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(condition); };
+
+	/// <summary>J2: the locker room's editor gets the team logos that its scene's Awake loads before the editor starts.</summary>
+	[Fact]
+	public void TheLockerRoomsEditorStartsWithTheTeamLogos()
+	{
+		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
+		EngineHost.RunFrames(3);
+		Assert.DoesNotContain(errors, e => e.Contains("Logos"));
+	}
+
+	/// <summary>J17: out of stamina and of drinks, the dialog shows the day's videos left; Yes opens the store.</summary>
+	[Fact]
+	public void OutOfStaminaAndDrinksTheDialogShowsTheVideosLeftAndOpensTheStore()
+	{
+		Save.GameData.Stamina.Stamina = 0;
+		Save.Inventory.OverrideCurrentValue(StaminaItem.EnergyDrinkID, 0);
+		StaminaSpender.SpendStamina(Save, "ladder", ok => { });
+		EngineHost.RunFrames(2);
+		var dialog = Object.FindObjectOfType<NoStaminaDialog>();
+		Assert.Equal(new[] { "StaminaDialogCannotRefill" }, Shown);
+		Assert.All(dialog.videoLights, light => Assert.Equal(Color.white, light.color));
+		dialog.Yes();
+		EngineHost.RunFrames(2);
+		Assert.NotNull(Object.FindObjectOfType<StoreController>());
+		Assert.Empty(errors);
+	}
+}
