@@ -164,6 +164,9 @@ public class GameScenePartsTests : EngineTest
 		var shown = Object.FindObjectsOfType<DailySmashPrizeDialogPrizeDisplayer>().Single();
 		Assert.Equal("1", shown.Aspects.Single(a => a.WhenToDisplay == Prize.Type.CurrencyBasic).QuantityText.Text);
 		Assert.Equal(basicBefore + 500, save.Currency.Basic.Balance);
+		// smash again: no video comes (the ad stand-in has no fill), so the player is offered to pay in silver pucks instead
+		Object.FindObjectOfType<DailySmashPrizeDialog>().Resmash();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>()?.Message.StartsWith("A video couldn't be loaded") == true, 300));
 		Assert.Empty(exceptions);
 	}
 
