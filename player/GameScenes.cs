@@ -54,9 +54,11 @@ namespace PlayerHost
 				// the UI is seen through its own camera, whose touch dispatcher hands touches to the controls under the UI root
 				c.UiRoot = Part<Rebar.Ui.SizeBehavior>(c, "UiRoot").transform;
 				Part<Rebar.Ui.TouchDispatcher>(c, "UiCamera", d => d.rootObject = c.UiRoot.gameObject);
-				// the overlay shown over the VS / power-up screens is dismissed through its animator
+				// the overlay shown over the VS / power-up screens is dismissed through its animator; it darkens what lies
+				// below its sorting order (behind the power-up screen, in front of it while the power-up picker is open)
 				c.Overlay = Child(c.gameObject, "Overlay", true);
 				c.Overlay.AddComponent<Animator>();
+				c.Overlay.AddComponent<SpriteRenderer>().sortingOrder = -1;
 			}));
 			EngineHost.RegisterScene("LockerRoomScene", () => LockerRoomParts(Scene<LockerRoomController>("LockerRoomScene", depth: WireDepth + 1)));
 			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay",

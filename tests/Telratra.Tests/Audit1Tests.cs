@@ -37,3 +37,34 @@ public class Audit1Tests : StartedGameTest
 		Assert.Empty(errors);
 	}
 }
+
+public class Audit1GameTests : EngineTest
+{
+	static void CloseDialogs()
+	{
+		for (int i = 0; i < 10; i++) { EngineHost.RunFrames(10); foreach (var d in Object.FindObjectsOfType<DialogOld>()) d.No(); }
+	}
+
+	/// <summary>J15: on the power-up screen after the VS screen the player opens the stick picker, picks, and the period starts.</summary>
+	[Fact]
+	public void ThePowerUpScreensStickPickerOpensOverItsOverlayAndThePeriodStarts()
+	{
+		var save = GameRun.Start(GameRun.Config());
+		MessageQueue.SystemMessages.Clear();
+		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "UsePowerupsTutorialDialog" }) save.Prefs.SetHasSeenTutorial(seen, true);
+		save.Prefs.PlayedTutorial = true;
+		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
+		CloseDialogs();   // the ladder's intro
+		Object.FindObjectOfType<LadderController>().StartGame();
+		CloseDialogs();   // "Content Available": later
+		Object.FindObjectOfType<GameSceneDialogScreen>().Continue();   // the VS screen
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PeriodOneTwoOverScreen>() != null, 300));
+		var screen = Object.FindObjectOfType<PeriodOneTwoOverScreen>();
+		screen.PickStick();
+		Object.FindObjectOfType<PowerupScreenPickerScreen>().Use();
+		for (int i = 0; i < 20 && screen != null; i++) { screen.Continue(); EngineHost.RunFrames(10); }   // past its animations
+		var scene = Object.FindObjectOfType<GameSceneController>();
+		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
+	}
+}
