@@ -210,6 +210,7 @@ public class FaultTournamentTests : EngineTest
 		// the home scene, as a registered player comes to it
 		SceneLoadHelper.LoadWithBusyIndicator("TournamentHomeScene", TournamentHomeSceneController.LoadedNotification, menu.SaveGame);
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TournamentHomeSceneController>() != null, 500));
+		EngineHost.RunFrames(2);   // it scrolls to the running tournament
 		// the home profile's "view profile" (TournamentHomeProfileController.ViewProfile)
 		SceneLoadHelper.LoadWithBusyIndicator("TournamentStandingsScene", TournamentStandingsSceneController.LoadedNotification, menu.SaveGame,
 			TournamentStandingsSceneController.Settings(null, menu.SaveGame.TeamPlay.Session.LocalPlayer));
