@@ -63,7 +63,12 @@ public class Hud : MonoBehaviour
 	/// <summary>Opens the store showing itemToView (null for the store's own first page).</summary>
 	public void OpenStore(StoreItem itemToView, string source)
 	{
-		if (StoreIsOpen) return;
+		if (StoreIsOpen)
+		{
+			// Already open (a sale code redeemed in the store): the open store shows the item.
+			if (store != null) store.GetComponent<StoreController>().ViewItem(itemToView);
+			return;
+		}
 		StoreIsOpen = true;
 		StoreSource = source;
 		NotificationCenter.DefaultCenter.PostNotification(StoreWillOpenNotification, this);

@@ -66,11 +66,13 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
+		/// <summary>Destroyed while a scene loads (in Awake): Unity loads at the start of the next frame, so they are gone at its end, after Start.</summary>
+		static readonly HashSet<Object> destroyedInLoad = new HashSet<Object>();
 		static readonly List<KeyValuePair<string, AsyncOperation>> sceneQueue = new List<KeyValuePair<string, AsyncOperation>>();
 		static readonly Dictionary<(Type, string, Type), MethodInfo> methods = new Dictionary<(Type, string, Type), MethodInfo>();
 		static List<MonoBehaviour> pendingAwake;
 		internal static bool quitRequested;
-		static bool inFrame, quitSent, inFixed;
+		static bool inFrame, quitSent, inFixed, loading;
 		internal static double time, fixedTime, realtime, delta;
 		internal static int frameCount;
 		internal static float timeScale = 1f, fixedDeltaTime = 0.02f;
@@ -87,7 +89,7 @@ namespace UnityEngine
 		// ---- the frame ----
 		internal static void Frame()
 		{
-			DestroyDue();   // a host's call between frames stands for one in the frame before: what it destroyed is gone now
+			DestroyDue(true);   // a host's call between frames stands for one in the frame before: what it destroyed is gone now
 			inFrame = true;
 			frameCount++;
 			delta = EngineHost.FrameStep * timeScale;
@@ -130,10 +132,10 @@ namespace UnityEngine
 			}
 		}
 
-		static void DestroyDue()
+		static void DestroyDue(bool frameStart = false)
 		{
 			foreach (var d in destroyQueue.ToArray())
-				if (d.Value <= time + Epsilon) { destroyQueue.Remove(d); DestroyNow(d.Key); }
+				if (d.Value <= time + Epsilon && !(frameStart && destroyedInLoad.Contains(d.Key))) { destroyQueue.Remove(d); destroyedInLoad.Remove(d.Key); DestroyNow(d.Key); }
 		}
 
 		static void EndOfFrame()
@@ -286,6 +288,7 @@ namespace UnityEngine
 		{
 			if (obj is null || obj.destroyed) return;
 			destroyQueue.Add(new KeyValuePair<Object, double>(obj, time + Math.Max(0f, delay)));
+			if (loading) destroyedInLoad.Add(obj);
 		}
 
 		internal static void DestroyNow(Object obj)
@@ -557,11 +560,13 @@ namespace UnityEngine
 					if (go.transform.parent is null && !go.keepOnLoad) DestroyNow(go);
 			sceneName = name;
 			var pending = pendingAwake = new List<MonoBehaviour>();
+			loading = true;
 			try { builder(); }
 			catch (Exception e) { Debug.LogException(e); }
 			finally { pendingAwake = null; }
 			foreach (var mb in pending)
 				if (!mb.destroyed && mb.gameObject.activeInHierarchy) TryActivate(mb);
+			loading = false;
 		}
 
 		// ---- reset ----
@@ -569,10 +574,10 @@ namespace UnityEngine
 		{
 			foreach (var go in sceneObjects.ToArray())
 				if (go.transform.parent is null) DestroyNow(go);
-			sceneObjects.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); sceneQueue.Clear();
+			sceneObjects.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); destroyedInLoad.Clear(); sceneQueue.Clear();
 			scenes.Clear(); assets.Clear(); hosts.Clear(); methods.Clear();
 			pendingAwake = null;
-			quitRequested = quitSent = inFrame = inFixed = false;
+			quitRequested = quitSent = inFrame = inFixed = loading = false;
 			time = fixedTime = realtime = delta = 0;
 			frameCount = 0;
 			timeScale = 1f; fixedDeltaTime = 0.02f; EngineHost.FrameStep = 0.02f;

@@ -64,6 +64,13 @@ public class EconomyTests : StartedGameTest
 {
 	StoreItem Item(int id) => Belvaren.Instance.Store.Get(id);
 
+	protected override Dictionary<string, object> Catalogue()
+	{
+		var catalogue = base.Catalogue();
+		foreach (Dictionary<string, object> item in (List<object>)catalogue["store"]) item["icon"] = "TrophyIconWon1";   // an icon the build holds
+		return catalogue;
+	}
+
 	[Fact]
 	public void BuyingWithCurrencyLowersTheBalanceAndAddsTheItemUntilTheBalanceFallsShort()
 	{
@@ -124,9 +131,11 @@ public class EconomyTests : StartedGameTest
 	public void ASaleCodePutsTheStoreItemOnSaleAndTheSalePriceIsWhatIsSpent()
 	{
 		Save.Currency.Basic.AwardInGame(300);
+		Hud.ActiveHud.OpenStore(null, "menu");   // the redeem button is the store's
+		EngineHost.RunFrames(3);
 		Redeem("sticksale");
 		Assert.True(Item(StickBundle).OnSale);
-		Assert.True(Hud.ActiveHud.StoreIsOpen);
+		Assert.Equal("stick", UnityEngine.Object.FindObjectOfType<StoreController>().Tab);   // the open store shows the item on sale
 		Item(StickBundle).Purchase(Save, "store");
 		Assert.Equal(300 - 225, Save.Currency.Basic.Balance);
 		Assert.Equal(3, Save.Inventory[VectorBlade]);

@@ -7,9 +7,14 @@ public class LockerRoomTests : StartedGameTest
 {
 	LockerRoomController OpenLockerRoom()
 	{
+		var errors = new List<string>();
+		Application.LogCallback logged = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+		Application.logMessageReceived += logged;
 		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
 		EngineHost.RunFrames(3);
+		Application.logMessageReceived -= logged;
+		Assert.Empty(errors);   // the character editor had the team logos at its start
 		return Object.FindObjectOfType<LockerRoomController>();
 	}
 
