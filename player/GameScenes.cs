@@ -241,6 +241,7 @@ namespace PlayerHost
 			// ScenePrefabLoader serves what asset bundles hold: the same prefabs, in a bundle of their own.
 			var banner = EngineHost.CreatePrefab("TeamPlayPointsContributed");
 			Wire(banner.AddComponent<TeamPlayPointsContributedBanner>(), true);
+			banner.AddComponent<Animator>();   // it plays "pointscontributed"
 			ScenePrefabLoader.AddAssetBundle(new AssetBundle(banner, logos.gameObject));
 			// the icons of the team-play trophies, one for each count of trophies won
 			foreach (var trophy in new[] { "MVP", "LMVP", "Won" })

@@ -58,22 +58,21 @@ public class TeamPlayPointsContributedBanner
    {
       Debug.Log("Noted points submitted");
 
-      int points = note.UserInfo.Get<int, string, object>(
-         "points",
-         0
+      // One banner for each tournament the points went to, as TeamPlay posts them.
+      var tournamentsToPoints = note.UserInfo.Get<Dictionary<Tournament, int>, string, object>(
+         TeamPlay.TournamentsToPointsKey,
+         new Dictionary<Tournament, int>()
       );
 
-      Tournament tournament = note.UserInfo.Get<Tournament, string, object>(
-         "tournament",
-         null
-      );
-
-      BannersToDisplay.Enqueue(
-         new BannerInfo{
-            Points = points,
-            Tournament = tournament
-         }
-      );
+      foreach (var submitted in tournamentsToPoints)
+      {
+         BannersToDisplay.Enqueue(
+            new BannerInfo{
+               Points = submitted.Value,
+               Tournament = submitted.Key
+            }
+         );
+      }
 
       StartBanners();
    }

@@ -77,6 +77,10 @@ public abstract class EngineTest : IDisposable
 		queues.Clear();
 		foreach (var name in new[] { "currentMessage", "dialogRoot", "newUIDialogRoot", "updating", "needsAnotherUpdate" })
 			typeof(MessageQueue).GetField(name, Static).SetValue(null, name.EndsWith("Update") || name == "updating" ? false : null);
+		// The team-play points banners waiting in the run before, and whether banners were allowed, are gone with it.
+		var banners = typeof(TeamPlayPointsContributedBanner).GetField("BannersToDisplay", Static).GetValue(null);
+		banners.GetType().GetMethod("Clear").Invoke(banners, null);
+		BannerOverlays.AllowBanners = true;
 		// Aragog, made once per run with its object, drops the pause and shutdown handlers of the run before.
 		var aragog = Rebar.Util.Aragog.Instance;
 		var fresh = Activator.CreateInstance(typeof(Rebar.Util.Aragog), true);

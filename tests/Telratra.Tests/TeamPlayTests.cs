@@ -185,6 +185,8 @@ public class TeamPlayTests : EngineTest
 		var submitted = new Dictionary<Tournament, int>();
 
 		int points = PlayGame(submitted);
+		BannerOverlays.AllowBanners = true;   // as the end screen's dismissal does: the points banner shows them
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TeamPlayPointsContributedBanner>()?.Points.Text == points.ToString("N0"), 30));
 
 		Assert.True(points > 0);
 		Assert.Equal(points, submitted[tournament]);
