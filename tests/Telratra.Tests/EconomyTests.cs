@@ -24,8 +24,6 @@ public abstract class StartedGameTest : EngineTest
 		// still queued: the queues are the process's, as on a device).
 		MessageQueue.SystemMessages.Clear();
 		MessageQueue.GameMessages.Clear();
-		// The scene's dialog root, which each Unity scene file holds (GameScenes does not make one yet).
-		if (MessageQueue.DialogRoot == null) GameScenes.Wire(new GameObject("DialogRoot").AddComponent<DialogRoot>(), false);
 		NotificationCenter.DefaultCenter.AddObserver(n => Shown.Add(((IQueueableMessage)n.UserInfo[MessageQueue.MessageKey]).ID), MessageQueue.WillDisplayMessageNotification);
 	}
 
