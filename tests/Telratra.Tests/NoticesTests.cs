@@ -11,10 +11,7 @@ public class NoticesTests : EngineTest
 	[Fact]
 	public void LocalNotificationsAreScheduledWhileTheGameIsAwayAndCancelledOnItsReturn()
 	{
-		new TelratraSaveManager(false);
-		var notifications = new GameObject("Initialization").AddComponent<TelratraLocalNotifications>();
-		notifications.SendMessage("DoInitialization");   // as InitializationScript does
-
+		Start();   // the legal scene's initialization holds them
 		EngineHost.SetPaused(true);
 		var scheduled = LocalNotificationManager.ScheduledNotifications;
 		Assert.Contains(scheduled, n => n.Body == "Play your first game!");   // a player who has not played the tutorial
