@@ -96,17 +96,14 @@ public class EconomyTests : StartedGameTest
 		Assert.Empty(Shown);   // a purchase the player did not pay is no error to show
 	}
 
-	PromoRedemptionDialog RedeemDialog()
-	{
-		var dialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("RedeemDialog")).GetComponent<PromoRedemptionDialog>();
-		dialog.Setup(Save, Hud.ActiveHud);
-		return dialog;
-	}
-
-	/// <summary>Enters a code in the store's redeem dialog, and closes what it shows.</summary>
+	/// <summary>Opens the store's redeem dialog (its button), enters a code, and closes what it shows.</summary>
 	void Redeem(string code)
 	{
-		var dialog = RedeemDialog();
+		if (!Hud.ActiveHud.StoreIsOpen) Hud.ActiveHud.OpenStore(null, "menu");
+		EngineHost.RunFrames(3);
+		UnityEngine.Object.FindObjectOfType<StoreController>().RedeemCode();
+		EngineHost.RunFrames(3);
+		var dialog = UnityEngine.Object.FindObjectOfType<PromoRedemptionDialog>();
 		dialog.InputTextBox.Text = code;
 		dialog.Yes();
 		EngineHost.RunFrames(5);
@@ -117,20 +114,18 @@ public class EconomyTests : StartedGameTest
 	public void APromoCodeIsRedeemedOnceAndABadOrUsedOneIsRefused()
 	{
 		Redeem("freepucks");
-		Assert.Equal(new[] { "PlayRewardDialog" }, Shown);
+		Assert.Equal(new[] { "RedeemDialog", "PlayRewardDialog" }, Shown);
 		Assert.Equal(500, Save.Currency.Basic.Balance);
 		Redeem("FREEPUCKS");
 		Redeem("NOSUCHCODE");
 		Assert.Equal(500, Save.Currency.Basic.Balance);
-		Assert.Equal(new[] { "PlayRewardDialog", "thanks for trying, but you already used this code", "thanks for trying, but that code is invalid" }, Shown);
+		Assert.Equal(new[] { "PlayRewardDialog", "thanks for trying, but you already used this code", "thanks for trying, but that code is invalid" }, Shown.Where(s => s != "RedeemDialog"));
 	}
 
 	[Fact]
 	public void ASaleCodePutsTheStoreItemOnSaleAndTheSalePriceIsWhatIsSpent()
 	{
 		Save.Currency.Basic.AwardInGame(300);
-		Hud.ActiveHud.OpenStore(null, "menu");   // the redeem button is the store's
-		EngineHost.RunFrames(3);
 		Redeem("sticksale");
 		Assert.True(Item(StickBundle).OnSale);
 		Assert.Equal("stick", UnityEngine.Object.FindObjectOfType<StoreController>().Tab);   // the open store shows the item on sale
