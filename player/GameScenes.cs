@@ -130,7 +130,7 @@ namespace PlayerHost
 
 		/// <summary>
 		/// What the scene file gives the Legal scene's SauronBehaviour: the app's ID and build type (analytics starts with
-		/// them) and the default Android app config, shipped as player/AppConfig/DefaultAndroidAppConfig.bytes: a version
+		/// them, Google Analytics and Facebook's too) and the default Android app config, shipped as player/AppConfig/DefaultAndroidAppConfig.bytes: a version
 		/// byte, a big-endian length and a plain binary property list (adPoints: an AdMob interstitial between games and
 		/// AdMob video for each rewarded ad point; app: the ratings prompt on). The config is not encrypted, so there is
 		/// no key: with any key, "" too, the config reader first tries to decrypt it.
@@ -139,6 +139,7 @@ namespace PlayerHost
 		{
 			sauron.AppID = "telratra";
 			sauron.BuildType = "release";
+			sauron.EnableGoogleAnalyticsAndroid = sauron.EnableFacebookAnalyticsAndroid = true;   // beside the limited concrete analytics
 			sauron.encryptionKey = null;
 			sauron.defaultAndroidAppConfigFile = new TextAsset(System.IO.File.ReadAllBytes(
 				System.IO.Path.Combine(AppContext.BaseDirectory, "AppConfig", "DefaultAndroidAppConfig.bytes")));

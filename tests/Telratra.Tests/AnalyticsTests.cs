@@ -25,6 +25,16 @@ public class AnalyticsTests : EngineTest
 		Assert.Contains("music|on|off", settingsChanged);
 	}
 
+	[Fact]
+	public void TheStartInstallsTheLimitedConcreteGoogleAndFacebookAnalytics()
+	{
+		PlayerHost.GameScenes.Register();
+		Assert.True(PlayerHost.GameScenes.StartToMainMenu());
+		var compound = Assert.IsType<CompoundAnalytics>(Analytics.GetAnalytics());
+		var analytics = (IEnumerable<Analytics>)typeof(CompoundAnalytics).GetField("analytices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(compound);
+		Assert.Equal(new[] { typeof(LimitedConcreteAnalytics), typeof(GoogleAnalytics), typeof(FacebookAnalytics) }, analytics.Select(a => a.GetType()));
+	}
+
 	/// <summary>
 	/// The string parameters of the events of one ID in a batch file: version 1, then per action its type, timestamp,
 	/// a segment and a checksum; a 0 type ends it.
