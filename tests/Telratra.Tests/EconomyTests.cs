@@ -24,8 +24,6 @@ public abstract class StartedGameTest : EngineTest
 		// still queued: the queues are the process's, as on a device).
 		MessageQueue.SystemMessages.Clear();
 		MessageQueue.GameMessages.Clear();
-		// The scene's dialog root, which each Unity scene file holds (GameScenes does not make one yet).
-		if (MessageQueue.DialogRoot == null) GameScenes.Wire(new GameObject("DialogRoot").AddComponent<DialogRoot>(), false);
 		NotificationCenter.DefaultCenter.AddObserver(n => Shown.Add(((IQueueableMessage)n.UserInfo[MessageQueue.MessageKey]).ID), MessageQueue.WillDisplayMessageNotification);
 	}
 
@@ -64,6 +62,13 @@ public class EconomyTests : StartedGameTest
 {
 	StoreItem Item(int id) => Belvaren.Instance.Store.Get(id);
 
+	protected override Dictionary<string, object> Catalogue()
+	{
+		var catalogue = base.Catalogue();
+		foreach (Dictionary<string, object> item in (List<object>)catalogue["store"]) item["icon"] = "TrophyIconWon1";   // an icon the build holds
+		return catalogue;
+	}
+
 	[Fact]
 	public void BuyingWithCurrencyLowersTheBalanceAndAddsTheItemUntilTheBalanceFallsShort()
 	{
@@ -91,17 +96,14 @@ public class EconomyTests : StartedGameTest
 		Assert.Empty(Shown);   // a purchase the player did not pay is no error to show
 	}
 
-	PromoRedemptionDialog RedeemDialog()
-	{
-		var dialog = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("RedeemDialog")).GetComponent<PromoRedemptionDialog>();
-		dialog.Setup(Save, Hud.ActiveHud);
-		return dialog;
-	}
-
-	/// <summary>Enters a code in the store's redeem dialog, and closes what it shows.</summary>
+	/// <summary>Opens the store's redeem dialog (its button), enters a code, and closes what it shows.</summary>
 	void Redeem(string code)
 	{
-		var dialog = RedeemDialog();
+		if (!Hud.ActiveHud.StoreIsOpen) Hud.ActiveHud.OpenStore(null, "menu");
+		EngineHost.RunFrames(3);
+		UnityEngine.Object.FindObjectOfType<StoreController>().RedeemCode();
+		EngineHost.RunFrames(3);
+		var dialog = UnityEngine.Object.FindObjectOfType<PromoRedemptionDialog>();
 		dialog.InputTextBox.Text = code;
 		dialog.Yes();
 		EngineHost.RunFrames(5);
@@ -112,12 +114,12 @@ public class EconomyTests : StartedGameTest
 	public void APromoCodeIsRedeemedOnceAndABadOrUsedOneIsRefused()
 	{
 		Redeem("freepucks");
-		Assert.Equal(new[] { "PlayRewardDialog" }, Shown);
+		Assert.Equal(new[] { "RedeemDialog", "PlayRewardDialog" }, Shown);
 		Assert.Equal(500, Save.Currency.Basic.Balance);
 		Redeem("FREEPUCKS");
 		Redeem("NOSUCHCODE");
 		Assert.Equal(500, Save.Currency.Basic.Balance);
-		Assert.Equal(new[] { "PlayRewardDialog", "thanks for trying, but you already used this code", "thanks for trying, but that code is invalid" }, Shown);
+		Assert.Equal(new[] { "PlayRewardDialog", "thanks for trying, but you already used this code", "thanks for trying, but that code is invalid" }, Shown.Where(s => s != "RedeemDialog"));
 	}
 
 	[Fact]
@@ -126,7 +128,7 @@ public class EconomyTests : StartedGameTest
 		Save.Currency.Basic.AwardInGame(300);
 		Redeem("sticksale");
 		Assert.True(Item(StickBundle).OnSale);
-		Assert.True(Hud.ActiveHud.StoreIsOpen);
+		Assert.Equal("stick", UnityEngine.Object.FindObjectOfType<StoreController>().Tab);   // the open store shows the item on sale
 		Item(StickBundle).Purchase(Save, "store");
 		Assert.Equal(300 - 225, Save.Currency.Basic.Balance);
 		Assert.Equal(3, Save.Inventory[VectorBlade]);
