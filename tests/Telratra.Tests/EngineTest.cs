@@ -24,6 +24,8 @@ public abstract class EngineTest : IDisposable
 		EndGameRun();
 		// The game's main thread is this test's (xunit may run each test on another thread); work the run before left on a
 		// worker thread may have made the threading helper there.
+		lock (typeof(Rebar.Util.ThreadingUtil).GetField("queueLock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+			((System.Collections.IList)typeof(Rebar.Util.ThreadingUtil).GetField("queued", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		_ = Rebar.Util.ThreadingUtil.Instance;
 		typeof(Rebar.Util.ThreadingUtil).GetField("mainThreadId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Environment.CurrentManagedThreadId);
 	}
@@ -51,6 +53,11 @@ public abstract class EngineTest : IDisposable
 		typeof(Rebar.Analytics.Analytics).GetField("instance", Static).SetValue(null, null);
 		typeof(Rebar.Analytics.Analytics).GetField("fastStartAnalytics", Static).SetValue(null, null);
 		// Sauron and the managers it starts, once per run (the start's SauronBehaviour), with the observers they added.
+		// The ad points' retry timers (real time) of the run before stop with it.
+		if (Rebar.Sauron.AdManager.Instance != null)
+			foreach (var point in ((System.Collections.IDictionary)typeof(Rebar.Sauron.AdManager).GetField("interstitialPoints", BindingFlags.Instance | BindingFlags.NonPublic)
+				.GetValue(Rebar.Sauron.AdManager.Instance)).Values)
+				((System.Timers.Timer)typeof(Rebar.Sauron.AdPoint).GetField("rolloverAdsTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(point)).Stop();
 		foreach (var type in new[] { typeof(Rebar.Sauron.Sauron), typeof(Rebar.Sauron.AdManager), typeof(Rebar.Sauron.PushManager), typeof(Rebar.Sauron.VersionManager) })
 		{
 			var instance = type.GetProperty("Instance", Static | BindingFlags.Public);
