@@ -54,9 +54,13 @@ namespace PlayerHost
 				// the UI is seen through its own camera, whose touch dispatcher hands touches to the controls under the UI root
 				c.UiRoot = Part<Rebar.Ui.SizeBehavior>(c, "UiRoot").transform;
 				Part<Rebar.Ui.TouchDispatcher>(c, "UiCamera", d => d.rootObject = c.UiRoot.gameObject);
-				// the overlay shown over the VS / power-up screens is dismissed through its animator
+				// the overlay shown over the VS / power-up screens is dismissed through its animator, which fades it and then removes it
 				c.Overlay = Child(c.gameObject, "Overlay", true);
-				c.Overlay.AddComponent<Animator>();
+				var dismiss = Clips(("Dismiss", 0.25f, new (float, string)[0]));
+				dismiss.animationClips[0].enables = new[] { typeof(DestroyAfterDelay) };
+				c.Overlay.AddComponent<Animator>().runtimeAnimatorController = dismiss;
+				var removal = c.Overlay.AddComponent<DestroyAfterDelay>();
+				(removal.TimeToDestruction, removal.enabled) = (0.25f, false);
 			}));
 			EngineHost.RegisterScene("LockerRoomScene", () => LockerRoomParts(Scene<LockerRoomController>("LockerRoomScene", depth: WireDepth + 1)));
 			EngineHost.RegisterScene("TeamPlay", () => Scene<TeamPlaySceneController>("TeamPlay",
@@ -79,6 +83,7 @@ namespace PlayerHost
 			MenuParts();
 			TournamentParts();
 			ServerParts();
+			AnimParts();
 			RegisterPrefabs();
 		}
 
@@ -88,6 +93,7 @@ namespace PlayerHost
 		static partial void MenuParts();
 		static partial void TournamentParts();
 		static partial void ServerParts();
+		static partial void AnimParts();
 
 		/// <summary>
 		/// Loads the first scene and runs frames until the main menu has loaded and started, or the game quits.
@@ -240,6 +246,8 @@ namespace PlayerHost
 			}
 			// ScenePrefabLoader serves what asset bundles hold: the same prefabs, in a bundle of their own.
 			var banner = EngineHost.CreatePrefab("TeamPlayPointsContributed");
+			// each banner bursts in, sends its points to the team and tells the banner it may show the next
+			banner.AddComponent<Animator>().runtimeAnimatorController = Clips(("pointscontributed", 2f, new[] { (0.2f, "PlayBurstParticle"), (1f, "PlayTransferParticle"), (1.9f, "AnimationFinished") }));
 			Wire(banner.AddComponent<TeamPlayPointsContributedBanner>(), true);
 			ScenePrefabLoader.AddAssetBundle(new AssetBundle(banner, logos.gameObject));
 			// the icons of the team-play trophies, one for each count of trophies won
@@ -273,7 +281,7 @@ namespace PlayerHost
 		static GameObject SettingsPrefab()
 		{
 			var menu = (SettingsMenu)Prefab("Settings", typeof(SettingsMenu), false);
-			menu.gameObject.AddComponent<Animator>();
+			menu.gameObject.AddComponent<Animator>().runtimeAnimatorController = Clips(("close", 0.4f, new[] { (0.35f, "CloseMenu") }));   // it closes, then removes itself
 			menu.MenuVariations = new[] { Child(menu.gameObject, "Menu", true), Child(menu.gameObject, "MenuWithVibration", true) };
 			Rebar.Ui.Button Switch(int layout, string name) => Part<Rebar.Ui.Button>(menu.MenuVariations[layout].transform, name, b => { b.Toggle = true; RelayClick(b, menu, "Toggle" + name); }, true);
 			menu.SFX = new[] { Switch(0, "SFX"), Switch(1, "SFX") };

@@ -1,0 +1,52 @@
+using PlayerHost;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>The animations that the code waits on end by themselves: the builders' animators play the clips with their events.</summary>
+public class AnimTests : StartedGameTest
+{
+	readonly List<string> exceptions = new List<string>();
+
+	public AnimTests()
+	{
+		Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); };
+	}
+
+	[Fact]
+	public void TheSettingsButtonClosesTheSettingsThroughTheirClosingAnimation()
+	{
+		var button = GameObject.Find("button_settings").GetComponent<Rebar.Ui.Button>();
+		button.Click();
+		EngineHost.RunFrames(3);
+		Assert.NotNull(Object.FindObjectOfType<SettingsMenu>());
+		button.Click();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<SettingsMenu>() == null, 100));
+		Assert.False(Object.FindObjectOfType<MainMenuSceneController>().SettingsDisplayer.IsOpen);
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void CreditsCloseTheSettingsAndShow()
+	{
+		Object.FindObjectOfType<MainMenuSceneController>().SettingsDisplayer.Open();
+		EngineHost.RunFrames(3);
+		GameObject.Find("menu_settings(Clone)/MenuWithVibration/Credits").GetComponent<Rebar.Ui.Button>().Click();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<SettingsMenu>() == null && Object.FindObjectOfType<CreditsDialog>() != null, 100));
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void ADismissedPlayRewardLeavesAfterItsClosingAnimation()
+	{
+		var redeem = Object.Instantiate(Resources.Load<GameObject>("RedeemDialog")).GetComponent<PromoRedemptionDialog>();
+		redeem.Setup(Save, Hud.ActiveHud);
+		redeem.InputTextBox.Text = "FREEPUCKS";
+		redeem.Yes();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PlayRewardDialog>() != null, 100));
+		EngineHost.RunFrames(60);   // it has opened
+		Object.FindObjectOfType<PlayRewardDialog>().Yes();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PlayRewardDialog>() == null, 100));
+		Assert.Empty(exceptions);
+	}
+}
