@@ -37,19 +37,11 @@ public class FaultGameTests : EngineTest
 		var save = GameRun.Start(GameRun.Config());
 		save.Prefs.SetHasSeenTutorial("UsePowerupsTutorialDialog", true);   // a player who knows the power-ups
 		var game = new SeasonGame(save);
-		var scene = GameRun.OpenScene(save, game);
-		// the player taps through the screens before each period; the animations' events (not simulated) end the intro and the countdown
+		GameRun.OpenScene(save, game);
+		// the player taps through the screens before each period; the intro's and the countdown's clips start it
 		while (!game.GameOver)
 		{
-			for (int i = 0; i < 10 && !(game.PeriodStarted && !game.PeriodOver); i++)
-			{
-				EngineHost.RunFrames(3);
-				var shown = Object.FindObjectOfType<GameSceneDialogScreen>();
-				if (shown != null) { shown.Continue(); continue; }
-				if (game.PeriodsFinished == 0) scene.GameCamera.SendMessage("CameraAnimationFinished");
-				EngineHost.RunFrames(3);
-				Object.FindObjectOfType<CountdownController>()?.SendMessage("CountdownFinished");
-			}
+			EngineHost.RunUntil(() => { Object.FindObjectOfType<GameSceneDialogScreen>()?.Continue(); return game.PeriodStarted && !game.PeriodOver; }, 1000);
 			GameRun.RunOutClock(game);
 		}
 		Assert.False(BannerOverlays.AllowBanners);   // held over the end screen
