@@ -49,4 +49,20 @@ public class AnimTests : StartedGameTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PlayRewardDialog>() == null, 100));
 		Assert.Empty(exceptions);
 	}
+
+	[Fact]
+	public void TheRungBeatenSinceTheLastVisitTellsTheLadderWhichShowsTheTeamPlayHint()
+	{
+		Save.Prefs.PlayedTutorial = true;
+		Save.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier);
+		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "LadderIntroDialog" }) Save.Prefs.SetHasSeenTutorial(seen, true);
+		Save.GameData.Season.SeriesNumber = LadderController.TeamPlayFirstHint - 1;
+		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 300));
+		EngineHost.RunFrames(100);
+		Save.GameData.Season.SeriesNumber++;   // a series won: the game returns to the ladder
+		UnityEngine.SceneManagement.SceneManager.LoadScene("LadderScene");
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("teamplayForeshadow_coach_2"), 300));
+		Assert.Empty(exceptions);
+	}
 }
