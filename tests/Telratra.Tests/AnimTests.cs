@@ -66,3 +66,30 @@ public class AnimTests : StartedGameTest
 		Assert.Empty(exceptions);
 	}
 }
+
+/// <summary>The game scene's animations that end by themselves.</summary>
+public class AnimGameTests : EngineTest
+{
+	[Fact]
+	public void ATargetsScorePopsUpWhereThePuckHitsItAndGoesAway()
+	{
+		var exceptions = new List<string>();
+		Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); };
+		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", GameRun.D(("sharpShot", GameRun.D(("prizes", GameRun.L())))))));
+		var game = (SharpShotGame)BonusGame.NewInstance(BonusGame.Kind.SharpShot, save);
+		var scene = GameRun.OpenScene(save, game);
+		Assert.True(EngineHost.RunUntil(() => game.PeriodStarted && Object.FindObjectOfType<TargetDisplayer>() != null, 1000));   // the intro, the countdown, a target
+		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
+		var target = Object.FindObjectOfType<TargetDisplayer>();
+		var body = scene.Puck.GetComponent<Rigidbody>();
+		foreach (var dx in new[] { 1f, 0f })
+		{
+			body.position = target.transform.position + new Vector3(dx, 0f, 0f);
+			body.velocity = new Vector3(-30f, 0f, 0f);
+			EngineHost.RunFrame();
+		}
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetTextEffect>() != null, 50));
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetTextEffect>() == null && GameObject.Find("Target points display holder") == null, 200));
+		Assert.Empty(exceptions);
+	}
+}
