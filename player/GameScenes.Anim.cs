@@ -10,7 +10,7 @@ namespace PlayerHost
 	{
 		static partial void AnimParts()
 		{
-			// the play reward dialog opens on "Open" (its particles burst) and, closed, destroys itself when its closing ends
+			// the play reward dialog opens on "Open" (its particles burst) and, dismissed by its button, destroys itself when its closing ends
 			AlsoSetup(typeof(PlayRewardDialog), (c, asset) =>
 			{
 				var open = Clips(("open", 0.5f, new[] { (0.2f, "PlayParticles"), (0.45f, "OpenFinished") }), ("close", 0.3f, new[] { (0.25f, "CloseFinished") }));
@@ -20,6 +20,7 @@ namespace PlayerHost
 					new AnimatorTransition { from = "open", parameter = "Open", value = false, to = "close" },
 				};
 				((PlayRewardDialog)c).Animator = Animated(c, open);
+				((PlayRewardDialog)c).Buttons = new[] { Part<Rebar.Ui.NinePointButton>(c, "OK", b => RelayClick(b, c, "Yes"), asset) };   // it dismisses the dialog
 			});
 			// the team-play join bonus dialog opens and closes by its triggers; its spinner's spin picks the prize
 			AlsoSetup(typeof(TeamPlayJoinBonusDialog), (c, asset) => ((TeamPlayJoinBonusDialog)c).Animator =

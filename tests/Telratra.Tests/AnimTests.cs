@@ -45,7 +45,7 @@ public class AnimTests : StartedGameTest
 		redeem.Yes();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PlayRewardDialog>() != null, 100));
 		EngineHost.RunFrames(60);   // it has opened
-		Object.FindObjectOfType<PlayRewardDialog>().Yes();
+		Object.FindObjectOfType<PlayRewardDialog>().Buttons[0].Click();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PlayRewardDialog>() == null, 100));
 		Assert.Empty(exceptions);
 	}

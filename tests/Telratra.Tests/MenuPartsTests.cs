@@ -119,8 +119,7 @@ public class LowMemoryIntegrationTestTests : EngineTest
 		Application.logMessageReceived += (condition, stackTrace, type) => { if (condition.StartsWith("Pressed button ")) pressed.Add(condition); };
 		new GameObject("TestRunner");
 		new GameObject("Tests").AddComponent<LowMemoryIntegrationTest>();
-		Assert.True(EngineHost.RunUntil(() => pressed.Count == 3, 3000));   // the settings close through their animation
-		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null && pressed.Count == 7, 3000));
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null && pressed.Count == 7, 6000));   // the settings close through their animation
 		Assert.Equal(new[] { "button_settings", "button_settings", "inbox_hitarea", "Close", "button_lockerroom", "button_next", "button_smash" },
 			pressed.Select(p => p.Substring("Pressed button ".Length).TrimEnd('.')));
 	}
