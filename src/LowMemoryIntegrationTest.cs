@@ -137,8 +137,9 @@ public class LowMemoryIntegrationTest : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        // Setting this every frame keeps the tutorial from starting partway through the run.
-        TelratraSaveManager.Instance.CurrentSaveGame.Prefs.PlayedTutorial = true;
+        // Setting this every frame keeps the tutorial from starting partway through the run (once the Legal scene has
+        // made the save manager).
+        if (TelratraSaveManager.Instance != null) TelratraSaveManager.Instance.CurrentSaveGame.Prefs.PlayedTutorial = true;
 
         if (CurrentIndex >= Actions.Count)
         {

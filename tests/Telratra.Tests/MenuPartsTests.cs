@@ -116,11 +116,17 @@ public class LowMemoryIntegrationTestTests : EngineTest
 	{
 		var pressed = new List<string>();
 		GameScenes.Register();
-		Application.logMessageReceived += (condition, stackTrace, type) => { if (condition.StartsWith("Pressed button ")) pressed.Add(condition); };
+		var exceptions = new List<string>();
+		Application.logMessageReceived += (condition, stackTrace, type) =>
+		{
+			if (condition.StartsWith("Pressed button ")) pressed.Add(condition);
+			if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
+		};
 		new GameObject("TestRunner");
 		new GameObject("Tests").AddComponent<LowMemoryIntegrationTest>();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null && pressed.Count == 7, 6000));   // the settings close through their animation
 		Assert.Equal(new[] { "button_settings", "button_settings", "inbox_hitarea", "Close", "button_lockerroom", "button_next", "button_smash" },
 			pressed.Select(p => p.Substring("Pressed button ".Length).TrimEnd('.')));
+		Assert.Empty(exceptions);
 	}
 }
