@@ -88,6 +88,8 @@ public class AnimGameTests : EngineTest
 			body.velocity = new Vector3(-30f, 0f, 0f);
 			EngineHost.RunFrame();
 		}
+		body.position = new Vector3(0f, -10f, 0f);   // away from the next target
+		body.velocity = Vector3.zero;
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetTextEffect>() != null, 50));
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetTextEffect>() == null && GameObject.Find("Target points display holder") == null, 200));
 		Assert.Empty(exceptions);
