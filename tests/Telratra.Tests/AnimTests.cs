@@ -94,4 +94,16 @@ public class AnimGameTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetTextEffect>() == null && GameObject.Find("Target points display holder") == null, 200));
 		Assert.Empty(exceptions);
 	}
+
+	[Fact]
+	public void TheOverlayOverTheScreensBeforeAPeriodGoesWhenTheyAreDone()
+	{
+		var save = GameRun.Start(GameRun.Config());
+		save.Prefs.SetHasSeenTutorial("UsePowerupsTutorialDialog", true);
+		var game = new SeasonGame(save);
+		GameRun.OpenScene(save, game);
+		Assert.True(EngineHost.RunUntil(() => GameObject.Find("Overlay(Clone)") != null, 100));   // over the VS screen
+		Assert.True(EngineHost.RunUntil(() => { Object.FindObjectOfType<GameSceneDialogScreen>()?.Continue(); return game.PeriodStarted; }, 1000));
+		Assert.Null(GameObject.Find("Overlay(Clone)"));
+	}
 }
