@@ -297,16 +297,19 @@ namespace PlayerHost
 			return menu.gameObject;
 		}
 
-		/// <summary>The alert dialogs that Dialog.ShowAlert picks by the number of buttons (none, one, two), each button with its label.</summary>
+		/// <summary>
+		/// The alert dialogs that Dialog.ShowAlert picks by the number of buttons (none, one, two), each button with its label,
+		/// named as LowMemoryIntegrationTest finds them (the one-button dialog and its confirm button).
+		/// </summary>
 		static GameObject[] AlertDialogs()
 		{
 			var prefabs = new GameObject[3];
 			for (int n = 0; n < prefabs.Length; n++)
 			{
-				var dialog = (DialogOld)Prefab("AlertDialog" + n, typeof(DialogOld), false);
+				var dialog = (DialogOld)Prefab("genericdialog_" + n + "button", typeof(DialogOld), false);
 				dialog.Buttons = new Rebar.Ui.NinePointButton[n];
 				for (int i = 0; i < n; i++)
-					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, "Button" + i, b => Part<Rebar.Ui.TextBox>(b, "Label", null, true), true);
+					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b => Part<Rebar.Ui.TextBox>(b, "Label", null, true), true);
 				prefabs[n] = dialog.gameObject;
 			}
 			return prefabs;
@@ -421,6 +424,9 @@ namespace PlayerHost
 				}, asset);
 				additions.ScoreBoardTransform = Part<Rebar.Ui.SizeBehavior>(additions, "ScoreBoard", null, asset).transform;
 				Part<GoalTargetDisplayer>(additions.Root3D, "GoalTargetDisplayer", null, asset);
+				// the HUD's pause button opens the pause screen
+				additions.PauseScreenController = Part<PauseScreenController>(additions, "PauseScreenController", null, asset);
+				RelayClick(Part<Rebar.Ui.Button>(additions, "button_pause", null, asset), additions.PauseScreenController, nameof(PauseScreenController.ShowPauseScreen));
 			} },
 			// a target prefab for each target style (by its value), and the pop-up of a goal; a target's score pops up over it
 			{ typeof(GoalTargetDisplayer), (c, asset) =>
@@ -484,6 +490,8 @@ namespace PlayerHost
 				screen.HomePlayerScores = Parts<Rebar.Ui.TextBox>(screen, "HomeScore", 4, asset);
 				screen.PeriodSprites = new[] { Blank<Sprite>("Period1"), Blank<Sprite>("Period2"), Blank<Sprite>("Period3") };
 				screen.Backgrounds = new[] { Blank<Sprite>("Away"), Blank<Sprite>("Home") };
+				// its panel, with the button that resumes the game
+				RelayClick(Part<Rebar.Ui.Button>(Child(screen.gameObject, "pausescreen", asset).transform, "button_resume", null, asset), screen, nameof(PauseScreen.HidePauseScreen));
 			} },
 			// the bonus game dialog's spinner tells it when it stops
 			{ typeof(BonusGameDialog), (c, asset) =>

@@ -48,7 +48,7 @@ public class BonusGameTests : EngineTest
 		Assert.True(Reach("LadderSceneLoaded", () => Object.FindObjectOfType<MainMenuSceneController>().GotoCareer()));
 		Object.FindObjectOfType<LadderController>().StartGame();
 		EngineHost.RunFrames(2);
-		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("AlertDialog2")).No();   // "Content Available": Later
+		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")).No();   // "Content Available": Later
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 200));
 		var dialog = Object.FindObjectOfType<BonusGameDialog>();
 		Assert.Equal((int)kind, dialog.Spinner.SelectedGame);

@@ -71,7 +71,7 @@ public class CognitoTests : EngineTest
 		var until = DateTime.Now.AddSeconds(10);
 		while (MessageQueue.GameMessages.HasQueuedMessages && DateTime.Now < until)
 		{
-			Shown("AlertDialog")?.Yes();
+			Shown("genericdialog_")?.Yes();
 			EngineHost.RunFrame();
 		}
 	}
@@ -96,7 +96,7 @@ public class CognitoTests : EngineTest
 			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(manager.SaveDataToString(recovered), false).Code);
 			Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<ConflictSceneController>() != null, 100));
 			Object.FindObjectOfType<ConflictSceneController>().ChooseGame(choice);
-			if (choice == 0) PressYes("AlertDialog");   // "You are keeping your local game ... Are you sure?"
+			if (choice == 0) PressYes("genericdialog_");   // "You are keeping your local game ... Are you sure?"
 
 			Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<MainMenuSceneController>() != null, 100));
 			Assert.Equal(chosen, manager.CurrentSaveGame.Currency.Basic.Balance);

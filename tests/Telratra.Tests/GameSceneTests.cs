@@ -130,14 +130,20 @@ public class GameSceneTests : EngineTest
 	public void PauseScreenForfeitEndsTheGameAndGoesToTheMainMenu()
 	{
 		OpenSeasonGame();
-		Object.FindObjectOfType<PauseScreenController>().ShowPauseScreen();
+		GameObject.Find("button_pause").GetComponent<Rebar.Ui.Button>().Click();
 		EngineHost.RunFrames(2);
 		Assert.True(scene.Paused);
+		GameObject.Find("button_resume").GetComponent<Rebar.Ui.Button>().Click();
+		EngineHost.RunFrames(2);
+		Assert.False(scene.Paused);
+		Assert.Null(GameObject.Find("pausescreen"));
+		GameObject.Find("button_pause").GetComponent<Rebar.Ui.Button>().Click();
+		EngineHost.RunFrames(2);
 		bool menu = false;
 		NotificationCenter.DefaultCenter.AddObserver(n => menu = true, MainMenuSceneController.LoadedNotification);
 
 		Object.FindObjectOfType<PauseScreen>().GotoMainMenu();
-		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("AlertDialog2")).Yes();   // "Forfeit Game: Are you sure?"
+		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")).Yes();   // "Forfeit Game: Are you sure?"
 		Assert.True(EngineHost.RunUntil(() => menu, 200));
 		Assert.Equal(1, game.SaveGame.Stats.Data.CurrentLosingGameStreak);   // counted a loss
 	}

@@ -48,7 +48,7 @@ public class ServerTests : EngineTest
 		NotificationCenter.DefaultCenter.AddObserver(n => versus = (VersusSceneController)n.Sender, VersusSceneController.LoadedNotification);
 		menu.GotoVersusScreen();
 		EngineHost.RunFrames(5);
-		var question = Object.FindObjectsOfType<Dialog>().SingleOrDefault(d => d.name.StartsWith("AlertDialog2"));   // "Download Required"
+		var question = Object.FindObjectsOfType<Dialog>().SingleOrDefault(d => d.name.StartsWith("genericdialog_2button"));   // "Download Required"
 		if (accept) question?.Yes(); else question.No();
 		EngineHost.RunUntil(() => versus != null, 300);
 		return versus;
