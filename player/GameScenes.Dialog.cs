@@ -70,6 +70,26 @@ namespace PlayerHost
 		}
 
 		/// <summary>A button's click sent on to a handler of the target, as SendMessageOnClick does in a scene.</summary>
+		/// <summary>
+		/// The plain message dialogs shown by name: each has its OK button (a question, Yes and No), relaying to the dialog,
+		/// so a player can answer it.
+		/// </summary>
+		static void MessageDialogButtons()
+		{
+			foreach (var p in Prefabs)
+			{
+				if (p.Value != typeof(DialogOld)) continue;
+				var dialog = Resources.Load<GameObject>(p.Key).GetComponent<DialogOld>();
+				var answers = p.Key == "SignInDialog" || p.Key == "SwitchAccountDialog" ? new[] { "Yes", "No" } : new[] { "Yes" };
+				dialog.Buttons = Array.ConvertAll(answers, answer =>
+				{
+					var button = Part<NinePointButton>(dialog, answer == "Yes" ? "button_confirm" : "button_cancel", null, true);
+					RelayClick(button, dialog, answer);
+					return button;
+				});
+			}
+		}
+
 		static void RelayClick(Component button, Component target, string handler)
 		{
 			var send = button.gameObject.AddComponent<SendMessageOnClick>();

@@ -238,6 +238,7 @@ namespace PlayerHost
 		static void RegisterPrefabs()
 		{
 			foreach (var p in Prefabs) Prefab(p.Key, p.Value);
+			MessageDialogButtons();
 			StoreScreens((StoreController)Prefab("Store", typeof(StoreController)));
 			var logos = (TeamLogos)Prefab("CommonTeamResources", typeof(TeamLogos));
 			logos.UILogos = new Sprite[Team.Teams.Length];

@@ -56,7 +56,9 @@ public class CognitoTests : EngineTest
 	static void PressYes(string prefab)
 	{
 		Assert.True(EngineHost.RunUntil(() => Shown(prefab) != null, 100), prefab + " is not shown");
-		Shown(prefab).Yes();
+		// a message dialog's own button; an alert's buttons are the code's
+		var confirm = Shown(prefab).GetComponentsInChildren<Rebar.Ui.Button>().FirstOrDefault(b => b.name == "button_confirm");
+		if (confirm != null) confirm.Click(); else Shown(prefab).Yes();
 		EngineHost.RunFrames(30);
 	}
 
