@@ -22,8 +22,8 @@ public class SauronTests : EngineTest
 					{ SmartAdManager.BetweenGamesAdPoint, AdPoint("11", "AdMobInterstitial", "key") },
 					{ "freeGold", AdPoint("12", "AdMobVideo", "keyAndroid") } } } }));
 			init.AddComponent<InitializationScript>().Initialize();
-			EngineHost.RunFrames(1);   // the bundled config is cached on the next frame
-			Assert.NotEmpty(Sauron.Instance.GetConfig().GetChildDictionary("adPoints", "freeGold"));
+			// the bundled config is cached on the main thread, a frame or so later
+			Assert.True(EngineHost.RunUntil(() => (Sauron.Instance.GetConfig()?.GetChildDictionary("adPoints", "freeGold")?.Count ?? 0) > 0, 50));
 
 			SmartAdManager.InitSmartAdManager();
 			IncentivizedAdResult? result = null;
