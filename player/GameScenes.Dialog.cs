@@ -69,7 +69,6 @@ namespace PlayerHost
 			Part<NinePointButton>(root, "DrinkButton", b => b.gameObject.AddComponent<DrinkButton>().Controller = store, true);
 		}
 
-		/// <summary>A button's click sent on to a handler of the target, as SendMessageOnClick does in a scene.</summary>
 		/// <summary>
 		/// The plain message dialogs shown by name: each has its OK button (a question, Yes and No), relaying to the dialog,
 		/// so a player can answer it.
@@ -90,11 +89,11 @@ namespace PlayerHost
 			}
 		}
 
-		static void RelayClick(Component button, Component target, string handler)
+		/// <summary>A button's click sent on to a handler of the target (with an int argument, if any), as SendMessageOnClick does in a scene.</summary>
+		static void RelayClick(Component button, Component target, string handler, int argument = 0)
 		{
 			var send = button.gameObject.AddComponent<SendMessageOnClick>();
-			send.Target = target;
-			send.MethodName = handler;
+			(send.Target, send.MethodName, send.IntArgument) = (target, handler, argument);
 		}
 	}
 }

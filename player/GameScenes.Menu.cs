@@ -63,13 +63,7 @@ namespace PlayerHost
 		/// <summary>A button of the menu scenes whose click calls the target's method (as its SendMessageOnClick does).</summary>
 		static T MenuButton<T>(Component owner, string name, Component target, string method, bool asset = false, int argument = 0) where T : Button
 		{
-			return Part<T>(owner, name, b => MenuRelay(b, target, method, argument), asset);
-		}
-
-		static void MenuRelay(Button button, Component target, string method, int argument = 0)
-		{
-			var relay = button.gameObject.AddComponent<SendMessageOnClick>();
-			(relay.Target, relay.MethodName, relay.IntArgument) = (target, method, argument);
+			return Part<T>(owner, name, b => RelayClick(b, target, method, argument), asset);
 		}
 
 		/// <summary>
@@ -164,8 +158,8 @@ namespace PlayerHost
 		{
 			editor.TeamList.transform.SetParent(editor.PlayerTeamSelector.transform, false);
 			editor.PlayerTeamSelector.Prototype.transform.SetParent(editor.TeamList.transform, false);
-			MenuRelay(editor.NameButton, editor, nameof(CharacterEditor.EditName));
-			MenuRelay(editor.NumberButton, editor, nameof(CharacterEditor.EditNumber));
+			RelayClick(editor.NameButton, editor, nameof(CharacterEditor.EditName));
+			RelayClick(editor.NumberButton, editor, nameof(CharacterEditor.EditNumber));
 			editor.SkinColorButtons = new NinePointButton[4];
 			for (int i = 0; i < editor.SkinColorButtons.Length; i++)
 				editor.SkinColorButtons[i] = MenuButton<NinePointButton>(editor, "SkinColor" + i, editor, nameof(CharacterEditor.SetSkinColor), argument: i);
