@@ -24,7 +24,7 @@ namespace PlayerHost
 					a.Goalie.SetActive(false);
 				}, asset);
 				additions.Root3D = Child(c.gameObject, "Root3D", asset).transform;
-				var arena = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>();
+				var arena = Arena();
 				for (int i = 0; i < 3; i++)
 				{
 					var bottle = Child(additions.Root3D.gameObject, "WaterBottle" + i, asset);

@@ -96,7 +96,7 @@ namespace PlayerHost
 		static GameObject IceBlocks(Component owner, string name, IceBlockDebrisDisplayer debris, int count, Func<int, Vector3> place, bool asset, bool daily)
 		{
 			var layout = Child(owner.gameObject, name, asset);
-			layout.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(1.5f, 0f, 0f);
+			layout.transform.localPosition = Arena().GoalLocation + new Vector3(1.5f, 0f, 0f);
 			var models = Array.ConvertAll(new int[4], i => EngineHost.CreatePrefab("IceBlockModel"));
 			var prizes = Array.ConvertAll((Prize.Type[])Enum.GetValues(typeof(Prize.Type)), t => Prefab("IceBlockPrize" + t, typeof(DailySmashPrizeDisplayer), false).gameObject);
 			for (int i = 0; i < count; i++)
@@ -152,7 +152,7 @@ namespace PlayerHost
 			}, asset);
 			// after the layouts: the chest finds the blocks of the one picked
 			var chest = Part<SiegeTreasureChestDisplayer>(additions, "TreasureChest", null, asset);
-			chest.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(0f, 0.3f, 0f);
+			chest.transform.localPosition = Arena().GoalLocation + new Vector3(0f, 0.3f, 0f);
 			chest.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 1.2f);
 		}
 

@@ -337,11 +337,14 @@ namespace PlayerHost
 			return parts;
 		}
 
+		/// <summary>The arena's measures (the goal's place and size), as the game scene's ArenaConstants holds them.</summary>
+		static ArenaConstants Arena() => EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>();
+
 		/// <summary>The goalie in the goal mouth, and the points of his left foot, crotch and right foot (the gap between his legs).</summary>
 		static GameObject Goalie(Transform root, bool asset, out TargetSmashPuckAnalyzer.TestPoint[] legs)
 		{
 			var goalie = Child(root.gameObject, "Goalie", asset);
-			goalie.transform.localPosition = EngineHost.CreatePrefab("Arena").AddComponent<ArenaConstants>().GoalLocation + new Vector3(0.4f, 0f, 0f);
+			goalie.transform.localPosition = Arena().GoalLocation + new Vector3(0.4f, 0f, 0f);
 			legs = Array.ConvertAll(new[] { new Vector3(0f, 0f, -0.35f), new Vector3(0f, 0.45f, 0f), new Vector3(0f, 0f, 0.35f) }, p =>
 			{
 				var point = Child(goalie, "Leg", asset).transform;
