@@ -38,11 +38,7 @@ public class CognitoTests : EngineTest
 		var menu = Start();
 		Assert.IsType<CognitoPlatformPluginSaveBacking>(TelratraSaveManager.Instance.Backing);
 		menu.SaveGame.GameData.SetPlayerTeamIdentifier(7);
-		Application.Quit();
-		EngineHost.RunFrame();
-
-		EngineHost.Reset();
-		EndGameRun();
+		Restart();
 		Start();
 		Assert.Equal(7, TelratraSaveManager.Instance.CurrentSaveGame.GameData.PlayerTeamIdentifier);
 		Assert.False(TelratraSaveManager.Instance.Backing.HasUnsynchronizedData);

@@ -102,6 +102,16 @@ public abstract class EngineTest : IDisposable
 		}
 	}
 
+	/// <summary>The player closes the game (scripts get OnApplicationQuit); the next run starts as a new process would, on the same data.</summary>
+	protected static void Restart()
+	{
+		Application.Quit();
+		EngineHost.RunFrame();
+		EngineHost.Reset();
+		EngineHost.SetDataPath(DataFolder);
+		EndGameRun();
+	}
+
 	public virtual void Dispose()
 	{
 		EngineHost.Reset();

@@ -54,10 +54,7 @@ public class NoticesTests : EngineTest
 
 		opener.OpenInbox();   // the player opens the inbox: it shows the messages
 		EngineHost.RunFrames(5);
-		Application.Quit();
-		EngineHost.RunFrame();
-		EngineHost.Reset();
-		EndGameRun();
+		Restart();
 		opener = Start().InboxDisplayer;
 		Assert.Equal(0, InboxManager.Instance.CountUnreadMessages());
 		Assert.Equal(2, InboxManager.Instance.GetAvailableMessages().Count);

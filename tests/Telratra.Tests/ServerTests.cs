@@ -33,15 +33,6 @@ public class ServerTests : EngineTest
 		return Object.FindObjectOfType<MainMenuSceneController>();
 	}
 
-	/// <summary>The player closes the game; the next run starts as a new process would.</summary>
-	static void Restart()
-	{
-		Application.Quit();
-		EngineHost.RunFrame();
-		EngineHost.Reset();
-		EndGameRun();
-	}
-
 	static VersusSceneController GotoVersus(MainMenuSceneController menu, bool accept)
 	{
 		VersusSceneController versus = null;

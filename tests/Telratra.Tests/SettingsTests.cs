@@ -17,15 +17,6 @@ public class SettingsTests : EngineTest
 		return Object.FindObjectOfType<SettingsMenu>();
 	}
 
-	void Restart()
-	{
-		Application.Quit();
-		EngineHost.RunFrame();
-		EngineHost.Reset();
-		EngineHost.SetDataPath(DataFolder);
-		EndGameRun();
-	}
-
 	[Fact]
 	public void SoundChoicesMadeInTheMenuAreShownAgainAfterARestart()
 	{
