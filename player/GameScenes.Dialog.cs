@@ -95,5 +95,11 @@ namespace PlayerHost
 			var send = button.gameObject.AddComponent<SendMessageOnClick>();
 			(send.Target, send.MethodName, send.IntArgument) = (target, handler, argument);
 		}
+
+		/// <summary>A uGUI button's click calling a handler of the target: the persistent listener a scene file gives its onClick.</summary>
+		static void OnClick(UnityEngine.UI.Button button, Component target, string handler)
+		{
+			EngineHost.AddPersistentListener(button.onClick, target, handler);
+		}
 	}
 }

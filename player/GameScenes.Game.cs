@@ -86,6 +86,11 @@ namespace PlayerHost
 				dialog.PrizeDisplayerPrototype = Part<DailySmashPrizeDialogPrizeDisplayer>(dialog, "PrizePrototype", d =>
 					d.Aspects = Aspects<DailySmashPrizeDialogPrizeDisplayer.DailySmashPrizeAspect, Prize.Type>(d, null, asset), asset);
 				dialog.PrizeDisplayerPrototype.gameObject.SetActive(false);   // its copies show
+				foreach (var aspect in dialog.PrizeDisplayerPrototype.Aspects)   // each prize type shows its own objects
+				{
+					aspect.ShowWhenUsed = new[] { aspect.QuantityText.transform.parent.gameObject };
+					aspect.ShowWhenUsed[0].SetActive(false);
+				}
 			};
 		}
 

@@ -27,8 +27,12 @@ namespace PlayerHost
 			Setups[typeof(TournamentTimeRemainingDisplay)] = (c, asset) => Fill(c, c.gameObject, asset, 1);
 			// a tournament's prize level in dots
 			Setups[typeof(TournamentPrizeMeter)] = (c, asset) => ((TournamentPrizeMeter)c).PrizeDots = Parts<Image>(c, "PrizeDot", PrizeDots, asset);
-			// the registration screen: the name field, the swear filter that checks it, the button
-			Setups[typeof(RegistrationScreenController)] = (c, asset) => Fill(c, c.gameObject, asset, 1);
+			// the registration screen: the name field, the swear filter that checks it, the button that registers
+			Setups[typeof(RegistrationScreenController)] = (c, asset) =>
+			{
+				((RegistrationScreenController)c).RegistrationButton = Part<Button>(c, "RegistrationButton", b => OnClick(b, c, nameof(RegistrationScreenController.Register)), asset);
+				Fill(c, c.gameObject, asset, 1);
+			};
 			// the tutorial's screens, one lit step light each; the first shows, with Next (Done on the last)
 			Setups[typeof(TournamentTutorialDialog)] = (c, asset) =>
 			{
@@ -40,7 +44,9 @@ namespace PlayerHost
 					dialog.Screens[i] = Child(dialog.gameObject, "Screen" + i, asset);
 					dialog.Screens[i].SetActive(i == 0);
 				}
-				dialog.DoneButton = Part<Button>(dialog, "DoneButton", b => b.gameObject.SetActive(false), asset);
+				// Done, shown in place of Next on the last screen, is a Next past it that closes the tutorial
+				dialog.NextButton = Part<Button>(dialog, "NextButton", b => OnClick(b, dialog, nameof(dialog.Next)), asset);
+				dialog.DoneButton = Part<Button>(dialog, "DoneButton", b => { b.gameObject.SetActive(false); OnClick(b, dialog, nameof(dialog.Next)); }, asset);
 			};
 			// the profile's team-play trophies (team MVP, league MVP, winning team) and its single-player trophies
 			Setups[typeof(TournamentProfileController)] = (c, asset) =>
@@ -48,6 +54,7 @@ namespace PlayerHost
 				var profile = (TournamentProfileController)c;
 				profile.TeamPlayTrophies = Parts<NewTrophyDisplayer>(profile, "TeamPlayTrophy", 3, asset);
 				profile.SinglePlayerTrophies = Parts<NewTrophyDisplayer>(profile, "Trophy", ProfileTrophyDisplayers, asset);
+				profile.EditNameButton = Part<Button>(profile, "EditNameButton", b => OnClick(b, profile, nameof(profile.NameChange)), asset);
 			};
 			// a leaderboard's rows (the player's own too) are copies of prototypes that show a score
 			var leaderboard = Setups[typeof(TournamentLeaderboardController)];

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: the player loop (frames, script messages, coroutines, Invoke, Destroy, scene loading)
-// and the host API that drives it headless.
+// Stand-in for the Unity engine: the player loop (frames, script messages, coroutines, Invoke, Destroy, scene loading),
+// Instantiate (the copy owns its serialized values, their references into the original pointing into the copy) and the
+// host API that drives it headless.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +26,11 @@ namespace UnityEngine
 		/// </summary>
 		public static void RegisterHost(string hostName, Func<string, byte[], (int status, byte[] body)> handler) { Engine.hosts[hostName] = handler; }
 		public static GameObject CreatePrefab(string name) { return new GameObject(name, false); }
+		/// <summary>
+		/// Gives an event a persistent call to a method of the target (no arguments), as a scene file or prefab holds one
+		/// (the editor's UnityEventTools.AddPersistentListener): a copy made by Instantiate calls the copy's target.
+		/// </summary>
+		public static void AddPersistentListener(Events.UnityEvent unityEvent, Object target, string methodName) { unityEvent.AddPersistentListener(target, methodName); }
 		public static void LoadFirstScene(string name) { Engine.LoadScene(name, false); }
 		public static void RunFrame() { Engine.Frame(); }
 		public static int RunFrames(int count)
@@ -387,8 +393,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// After the memberwise copy: references into the cloned hierarchy point to the clones (arrays and lists are
-		/// copied). Fields of game scripts that Unity does not serialize start from a new instance's values, as in Unity.
+		/// After the memberwise copy: references into the cloned hierarchy point to the clones (arrays, lists, serialized
+		/// structs and [Serializable] class values are copied). Fields of game scripts that Unity does not serialize start from a new instance's values, as in Unity.
 		/// </summary>
 		static void Remap(Component c, Dictionary<Object, Object> map)
 		{
@@ -397,9 +403,7 @@ namespace UnityEngine
 				foreach (var f in t.GetFields(AnyInstance))
 				{
 					var v = f.GetValue(c);
-					bool serialized = !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))
-						&& !typeof(Delegate).IsAssignableFrom(f.FieldType) && !typeof(IDictionary).IsAssignableFrom(f.FieldType);
-					if (!serialized && !(t.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
+					if (!Serialized(f) && !(t.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal))
 						f.SetValue(c, f.GetValue(fresh ?? (fresh = Activator.CreateInstance(c.GetType(), true))));
 					else
 					{
@@ -409,20 +413,34 @@ namespace UnityEngine
 				}
 		}
 
+		static bool Serialized(FieldInfo f)
+		{
+			return !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+				&& !typeof(Delegate).IsAssignableFrom(f.FieldType) && !typeof(IDictionary).IsAssignableFrom(f.FieldType);
+		}
+
 		static bool IsSerializedStruct(Type type)
 		{
 			return type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute), false)
 				&& (type.Namespace ?? "") != "UnityEngine";
 		}
 
-		static object RemapValue(object v, Dictionary<Object, Object> map)
+		/// <summary>A class of the game's (or an event of the engine's) that Unity serializes by value, as a field of its own.</summary>
+		static bool IsSerializedClass(Type type)
+		{
+			var space = type.Namespace ?? "";
+			return type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(type)
+				&& !typeof(Delegate).IsAssignableFrom(type) && space != "UnityEngine" && !space.StartsWith("System", StringComparison.Ordinal);
+		}
+
+		static object RemapValue(object v, Dictionary<Object, Object> map, int depth = 0)
 		{
 			if (v is Object o) return map.TryGetValue(o, out var n) ? n : v;
 			if (v is Array a && a.Rank == 1)
 			{
 				var copy = (Array)a.Clone();
 				if (!a.GetType().GetElementType().IsValueType || IsSerializedStruct(a.GetType().GetElementType()))
-					for (int i = 0; i < copy.Length; i++) copy.SetValue(RemapValue(copy.GetValue(i), map), i);
+					for (int i = 0; i < copy.Length; i++) copy.SetValue(RemapValue(copy.GetValue(i), map, depth), i);
 				return copy;
 			}
 			var type = v?.GetType();
@@ -437,7 +455,19 @@ namespace UnityEngine
 			{
 				var copy = (IList)Activator.CreateInstance(type, v);
 				if (!type.GetGenericArguments()[0].IsValueType)
-					for (int i = 0; i < copy.Count; i++) copy[i] = RemapValue(copy[i], map);
+					for (int i = 0; i < copy.Count; i++) copy[i] = RemapValue(copy[i], map, depth);
+				return copy;
+			}
+			if (type != null && IsSerializedClass(type))
+			{
+				// the copy owns its own value, made as Unity's serializer makes it (a new instance, its serialized fields
+				// written in, references into the original pointing into the copy), to Unity's depth of 10 nested classes
+				if (depth >= 10) return null;
+				var copy = type.GetConstructor(AnyInstance & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null
+					? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+				for (var t = type; t != typeof(object); t = t.BaseType)
+					foreach (var f in t.GetFields(AnyInstance))
+						if (Serialized(f)) f.SetValue(copy, RemapValue(f.GetValue(v), map, depth + 1));
 				return copy;
 			}
 			return v;

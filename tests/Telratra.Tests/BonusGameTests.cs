@@ -53,7 +53,7 @@ public class BonusGameTests : EngineTest
 		var dialog = Object.FindObjectOfType<BonusGameDialog>();
 		Assert.Equal((int)kind, dialog.Spinner.SelectedGame);
 		Assert.True(EngineHost.RunUntil(() => dialog.Buttons.Single().interactable, 300));   // the spinner stops
-		Assert.True(Reach(GameSceneController.GameSceneLoadedNotification, dialog.Yes));
+		Assert.True(Reach(GameSceneController.GameSceneLoadedNotification, () => Tap.On("Play", dialog)));
 		scene = Object.FindObjectOfType<GameSceneController>();
 		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 1000));   // the camera intro, then the countdown
 		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame

@@ -31,6 +31,7 @@ public class DialogPartsTests : StartedGameTest
 		foreach (Dictionary<string, object> item in (List<object>)catalogue["store"]) item["icon"] = "TrophyIconWon1";
 		((Dictionary<string, object>)((List<object>)catalogue["store"])[0])["tags"] = "bundle,stick";
 		catalogue["sale"] = D(("featuredItems", L(StickBundle.ToString())));
+		((List<object>)catalogue["promoCodes"]).Add(D(("id", 3), ("name", "FREESHIELDS"), ("content", D(("currency", "premium"), ("quantity", 10)))));
 		return catalogue;
 	}
 
@@ -95,18 +96,27 @@ public class DialogPartsTests : StartedGameTest
 		Assert.Empty(exceptions);
 	}
 
+	/// <summary>The prizes that a play reward dialog shows: its objects of each prize type shown, with the quantity.</summary>
+	static string[] ShownPrizes(PlayRewardDialog dialog) => dialog.GetComponentsInChildren<TextBox>()
+		.Where(t => t.name == "QuantityOrNameAndQuantityTextBox").Select(t => t.transform.parent.name + " " + t.Text).ToArray();
+
 	[Fact]
 	public void APlayRewardShowsItsPrizesAspect()
 	{
-		var redeem = Object.Instantiate(Resources.Load<GameObject>("RedeemDialog")).GetComponent<PromoRedemptionDialog>();
-		redeem.Setup(Save, Hud.ActiveHud);
-		redeem.InputTextBox.Text = "FREEPUCKS";
-		redeem.Yes();
-		EngineHost.RunFrames(5);
-		var aspects = Object.FindObjectOfType<PlayRewardDialog>().Aspects;
-		var shown = Assert.Single(aspects, a => a.ShowWhenUsed[0].activeSelf);
-		Assert.Equal(Prize.Type.CurrencyBasic, shown.WhenToDisplay);
-		Assert.Equal("500", shown.QuantityOrNameAndQuantityTextBox.Text);
+		var store = OpenStore(null);
+		foreach (var (code, prize) in new[] { ("FREEPUCKS", "CurrencyBasic 500"), ("FREESHIELDS", "CurrencyPremium 10") })
+		{
+			store.RedeemCode();
+			EngineHost.RunFrames(3);
+			var redeem = Object.FindObjectOfType<PromoRedemptionDialog>();
+			redeem.InputTextBox.Text = code;
+			redeem.Yes();
+			EngineHost.RunFrames(5);
+			var dialog = Object.FindObjectOfType<PlayRewardDialog>();
+			Assert.Equal(new[] { prize }, ShownPrizes(dialog));   // the second shows only its own
+			Tap.On("OK", dialog);
+			Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PlayRewardDialog>() == null, 100));
+		}
 		Assert.Empty(exceptions);
 	}
 

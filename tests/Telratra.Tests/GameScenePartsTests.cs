@@ -139,9 +139,9 @@ public class GameScenePartsTests : EngineTest
 	[Fact]
 	public void DailySmashIceBlockBrokenByThePuckEndsTheSmashWithItsPrizeShown()
 	{
-		var day = GameRun.L(GameRun.D(("weight", 1.0), ("coins", 1)));
-		var save = ReturningPlayer(GameRun.Config(null, ("dailySmash", GameRun.D(("prizeLists", GameRun.D(("coins", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 500)))))),
-			("days", GameRun.L(day, day, day, day, day, day, day))))));
+		var day = GameRun.L(GameRun.D(("weight", 1.0), ("coins", 1), ("shields", 1)));
+		var save = ReturningPlayer(GameRun.Config(null, ("dailySmash", GameRun.D(("prizeLists", GameRun.D(("coins", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 500)))),
+			("shields", GameRun.L(GameRun.D(("currency", "premium"), ("quantity", 10)))))), ("days", GameRun.L(day, day, day, day, day, day, day))))));
 		long basicBefore = save.Currency.Basic.Balance;
 		Object.FindObjectOfType<MainMenuSceneController>().DailySmash();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashStartDialog>() != null, 500));
@@ -150,19 +150,22 @@ public class GameScenePartsTests : EngineTest
 		Object.FindObjectOfType<DailySmashStartDialog>().Yes();   // "Smash!"
 		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
 		EngineHost.FrameStep = Time.fixedDeltaTime;
-		var block = Object.FindObjectsOfType<DailySmashIceBlockDisplayer>().Single(b => b.IceBlock.Prize != null);
-
-		for (int shot = 0; shot < 3; shot++)   // a slap shot takes two of its six points
+		foreach (var block in Object.FindObjectsOfType<DailySmashIceBlockDisplayer>().Where(b => b.IceBlock.Prize != null).ToList())
 		{
-			PuckAt(scene, block, new Vector3(-30f, 0f, 0f));
-			ShotOver(scene);
+			for (int shot = 0; shot < 3; shot++)   // a slap shot takes two of its six points
+			{
+				PuckAt(scene, block, new Vector3(-30f, 0f, 0f));
+				ShotOver(scene);
+			}
+			Assert.Equal(0, block.IceBlock.HitPoints);
+			Assert.False(block.gameObject.activeSelf);   // broken
 		}
-		Assert.Equal(0, block.IceBlock.HitPoints);
-		Assert.False(block.gameObject.activeSelf);   // broken
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashPrizeDialogPrizeDisplayer>() != null, 300));
 		EngineHost.RunFrames(20);
-		var shown = Object.FindObjectsOfType<DailySmashPrizeDialogPrizeDisplayer>().Single();
-		Assert.Equal("1", shown.Aspects.Single(a => a.WhenToDisplay == Prize.Type.CurrencyBasic).QuantityText.Text);
+		// each prize in its own copy of the displayer, showing only its own objects (named after its type) and count
+		var shown = Object.FindObjectsOfType<DailySmashPrizeDialogPrizeDisplayer>().Select(d => string.Join(",", d.GetComponentsInChildren<Rebar.Ui.TextBox>()
+			.Where(t => t.name == "QuantityText").Select(t => t.transform.parent.name + " " + t.Text)));
+		Assert.Equal(new[] { "CurrencyBasic 1", "CurrencyPremium 1" }, shown.OrderBy(s => s));
 		Assert.Equal(basicBefore + 500, save.Currency.Basic.Balance);
 		// smash again: no video comes (the ad stand-in has no fill), so the player is offered to pay in silver pucks instead
 		Object.FindObjectOfType<DailySmashPrizeDialog>().Resmash();
@@ -205,7 +208,7 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal(dialog.Spinner.Info[dialog.Spinner.SelectedGame].Name, dialog.Spinner.GameNameTextBox.Text);
 		Assert.Same(dialog.Spinner.Info[dialog.Spinner.SelectedGame].Icon, dialog.Spinner.Displayers[2].sprite);
 
-		dialog.Yes();
+		Tap.On("Play", dialog);
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<GameSceneController>() != null, 300));
 		Assert.Equal(((BonusGame.Kind)dialog.Spinner.SelectedGame).ToString(), Object.FindObjectOfType<GameSceneController>().Game.GetType().Name.Replace("Game", ""));
 		Assert.Empty(exceptions);

@@ -1,15 +1,22 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>The player's taps: the button shown under that name (within a root, if given) is clicked as a lifted touch clicks it.</summary>
+/// <summary>
+/// The player's taps: the button shown under that name (within a root, if given), the game's own or a uGUI one, is
+/// clicked as a lifted touch clicks it.
+/// </summary>
 static class Tap
 {
 	public static void On(string name, Component under = null)
 	{
-		var shown = Object.FindObjectsOfType<Rebar.Ui.Button>().Where(b => b.name == name && (under == null || Within(b.transform, under.transform))).ToList();
+		var shown = Object.FindObjectsOfType<MonoBehaviour>().Where(b => (b is Rebar.Ui.Button || b is UnityEngine.UI.Button)
+			&& b.name == name && (under == null || Within(b.transform, under.transform))).ToList();
 		Assert.True(shown.Count > 0, "no button " + name + " is shown");
-		shown[shown.Count - 1].Click();   // the last one made: the dialog or screen on top
+		var last = shown[shown.Count - 1];   // the last one made: the dialog or screen on top
+		if (last is Rebar.Ui.Button button) button.Click();
+		else ((UnityEngine.UI.Button)last).OnPointerClick(new PointerEventData(EventSystem.current));
 		EngineHost.RunFrame();
 	}
 

@@ -57,9 +57,9 @@ public class TeamPlayTests : EngineTest
 		// the tutorial's screens one after the other, Done on the last; past it the tutorial closes
 		TournamentTutorialDialog tutorial = null;
 		Assert.True(EngineHost.RunUntil(() => (tutorial = Object.FindObjectOfType<TournamentTutorialDialog>()) != null, 300));
-		for (int i = 1; i < tutorial.Screens.Length; i++) tutorial.Next();
+		for (int i = 1; i < tutorial.Screens.Length; i++) Tap.On("NextButton", tutorial);
 		Assert.True(tutorial.DoneButton.gameObject.activeSelf && tutorial.Screens.Last().activeSelf && !tutorial.Screens[0].activeSelf);
-		tutorial.Next();
+		Tap.On("DoneButton", tutorial);
 		EngineHost.RunFrames(5);
 		return registration;
 	}
@@ -68,7 +68,7 @@ public class TeamPlayTests : EngineTest
 	{
 		var registration = Registration();
 		registration.NameField.text = name;
-		return Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, registration.Register);
+		return Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () => Tap.On("RegistrationButton", registration));
 	}
 
 	/// <summary>The home scene's entry of the running tournament.</summary>
@@ -115,7 +115,7 @@ public class TeamPlayTests : EngineTest
 		StartGame();
 		var registration = Registration();
 		registration.NameField.text = "Skater";
-		var home = Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, registration.Register);
+		var home = Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () => Tap.On("RegistrationButton", registration));
 
 		Assert.Equal(LocalPlayerRegistrationState.ExistingPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
 		Assert.Equal(save.TeamPlay.Session.LocalPlayer.PlayerID, save.GameData.TeamPlay.PlayerID);
@@ -132,7 +132,7 @@ public class TeamPlayTests : EngineTest
 		StartGame();
 		var registration = Registration();
 		registration.NameField.text = "Skater With A Long Name";
-		registration.Register();
+		Tap.On("RegistrationButton", registration);
 		EngineHost.RunFrames(30);
 
 		Assert.Contains(Object.FindObjectsOfType<Dialog>(), d => d.Message == "This name is too long.");
@@ -156,6 +156,7 @@ public class TeamPlayTests : EngineTest
 		var standings = Object.FindObjectOfType<TournamentStandingsSceneController>();
 		Assert.Same(tournament, standings.Tournament);
 		Assert.True(standings.PlayButton.gameObject.activeSelf);
+		Assert.NotNull(Loads<LadderController>("LadderSceneLoaded", () => Tap.On("PlayButton", standings)));   // the season, as the team
 	}
 
 	[Fact]
