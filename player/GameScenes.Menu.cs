@@ -12,6 +12,9 @@ namespace PlayerHost
 {
 	public static partial class GameScenes
 	{
+		/// <summary>The scenes the profiling controls' prefab test loads.</summary>
+		static string[] PrefabScenes;
+
 		static partial void MenuParts()
 		{
 			// a ladder rung shows its state through its animator; the daily smash button plays its own
@@ -26,7 +29,8 @@ namespace PlayerHost
 				TextBox Hidden(string name) { var box = Part<TextBox>(rung, name, null, asset); box.gameObject.SetActive(false); return box; }
 				(rung.PlayerScore, rung.OpponentScore, rung.PlayerWins, rung.OpponentWins) = (Hidden("PlayerScore"), Hidden("OpponentScore"), Hidden("PlayerWins"), Hidden("OpponentWins"));
 			};
-			// the profiling screens instantiate these prefabs; the physics test sets their bodies and colliders
+			// the profiling screens instantiate these prefabs; the physics test sets their bodies and colliders and the dynamic
+			// body's DontGoThroughThings, the draw-call stress test its simple objects' renderers
 			Setups[typeof(ShowProfilingControls)] = (c, asset) =>
 			{
 				foreach (var f in typeof(ShowProfilingControls).GetFields())
@@ -35,9 +39,17 @@ namespace PlayerHost
 					var prefab = EngineHost.CreatePrefab(f.Name);
 					if (f.Name.EndsWith("PhysicsObject", StringComparison.Ordinal)) prefab.AddComponent<Rigidbody>();
 					else if (f.Name.EndsWith("Collider", StringComparison.Ordinal)) prefab.AddComponent<BoxCollider>();
+					else if (f.Name.StartsWith("Simple", StringComparison.Ordinal)) prefab.AddComponent<SpriteRenderer>();
+					if (f.Name == nameof(ShowProfilingControls.DynamicPhysicsObject)) prefab.AddComponent<DontGoThroughThings>();
 					f.SetValue(c, prefab);
 				}
+				((ShowProfilingControls)c).PrefabScenes = PrefabScenes;
 			};
+			// the prefab test's scenes, each holding one of the first team's resources as PrefabInScene: its uniform, goalie
+			// and arena, under the scene names the team gives them
+			var team = Team.Teams[0];
+			foreach (var scene in PrefabScenes = new[] { team.HomeUniformSceneName, team.GoalieSceneName, team.ArenaSceneName })
+				EngineHost.RegisterScene(scene, () => Object.Instantiate(Resources.Load<GameObject>(scene)).name = "PrefabInScene");
 			// a text field scrolls the page it is on (the locker room's) into view, where a scene has one
 			Empty.Add((typeof(EditText), nameof(EditText.Scroller)));
 		}

@@ -86,6 +86,7 @@ namespace PlayerHost
 			TournamentParts();
 			ServerParts();
 			AnimParts();
+			IntegrationTestParts();
 			RegisterPrefabs();
 		}
 

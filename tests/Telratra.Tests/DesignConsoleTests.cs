@@ -6,11 +6,11 @@ using Xunit;
 /// <summary>J32 design console: opened by its ShowConsole button, browsing to a data screen whose controls edit the save game.</summary>
 public class DesignConsoleTests : EngineTest
 {
-	static List<DesignConsoleControl> Controls(DesignConsoleScreen screen) =>
+	internal static List<DesignConsoleControl> Controls(DesignConsoleScreen screen) =>
 		(List<DesignConsoleControl>)typeof(DesignConsoleScreen).GetField("controls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
 
 	/// <summary>A press of the current screen's button of that title, as its OnGUI pass takes it.</summary>
-	static void Press(DesignConsoleDisplayer console, string title) =>
+	internal static void Press(DesignConsoleDisplayer console, string title) =>
 		Controls(console.CurrentScreen).OfType<DesignConsoleButtonControl>().First(b => b.Title == title).Click(console, console.CurrentScreen);
 
 	[Fact]

@@ -1,31 +1,25 @@
 using PlayerHost;
+using Rebar.Ui;
 using UnityEngine;
+using UnityTest;
 using Xunit;
+using Object = UnityEngine.Object;
 
-/// <summary>The game's in-game integration tests, run through the Unity Test Tools stand-in.</summary>
+/// <summary>J33: the game's in-game integration tests, run from the builders' test scene by the Unity Test Tools stand-in's runner; the profiling screens.</summary>
 public class IntegrationTestTests : EngineTest
 {
 	[Fact]
-	public void LoadTimeIntegrationTestLoadsEachSceneAndReportsAPass()
-	{
-		// The test times the loads on the real clock: a first round compiles the scenes' code, as a device has it ready.
-		RunLoadTimeIntegrationTest();
-		EngineHost.Reset();
-		EndGameRun();
-		EngineHost.SetDataPath(DataFolder);
-
-		RunLoadTimeIntegrationTest();
-		Assert.True(IntegrationTest.Passed, IntegrationTest.FailureMessage);
-		Assert.True(GameObject.Find("Tests"));   // kept across the scene loads
-	}
-
-	static void RunLoadTimeIntegrationTest()
+	public void TheRunnerRunsEachTestOfTheTestSceneToItsResult()
 	{
 		GameScenes.Register();
-		IntegrationTest.Reset();
-		new GameObject("TestRunner");
-		new GameObject("Tests").AddComponent<LoadTimeIntegrationTest>();
-		Assert.True(EngineHost.RunUntil(() => IntegrationTest.Passed != null, 500));
+		Assert.False(GameScenes.RunTestScene(GameScenes.IntegrationTestScene));
+		var results = Object.FindObjectOfType<TestRunner>().Results;
+		Assert.Equal(new[] { "LoadTimeIntegrationTest", "LowMemoryIntegrationTest", "TargetBreakIntegrationTest" }, results.Select(r => r.Name));
+		Assert.True(results[0].Result == TestRunner.ResultType.Success, results[0].Message);
+		// the low-memory test waits for a dialog this version never shows; the target test has no target data (README)
+		Assert.Equal(TestRunner.ResultType.Timeout, results[1].Result);
+		Assert.Equal(TestRunner.ResultType.Timeout, results[2].Result);
+		Assert.True(GameObject.Find("Tests"));   // kept across the scene loads
 	}
 
 	[Fact]
@@ -36,5 +30,43 @@ public class IntegrationTestTests : EngineTest
 		new GameObject("Tests").AddComponent<LoadTimeIntegrationTest>();
 		EngineHost.RunFrame();
 		Assert.False(IntegrationTest.Passed);
+	}
+
+	[Fact]
+	public void EachProfilingScreenOpensFromTheMainMenuAndRuns()
+	{
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
+		GameScenes.Register();
+		Assert.True(GameScenes.StartToMainMenu());
+		Tap.On("button_profiling");
+		var console = GameObject.Find("button_profiling").GetComponent<DesignConsoleDisplayer>();
+		// the control of the screen shown under that label, as the player finds it
+		T Control<T>(string label) where T : DesignConsoleControl => DesignConsoleTests.Controls(console.CurrentScreen).OfType<T>()
+			.First(c => (string)typeof(T).GetField("label", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(c) == label);
+
+		DesignConsoleTests.Press(console, "Rendering Stress Test");
+		Control<DesignConsoleSliderControl>("Draw Calls").SetValue(3);
+		Control<DesignConsoleSliderControl>("Goalie Test").SetValue(2);
+		EngineHost.RunFrame();
+		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name.StartsWith("Simple")).Select(r => r.sortingOrder).OrderBy(o => o));
+		Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Goalie(Clone)"));
+		console.PopScreen();
+
+		DesignConsoleTests.Press(console, "Physics Test");
+		Control<DesignConsoleToggleControl>("Objects created").SetValue(true);
+		Control<DesignConsoleSliderControl>("Static Colliders").SetValue(3);
+		Control<DesignConsoleToggleControl>("Don't Go Through Things").SetValue(true);
+		EngineHost.RunFrames(5);
+		Assert.True(GameObject.Find("DynamicPhysicsObject(Clone)").GetComponent<DontGoThroughThings>().enabled);
+		Assert.Equal(3, GameObject.Find("StaticPhysicsObject(Clone)").transform.childCount);
+		console.PopScreen();
+
+		DesignConsoleTests.Press(console, "Prefab Test");
+		DesignConsoleTests.Press(console, "Toggle expensive prefab 1");   // the goalie's scene
+		EngineHost.RunFrames(3);
+		Assert.NotNull(GameObject.Find("Loaded").GetComponent<GoalieResourceScript>());
+		DesignConsoleTests.Press(console, "Toggle expensive prefab 1");
+		EngineHost.RunFrame();
+		Assert.Null(GameObject.Find("Loaded"));
 	}
 }
