@@ -87,6 +87,7 @@ namespace PlayerHost
 			TournamentParts();
 			ServerParts();
 			AnimParts();
+			IntegrationTestParts();
 			RegisterPrefabs();
 		}
 
