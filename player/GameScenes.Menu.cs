@@ -83,6 +83,10 @@ namespace PlayerHost
 			menu.VersusModeButton = MenuButton<Button>(menu, "button_versus", menu, nameof(MainMenuSceneController.GotoVersusScreen));
 			menu.TeamPlayButton = MenuButton<Button>(menu, "button_teamplay", menu, nameof(MainMenuSceneController.GotoTeamPlay));
 			menu.SignInButton = MenuButton<Button>(menu, "button_signin", menu, nameof(MainMenuSceneController.FacebookSignIn));
+			// the game services button opens their menu (or asks to sign in to Google Play Games), whose buttons tell it
+			MenuButton<Button>(menu, "button_gameservices", menu, nameof(MainMenuSceneController.ViewGameServices));
+			var services = menu.GameServicePrefab.GetComponent<GameServicesMenu>();
+			foreach (var handler in new[] { "Quests", "Achievements", "Leaderboards", "CloseMenu" }) MenuButton<Button>(services, handler, services, handler, true);
 			var smash = MenuButton<NinePointButton>(menu, "button_dailysmash", menu, nameof(MainMenuSceneController.DailySmash));
 			var smashController = (DailySmashButtonController)Add(smash.gameObject, typeof(DailySmashButtonController), false);
 			(smashController.Controller, smashController.Button, smashController.Animator) = (menu, smash, smash.GetComponent<Animator>());

@@ -310,7 +310,11 @@ namespace PlayerHost
 				var dialog = (DialogOld)Prefab("genericdialog_" + n + "button", typeof(DialogOld), false);
 				dialog.Buttons = new Rebar.Ui.NinePointButton[n];
 				for (int i = 0; i < n; i++)
-					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b => Part<Rebar.Ui.TextBox>(b, "Label", null, true), true);
+					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b =>
+					{
+						Part<Rebar.Ui.TextBox>(b, "Label", null, true);
+						RelayClick(b, dialog, i == 0 ? "Yes" : "No");   // the first button answers yes, the second no
+					}, true);
 				prefabs[n] = dialog.gameObject;
 			}
 			return prefabs;

@@ -114,6 +114,7 @@ public abstract class EngineTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		Prime31.PlayGameServices.TestSignOut();   // a test's Play Games player leaves the device with it
 		EngineHost.Reset();
 	}
 }

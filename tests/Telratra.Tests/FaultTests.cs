@@ -20,11 +20,11 @@ public class FaultGameTests : EngineTest
 		((IEnumerable<DesignConsoleControl>)(holder is DesignConsoleScreen ? typeof(DesignConsoleScreen) : holder.GetType()).GetField("controls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(holder))
 		.SelectMany(c => c is DesignConsoleControlGroup ? Controls(c) : new[] { c });
 
-	static void Press(DesignConsoleDisplayer console, string title) =>
+	internal static void Press(DesignConsoleDisplayer console, string title) =>
 		Controls(console.CurrentScreen).OfType<DesignConsoleButtonControl>().First(b => b.Title == title).Click(console, console.CurrentScreen);
 
 	/// <summary>The design console, opened by the scene's opener (shown when the console was on as the scene loaded).</summary>
-	static DesignConsoleDisplayer OpenConsole()
+	internal static DesignConsoleDisplayer OpenConsole()
 	{
 		var opener = GameObject.Find("button_console").GetComponent<Rebar.Ui.Button>();
 		opener.Click();
@@ -123,17 +123,18 @@ public class FaultGameTests : EngineTest
 /// <summary>Issue 15: faults in the economy, quests, ads and locker room, from the started game with its catalogue.</summary>
 public class FaultEconomyTests : StartedGameTest
 {
-	static void CompleteQuest(string reward)
+	/// <summary>The signed-in Play Games player accepts a quest done by the next game played, which the game then counts.</summary>
+	void CompleteQuest(string reward)
 	{
-		var milestone = new GPGQuestMilestone { questMilestoneId = "m" + reward.GetHashCode(), rewardData = reward };
-		ProgressTests.GameServicesReport("questCompletedEvent", new GPGQuest { name = "Play a game", questDescription = "", currentMilestone = milestone });
-		ProgressTests.GameServicesReport("questClaimedRewardsForQuestMilestoneEvent", milestone);
+		SocialTests.SignInToPlayGames();
+		Shown.Clear();
+		PlayGameServices.TestAcceptQuest("Play a game", "", "EVENT_GAME_PLAYED", 1, reward);
+		Save.Quests.IncrementEvent("EVENT_GAME_PLAYED");
 	}
 
 	[Fact]
 	public void AQuestRewardOfTwoChangesPaysBoth()
 	{
-		Save.Quests.IncrementEvent("EVENT_GAME_PLAYED");
 		CompleteQuest("{\"awd\":[{\"typ\":\"shld\",\"+\":10},{\"typ\":\"puck\",\"+\":200}]}");
 		Assert.Equal(10, Save.Currency.Premium.Balance);
 		Assert.Equal(200, Save.Currency.Basic.Balance);
@@ -142,7 +143,6 @@ public class FaultEconomyTests : StartedGameTest
 	[Fact]
 	public void ACompletedQuestShowsItsBannerOnceBannersAreAllowed()
 	{
-		Save.Quests.IncrementEvent("EVENT_GAME_PLAYED");
 		BannerOverlays.AllowBanners = false;   // as over a game's end screen
 		CompleteQuest("{\"awd\":{\"typ\":\"shld\",\"+\":10}}");
 		EngineHost.RunFrames(3);

@@ -1,4 +1,3 @@
-using System.Reflection;
 using PlayerHost;
 using Prime31;
 using Rebar.Util;
@@ -66,24 +65,14 @@ public class ProgressTests : StartedGameTest
 		Assert.Equal(3, stamina.Stamina);
 	}
 
-	/// <summary>What Google Play Games reports back to the plug-in (not signed in here, it never does by itself).</summary>
-	internal static void GameServicesReport(string eventName, object argument)
-	{
-		var handler = (Delegate)typeof(GPGManager).GetField(eventName, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		handler?.DynamicInvoke(argument);
-	}
-
 	[Fact]
 	public void AnEvaluatedQuestCountsForGameServicesAndItsCompletionPays()
 	{
 		var completed = new List<Notification>();
 		NotificationCenter.DefaultCenter.AddObserver(completed.Add, GameQuests.QuestCompletedNotification);
+		SocialTests.SignInToPlayGames();
+		PlayGameServices.TestAcceptQuest("Play a game", "", "EVENT_GAME_PLAYED", 1, "{\"awd\":{\"typ\":\"shld\",\"+\":10}}");
 		foreach (var quest in Belvaren.Instance.GameOverQuests) quest.EvaluateQuest(Save, EvaluatorVariables.Instance);
-		Assert.Equal(0, Save.Currency.Premium.Balance);   // not signed in: the event is dropped and nothing is paid
-
-		var milestone = new GPGQuestMilestone { questMilestoneId = "m1", rewardData = "{\"awd\":{\"typ\":\"shld\",\"+\":10}}" };
-		GameServicesReport("questCompletedEvent", new GPGQuest { name = "Play a game", questDescription = "", currentMilestone = milestone });
-		GameServicesReport("questClaimedRewardsForQuestMilestoneEvent", milestone);
 		Assert.Equal(10, Save.Currency.Premium.Balance);
 		Assert.Single(completed);
 	}
