@@ -78,6 +78,7 @@ namespace PlayerHost
 			MenuButton<Button>(menu, "inbox_hitarea", menu.InboxDisplayer, nameof(InboxOpener.OpenInbox));
 			var inbox = menu.InboxDisplayer.InboxPrefab.GetComponent<Rebar.Sauron.InboxDisplayer>();
 			MenuButton<Button>(inbox, "Close", inbox, nameof(Rebar.Sauron.InboxDisplayer.Close), true);
+			MenuButton<Button>(inbox, "Contact", inbox, "Contact", true);   // the opener sends the save with the player's feedback
 			MenuButton<Button>(menu, "button_lockerroom", menu, nameof(MainMenuSceneController.GotoLockerRoomScene));
 			MenuButton<Button>(menu, "button_play", menu, nameof(MainMenuSceneController.GotoCareer));
 			menu.VersusModeButton = MenuButton<Button>(menu, "button_versus", menu, nameof(MainMenuSceneController.GotoVersusScreen));

@@ -1,5 +1,5 @@
 // The game's servers that the start answers in-process (stubs/GameServers): the content service, which serves the away
-// uniforms, and Sauron's session control and inbox.
+// uniforms, and Sauron's session control, inbox, game data (uploads and recovery downloads) and house ads' list.
 using System;
 using GameServers;
 using UnityEngine;
@@ -10,7 +10,7 @@ namespace PlayerHost
 	{
 		/// <summary>The content service the start answers: the bundles RemoteBundleManager downloads.</summary>
 		public static ContentService ContentService { get; private set; }
-		/// <summary>Sauron's session control and inbox, as the start answers them.</summary>
+		/// <summary>Sauron's session control, inbox, game data and house ads' list, as the start answers them.</summary>
 		public static SauronServer SauronServer { get; private set; }
 
 		static partial void ServerParts()

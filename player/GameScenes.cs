@@ -77,7 +77,12 @@ namespace PlayerHost
 					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); }));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentRewards));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));
-			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));
+			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene", c =>
+			{
+				// a keep button under each game: the local one (0) and the other device's or the recovered one (1)
+				RelayClick(Part<Rebar.Ui.Button>(c, "button_keep_local"), c, nameof(ConflictSceneController.ChooseGame), 0);
+				RelayClick(Part<Rebar.Ui.Button>(c, "button_keep_remote"), c, nameof(ConflictSceneController.ChooseGame), 1);
+			}));
 			// the parts of each area, in their own files: they add to the tables below before the prefabs are made
 			GameParts();
 			BonusGameParts();
@@ -139,7 +144,7 @@ namespace PlayerHost
 		/// <summary>
 		/// What the scene file gives the Legal scene's SauronBehaviour: the app's ID and build type (analytics starts with
 		/// them, Google Analytics and Facebook's too) and the default Android app config, shipped as player/AppConfig/DefaultAndroidAppConfig.bytes: a version
-		/// byte, a big-endian length and a plain binary property list (adPoints: an AdMob interstitial between games and
+		/// byte, a big-endian length and a plain binary property list (adPoints: an AdMob interstitial between games, the house ad after it, and
 		/// AdMob video for each rewarded ad point; app: the ratings prompt on). The config is not encrypted, so there is
 		/// no key: with any key, "" too, the config reader first tries to decrypt it.
 		/// </summary>
@@ -310,7 +315,11 @@ namespace PlayerHost
 				var dialog = (DialogOld)Prefab("genericdialog_" + n + "button", typeof(DialogOld), false);
 				dialog.Buttons = new Rebar.Ui.NinePointButton[n];
 				for (int i = 0; i < n; i++)
-					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b => Part<Rebar.Ui.TextBox>(b, "Label", null, true), true);
+					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b =>
+					{
+						Part<Rebar.Ui.TextBox>(b, "Label", null, true);
+						RelayClick(b, dialog, i == 0 ? nameof(Dialog.Yes) : nameof(Dialog.No));   // the first answers yes, the second no
+					}, true);
 				prefabs[n] = dialog.gameObject;
 			}
 			return prefabs;

@@ -17,9 +17,10 @@ namespace PlayerHost
 			{
 				if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
 				else if (args[i].StartsWith("--data=", StringComparison.Ordinal)) data = args[i].Substring("--data=".Length);
+				else if (args[i] == "--url" && i + 1 < args.Length) EngineHost.LaunchURL = args[++i];   // the link the app is opened with
 				else
 				{
-					Console.Error.WriteLine("usage: dotnet run --project player [--data DIR]   (default data folder: ./" + DefaultDataFolder + ")");
+					Console.Error.WriteLine("usage: dotnet run --project player [--data DIR] [--url LINK]   (default data folder: ./" + DefaultDataFolder + ")");
 					return 2;
 				}
 			}

@@ -4,7 +4,10 @@
 // (the Sauron header, then gzip: client time, parameters) is answered in the records LimitedConcreteAnalytics.ParseResponse
 // reads: the user and app instance IDs (the request's, or new ones), the app config when asked for (with an "expired"
 // entry for an app older than the latest version, critical when older than the least one) and the server time. An inbox
-// request is answered with {"messages": [...]}. Other paths are not found.
+// request is answered with {"messages": [...]}. Game data (GameDataTransfer) is kept under a key of the server's own
+// making ("/uploadGameData", answered {} as the upload's answer carries no key; the recovery link that the server would
+// send is logged and kept) and given back by that key ("/downloadGameData": a game data record, or an error record for a
+// key it does not hold). The house ads' list ("/concreteAd") is empty: nothing to show. Other paths are not found.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,12 +39,19 @@ namespace GameServers
 		public string MinimumVersion { get; set; }
 		/// <summary>The inbox, in the form InboxMessage reads (messageID, title, action...).</summary>
 		public List<JSONObject> Messages { get; } = new List<JSONObject>();
+		/// <summary>The link RecoveryManager opens: the app's scheme, then the key.</summary>
+		public const string RecoveryLinkFormat = "nhlsmash://recovery?";
+		/// <summary>The recovery link of the last game data uploaded.</summary>
+		public string LastRecoveryLink { get; private set; }
+		// Uploaded game data by key, kept for the process: the server outlives a run of the app (a restart).
+		static readonly Dictionary<string, byte[]> gameData = new Dictionary<string, byte[]>();
 
 		/// <summary>The engine's handler for the host.</summary>
 		public (int, byte[]) Answer(string url, byte[] postData)
 		{
 			string path = new Uri(url).AbsolutePath;
-			if (postData is null || postData.Length < 4 || (path != "/sessionControl" && path != "/inbox")) return (404, new byte[0]);
+			var paths = new[] { "/sessionControl", "/inbox", "/uploadGameData", "/downloadGameData", "/concreteAd" };
+			if (postData is null || postData.Length < 4 || !paths.Contains(path)) return (404, new byte[0]);
 			int header = postData[0] > 3 ? 4 : 1;   // version, then (from version 4) minor version and variation ID
 			var input = new ExtendedDataInputStream(new GZipInputStream(new MemoryStream(postData, header, postData.Length - header)));
 			if (path == "/inbox")
@@ -52,9 +62,11 @@ namespace GameServers
 				list["messages"] = messages;
 				return (200, Encoding.UTF8.GetBytes(list.ToString()));
 			}
-			input.ReadLong();   // the client's time
+			if (path == "/concreteAd") return (200, Encoding.UTF8.GetBytes("{\"ads\": []}"));
+			if (path == "/sessionControl") input.ReadLong();   // the client's time
 			var parameters = new Dictionary<string, string>();
 			for (string key; (key = input.ReadUTF()).Length > 0;) parameters[key] = input.ReadUTF();
+			if (path == "/uploadGameData") return (200, Encoding.UTF8.GetBytes(Keep(input)));
 
 			var answer = new MemoryStream();
 			var output = new ExtendedDataOutputStream(answer);
@@ -68,6 +80,16 @@ namespace GameServers
 				output.WriteInt((int)segment.Length);
 				output.Write(segment.ToArray());
 			}
+			if (path == "/downloadGameData")
+			{
+				byte[] data;
+				lock (gameData) gameData.TryGetValue(parameters.GetValueOrDefault("gameDataKey") ?? "", out data);
+				if (data != null) Record(2, o => o.Write(data));
+				else Record(1, o => o.WriteUTF("No game data for this key"));
+				output.WriteByte(0);
+				output.Flush();
+				return (200, answer.ToArray());
+			}
 			Record(2, o => o.WriteUnsignedLong(ulong.TryParse(parameters.GetValueOrDefault("userID"), out var user) ? user : ++lastID));
 			Record(3, o => o.WriteUnsignedLong(ulong.TryParse(parameters.GetValueOrDefault("appInstanceID"), out var instance) ? instance : ++lastID));
 			if (parameters.GetValueOrDefault("needAppConfig") == "true")
@@ -76,6 +98,18 @@ namespace GameServers
 			output.WriteByte(0);
 			output.Flush();
 			return (200, answer.ToArray());
+		}
+
+		/// <summary>Keeps the uploaded game data (its length, then its bytes) under a new key and logs its recovery link.</summary>
+		string Keep(ExtendedDataInputStream input)
+		{
+			var data = new byte[input.ReadInt()];
+			input.ReadFully(data);
+			string key = Guid.NewGuid().ToString("N");
+			lock (gameData) gameData[key] = data;
+			LastRecoveryLink = RecoveryLinkFormat + key;
+			UnityEngine.Debug.Log("Sauron: game data kept; its recovery link: " + LastRecoveryLink);
+			return "{}";
 		}
 
 		/// <summary>The held config, with an "expired" entry when the app's version is older than the latest or the least one.</summary>

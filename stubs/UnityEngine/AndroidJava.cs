@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: the Android Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI,
 // AndroidJNIHelper). There is no Java VM here. The bridge answers what this machine can answer for real
 // (free space on the disk of persistentDataPath, no external storage, the machine id as device id, the app's
-// files folder) and default values otherwise; the ad plugin reports "no fill" through its own callback.
+// files folder), the link the app was opened with as the host gives it (EngineHost.LaunchURL), and default values
+// otherwise; the ad plugin reports "no fill" through its own callback.
 using System;
 using System.IO;
 
@@ -68,6 +69,8 @@ namespace UnityEngine
 					return 0L;
 				case Bridge + "CheckStorageSpace.getHasExternalStorage":
 					return false;
+				case Bridge + "LaunchFromURL.launchURL":
+					return EngineHost.LaunchURL;
 				case Bridge + "DeviceUIDHelper.getPersistentID":
 				case Bridge + "DeviceUIDHelper.getCacheDeviceUIDNow.getID":
 					return MachineId();

@@ -50,6 +50,8 @@ namespace UnityEngine
 		}
 		/// <summary>The player types text on the keyboard last opened and presses done.</summary>
 		public static void TypeOnKeyboard(string text) { TouchScreenKeyboard.opened.text = text; TouchScreenKeyboard.opened.finished = true; }
+		/// <summary>The link the app was opened with (Android hands it to the app's Java bridge, LaunchFromURL); null when opened from the launcher.</summary>
+		public static string LaunchURL { get; set; }
 		public static void Reset() { Engine.Reset(); }
 	}
 
@@ -584,6 +586,7 @@ namespace UnityEngine
 			time = fixedTime = realtime = delta = 0;
 			frameCount = 0;
 			timeScale = 1f; fixedDeltaTime = 0.02f; EngineHost.FrameStep = 0.02f;
+			EngineHost.LaunchURL = null;
 			sceneName = null;
 			Application.ResetState();
 			PlayerPrefs.ClearCache();

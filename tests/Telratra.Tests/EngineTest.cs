@@ -102,13 +102,14 @@ public abstract class EngineTest : IDisposable
 		}
 	}
 
-	/// <summary>The player closes the game (scripts get OnApplicationQuit); the next run starts as a new process would, on the same data.</summary>
-	protected static void Restart()
+	/// <summary>The player closes the game (scripts get OnApplicationQuit); the next run starts as a new process would, on the same data (opened with the link, if any).</summary>
+	protected static void Restart(string launchURL = null)
 	{
 		Application.Quit();
 		EngineHost.RunFrame();
 		EngineHost.Reset();
 		EngineHost.SetDataPath(DataFolder);
+		EngineHost.LaunchURL = launchURL;
 		EndGameRun();
 	}
 

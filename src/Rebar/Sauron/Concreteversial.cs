@@ -76,7 +76,7 @@ namespace Rebar.Sauron
             // before failure is reported.
             if(loadingAd)
             {
-                if(!FindAndDownloadAd(false))
+                if(ContentList == null || !FindAndDownloadAd(false))
                 {
                     OnAdLoadFailed(error, false);
                 }
