@@ -1,6 +1,6 @@
 // The game scene's parts (every game mode): what the scene file and the prefabs of GameScene hold beyond the
 // controller: the clips whose animation events drive the camera intro and the countdown, the puck's contacts, the
-// tutorial modules and dialogs, the game modes' additions and end screens.
+// tutorial modules and dialogs, the game modes' additions, and the screens between and after periods with their buttons.
 using System;
 using UnityEngine;
 
@@ -78,6 +78,30 @@ namespace PlayerHost
 				spin.entryState = "spin";
 				c.GetComponent<Animator>().runtimeAnimatorController = spin;
 			};
+			// the screens of the game's breaks go on by their buttons: the VS screen's (in the season additions, named as
+			// LowMemoryIntegrationTest finds it), the period-over screens' play buttons (the power-up screen's back closes its
+			// picker or its hint first), the end screen's next, and the next of the level-up, trophy and tutorial screens
+			Setups[typeof(SeasonGameSceneAdditions)] = (c, asset) =>
+			{
+				var additions = (SeasonGameSceneAdditions)c;
+				additions.UiRoot = Child(c.gameObject, "UiRoot", asset).transform;   // its objects go to the scene's UI root
+				additions.VsScreen = Part<VsScreen>(additions.UiRoot, "vs_screen", s => MenuButton<Rebar.Ui.Button>(s, "button_smash", s, nameof(VsScreen.Continue), asset), asset);
+			};
+			Setups[typeof(PeriodOverScreen)] = PlayButtons;
+			AlsoSetup(typeof(PeriodOneTwoOverScreen), (c, asset) =>
+			{
+				PlayButtons(c, asset);
+				MenuButton<Rebar.Ui.Button>(c, "button_back", c, nameof(PeriodOneTwoOverScreen.NavigateBack), asset);
+			});
+			Setups[typeof(SeasonGameOverScreen)] = (c, asset) => MenuButton<Rebar.Ui.Button>(c, "button_next", c, nameof(SeasonGameOverScreen.Next), asset);
+			foreach (var screen in new[] { typeof(SeasonGameLevelUpScreen), typeof(TrophyScreen), typeof(SeasonGameTutorialDialog) })
+				Setups[screen] = (c, asset) => MenuButton<Rebar.Ui.Button>(c, "button_next", c, nameof(GameSceneDialogScreen.Continue), asset);
+			// the power-up picker uses the item on its page, or closes
+			Setups[typeof(PowerupScreenPickerScreen)] = (c, asset) =>
+			{
+				MenuButton<Rebar.Ui.Button>(c, "button_use", c, nameof(PowerupScreenPickerScreen.Use), asset);
+				MenuButton<Rebar.Ui.Button>(c, "button_close", c, nameof(PowerupScreenPickerScreen.Close), asset);
+			};
 			Setups[typeof(DailySmashPrizeDialog)] = (c, asset) =>
 			{
 				var dialog = (DailySmashPrizeDialog)c;
@@ -86,7 +110,20 @@ namespace PlayerHost
 				dialog.PrizeDisplayerPrototype = Part<DailySmashPrizeDialogPrizeDisplayer>(dialog, "PrizePrototype", d =>
 					d.Aspects = Aspects<DailySmashPrizeDialogPrizeDisplayer.DailySmashPrizeAspect, Prize.Type>(d, null, asset), asset);
 				dialog.PrizeDisplayerPrototype.gameObject.SetActive(false);   // its copies show
+				// smash again (after a video, or paid in pucks), a bonus game's next, and the button that closes it
+				dialog.SmashAgain = MenuButton<Rebar.Ui.Button>(dialog, "SmashAgain", dialog, nameof(DailySmashPrizeDialog.Resmash), asset).gameObject;
+				dialog.BonusGameNext = MenuButton<Rebar.Ui.Button>(dialog, "BonusGameNext", dialog, nameof(DailySmashPrizeDialog.Continue), asset).gameObject;
+				MenuButton<Rebar.Ui.Button>(dialog, "button_close", dialog, nameof(DailySmashPrizeDialog.Continue), asset);
 			};
+		}
+
+		/// <summary>A period-over screen's play buttons (the middle one, or the right one beside the replay button) go on; the replay button shows the replay.</summary>
+		static void PlayButtons(Component c, bool asset)
+		{
+			var screen = (PeriodOverScreen)c;
+			screen.MiddlePlayButton = MenuButton<Rebar.Ui.Button>(screen, "button_next", screen, nameof(PeriodOverScreen.Continue), asset).gameObject;
+			screen.RightSidePlayButton = MenuButton<Rebar.Ui.Button>(screen, "button_next", screen, nameof(PeriodOverScreen.Continue), asset).gameObject;
+			screen.ReplayButton = MenuButton<Rebar.Ui.Button>(screen, "button_replay", screen, nameof(PeriodOverScreen.ShowReplay), asset).gameObject;
 		}
 
 		/// <summary>

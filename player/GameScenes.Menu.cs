@@ -66,9 +66,16 @@ namespace PlayerHost
 			return Part<T>(owner, name, b => RelayClick(b, target, method, argument), asset);
 		}
 
+		/// <summary>A scene's back button: it goes where the device's back key goes (NavigateBack).</summary>
+		static void BackButton(SceneController scene)
+		{
+			MenuButton<Button>(scene, "button_back", scene, nameof(SceneController.NavigateBack));
+		}
+
 		/// <summary>
-		/// The main menu's buttons (named as LowMemoryIntegrationTest finds them), the reward notifier, the daily smash
-		/// button, and the design console's opener with the profiling controls' under it (hidden while the console is off).
+		/// The main menu's buttons (named as LowMemoryIntegrationTest finds them), the game services' menu, the reward
+		/// notifier, the daily smash button, and the design console's opener with the profiling controls' under it (hidden
+		/// while the console is off).
 		/// </summary>
 		static void MainMenuParts(MainMenuSceneController menu)
 		{
@@ -83,6 +90,13 @@ namespace PlayerHost
 			menu.VersusModeButton = MenuButton<Button>(menu, "button_versus", menu, nameof(MainMenuSceneController.GotoVersusScreen));
 			menu.TeamPlayButton = MenuButton<Button>(menu, "button_teamplay", menu, nameof(MainMenuSceneController.GotoTeamPlay));
 			menu.SignInButton = MenuButton<Button>(menu, "button_signin", menu, nameof(MainMenuSceneController.FacebookSignIn));
+			// signed in, the same flow offers to switch accounts; team play locked, the coach tells how to unlock it
+			menu.SwitchAccountButton = MenuButton<Button>(menu, "button_switchaccount", menu, nameof(MainMenuSceneController.FacebookSignIn));
+			menu.TeamPlayWarningButton = MenuButton<Button>(menu, "button_teamplaywarning", menu, nameof(MainMenuSceneController.GotoTeamPlay));
+			// the game services' menu, with a button for each service and its close button
+			MenuButton<Button>(menu, "button_gameservices", menu, nameof(MainMenuSceneController.ViewGameServices));
+			var services = menu.GameServicePrefab.GetComponent<GameServicesMenu>();
+			foreach (var handler in new[] { "Leaderboards", "Achievements", "Quests", "CloseMenu" }) MenuButton<Button>(services, handler, services, handler, true);
 			var smash = MenuButton<NinePointButton>(menu, "button_dailysmash", menu, nameof(MainMenuSceneController.DailySmash));
 			var smashController = (DailySmashButtonController)Add(smash.gameObject, typeof(DailySmashButtonController), false);
 			(smashController.Controller, smashController.Button, smashController.Animator) = (menu, smash, smash.GetComponent<Animator>());
@@ -93,7 +107,7 @@ namespace PlayerHost
 
 		/// <summary>
 		/// The ladder: its scroller's content holds a rung for each series of the season from the bottom (a bonus rung
-		/// before each series with a bonus game), the team-play rung at its place, and the play button.
+		/// before each series with a bonus game), the team-play rung at its place, the play button and the back button.
 		/// </summary>
 		static void LadderParts(LadderController ladder)
 		{
@@ -109,11 +123,12 @@ namespace PlayerHost
 			for (int i = 0; i < rungs.Count; i++) rungs[i].transform.localPosition = new Vector3(0f, i, 0f);
 			ladder.RungsInOrderFromBottomToTop = rungs.ToArray();
 			MenuButton<Button>(ladder, "button_smash", ladder, nameof(LadderController.StartGame));
+			BackButton(ladder);
 		}
 
 		/// <summary>
 		/// The locker room (the career screen LowMemoryIntegrationTest waits for): a skill bar for each skill, each a
-		/// button; the stats page; the name and number fields on the page its scroller scrolls; the button to the ladder.
+		/// button; the stats page; the name and number fields on the page its scroller scrolls; the buttons to the ladder and back.
 		/// </summary>
 		static void LockerRoomParts(LockerRoomController room)
 		{
@@ -132,13 +147,15 @@ namespace PlayerHost
 			}
 			CharacterEditorParts(room.CharacterEditor);
 			MenuButton<Button>(room, "button_next", room, nameof(LockerRoomController.GotoLadderScene));
+			BackButton(room);
 		}
 
-		/// <summary>The versus screen: a character editor for each player, and the button that starts the game.</summary>
+		/// <summary>The versus screen: a character editor for each player, the button that starts the game and the back button.</summary>
 		static void VersusParts(VersusSceneController versus)
 		{
 			versus.CharacterEditors = new CharacterEditor[] { Editor<VsPlayerOneCharacterEditor>(versus, "PlayerOne"), Editor<VsPlayerTwoCharacterEditor>(versus, "PlayerTwo") };
 			MenuButton<Button>(versus, "button_smash", versus, nameof(VersusSceneController.StartGame));
+			BackButton(versus);
 		}
 
 		/// <summary>A character editor with its team selector, render parts and fields, wired to their depth.</summary>

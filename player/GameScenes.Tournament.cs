@@ -76,6 +76,7 @@ namespace PlayerHost
 			home.Scroller.content = Child(home.Scroller.gameObject, "Content", false).AddComponent<RectTransform>();
 			home.EntryPrototype = Part<TournamentHomeEntry>(home.Scroller.content, "EntryPrototype", e => e.gameObject.AddComponent<RectTransform>()).gameObject;
 			TournamentRewards(home);
+			BackButton(home);
 		}
 
 		/// <summary>

@@ -38,7 +38,7 @@ namespace PlayerHost
 			EngineHost.RegisterScene("LadderScene", () => Scene<LadderController>("LadderScene", LadderParts));
 			EngineHost.RegisterScene("GameScene", () => Scene<GameSceneController>("GameScene", c =>
 			{
-				// the player sees the game through the game camera; the puck is a rigid body; the HUD hides in intermissions
+				// the player sees the game through the game camera; the puck is a rigid body; the HUD hides in play
 				c.GameCamera = Part<CameraController>(c, "GameCamera", o => o.gameObject.tag = "MainCamera");
 				c.Hud = Part<Hud>(c, "Hud", h => Wire(h.gameObject.AddComponent<HudHider>(), false));
 				Part<Rebar.Ui.Button>(c, "button_console", b => b.gameObject.AddComponent<ShowConsole>());   // the design console's cameras and physics tune the game
@@ -71,11 +71,11 @@ namespace PlayerHost
 			EngineHost.RegisterScene("TournamentHomeScene", () => Scene<TournamentHomeSceneController>("TournamentHomeScene",
 				TournamentHome));
 			EngineHost.RegisterScene("TournamentRegistrationScene", () => Scene<TournamentRegistrationSceneController>("TournamentRegistrationScene",
-				c => Part<RegistrationScreenController>(c, "RegistrationScreen")));
+				c => { Part<RegistrationScreenController>(c, "RegistrationScreen"); BackButton(c); }));
 			EngineHost.RegisterScene("TournamentStandingsScene", () => Scene<TournamentStandingsSceneController>("TournamentStandingsScene",
 				c => { c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
-					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); }));
-			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentRewards));
+					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); BackButton(c); }));
+			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", c => { TournamentRewards(c); BackButton(c); }));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));
 			// the parts of each area, in their own files: they add to the tables below before the prefabs are made
@@ -428,9 +428,11 @@ namespace PlayerHost
 				}, asset);
 				additions.ScoreBoardTransform = Part<Rebar.Ui.SizeBehavior>(additions, "ScoreBoard", null, asset).transform;
 				Part<GoalTargetDisplayer>(additions.Root3D, "GoalTargetDisplayer", null, asset);
-				// the HUD's pause button opens the pause screen
-				additions.PauseScreenController = Part<PauseScreenController>(additions, "PauseScreenController", null, asset);
-				RelayClick(Part<Rebar.Ui.Button>(additions, "button_pause", null, asset), additions.PauseScreenController, nameof(PauseScreenController.ShowPauseScreen));
+				// the HUD's pause button opens the pause screen; it hides while the screen shows, and in the tutorial
+				additions.UiRoot = Child(c.gameObject, "UiRoot", asset).transform;   // its objects go to the scene's UI root
+				var pause = Part<Rebar.Ui.Button>(additions.UiRoot, "button_pause", null, asset);
+				additions.PauseScreenController = Part<PauseScreenController>(additions, "PauseScreenController", p => p.PauseButton = pause.gameObject, asset);
+				RelayClick(pause, additions.PauseScreenController, nameof(PauseScreenController.ShowPauseScreen));
 			} },
 			// a target prefab for each target style (by its value), and the pop-up of a goal; a target's score pops up over it
 			{ typeof(GoalTargetDisplayer), (c, asset) =>
@@ -472,7 +474,7 @@ namespace PlayerHost
 				dialog.SmashesLeftIndicators = Parts<IndicatorSprite>(dialog, "SmashLeft", 3, asset);
 			} },
 			{ typeof(IndicatorSprite), (c, asset) => ((IndicatorSprite)c).States = new[] { Blank<Sprite>("Off"), Blank<Sprite>("On") } },
-			// a sprite naming each period; the puck's and the stick's power-up: its picker, buttons and icon
+			// a sprite naming each period; the puck's and the stick's power-up: its picker, buttons (each opens the picker) and icon
 			{ typeof(PeriodOneTwoOverScreen), (c, asset) =>
 			{
 				var screen = (PeriodOneTwoOverScreen)c;
@@ -480,8 +482,8 @@ namespace PlayerHost
 				screen.PowerupItems = Array.ConvertAll(new[] { "Puck", "Stick" }, item => new PeriodOneTwoOverScreen.PowerupUI
 				{
 					PickerPrefab = Prefab(item + "Picker", typeof(PowerupScreenPickerScreen), false).gameObject,
-					SelectButton = Part<Rebar.Ui.SpriteButton>(screen, "Select" + item, null, asset).gameObject,
-					ReselectButton = Child(screen.gameObject, "Reselect" + item, asset),
+					SelectButton = MenuButton<Rebar.Ui.SpriteButton>(screen, "Select" + item, screen, "Pick" + item, asset).gameObject,
+					ReselectButton = MenuButton<Rebar.Ui.Button>(screen, "Reselect" + item, screen, "Pick" + item, asset).gameObject,
 					SelectedIcon = Part<SpriteRenderer>(screen, item + "Icon", null, asset),
 				});
 			} },
@@ -494,8 +496,12 @@ namespace PlayerHost
 				screen.HomePlayerScores = Parts<Rebar.Ui.TextBox>(screen, "HomeScore", 4, asset);
 				screen.PeriodSprites = new[] { Blank<Sprite>("Period1"), Blank<Sprite>("Period2"), Blank<Sprite>("Period3") };
 				screen.Backgrounds = new[] { Blank<Sprite>("Away"), Blank<Sprite>("Home") };
-				// its panel, with the button that resumes the game
-				RelayClick(Part<Rebar.Ui.Button>(Child(screen.gameObject, "pausescreen", asset).transform, "button_resume", null, asset), screen, nameof(PauseScreen.HidePauseScreen));
+				// its panel, with the button that resumes the game, the forfeit (it asks first) and the game services' buttons
+				var panel = Child(screen.gameObject, "pausescreen", asset).transform;
+				RelayClick(Part<Rebar.Ui.Button>(panel, "button_resume", null, asset), screen, nameof(PauseScreen.HidePauseScreen));
+				MenuButton<Rebar.Ui.Button>(panel, "button_forfeit", screen, nameof(PauseScreen.GotoMainMenu), asset);
+				foreach (var handler in new[] { nameof(PauseScreen.Achievements), nameof(PauseScreen.Quests), nameof(PauseScreen.Leaderboards) })
+					MenuButton<Rebar.Ui.Button>(panel, "button_" + handler.ToLowerInvariant(), screen, handler, asset);
 			} },
 			// the bonus game dialog's spinner tells it when it stops
 			{ typeof(BonusGameDialog), (c, asset) =>

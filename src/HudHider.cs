@@ -3,7 +3,8 @@ using Rebar.Util;
 
 /// <summary>
 /// Shows or hides the HUD it sits on as the game moves in and out of intermissions
-/// ("IntermissionStateChanged"); each intermission has its own setting, gameplay always shows it.
+/// ("IntermissionStateChanged"); each intermission has its own setting, gameplay always hides it (the
+/// scene takes the back key, which pauses the game, only while the HUD is hidden).
 /// </summary>
 public class HudHider : MonoBehaviour
 {
@@ -44,7 +45,7 @@ public class HudHider : MonoBehaviour
 		case IntermissionState.BeforeGame: setting = BeforeGame; break;
 		case IntermissionState.BetweenPeriods: setting = BetweenPeriods; break;
 		case IntermissionState.AfterGame: setting = AfterGame; break;
-		default: setting = HideOrShow.Show; break;
+		default: setting = HideOrShow.Hide; break;
 		}
 		gameObject.SetActive(setting == HideOrShow.Show);
 	}

@@ -48,6 +48,8 @@ namespace UnityEngine
 			Engine.Broadcast("OnApplicationPause", paused);
 			Engine.Broadcast("OnApplicationFocus", !paused);
 		}
+		/// <summary>The player presses a key and lets go of it: GetKeyUp reports it during one frame.</summary>
+		public static void ReleaseKey(KeyCode key) { Input.keyUp = key; try { Engine.Frame(); } finally { Input.keyUp = KeyCode.None; } }
 		/// <summary>The player types text on the keyboard last opened and presses done.</summary>
 		public static void TypeOnKeyboard(string text) { TouchScreenKeyboard.opened.text = text; TouchScreenKeyboard.opened.finished = true; }
 		public static void Reset() { Engine.Reset(); }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: input (Input, Touch, TouchPhase, KeyCode, TouchScreenKeyboard). There is no
-// screen or keyboard here: no touch is reported and no key goes up; an opened keyboard keeps its text and stays open
+// screen or keyboard here: no touch is reported and a key goes up only when the host lets go of it (EngineHost.ReleaseKey:
+// the device's back key is Escape); an opened keyboard keeps its text and stays open
 // until the host types on it (EngineHost.TypeOnKeyboard: the player enters text and presses done).
 namespace UnityEngine
 {
@@ -33,9 +34,12 @@ namespace UnityEngine
 			get { return new Touch[0]; }
 		}
 
+		/// <summary>The key let go of in this frame (EngineHost.ReleaseKey), if any.</summary>
+		internal static KeyCode keyUp;
+
 		public static bool GetKeyUp(KeyCode key)
 		{
-			return false;
+			return key != KeyCode.None && key == keyUp;
 		}
 	}
 

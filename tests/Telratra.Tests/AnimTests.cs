@@ -57,7 +57,7 @@ public class AnimTests : StartedGameTest
 		Save.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier);
 		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "LadderIntroDialog" }) Save.Prefs.SetHasSeenTutorial(seen, true);
 		Save.GameData.Season.SeriesNumber = LadderController.TeamPlayFirstHint - 1;
-		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Tap.On("button_play");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 300));
 		EngineHost.RunFrames(100);
 		Save.GameData.Season.SeriesNumber++;   // a series won: the game returns to the ladder
@@ -103,7 +103,7 @@ public class AnimGameTests : EngineTest
 		var game = new SeasonGame(save);
 		GameRun.OpenScene(save, game);
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("Overlay(Clone)") != null, 100));   // over the VS screen
-		Assert.True(EngineHost.RunUntil(() => { Object.FindObjectOfType<GameSceneDialogScreen>()?.Continue(); return game.PeriodStarted; }, 1000));
+		Assert.True(EngineHost.RunUntil(() => { if (Object.FindObjectOfType<GameSceneDialogScreen>() is { } s) GameRun.GoOn(s); return game.PeriodStarted; }, 1000));
 		Assert.Null(GameObject.Find("Overlay(Clone)"));
 	}
 }

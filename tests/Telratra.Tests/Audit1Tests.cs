@@ -14,7 +14,7 @@ public class Audit1Tests : StartedGameTest
 	[Fact]
 	public void TheLockerRoomsEditorStartsWithTheTeamLogos()
 	{
-		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Tap.On("button_lockerroom");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
 		EngineHost.RunFrames(3);
 		Assert.DoesNotContain(errors, e => e.Contains("Logos"));
@@ -53,17 +53,17 @@ public class Audit1GameTests : EngineTest
 		MessageQueue.SystemMessages.Clear();
 		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "UsePowerupsTutorialDialog" }) save.Prefs.SetHasSeenTutorial(seen, true);
 		save.Prefs.PlayedTutorial = true;
-		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Tap.On("button_play");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
 		CloseDialogs();   // the ladder's intro
-		Object.FindObjectOfType<LadderController>().StartGame();
+		Tap.On("button_smash");
 		CloseDialogs();   // "Content Available": later
-		Object.FindObjectOfType<GameSceneDialogScreen>().Continue();   // the VS screen
+		Tap.On("button_smash");   // the VS screen
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PeriodOneTwoOverScreen>() != null, 300));
 		var screen = Object.FindObjectOfType<PeriodOneTwoOverScreen>();
-		screen.PickStick();
-		Object.FindObjectOfType<PowerupScreenPickerScreen>().Use();
-		for (int i = 0; i < 20 && screen != null; i++) { screen.Continue(); EngineHost.RunFrames(10); }   // past its animations
+		Tap.On("ReselectStick", screen);   // the configuration has no default stick: the one on is another
+		Tap.On("button_use");
+		for (int i = 0; i < 20 && screen != null; i++) { Tap.On("button_next", screen); EngineHost.RunFrames(10); }   // past its animations
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
 	}

@@ -45,8 +45,8 @@ public class BonusGameTests : EngineTest
 		int seed = (save.GameData.PlayerTeamIdentifier * 1000 + season.SeasonNumber) * 1000;
 		season.RegularSeasonPlayerScores[0] = Enumerable.Range(0, 1000).First(score => new System.Random(seed + score).Next(7) == (int)kind);
 
-		Assert.True(Reach("LadderSceneLoaded", () => Object.FindObjectOfType<MainMenuSceneController>().GotoCareer()));
-		Object.FindObjectOfType<LadderController>().StartGame();
+		Assert.True(Reach("LadderSceneLoaded", () => Tap.On("button_play")));
+		Tap.On("button_smash");
 		EngineHost.RunFrames(2);
 		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")).No();   // "Content Available": Later
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 200));

@@ -151,7 +151,7 @@ public class EconomyTests : StartedGameTest
 		// Skill points are bought in the store and put into a skill in the locker room's skill bar.
 		Save.Currency.Premium.AwardInGame(25);
 		for (int i = 0; i < 5; i++) Item(SkillPointOffer).Purchase(Save, "store");
-		UnityEngine.Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Tap.On("button_lockerroom");
 		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<LockerRoomController>() != null, 300));
 		var bar = UnityEngine.Object.FindObjectOfType<LockerRoomController>().Skills.Single(s => s.Skill == Skill.MoreStamina);
 		for (int i = 0; i < 6; i++) bar.GetComponent<Rebar.Ui.Button>().Click();

@@ -68,8 +68,9 @@ public abstract class EngineTest : IDisposable
 		// Scene loads that the run before waited for (SceneLoadHelper.RunOnLoad) are gone with it.
 		foreach (var observer in SceneLoadHelper.retainedObjects) Rebar.Util.NotificationCenter.DefaultCenter.RemoveObserver(observer);
 		SceneLoadHelper.retainedObjects.Clear();
-		// The ladder offers the optional away-uniform download once per run.
+		// The ladder offers the optional away-uniform download once per run, and the first view of a run selects its rung anew.
 		typeof(LadderController).GetField("PromptedOptionalDownload", Static).SetValue(null, false);
+		typeof(LadderController).GetField("previousSelectedIndex", Static).SetValue(null, -1);
 		// The remote bundles the run knew (tokens, bundles loaded and handed to the prefab loader).
 		typeof(Rebar.Util.RemoteBundleManager).GetField("instance", Static).SetValue(null, Activator.CreateInstance(typeof(Rebar.Util.RemoteBundleManager), true));
 		typeof(RemoteResourceDownloader).GetField("instance", Static).SetValue(null, Activator.CreateInstance(typeof(RemoteResourceDownloader), true));

@@ -41,13 +41,13 @@ public class FaultGameTests : EngineTest
 		// the player taps through the screens before each period; the intro's and the countdown's clips start it
 		while (!game.GameOver)
 		{
-			EngineHost.RunUntil(() => { Object.FindObjectOfType<GameSceneDialogScreen>()?.Continue(); return game.PeriodStarted && !game.PeriodOver; }, 1000);
+			EngineHost.RunUntil(() => { if (Object.FindObjectOfType<GameSceneDialogScreen>() is { } s) GameRun.GoOn(s); return game.PeriodStarted && !game.PeriodOver; }, 1000);
 			GameRun.RunOutClock(game);
 		}
 		Assert.False(BannerOverlays.AllowBanners);   // held over the end screen
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<SeasonGameOverScreen>() != null, 500));
 		for (int i = 0; i < 3 && Object.FindObjectOfType<SeasonGameOverScreen>() != null; i++, EngineHost.RunFrames(2))
-			Object.FindObjectOfType<SeasonGameOverScreen>().Next();   // the first tap ends its animations
+			Tap.On("button_next", Object.FindObjectOfType<SeasonGameOverScreen>());   // the first tap ends its animations
 		Assert.Null(Object.FindObjectOfType<SeasonGameOverScreen>());
 		Assert.True(BannerOverlays.AllowBanners);
 	}
@@ -177,15 +177,15 @@ public class FaultEconomyTests : StartedGameTest
 	[Fact]
 	public void LeavingTheLockerRoomCommitsTheOpenNameEdit()
 	{
-		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Tap.On("button_lockerroom");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
 		EngineHost.RunFrames(3);
 		var room = Object.FindObjectOfType<LockerRoomController>();
-		room.CharacterEditor.SendMessage("EditName");   // the name button
+		Tap.On("NameButton", room);   // the keyboard opens
 		var keyboard = (TouchScreenKeyboard)typeof(Rebar.Ui.EditText).GetField("textEntryKeyboard", BindingFlags.Instance | BindingFlags.NonPublic)
 			.GetValue(room.CharacterEditor.NameField);
 		keyboard.text = "Wayne";   // the player types, and leaves without pressing Done
-		room.GotoMainMenu();
+		Tap.On("button_back");
 		Assert.Equal("Wayne", Save.PreferencesData.PlayerName);
 	}
 }
@@ -210,7 +210,7 @@ public class FaultTournamentTests : EngineTest
 		EngineHost.RunFrames(2);
 
 		int waiting = SceneLoadHelper.retainedObjects.Count;
-		Object.FindObjectOfType<TournamentStandingsSceneController>().NavigateBack();
+		Tap.On("button_back");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TournamentHomeSceneController>() != null, 500));
 		Assert.Equal(waiting, SceneLoadHelper.retainedObjects.Count);   // the home scene's load was answered, with the save game; none waits on
 		Assert.Same(menu.SaveGame, Object.FindObjectOfType<TournamentHomeSceneController>().SaveGame);

@@ -66,6 +66,12 @@ static class GameRun
 		EngineHost.RunUntil(() => !scene.WaitingForShotToFinish, 100);
 	}
 
+	/// <summary>The player taps the screen shown between or after periods on: the VS screen's smash button, another's next.</summary>
+	public static void GoOn(GameSceneDialogScreen screen)
+	{
+		Tap.On(screen is VsScreen ? "button_smash" : "button_next", screen);
+	}
+
 	/// <summary>Runs the period clock out.</summary>
 	public static void RunOutClock(Game game)
 	{

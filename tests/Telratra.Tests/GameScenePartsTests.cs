@@ -37,7 +37,7 @@ public class GameScenePartsTests : EngineTest
 		for (int i = 0; i < 20; i++)
 		{
 			EngineHost.RunFrames(10);
-			foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) s.Continue();
+			foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (s != null) GameRun.GoOn(s);
 		}
 	}
 
@@ -61,10 +61,10 @@ public class GameScenePartsTests : EngineTest
 		ReturningPlayer(GameRun.Config(GameRun.D(("StoreItem", GameRun.D(("1005", GameRun.D(("Unlocked", GameRun.Value(1)))))))));
 		var shown = new List<string>();
 		NotificationCenter.DefaultCenter.AddObserver(n => shown.Add(((IQueueableMessage)n.UserInfo[MessageQueue.MessageKey]).ID), MessageQueue.WillDisplayMessageNotification);
-		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Tap.On("button_play");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
 		CloseDialogs();
-		Object.FindObjectOfType<LadderController>().StartGame();
+		Tap.On("button_smash");
 		CloseDialogs();   // "Content Available": later
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		Assert.IsType<SeasonGame>(scene.Game);
@@ -165,7 +165,7 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal("1", shown.Aspects.Single(a => a.WhenToDisplay == Prize.Type.CurrencyBasic).QuantityText.Text);
 		Assert.Equal(basicBefore + 500, save.Currency.Basic.Balance);
 		// smash again: no video comes (the ad stand-in has no fill), so the player is offered to pay in silver pucks instead
-		Object.FindObjectOfType<DailySmashPrizeDialog>().Resmash();
+		Tap.On("SmashAgain");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>()?.Message.StartsWith("A video couldn't be loaded") == true, 300));
 		Assert.Empty(exceptions);
 	}
@@ -192,10 +192,10 @@ public class GameScenePartsTests : EngineTest
 	{
 		var save = ReturningPlayer();
 		save.GameData.Season.SeriesNumber = 7;   // the ladder's first bonus game
-		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();
+		Tap.On("button_play");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
 		CloseDialogs();
-		Object.FindObjectOfType<LadderController>().StartGame();
+		Tap.On("button_smash");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<Dialog>() != null, 300));
 		Object.FindObjectOfType<DialogOld>()?.No();   // "Content Available" (once a run): later
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 300));
@@ -249,10 +249,10 @@ public class GameScenePartsTests : EngineTest
 	{
 		var save = GameRun.Start(GameRun.Config());
 		MessageQueue.SystemMessages.Clear();
-		Object.FindObjectOfType<MainMenuSceneController>().GotoCareer();   // a new player: the locker room first
+		Tap.On("button_play");   // a new player: the locker room first
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 500));
 		EngineHost.RunFrames(10);
-		Object.FindObjectOfType<LockerRoomController>().GotoLadderScene();
+		Tap.On("button_next");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<GameSceneController>() != null, 500));
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		var game = Assert.IsType<TutorialGame>(scene.Game);

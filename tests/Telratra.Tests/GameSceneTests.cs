@@ -133,6 +133,7 @@ public class GameSceneTests : EngineTest
 		GameObject.Find("button_pause").GetComponent<Rebar.Ui.Button>().Click();
 		EngineHost.RunFrames(2);
 		Assert.True(scene.Paused);
+		Assert.Null(GameObject.Find("button_pause"));   // it hides while the screen shows
 		GameObject.Find("button_resume").GetComponent<Rebar.Ui.Button>().Click();
 		EngineHost.RunFrames(2);
 		Assert.False(scene.Paused);
@@ -142,7 +143,7 @@ public class GameSceneTests : EngineTest
 		bool menu = false;
 		NotificationCenter.DefaultCenter.AddObserver(n => menu = true, MainMenuSceneController.LoadedNotification);
 
-		Object.FindObjectOfType<PauseScreen>().GotoMainMenu();
+		Tap.On("button_forfeit");
 		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")).Yes();   // "Forfeit Game: Are you sure?"
 		Assert.True(EngineHost.RunUntil(() => menu, 200));
 		Assert.Equal(1, game.SaveGame.Stats.Data.CurrentLosingGameStreak);   // counted a loss
@@ -165,8 +166,7 @@ public class GameSceneTests : EngineTest
 		Assert.Equal("-", screen.ScoreLabelP2.Text);
 		Assert.Equal("0", screen.OpposingScoreP1.Text);   // the computer's period, not shot
 
-		screen.Continue();
-		EngineHost.RunFrame();
+		Tap.On("button_next", screen);
 		Assert.True(screen == null);
 	}
 

@@ -10,7 +10,7 @@ public class LockerRoomTests : StartedGameTest
 		var errors = new List<string>();
 		Application.LogCallback logged = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
 		Application.logMessageReceived += logged;
-		Object.FindObjectOfType<MainMenuSceneController>().GotoLockerRoomScene();
+		Tap.On("button_lockerroom");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 300));
 		EngineHost.RunFrames(3);
 		Application.logMessageReceived -= logged;
@@ -30,7 +30,7 @@ public class LockerRoomTests : StartedGameTest
 		Assert.Equal("Gordie", editor.Name);
 		Assert.Equal("That name is unavailable", Shown.Single().Substring("ERROR".Length));
 
-		room.GotoMainMenu();
+		Tap.On("button_back");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<MainMenuSceneController>() != null, 300));
 		EngineHost.SetPaused(true);   // the player leaves the game, which saves
 		EngineHost.RunFrame();

@@ -48,7 +48,8 @@ public class MenuPartsTests : StartedGameTest
 		Save.Prefs.PlayedTutorial = true;
 		Save.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier);
 		StartTests.DailySmashConfig();
-		Press<LockerRoomController>("button_lockerroom").GotoMainMenu();
+		Press<LockerRoomController>("button_lockerroom");
+		Tap.On("button_back");
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("button_dailysmash") != null, 300));
 		EngineHost.RunFrames(3);
 		Assert.False(GameObject.Find("button_dailysmash").GetComponent<NinePointButton>().Disabled);

@@ -52,7 +52,7 @@ public class NoticesTests : EngineTest
 		Assert.Equal("1", opener.UnreadMessageDisplay.Text);
 		Assert.True(opener.UnreadMessageCounter.activeSelf);
 
-		opener.OpenInbox();   // the player opens the inbox: it shows the messages
+		Tap.On("inbox_hitarea");   // the player opens the inbox: it shows the messages
 		EngineHost.RunFrames(5);
 		Restart();
 		opener = Start().InboxDisplayer;
@@ -64,7 +64,8 @@ public class NoticesTests : EngineTest
 	[Fact]
 	public void InboxPushSwitchTellsTheServerToUnregisterUntilItIsOnAgain()
 	{
-		Start().InboxDisplayer.OpenInbox();
+		Start();
+		Tap.On("inbox_hitarea");
 		EngineHost.RunFrames(5);
 		var inbox = Object.FindObjectOfType<InboxDisplayer>();
 		Assert.True(inbox.PushNotifications.Selected);

@@ -61,7 +61,7 @@ public class ServerTests : EngineTest
 
 		GameSceneController scene = null;
 		NotificationCenter.DefaultCenter.AddObserver(n => scene = (GameSceneController)n.Sender, GameSceneController.GameSceneLoadedNotification);
-		versus.StartGame();
+		Tap.On("button_smash");
 		Assert.True(EngineHost.RunUntil(() => scene != null, 300));
 		var game = (VersusGame)scene.Game;
 		var uniforms = Object.FindObjectsOfType<UniformResourceScript>().Select(u => u.name).ToList();
@@ -113,7 +113,7 @@ public class ServerTests : EngineTest
 		Assert.Equal(new[] { "Welcome to the league!", "Challenge a friend in versus mode" }, InboxManager.Instance.GetAvailableMessages().Select(m => m.Title));
 		Assert.Equal("2", opener.UnreadMessageDisplay.Text);
 
-		opener.OpenInbox();   // the player reads the messages
+		Tap.On("inbox_hitarea");   // the player reads the messages
 		EngineHost.RunFrames(5);
 		Assert.Equal(0, InboxManager.Instance.CountUnreadMessages());
 		Restart();

@@ -83,18 +83,18 @@ public class StartTests : EngineTest
 	/// <summary>What each button of the main menu calls, and what it reaches: a scene's loaded notification or a shown message's ID, and the component it brings up.</summary>
 	static readonly Dictionary<string, (Action<MainMenuSceneController> press, string reaches, Type shows)> Navigation = new()
 	{
-		["ladder"] = (m => { m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); m.SaveGame.Prefs.PlayedTutorial = true; m.GotoCareer(); },
+		["ladder"] = (m => { m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); m.SaveGame.Prefs.PlayedTutorial = true; Tap.On("button_play"); },
 			"LadderSceneLoaded", typeof(LadderController)),
-		["locker room"] = (m => m.GotoLockerRoomScene(), "LockerRoomSceneLoaded", typeof(LockerRoomController)),
-		["team play"] = (m => m.GotoTeamPlay(), "teamplayForeshadow_coach_0", typeof(DialogOld)),
+		["locker room"] = (m => Tap.On("button_lockerroom"), "LockerRoomSceneLoaded", typeof(LockerRoomController)),
+		["team play"] = (m => Tap.On("button_teamplaywarning"), "teamplayForeshadow_coach_0", typeof(DialogOld)),   // locked: its warning shows
 		// a new player (the main menu has logged him in to team play) registers first
 		["tournaments"] = (m => { m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; m.GotoTeamPlay(); }, TournamentRegistrationSceneController.LoadedNotification, typeof(TournamentRegistrationSceneController)),
 		["versus"] = (m => m.GotoVersusScreen(), "Download RequiredA download is required to play versus mode.", typeof(Dialog)),
 		["daily smash"] = (m => { DailySmashConfig(); m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); m.DailySmash(); }, "GameSceneLoaded", typeof(GameSceneController)),
 		["store"] = (m => m.Hud.AddBasicCurrency("MainMenu"), Hud.StoreWillOpenNotification, typeof(StoreController)),
-		["settings"] = (m => m.SettingsDisplayer.Open(), null, typeof(SettingsMenu)),
-		["credits"] = (m => { m.SettingsDisplayer.Open(); EngineHost.RunFrames(2); Object.FindObjectOfType<SettingsMenu>().SendMessage("ShowCredits"); }, "Credits", typeof(CreditsDialog)),
-		["inbox"] = (m => m.InboxDisplayer.OpenInbox(), "inbox", typeof(Rebar.Sauron.InboxDisplayer)),
+		["settings"] = (m => Tap.On("button_settings"), null, typeof(SettingsMenu)),
+		["credits"] = (m => { Tap.On("button_settings"); EngineHost.RunFrames(2); Tap.On("Credits"); }, "Credits", typeof(CreditsDialog)),
+		["inbox"] = (m => Tap.On("inbox_hitarea"), "inbox", typeof(Rebar.Sauron.InboxDisplayer)),
 	};
 
 	public static IEnumerable<object[]> Buttons => Navigation.Keys.Select(button => new object[] { button });
