@@ -7,7 +7,8 @@ using ICSharpCode.SharpZipLib.Core;
 using System.Collections.Generic;
 
 public partial class GameSceneController : SceneController {
-	MessageQueue dialogQueue = new MessageQueue(MessageQueue.GameMessagePriority);
+	// Below the game messages, so an offer queued by one of the scene's dialogs shows over it.
+	MessageQueue dialogQueue = new MessageQueue(-1);
 	List<IDictionary<string, object>> TrophiesAwarded = new List<IDictionary<string, object>>();
 
 	public bool AllowInterstitialAtEndOfGame;

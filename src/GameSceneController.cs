@@ -471,6 +471,10 @@ public partial class GameSceneController : SceneController {
 
 	void OnDestroy() {
 		NotificationCenter.DefaultCenter.RemoveObserver(this);
+		// A dialog still queued when the scene goes (a game started from the design console over
+		// the end dialog) would otherwise hold the next scene's queue behind it. It is set aside, not
+		// cleared: its callbacks (a daily smash start dialog's goes to the main menu) belong to this scene.
+		DialogQueue.Disabled = true;
 	}
 
 	protected virtual void Start () {

@@ -177,7 +177,7 @@ public class IceBlockSmashGameSceneAdditions : GameSceneAdditions {
 						var currencyName = "Silver Pucks";
 						var currency = saveGame.Currency.Basic;
 
-						MessageQueue.SystemMessages.QueueMessage(new DialogMessage("A video couldn't be loaded at this time. Would you like to spend "
+						MessageQueue.GameMessages.QueueMessage(new DialogMessage("A video couldn't be loaded at this time. Would you like to spend "
 							+ price + " " + currencyName + " to play again instead?", "No Video", "Yes", "No", null), dialogResult => {
 							if(dialogResult.Result == Dialog.Result.Yes) {
 								if (currency.Spend ((int) price, -2, 1, saveGame, "Daily Smash Dialog")) {

@@ -103,6 +103,7 @@ public class SeasonData {
 
     /// <summary>
     /// Only the first score slot is checked, since the first game fills it before any later slot.
+    /// A bonus game's tries count too: a season without them is dropped when the save is written.
     /// </summary>
     public bool HasNontrivialData() {
         return SeasonNumber > 0
@@ -113,7 +114,8 @@ public class SeasonData {
             || CurrentSeries.HasNontrivialData()
             || RegularSeasonPlayerScores[0] != 0
             || RegularSeasonOpponentScores[0] != 0
-            || PlayoffLosses[0] != 0;
+            || PlayoffLosses[0] != 0
+            || finishedBonusGame || BonusGameTries > 0;
     }
 
     public void CollectDifferences(SeasonData originalSeasonData, List<Difference> differences, string prefix) {

@@ -337,7 +337,7 @@ public abstract class TargetSmashGame : Game
 			for (int i = 0; i < specialPlays.Count; i++) {
 				if (UnityEngine.Random.value < Belvaren.Instance.GetValue("SpecialPlays." + i + ".Probability", time, this, 0)) {
 					if (specialPlays[i].Override) {
-						KillPlays();
+						KillAllPlays();
 					}
 					AddPlay(new ActivePlay(specialPlays[i].Play, true));
 				}
@@ -387,17 +387,23 @@ public abstract class TargetSmashGame : Game
 		activePlays.Remove(play);
 	}
 
-	/// <summary>Takes every play off the ice; the remaining targets are killed, not broken.</summary>
+	/// <summary>
+	/// Takes the finished plays off the ice (the tutorial's shot over: a target missed stays up for
+	/// the next shot); their remaining targets are killed, not broken.
+	/// </summary>
 	protected void KillPlays()
+	{
+		foreach (ActivePlay play in activePlays.ToArray()) {
+			if (play.IsDone) KillPlay(play);
+		}
+	}
+
+	/// <summary>Takes every play off the ice.</summary>
+	public void KillAllPlays()
 	{
 		foreach (ActivePlay play in activePlays.ToArray()) {
 			KillPlay(play);
 		}
-	}
-
-	public void KillAllPlays()
-	{
-		KillPlays();
 	}
 
 	/// <summary>A target was broken: it leaves its play and counts for the shot.</summary>
@@ -451,7 +457,7 @@ public abstract class TargetSmashGame : Game
 
 	protected override void PeriodEnded()
 	{
-		KillPlays();
+		KillAllPlays();
 		foreach (Perk perk in activePerks.ToArray()) {
 			perk.Deactivate(this);
 		}

@@ -120,7 +120,7 @@ public class TutorialGame : TargetSmashGame
     }
 
     /// <summary>
-    /// In manual mode each finished shot clears the active plays and starts a new shot at once, so
+    /// In manual mode each finished shot clears the finished plays and starts a new shot at once, so
     /// the base end-of-shot flow never runs.
     /// </summary>
     public override void ShotOver()

@@ -146,4 +146,21 @@ public class BonusGameTests : EngineTest
 		Assert.Equal(55, ((BullseyeGame)scene.Game).Points);
 		FinishAtTheLadder(basic, 55);
 	}
+
+	/// <summary>
+	/// A game lost with tries left: the end dialog's watch-video retry finds no video (the ad stand-in has no fill), so the
+	/// offer to pay instead comes up while the end dialog waits (hidden) behind it, and No brings the end dialog back.
+	/// </summary>
+	[Fact]
+	public void LostBonusGameWithNoVideoOffersToPayOverTheEndDialog()
+	{
+		PlayFromLadder(BonusGame.Kind.HardestShot, GameRun.D(("hardestShot", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100))), ("speeds", GameRun.L(20))))));
+		GameRun.RunOutClock(scene.Game);   // no shot: nothing won
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 200));
+		Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>().WatchVideoAndTryAgain();   // its button is issue 24's
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>()?.Message.StartsWith("A video couldn't be loaded") == true, 3000));
+		Object.FindObjectOfType<DialogOld>().No();   // its buttons are issue 24's
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 100));
+		Assert.Empty(exceptions);
+	}
 }

@@ -1,0 +1,109 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Issue 26: faults in the jobs' own code, second round, each driven from the start.</summary>
+public class Fault2Tests : EngineTest
+{
+	readonly List<string> exceptions = new List<string>();
+
+	public Fault2Tests() => Application.logMessageReceived += Logged;
+
+	void Logged(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); }
+
+	public override void Dispose()
+	{
+		Application.logMessageReceived -= Logged;
+		base.Dispose();
+	}
+
+	/// <summary>The design console's Game Play → Bonus Games → Siege, from the console opener of the scene shown.</summary>
+	static GameSceneController SiegeFromTheConsole()
+	{
+		var shown = Object.FindObjectOfType<GameSceneController>();
+		var opener = GameObject.Find("button_console").GetComponent<Rebar.Ui.Button>();
+		opener.Click();
+		var console = opener.GetComponent<DesignConsoleDisplayer>();
+		foreach (var title in new[] { "Game Play", "Bonus Games", "Siege" })
+			((IEnumerable<DesignConsoleControl>)typeof(DesignConsoleScreen).GetField("controls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(console.CurrentScreen))
+				.OfType<DesignConsoleButtonControl>().First(b => b.Title == title).Click(console, console.CurrentScreen);
+		EngineHost.FrameStep = 0.1f;   // game time passes faster
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<GameSceneController>() is var s && s != null && s != shown && s.Game.PeriodStarted, 1000));
+		return Object.FindObjectOfType<GameSceneController>();
+	}
+
+	/// <summary>
+	/// A siege lost at series 0 (no ladder score yet) uses up a try; a second one started from the game scene's console over
+	/// the first one's end dialog, won at the chest, shows its own end dialog and pays its prize.
+	/// </summary>
+	[Fact]
+	public void SiegesFromTheDesignConsoleRecordTheirTriesAndEachEndsWithItsDialog()
+	{
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
+		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", GameRun.D(("siege", GameRun.D(("prizes", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 300)))), ("times", GameRun.L(5))))))));
+		var scene = SiegeFromTheConsole();
+		GameRun.RunOutClock(scene.Game);   // the chest not reached
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 300));
+		Assert.Equal(1, save.GameData.Season.BonusGameTries);
+		Assert.True(save.GameData.Season.FinishedBonusGame);   // Continue goes back to the ladder
+
+		scene = SiegeFromTheConsole();
+		long basic = save.Currency.Basic.Balance;
+		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
+		var velocity = new Vector3(-30f, 0f, 0f);
+		scene.PlayerController.Shoot(ShotType.Slap, velocity, new ShotProperties { Speed = 30f });
+		var puck = scene.Puck.GetComponent<Rigidbody>();
+		puck.position = Object.FindObjectOfType<SiegeTreasureChestDisplayer>().GetComponent<Collider>().bounds.center;   // it reaches the chest
+		puck.velocity = velocity;
+		EngineHost.RunFrame();
+		puck.velocity = Vector3.zero;   // and stops there
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 300));
+		Assert.Equal(basic + 300, save.Currency.Basic.Balance);
+		Assert.Empty(exceptions);
+	}
+
+	/// <summary>The puck, shot, stops where given (the puck analyzer judges a puck at rest) and the shot ends.</summary>
+	static void ShotStoppingAt(GameSceneController scene, ShotType type, Vector3 at)
+	{
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming && Object.FindObjectsOfType<TargetBehavior>().All(t => t.transform.position.x < -20f), 300));
+		var velocity = new Vector3(-30f, 0f, 0f);
+		scene.PlayerController.Shoot(type, velocity, new ShotProperties { Speed = 30f });
+		var puck = scene.Puck.GetComponent<Rigidbody>();
+		puck.position = at;
+		puck.velocity = velocity;
+		EngineHost.RunFrame();
+		puck.velocity = Vector3.zero;
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase != GamePhase.Aiming, 100));
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
+	}
+
+	/// <summary>
+	/// A new player's tutorial, at its target module: a shot that misses the target leaves it up for another try; the
+	/// shot that hits it brings the next target.
+	/// </summary>
+	[Fact]
+	public void TheTutorialsTargetStaysUpAfterAMissUntilItIsHit()
+	{
+		GameRun.Start(GameRun.Config());
+		MessageQueue.SystemMessages.Clear();   // "No Game Data": the signed configuration is not here
+		Tap.On("button_play");   // a new player: the locker room first
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LockerRoomController>() != null, 500));
+		EngineHost.RunFrames(10);
+		Tap.On("button_next");
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>() != null, 500));   // the coach's intro
+		Tap.On("button_confirm");
+		var scene = Object.FindObjectOfType<GameSceneController>();
+		foreach (var type in new[] { ShotType.Wrist, ShotType.Wrist, ShotType.Slap })   // any shot, a wrist shot, a slap shot
+			ShotStoppingAt(scene, type, scene.Puck.transform.position);
+		Assert.IsType<HitTargetTutorialModule>(Object.FindObjectOfType<TutorialModule>());
+
+		ShotStoppingAt(scene, ShotType.Wrist, scene.ArenaConstants.GoalLocation + new Vector3(0f, 0.1f, 3f));   // wide of the goal
+		var target = Object.FindObjectOfType<TargetBehavior>();
+		Assert.NotNull(target);
+		Vector3 first = target.transform.position;
+		ShotStoppingAt(scene, ShotType.Wrist, target.GetComponent<Collider>().bounds.center);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetBehavior>() is var next && next != null && next.transform.position.z > first.z + 0.5f, 100));   // the second, on the right
+		Assert.Empty(exceptions);
+	}
+}
