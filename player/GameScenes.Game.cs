@@ -29,7 +29,15 @@ namespace PlayerHost
 				Prefabs[tutorial + "TutorialDialog"] = typeof(TutorialDialogResources);
 
 			Companions[typeof(Rebar.Ui.TouchDispatcher)] = new[] { typeof(Camera) };   // it scales touches by its camera
-			Setups[typeof(Rebar.Ui.TouchDispatcher)] = (c, asset) => c.GetComponent<Camera>().orthographic = true;
+			Setups[typeof(Rebar.Ui.TouchDispatcher)] = (c, asset) =>
+			{
+				c.GetComponent<Camera>().orthographic = true;
+				// the sorting layers it ranks the controls it hits by (the shooting controls are in the default one)
+				c.GetType().GetField("sortingLayerNames", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(c, new[] { "Default" });
+			};
+			Companions[typeof(GameControlsShoot)] = new[] { typeof(Rebar.Ui.ControlLayer) };
+			// the shooter's ragdoll: its root bone is kinematic while the shooter is animated (nothing makes him fall)
+			Setups[typeof(PlayerController)] = (c, asset) => (((PlayerController)c).RootRigidbody = Child(c.gameObject, "RootRigidbody", asset).AddComponent<Rigidbody>()).isKinematic = true;
 
 			// the tutorial's modules, shown in turn (each prefab inactive until shown): any shot, a wrist shot, a slap shot,
 			// three targets hit, a streak of three goals, then practice until the clock runs out (five shots hide its hint)
@@ -166,6 +174,45 @@ namespace PlayerHost
 				pad.size = new Vector3(0.3f, 0.8f, 0.3f);
 				pad.sharedMaterial = goaliePadMaterial;
 			}
+		}
+
+		/// <summary>
+		/// The rink's colliders, of the scene's physic materials: the ice (its top at y 0), the boards round it (a rink 26 m
+		/// wide, its ends at the back walls) and the goal on its line: two posts and a crossbar round the mouth and the net
+		/// a metre behind, under GoalColliders (the games without a goal turn them off).
+		/// </summary>
+		static void Rink(GameSceneController c)
+		{
+			var arena = Arena();
+			float length = -arena.BackWallX, width = 13f, height = arena.BackWallHeight, mouth = arena.GoalSize.x / 2, bar = arena.GoalSize.y, pipe = 0.06f;
+			Vector3 goal = arena.GoalLocation;
+			c.Ice = Child(c.gameObject, "Ice", false);
+			Box(c.Ice, "Ice", new Vector3(0f, -0.5f, 0f), new Vector3(2 * length, 1f, 2 * width), "IceMaterial");
+			var boards = Child(c.gameObject, "Boards", false);
+			c.GoalColliders = Child(c.gameObject, "GoalColliders", false);
+			foreach (float side in new[] { -1f, 1f })
+			{
+				Box(boards, "EndBoards", new Vector3(side * (length + 0.5f), height / 2, 0f), new Vector3(1f, height, 2 * width + 2f), "WallMaterial");
+				Box(boards, "SideBoards", new Vector3(0f, height / 2, side * (width + 0.5f)), new Vector3(2 * length, height, 1f), "WallMaterial");
+				Box(c.GoalColliders, "Post", goal + new Vector3(0f, (bar + pipe) / 2, side * (mouth + pipe / 2)), new Vector3(pipe, bar + pipe, pipe), "PipeMaterial");
+			}
+			Box(c.GoalColliders, "Crossbar", goal + new Vector3(0f, bar + pipe / 2, 0f), new Vector3(pipe, pipe, 2 * mouth), "PipeMaterial");
+			Box(c.GoalColliders, "Net", goal + new Vector3(-1f, bar / 2, 0f), new Vector3(pipe, bar, 2 * mouth), "NetMaterial");
+		}
+
+		static void Box(GameObject parent, string name, Vector3 center, Vector3 size, string material)
+		{
+			var box = Child(parent, name, false).AddComponent<BoxCollider>();
+			box.transform.localPosition = center;
+			box.size = size;
+			box.sharedMaterial = (PhysicMaterial)Make(typeof(PhysicMaterial), material, null, false, 0);
+		}
+
+		/// <summary>A UI part as big as the screen seen through the UI camera (10 units high), about its middle.</summary>
+		static void FillScreen(Rebar.Ui.SizeBehavior size)
+		{
+			size.Anchor = new Vector2(0.5f, 0.5f);
+			size.Size = new Vector2(10f * Screen.width / Screen.height, 10f);
 		}
 
 		static RuntimeAnimatorController CameraIntro() => Clips(("intro", 2f, new[] { (1.9f, "CameraAnimationFinished") }));

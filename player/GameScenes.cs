@@ -43,6 +43,7 @@ namespace PlayerHost
 				c.Hud = Part<Hud>(c, "Hud", h => Wire(h.gameObject.AddComponent<HudHider>(), false));
 				Part<Rebar.Ui.Button>(c, "button_console", b => b.gameObject.AddComponent<ShowConsole>());   // the design console's cameras and physics tune the game
 				c.Puck = Child(c.gameObject, "Puck", false);
+				c.Puck.transform.localPosition = new Vector3(0f, 0.0127f, 0f);   // on the ice
 				c.Puck.layer = LayerMask.NameToLayer("Puck");
 				c.Puck.AddComponent<Rigidbody>();
 				var puckCollider = c.Puck.AddComponent<BoxCollider>();
@@ -51,9 +52,11 @@ namespace PlayerHost
 				c.GoaliePadMaterial = goaliePadMaterial;   // the goalie's pads (in the additions) are of it
 				c.PuckCollisions = c.Puck.AddComponent<PuckCollisionMonitor>();   // it sits on the puck: the puck's contacts reach it
 				Wire(c.PuckCollisions, false);
+				Rink(c);   // the ice, the boards, the goal's pipes and net
 				// the UI is seen through its own camera, whose touch dispatcher hands touches to the controls under the UI root
-				c.UiRoot = Part<Rebar.Ui.SizeBehavior>(c, "UiRoot").transform;
+				c.UiRoot = Part<Rebar.Ui.SizeBehavior>(c, "UiRoot", FillScreen).transform;
 				Part<Rebar.Ui.TouchDispatcher>(c, "UiCamera", d => d.rootObject = c.UiRoot.gameObject);
+				c.ShootControls = Part<GameControlsShoot>(c.UiRoot, "ShootControls", s => FillScreen(s.gameObject.AddComponent<Rebar.Ui.SizeBehavior>()));   // a swipe anywhere shoots
 				// the overlay shown over the VS / power-up screens is dismissed through its animator, which fades it and then removes
 				// it; it darkens what lies below its sorting order (behind the power-up screen, in front of it while the picker is open)
 				c.Overlay = Child(c.gameObject, "Overlay", true);

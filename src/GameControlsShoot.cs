@@ -68,11 +68,19 @@ public class GameControlsShoot : Control
 			arena.GoalLocation.y + arena.GoalSize.y * Mathf.InverseLerp(minLength, SwipeLengthForCrossbar, swipe.y),
 			puck.z + distance * swipe.x / swipe.y);
 
-		// Straight line to the aim point at the shot's speed, lifted so gravity brings it down there.
+		// Straight line to the aim point at the shot's speed, lifted so gravity brings it down there. The puck flies
+		// with the shot's drag (v' = -Drag v), so it covers the line along the ice in the longer time t for which
+		// 1 - e^(-Drag t) = Drag * flightTime, and is lifted for that time; and as each physics step moves it by its
+		// velocity after that step's gravity, by half a step's gravity more.
 		Vector3 toAim = aim - puck;
 		float flightTime = toAim.magnitude / Mathf.Max(shot.Speed, 0.01f);
 		Vector3 velocity = toAim / Mathf.Max(flightTime, 0.0001f);
-		velocity.y -= 0.5f * Physics.gravity.y * flightTime;
+		float slowing = shot.Drag * flightTime;
+		if (slowing > 0.0001f && slowing < 1f)
+			velocity.y -= Physics.gravity.y * (-Mathf.Log(1f - slowing) / shot.Drag - flightTime) / slowing;
+		else
+			velocity.y -= 0.5f * Physics.gravity.y * flightTime;
+		velocity.y -= 0.5f * Physics.gravity.y * Time.fixedDeltaTime;
 
 		Controller.PlayerController.Shoot(type, velocity, shot);
 		return true;

@@ -8,7 +8,7 @@ public class PuckController : MonoBehaviour
 {
 	public GameSceneController Controller;
 
-	/// <summary>Air drag of the shot in flight; the puck analyzers predict its path with it.</summary>
+	/// <summary>Air drag of the shot in flight (the puck's body flies with it); the puck analyzers predict its path with it.</summary>
 	public float Drag { get; private set; }
 
 	private Rigidbody Body { get { return Controller.Puck.GetComponent<Rigidbody>(); } }
@@ -26,7 +26,7 @@ public class PuckController : MonoBehaviour
 	public void Launch(Vector3 velocity, ShotProperties shot)
 	{
 		Rigidbody body = Body;
-		Drag = shot.Drag;
+		body.drag = Drag = shot.Drag;
 		body.isKinematic = false;
 		body.velocity = velocity;
 		// The puck tumbles about the horizontal axis across its flight.
@@ -47,6 +47,6 @@ public class PuckController : MonoBehaviour
 		body.angularVelocity = Vector3.zero;
 		body.position = new Vector3(location.y, halfHeight, location.x);
 		Controller.Puck.transform.rotation = Quaternion.identity;
-		Drag = 0f;
+		body.drag = Drag = 0f;
 	}
 }

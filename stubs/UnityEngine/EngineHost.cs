@@ -50,6 +50,8 @@ namespace UnityEngine
 		}
 		/// <summary>The player types text on the keyboard last opened and presses done.</summary>
 		public static void TypeOnKeyboard(string text) { TouchScreenKeyboard.opened.text = text; TouchScreenKeyboard.opened.finished = true; }
+		/// <summary>The player's fingers on the screen (positions in pixels) in the next frame: Input.touches reports them then.</summary>
+		public static void Touch(params Touch[] touches) { (Input.given, Input.givenFrame) = (touches, Engine.frameCount + 1); }
 		public static void Reset() { Engine.Reset(); }
 	}
 
@@ -582,7 +584,7 @@ namespace UnityEngine
 			loadDestroys.Clear(); loading = false;
 			quitRequested = quitSent = inFrame = inFixed = false;
 			time = fixedTime = realtime = delta = 0;
-			frameCount = 0;
+			frameCount = 0; Input.givenFrame = -1;
 			timeScale = 1f; fixedDeltaTime = 0.02f; EngineHost.FrameStep = 0.02f;
 			sceneName = null;
 			Application.ResetState();

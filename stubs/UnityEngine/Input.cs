@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: input (Input, Touch, TouchPhase, KeyCode, TouchScreenKeyboard). There is no
-// screen or keyboard here: no touch is reported and no key goes up; an opened keyboard keeps its text and stays open
-// until the host types on it (EngineHost.TypeOnKeyboard: the player enters text and presses done).
+// screen or keyboard here: a touch is reported only in the frame the host gives it for (EngineHost.Touch: the
+// player's fingers on the screen), no key goes up; an opened keyboard keeps its text and stays open until the host
+// types on it (EngineHost.TypeOnKeyboard: the player enters text and presses done).
 namespace UnityEngine
 {
 	public enum TouchPhase
@@ -28,9 +29,12 @@ namespace UnityEngine
 
 	public class Input
 	{
+		internal static Touch[] given = new Touch[0];
+		internal static int givenFrame = -1;
+
 		public static Touch[] touches
 		{
-			get { return new Touch[0]; }
+			get { return Time.frameCount == givenFrame ? given : new Touch[0]; }
 		}
 
 		public static bool GetKeyUp(KeyCode key)

@@ -13,6 +13,7 @@ namespace UnityEngine
 		public static int Abs(int i) { return Math.Abs(i); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
+		public static float Log(float f) { return (float)Math.Log(f); }
 		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
 		public static float Log10(float f) { return (float)Math.Log10(f); }
 		public static float Sin(float f) { return (float)Math.Sin(f); }

@@ -1,7 +1,12 @@
 // Stand-in for the Unity engine: the 3D physics API (Physics, Rigidbody, colliders, collisions, physic
-// materials, layers). There is no physics world: bodies keep the values set on them and are not moved,
-// a raycast hits nothing. Contacts only: each physics step, when a body's collider comes to overlap another
-// enabled collider (their bounds), both objects get OnCollisionEnter once for that contact.
+// materials, layers). No physics engine, plain motion: each physics step a body that is not kinematic moves by
+// its velocity, with gravity and its drag as Unity applies them (v *= 1 - drag * dt). Colliders are the boxes
+// around them (their bounds). A collider in a body's way (any but the body's own) stops the part of its motion
+// into it: that part of the velocity is given back times the bounciness the two physic materials combine to
+// (none below Unity's bounce threshold), and their combined friction slows the rest, as the contact's push
+// does; the body does not pass through it, nor push it. A collider that the contact turns off (a target
+// that breaks) lets the body through. Contacts: when a body's collider comes to overlap or touch another
+// enabled collider, both objects get OnCollisionEnter once for that contact. A raycast hits nothing.
 using System;
 using System.Collections.Generic;
 
@@ -10,10 +15,12 @@ namespace UnityEngine
 	public static class Physics
 	{
 		private static Vector3 gravityValue = new Vector3(0f, -9.81f, 0f);
+		// A contact slower than this does not bounce (Unity's default); colliders this close (or closer) touch.
+		private const float BounceThreshold = 2f, ContactOffset = 0.001f;
 
 		public static Vector3 gravity { get { return gravityValue; } set { gravityValue = value; } }
 
-		// The pairs of colliders touching after the last step: a contact begins once.
+		// The pairs of colliders touching after the last step (both ways round): a contact begins once.
 		private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
 		// Called by the player loop each physics step.
@@ -23,27 +30,137 @@ namespace UnityEngine
 			foreach (var go in objects)
 				if (!go.destroyed && go.activeInHierarchy)
 					foreach (var c in go.components) if (c is Collider collider && collider.enabled && !c.destroyed) colliders.Add(collider);
+			var bodies = colliders.ConvertAll(c => c.GetComponentInParent<Rigidbody>());
 			var now = new HashSet<(Collider, Collider)>();
+			foreach (var go in objects)
+				if (!go.destroyed && go.activeInHierarchy)
+					foreach (var c in go.components.ToArray()) if (c is Rigidbody body && !body.isKinematic && !c.destroyed) Move(body, colliders, bodies, now);
 			for (int i = 0; i < colliders.Count; i++)
 				for (int j = i + 1; j < colliders.Count; j++)
 				{
 					Collider a = colliders[i], b = colliders[j];
-					Rigidbody bodyA = a.GetComponentInParent<Rigidbody>(), bodyB = b.GetComponentInParent<Rigidbody>();
-					if ((bodyA == null && bodyB == null) || bodyA == bodyB || !Overlap(a.bounds, b.bounds, out Vector3 point)) continue;
-					now.Add((a, b));
-					if (touching.Contains((a, b))) continue;
-					Vector3 va = bodyA != null ? bodyA.velocity : Vector3.zero, vb = bodyB != null ? bodyB.velocity : Vector3.zero;
-					Enter(a, bodyA, b, vb - va, point);
-					Enter(b, bodyB, a, va - vb, point);
+					Rigidbody bodyA = bodies[i], bodyB = bodies[j];
+					if ((bodyA == null && bodyB == null) || bodyA == bodyB || now.Contains((a, b)) || !Solid(a) || !Solid(b) || !Overlap(a.bounds, b.bounds, out Vector3 point)) continue;
+					Touch(a, bodyA, b, bodyB, point, now);
 				}
 			touching = now;
+		}
+
+		// The body moves by its velocity over the step; where a collider is in the way it stops there, the contact
+		// takes its part of the velocity, and the rest of the step goes on (a puck landing on the ice slides on).
+		private static void Move(Rigidbody body, List<Collider> colliders, List<Rigidbody> bodies, HashSet<(Collider, Collider)> now)
+		{
+			float dt = Time.fixedDeltaTime;
+			Vector3 v = (body.velocity + gravityValue * dt) * Mathf.Clamp01(1f - body.drag * dt);
+			for (int pass = 0; pass < 4 && dt > 0f && v != Vector3.zero; pass++)
+			{
+				Vector3 move = v * dt;
+				float first = 1f;
+				int axis = -1;
+				Collider self = null, hit = null;
+				for (int i = 0; i < colliders.Count; i++)
+				{
+					if (bodies[i] != body) continue;
+					for (int j = 0; j < colliders.Count; j++)
+						if (bodies[j] != body && Solid(colliders[j]) && Sweep(colliders[i].bounds, colliders[j].bounds, move, out float t, out int a) && t < first)
+							(first, axis, self, hit) = (t, a, colliders[i], colliders[j]);
+				}
+				body.position += move * first;
+				dt *= 1f - first;
+				if (hit == null) break;
+				body.velocity = v;
+				// it touches the collider it met, and any other it touches there
+				for (int j = 0; j < colliders.Count; j++)
+					if (bodies[j] != body && Solid(colliders[j]) && !now.Contains((self, colliders[j])) && Overlap(self.bounds, colliders[j].bounds, out Vector3 point))
+						Touch(self, body, colliders[j], bodies[j], point, now);
+				v = body.velocity;
+				if (Solid(hit)) v = Bounce(v, axis, self.sharedMaterial, hit.sharedMaterial);
+			}
+			body.velocity = v;
+		}
+
+		// When the box a, moved by move, meets the box b first (the fraction of the move) and on which axis; a box that
+		// already reaches into b further than the contact offset is not stopped by it.
+		private static bool Sweep(Bounds a, Bounds b, Vector3 move, out float enter, out int axis)
+		{
+			enter = float.NegativeInfinity;
+			axis = -1;
+			float exit = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				float low = b.min[i] - a.max[i], high = b.max[i] - a.min[i];   // a overlaps b on this axis while moved between these
+				if (move[i] == 0f)
+				{
+					if (low >= 0f || high <= 0f) return false;
+					continue;
+				}
+				float from = low / move[i], to = high / move[i];
+				if (from > to) (from, to) = (to, from);
+				if (from > enter) (enter, axis) = (from, i);
+				exit = Mathf.Min(exit, to);
+			}
+			if (axis < 0 || enter >= exit || enter > 1f || exit <= 0f || enter * Mathf.Abs(move[axis]) < -ContactOffset) return false;
+			enter = Mathf.Max(enter, 0f);
+			return true;
+		}
+
+		// The velocity after meeting a collider on the axis: that part given back times the bounciness (none below the
+		// threshold), the rest slowed by the friction of the contact's push.
+		private static Vector3 Bounce(Vector3 v, int axis, PhysicMaterial a, PhysicMaterial b)
+		{
+			a = a ?? Default;
+			b = b ?? Default;
+			float into = v[axis];
+			float after = Mathf.Abs(into) > BounceThreshold ? -into * Combine(a.bounciness, a.bounceCombine, b.bounciness, b.bounceCombine) : 0f;
+			float slowing = Combine(a.dynamicFriction, a.frictionCombine, b.dynamicFriction, b.frictionCombine) * Mathf.Abs(after - into);
+			v[axis] = 0f;
+			v = v.magnitude > slowing ? v - v.normalized * slowing : Vector3.zero;
+			v[axis] = after;
+			return v;
+		}
+
+		// A contact's handler may turn a collider off (a target that breaks, a block that shatters).
+		private static bool Solid(Collider c)
+		{
+			return c.enabled && !c.destroyed && c.gameObject.activeInHierarchy;
+		}
+
+		// A collider without a physic material has Unity's default one.
+		private static readonly PhysicMaterial Default = new PhysicMaterial();
+
+		// Two materials' values combine as the mode of the two that comes later in Average, Minimum, Multiply, Maximum.
+		private static float Combine(float a, PhysicMaterialCombine modeA, float b, PhysicMaterialCombine modeB)
+		{
+			switch (Rank(modeA) >= Rank(modeB) ? modeA : modeB)
+			{
+			case PhysicMaterialCombine.Minimum: return Mathf.Min(a, b);
+			case PhysicMaterialCombine.Multiply: return a * b;
+			case PhysicMaterialCombine.Maximum: return Mathf.Max(a, b);
+			default: return (a + b) * 0.5f;
+			}
+		}
+
+		private static int Rank(PhysicMaterialCombine mode)
+		{
+			return mode == PhysicMaterialCombine.Minimum ? 1 : mode == PhysicMaterialCombine.Multiply ? 2 : (int)mode;
 		}
 
 		private static bool Overlap(Bounds a, Bounds b, out Vector3 point)
 		{
 			Vector3 min = Vector3.Max(a.min, b.min), max = Vector3.Min(a.max, b.max);
 			point = (min + max) * 0.5f;
-			return min.x <= max.x && min.y <= max.y && min.z <= max.z;
+			return min.x <= max.x + ContactOffset && min.y <= max.y + ContactOffset && min.z <= max.z + ContactOffset;
+		}
+
+		// Two colliders touch: a contact that had not begun before this step is reported to both sides.
+		private static void Touch(Collider a, Rigidbody bodyA, Collider b, Rigidbody bodyB, Vector3 point, HashSet<(Collider, Collider)> now)
+		{
+			now.Add((a, b));
+			now.Add((b, a));
+			if (touching.Contains((a, b))) return;
+			Vector3 va = bodyA != null ? bodyA.velocity : Vector3.zero, vb = bodyB != null ? bodyB.velocity : Vector3.zero;
+			Enter(a, bodyA, b, vb - va, point);
+			Enter(b, bodyB, a, va - vb, point);
 		}
 
 		// The collider's object and its body's get the contact with the other collider.
@@ -54,7 +171,7 @@ namespace UnityEngine
 			if (body != null && body.gameObject != self.gameObject) body.gameObject.SendMessage("OnCollisionEnter", collision, SendMessageOptions.DontRequireReceiver);
 		}
 
-		// No colliders are simulated, so no ray hits anything.
+		// No ray is cast, so none hits anything.
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
 		{
 			hitInfo = new RaycastHit();
@@ -151,6 +268,7 @@ namespace UnityEngine
 		private int wokenFrame = -1;
 
 		public float mass = 1f;
+		public float drag;
 		public bool isKinematic;
 		public RigidbodyInterpolation interpolation;
 		public CollisionDetectionMode collisionDetectionMode;

@@ -80,16 +80,9 @@ public class AnimGameTests : EngineTest
 		var scene = GameRun.OpenScene(save, game);
 		Assert.True(EngineHost.RunUntil(() => game.PeriodStarted && Object.FindObjectOfType<TargetDisplayer>() != null, 1000));   // the intro, the countdown, a target
 		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
-		var target = Object.FindObjectOfType<TargetDisplayer>();
-		var body = scene.Puck.GetComponent<Rigidbody>();
-		foreach (var dx in new[] { 1f, 0f })
-		{
-			body.position = target.transform.position + new Vector3(dx, 0f, 0f);
-			body.velocity = new Vector3(-30f, 0f, 0f);
-			EngineHost.RunFrame();
-		}
-		body.position = new Vector3(0f, -10f, 0f);   // away from the next target
-		body.velocity = Vector3.zero;
+		TargetDisplayer target = null;   // the player's slap shot at one not about to leave, leading it by the puck's flight
+		Assert.True(EngineHost.RunUntil(() => (target = Object.FindObjectsOfType<TargetDisplayer>().FirstOrDefault(t => Mathf.Abs(t.Position.z) < 10f)) != null, 500));
+		GameRun.SwipeThrough(scene, target.Position + target.Velocity * (Vector3.Distance(scene.Puck.transform.position, target.Position) / 40f), true);
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetTextEffect>() != null, 50));
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetTextEffect>() == null && GameObject.Find("Target points display holder") == null, 200));
 		Assert.Empty(exceptions);

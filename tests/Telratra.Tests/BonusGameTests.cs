@@ -7,8 +7,8 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// J12 the bonus games shot at the goal (hardest shot, onslaught, bottle bash, bullseye), each from the ladder's
 /// bonus rung: the bonus game dialog, the game scene with its additions, the camera intro and the countdown that
-/// start the period, shots judged by the additions' analyzer (physics is not simulated: the test places the puck
-/// each physics step and sends the puck's contacts), the end dialog paying the prize and the way back to the ladder.
+/// start the period, the player's swiped shots judged by the additions' analyzer as the puck flies, the end dialog
+/// paying the prize and the way back to the ladder.
 /// </summary>
 public class BonusGameTests : EngineTest
 {
@@ -67,23 +67,11 @@ public class BonusGameTests : EngineTest
 		return EngineHost.RunUntil(() => reached, frames);
 	}
 
-	Vector3 Goal => scene.ArenaConstants.GoalLocation;
-
-	/// <summary>
-	/// A shot as the swipe takes it, the puck then placed through the goal line at the height and side given, one physics
-	/// step at a time (and through what it touches on the way, if anything).
-	/// </summary>
-	void ShootInto(float height, float side, float speed = 30f, Collider touched = null)
+	/// <summary>A shot swiped at the goal line, at the side and height given (a quick swipe: a slap shot); the scene resets after it.</summary>
+	void ShootInto(float height, float side, bool slap = false)
 	{
-		var velocity = new Vector3(-speed, 0f, 0f);
-		scene.PlayerController.Shoot(ShotType.Slap, velocity, new ShotProperties { Speed = speed });
-		var body = scene.Puck.GetComponent<Rigidbody>();
-		foreach (var dx in touched != null ? new[] { 3f, 1f, touched.transform.position.x - Goal.x, -0.5f } : new[] { 3f, 1f, -0.5f })
-		{
-			body.position = Goal + new Vector3(dx, height, side);
-			body.velocity = velocity;
-			EngineHost.RunFrame();
-		}
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 200));
+		GameRun.SwipeAt(scene, side, height, slap);
 		Assert.True(EngineHost.RunUntil(() => !scene.WaitingForShotToFinish && scene.Game.GamePhase == GamePhase.Aiming, 200));
 	}
 
@@ -101,11 +89,13 @@ public class BonusGameTests : EngineTest
 	[Fact]
 	public void HardestShotPaysForTheHardestGoal()
 	{
-		PlayFromLadder(BonusGame.Kind.HardestShot, GameRun.D(("hardestShot", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100), Coins(200))), ("speeds", GameRun.L(20, 40))))));
+		PlayFromLadder(BonusGame.Kind.HardestShot, GameRun.D(("hardestShot", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100), Coins(200))), ("speeds", GameRun.L(20, 50))))));
 		long basic = save.Currency.Basic.Balance;
-		ShootInto(0.5f, 0f, 25f);
-		ShootInto(0.5f, 3f, 45f);   // wide: a miss does not count
-		Assert.Equal(25f, ((HardestShotGame)scene.Game).HardestShot);
+		ShootInto(0.5f, 0f);   // a wrist shot
+		float wrist = scene.Game.LastShotSpeed;
+		ShootInto(0.5f, 3f, true);   // a harder slap shot, wide: a miss does not count
+		Assert.True(scene.Game.LastShotSpeed > 50f && wrist < 50f);
+		Assert.Equal(wrist, ((HardestShotGame)scene.Game).HardestShot);
 		FinishAtTheLadder(basic, 100);
 	}
 
@@ -128,8 +118,7 @@ public class BonusGameTests : EngineTest
 	{
 		PlayFromLadder(BonusGame.Kind.BottleBash, GameRun.D(("bottleBash", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100), Coins(200))), ("bottles", GameRun.L(1, 2))))));
 		long basic = save.Currency.Basic.Balance;
-		var bottle = GameObject.Find("WaterBottle1").GetComponent<Collider>();
-		ShootInto(scene.ArenaConstants.GoalSize.y + 0.1f, 0f, touched: bottle);   // over the crossbar, through the bottle
+		ShootInto(scene.ArenaConstants.GoalSize.y, 0f);   // at the crossbar, into the bottle on it
 		ShootInto(0.5f, 0f);   // a goal that touched no bottle
 		Assert.Equal(1, ((BottleBashGame)scene.Game).BottlesHit);
 		FinishAtTheLadder(basic, 100);

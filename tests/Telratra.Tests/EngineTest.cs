@@ -88,6 +88,8 @@ public abstract class EngineTest : IDisposable
 		queues.Clear();
 		foreach (var name in new[] { "currentMessage", "dialogRoot", "newUIDialogRoot", "updating", "needsAnotherUpdate" })
 			typeof(MessageQueue).GetField(name, Static).SetValue(null, name.EndsWith("Update") || name == "updating" ? false : null);
+		// Touch input that a message of the run before blocked (the other UI's, while it showed) is open again.
+		foreach (var name in new[] { "enabled", "oldEnabled", "newEnabled" }) typeof(MixedUIUtil).GetField(name, Static).SetValue(null, true);
 		// The team-play points banners waiting in the run before, and whether banners were allowed, are gone with it.
 		var banners = typeof(TeamPlayPointsContributedBanner).GetField("BannersToDisplay", Static).GetValue(null);
 		banners.GetType().GetMethod("Clear").Invoke(banners, null);

@@ -49,21 +49,50 @@ static class GameRun
 		return controller;
 	}
 
-	/// <summary>A verdict as the puck analyzer gives it: it always tells whether the puck touched a pipe.</summary>
-	public static Dictionary<string, object> Verdict(params (string, object)[] details)
+	/// <summary>
+	/// One shot as the player takes it: a swipe at the goal past the goalie's near pad (once in reach of it), or wide of the
+	/// near post; the puck flies, the puck analyzer judges it and the scene puts the puck back.
+	/// </summary>
+	public static void Shot(GameSceneController scene, bool goal)
 	{
-		var verdict = D(details);
-		verdict["TouchedPipe"] = false;
-		return verdict;
+		if (goal) InReach(scene);
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
+		int shots = scene.Game.ShotsThisPeriod;
+		SwipeAt(scene, (scene.Puck.transform.position.z < 0f ? -1f : 1f) * (goal ? 0.7f : 3f), 0.5f);
+		Assert.Equal(shots + 1, scene.Game.ShotsThisPeriod);
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase != GamePhase.Shooting, 300));
 	}
 
-	/// <summary>One shot as the scene takes it: shot, judged by the puck analyzer, reset when the puck is done.</summary>
-	public static void Shot(GameSceneController scene, bool goal, Dictionary<string, object> judged = null)
+	/// <summary>
+	/// Waits for the puck to stand on a spot from which a goal is in reach: from the far end (past the red line) the puck
+	/// analyzer judges a lifted shot a miss at once, so the player shoots wide from there until the game moves him.
+	/// </summary>
+	public static void InReach(GameSceneController scene)
 	{
-		scene.Shoot(ShotType.Wrist);
-		judged ??= Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f)));
-		if (goal) scene.Game.Scored(judged); else scene.Game.GoalNotScored(judged);
-		EngineHost.RunUntil(() => !scene.WaitingForShotToFinish, 100);
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
+		if (scene.Puck.transform.position.x > 0f) Shot(scene, false);
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
+		if (scene.Puck.transform.position.x > 0f) InReach(scene);
+	}
+
+	/// <summary>
+	/// The swipe that aims a shot at the goal line, at the side (z) and height given: the shooting controls aim across by
+	/// its slant as seen from the puck and up by its length (108 pixels to a unit of the UI). A quick one is a slap shot.
+	/// </summary>
+	public static void SwipeAt(GameSceneController scene, float side, float height, bool slap = false)
+	{
+		Vector3 puck = scene.Puck.transform.position, goal = scene.ArenaConstants.GoalLocation;
+		float up = Mathf.Lerp(GameplayConfigurationConstants.Instance.MinSwipeLength, scene.ShootControls.SwipeLengthForCrossbar, (height - goal.y) / scene.ArenaConstants.GoalSize.y);
+		var start = new Vector2(960f, 150f);
+		Swipe.From(start, start + new Vector2((side - puck.z) / Mathf.Abs(goal.x - puck.x), 1f) * up * 108f, slap ? 0f : 1f);
+	}
+
+	/// <summary>The swipe that sends the puck straight through the point (on to the goal line).</summary>
+	public static void SwipeThrough(GameSceneController scene, Vector3 point, bool slap = false)
+	{
+		Vector3 puck = scene.Puck.transform.position;
+		Vector3 atLine = puck + (point - puck) * ((puck.x - scene.ArenaConstants.GoalLocation.x) / (puck.x - point.x));
+		SwipeAt(scene, atLine.z, atLine.y, slap);
 	}
 
 	/// <summary>Runs the period clock out.</summary>
@@ -101,7 +130,7 @@ public class GameModeTests : EngineTest
 		Assert.True(game.GameOver);
 		Assert.Equal(SeasonGame.HumanPlayerIndex, game.GetWinner());
 		Assert.Equal(3, game.GetShotsMade(SeasonGame.HumanPlayerIndex, 2, true));
-		Assert.Equal(6, game.GetShotsTaken(SeasonGame.HumanPlayerIndex, 2, true));
+		Assert.True(game.GetShotsTaken(SeasonGame.HumanPlayerIndex, 2, true) >= 6);   // and any shot from the far end
 		Assert.Equal(basicBefore + 250, save.Currency.Basic.Balance);
 		Assert.Equal(1, save.GameData.Season.SeriesNumber);   // a one-game series won: the ladder moves on
 		Assert.Equal(1, save.Stats.Data.GameWins);
@@ -134,21 +163,15 @@ public class GameModeTests : EngineTest
 		var game = new SeasonGame(save);
 		var scene = GameRun.OpenScene(save, game);
 		game.StartPeriod();
-		EngineHost.RunFrame();   // the target takes its place in the goal
-		var target = game.AllPlays.SelectMany(p => p.Targets).Single();
-
-		scene.Shoot(ShotType.Wrist);
+		GameRun.InReach(scene);
+		var target = game.AllPlays.SelectMany(p => p.Targets).Single();   // at the top of the goal
 		int multiplier = game.CurrentMultiplier;
-		// the puck hits it (its front, short of the goal line)
-		var puck = scene.Puck.GetComponent<Rigidbody>();
-		puck.position = UnityEngine.Object.FindObjectOfType<TargetBehavior>().transform.position + new Vector3(0.05f, 0f, 0f);
-		puck.velocity = new Vector3(-30f, 0f, 0f);
-		EngineHost.RunFrame();
-		game.Scored(GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f))));
+		GameRun.SwipeAt(scene, 0f, 1.1f);   // through it, under the crossbar
+		Assert.True(EngineHost.RunUntil(() => game.GamePhase != GamePhase.Shooting, 300));
 
 		Assert.Equal(100 * multiplier + multiplier, game.CurrentPeriodScore);
 		Assert.Equal(1, game.GetTargetsBroken(0, 0, false));
-		Assert.Empty(game.AllPlays.SelectMany(p => p.Targets));
+		Assert.DoesNotContain(target, game.AllPlays.SelectMany(p => p.Targets));
 	}
 
 	[Fact]
@@ -197,7 +220,7 @@ public class GameModeTests : EngineTest
 	}
 
 	[Fact]
-	public void DailySmashGrantsThePrizesOfTheBrokenIceBlocks()
+	public void DailySmashGrantsThePrizeOfEachIceBlockBrokenWhenTheClockRunsOut()
 	{
 		var day = L(D(("weight", 1.0), ("coins", 3)));
 		var save = GameRun.Start(GameRun.Config(null, ("dailySmash", D(("replayCosts", L(1000)),
@@ -211,14 +234,19 @@ public class GameModeTests : EngineTest
 
 		game.StartPeriod();
 		Assert.Equal(1, save.GameData.DailySmash.CompletedDays);
-		scene.Shoot(ShotType.Slap);
-		for (int i = 0; i < 10; i++)
-			if (game.GetIceBlock(i).Prize != null) game.GetIceBlock(i).TakeDamage(6, Vector3.zero);
-		game.GoalNotScored(new Dictionary<string, object>());
-		Assert.True(EngineHost.RunUntil(() => game.GameOver, 100));   // the reset after the shot ends the smash
+		var blocks = UnityEngine.Object.FindObjectsOfType<DailySmashIceBlockDisplayer>();
+		var block = blocks.First(b => b.IceBlock.Prize != null);
+		while (block.IceBlock.HitPoints > 0)   // slap shots at it (and at a block in front of it, if one stands there)
+		{
+			Assert.True(EngineHost.RunUntil(() => game.GamePhase == GamePhase.Aiming, 300));
+			GameRun.SwipeThrough(scene, block.GetComponent<Collider>().bounds.center, true);
+		}
+		GameRun.RunOutClock(game);   // the other prizes stay in their blocks
 
-		Assert.Equal(3, game.PrizesWon.Length);
-		Assert.Equal(basicBefore + 1500, save.Currency.Basic.Balance);
+		int broken = blocks.Count(b => b.IceBlock.Prize != null && b.IceBlock.HitPoints == 0);
+		Assert.InRange(broken, 1, 2);
+		Assert.Equal(broken, game.PrizesWon.Length);
+		Assert.Equal(basicBefore + 500 * broken, save.Currency.Basic.Balance);
 	}
 
 	[Fact]
@@ -304,69 +332,6 @@ public class GameModeTests : EngineTest
 		game.GotTreasure();
 		Assert.Equal(200, (int)game.Prize.Quantity);
 		Assert.True(EngineHost.RunUntil(() => game.PeriodOver, 5));   // taken: the siege ends at once
-	}
-
-	[Fact]
-	public void HardestShotPrizeGoesByTheSpeedOfTheHardestGoal()
-	{
-		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", D(("hardestShot", D(("prizes", L(Coins(100), Coins(200))), ("speeds", L(20, 40))))))));
-		var game = (HardestShotGame)BonusGame.NewInstance(BonusGame.Kind.HardestShot, save);
-		Assert.Equal(GameType.HardestShot, GameRun.OpenScene(save, game).Type);
-		game.StartPeriod();
-		game.Shoot(ShotType.Slap, 45f);
-		game.GoalNotScored(new Dictionary<string, object>());   // a miss does not count, however hard
-		game.Shoot(ShotType.Slap, 30f);
-		game.Scored(GameRun.Verdict());
-		Assert.Equal(30f, game.HardestShot);
-		Assert.Equal(100, (int)game.Prize.Quantity);
-	}
-
-	[Fact]
-	public void OnslaughtPrizeGoesByGoalsScored()
-	{
-		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", D(("onslaught", D(("prizes", L(Coins(100), Coins(200))), ("goals", L(1, 2))))))));
-		var game = (OnslaughtGame)BonusGame.NewInstance(BonusGame.Kind.Onslaught, save);
-		Assert.Equal(GameType.Onslaught, GameRun.OpenScene(save, game).Type);
-		game.StartPeriod();
-		for (int i = 0; i < 2; i++) {
-			game.Shoot(ShotType.Wrist, 20f);
-			game.Scored(GameRun.Verdict());
-			game.Scored(GameRun.Verdict());   // one verdict per shot
-		}
-		Assert.Equal(2, game.Goals);
-		Assert.Equal(200, (int)game.Prize.Quantity);
-	}
-
-	[Fact]
-	public void BottleBashCountsShotsThatHitAWaterBottle()
-	{
-		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", D(("bottleBash", D(("prizes", L(Coins(100))), ("bottles", L(2))))))));
-		var game = (BottleBashGame)BonusGame.NewInstance(BonusGame.Kind.BottleBash, save);
-		Assert.Equal(GameType.BottleBash, GameRun.OpenScene(save, game).Type);
-		game.StartPeriod();
-		game.Shoot(ShotType.Wrist, 20f);
-		game.GoalNotScored(new Dictionary<string, object> { { GameEvents.TouchedWaterBottleKey, true } });
-		Assert.False(game.Won);
-		game.Shoot(ShotType.Wrist, 20f);
-		game.Scored(GameRun.Verdict((GameEvents.TouchedWaterBottleKey, true)));
-		Assert.Equal(2, game.BottlesHit);
-		Assert.True(game.Won);
-	}
-
-	[Fact]
-	public void BullseyeGoalScoresByItsRingAndPaysThePointsInCoins()
-	{
-		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", D(("bullseye", D(("ringPoints", L(50, 20, 5))))))));
-		var game = (BullseyeGame)BonusGame.NewInstance(BonusGame.Kind.Bullseye, save);
-		Assert.Equal(GameType.Bullseye, GameRun.OpenScene(save, game).Type);
-		game.StartPeriod();
-		game.Shoot(ShotType.Wrist, 20f);
-		game.Scored(GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.55f))));
-		game.Shoot(ShotType.Wrist, 20f);
-		game.Scored(GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.95f, 0.5f))));
-		Assert.Equal(55, game.Points);
-		Assert.Equal(Prize.Type.CurrencyBasic, game.Prize.PrizeType);
-		Assert.Equal(55, (int)game.Prize.Quantity);
 	}
 
 	[Fact]

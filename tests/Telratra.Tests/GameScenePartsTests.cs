@@ -31,6 +31,12 @@ public class GameScenePartsTests : EngineTest
 		}
 	}
 
+	/// <summary>The player taps each game-scene screen shown (power-ups) on until the period starts (the camera intro, the countdown).</summary>
+	static void ContinueToPeriod(Game game)
+	{
+		Assert.True(EngineHost.RunUntil(() => { foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) s.Continue(); return game.PeriodStarted && !game.PeriodOver; }, 500));
+	}
+
 	/// <summary>The player taps each game-scene screen shown (VS, power-ups, game over) on until none is left.</summary>
 	static void ContinueScreens()
 	{
@@ -83,8 +89,7 @@ public class GameScenePartsTests : EngineTest
 			GameRun.Shot(scene, true);
 			GameRun.RunOutClock(scene.Game);
 			if (scene.Game.GameOver) break;
-			ContinueScreens();
-			Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
+			ContinueToPeriod(scene.Game);
 		}
 		Assert.True(EngineHost.RunUntil(() => shown.Contains("SeasonGameEndScreen"), 300));
 		Assert.Empty(exceptions);
@@ -94,20 +99,17 @@ public class GameScenePartsTests : EngineTest
 	static GameSceneController Play(SaveGame save, Game game)
 	{
 		var scene = GameRun.OpenScene(save, game);
-		ContinueScreens();
-		Assert.True(EngineHost.RunUntil(() => game.PeriodStarted, 500));
+		ContinueToPeriod(game);
 		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
 		return scene;
 	}
 
-	/// <summary>The puck, shot, is where the given collider is, moving at the velocity.</summary>
-	static void PuckAt(GameSceneController scene, Component at, Vector3 velocity)
+	/// <summary>The player's slap shot through what the collider is on; the shot ends when the shooter is done.</summary>
+	static void ShootAt(GameSceneController scene, Component at)
 	{
-		scene.Shoot(ShotType.Slap);
-		var body = scene.Puck.GetComponent<Rigidbody>();
-		body.position = at.GetComponent<Collider>().bounds.center;
-		body.velocity = velocity;
-		EngineHost.RunFrame();
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
+		GameRun.SwipeThrough(scene, at.GetComponent<Collider>().bounds.center, true);
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase != GamePhase.Shooting, 300));
 	}
 
 	[Fact]
@@ -116,24 +118,17 @@ public class GameScenePartsTests : EngineTest
 		var save = ReturningPlayer(GameRun.Config(null, ("bonusGames", GameRun.D(("sharpShot", GameRun.D(("prizes", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 300))))))))));
 		var game = (SharpShotGame)BonusGame.NewInstance(BonusGame.Kind.SharpShot, save);
 		var scene = Play(save, game);
-		var target = Object.FindObjectOfType<TargetDisplayer>();
+		TargetDisplayer target = null;   // one crossing the goal, not about to leave: the player leads it by the puck's flight
+		Assert.True(EngineHost.RunUntil(() => game.GamePhase == GamePhase.Aiming && (target = Object.FindObjectsOfType<TargetDisplayer>().FirstOrDefault(t => Mathf.Abs(t.Position.z) < 10f)) != null, 500));
+		var shown = Object.FindObjectsOfType<TargetDisplayer>().Where(t => Mathf.Abs(t.Position.z) < 15f).ToDictionary(t => t, t => t.BaseScore);
 		Assert.True(target.BaseScore > 0);
-
-		PuckAt(scene, target, new Vector3(-30f, 0f, 0f));
-		Assert.Equal(target.BaseScore, game.CurrentScore);
-		Assert.True(target == null);   // shattered
+		GameRun.SwipeThrough(scene, target.Position + target.Velocity * (Vector3.Distance(scene.Puck.transform.position, target.Position) / 40f), true);
+		Assert.True(EngineHost.RunUntil(() => shown.Keys.Any(t => t == null), 100));   // shattered (it, or one crossing before it)
+		Assert.Equal(shown.Where(t => t.Key == null).Sum(t => t.Value), game.CurrentScore);
 		EngineHost.RunFrame();
 		var digits = Object.FindObjectOfType<SharpShotUpdateHud>().ScoreCounter.GetComponent<CharacterArrayTextField>();
 		Assert.Equal(game.CurrentScore.ToString(), digits.Text);
 		Assert.Empty(exceptions);
-	}
-
-	/// <summary>The shot ends as the puck analyzer ends it, the puck back in place.</summary>
-	static void ShotOver(GameSceneController scene)
-	{
-		scene.Puck.GetComponent<Rigidbody>().position = Vector3.zero;
-		scene.Game.GoalNotScored(new Dictionary<string, object>());
-		Assert.True(EngineHost.RunUntil(() => !scene.WaitingForShotToFinish, 100));
 	}
 
 	[Fact]
@@ -152,12 +147,7 @@ public class GameScenePartsTests : EngineTest
 		EngineHost.FrameStep = Time.fixedDeltaTime;
 		var block = Object.FindObjectsOfType<DailySmashIceBlockDisplayer>().Single(b => b.IceBlock.Prize != null);
 
-		for (int shot = 0; shot < 3; shot++)   // a slap shot takes two of its six points
-		{
-			PuckAt(scene, block, new Vector3(-30f, 0f, 0f));
-			ShotOver(scene);
-		}
-		Assert.Equal(0, block.IceBlock.HitPoints);
+		while (block.IceBlock.HitPoints > 0) ShootAt(scene, block);   // a slap shot takes two of its six points (or of a block's in front)
 		Assert.False(block.gameObject.activeSelf);   // broken
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashPrizeDialogPrizeDisplayer>() != null, 300));
 		EngineHost.RunFrames(20);
@@ -179,9 +169,8 @@ public class GameScenePartsTests : EngineTest
 		var blocks = Object.FindObjectsOfType<IceBlockDisplayer>();
 		Assert.NotEmpty(blocks);
 
-		PuckAt(scene, Object.FindObjectOfType<SiegeTreasureChestDisplayer>(), new Vector3(-30f, 0f, 0f));
+		while (game.Prize == null) ShootAt(scene, Object.FindObjectOfType<SiegeTreasureChestDisplayer>());   // through the ice in the way
 		Assert.Equal(300, (int)game.Prize.Quantity);
-		ShotOver(scene);
 		Assert.True(EngineHost.RunUntil(() => game.PeriodOver, 5));   // taken: the siege ends with the shot
 		Assert.Contains(blocks, b => b.IceBlock.HitPoints == 0);   // the blast broke the blocks near the chest
 		Assert.Empty(exceptions);
@@ -219,8 +208,7 @@ public class GameScenePartsTests : EngineTest
 		var scene = GameRun.OpenScene(save, game);
 		while (!game.GameOver)
 		{
-			ContinueScreens();   // the next player's power-ups
-			Assert.True(EngineHost.RunUntil(() => game.PeriodStarted, 500));
+			ContinueToPeriod(game);   // the next player's power-ups
 			GameRun.Shot(scene, true);
 			GameRun.Shot(scene, true);
 			GameRun.RunOutClock(game);
@@ -232,16 +220,13 @@ public class GameScenePartsTests : EngineTest
 		Assert.Empty(exceptions);
 	}
 
-	/// <summary>The player swipes a shot (the shooting controls hand it to the player), the puck analyzer judges it, the shot ends.</summary>
-	static void Shoot(GameSceneController scene, ShotType type, bool goal, TargetInstance hit = null)
+	/// <summary>The player swipes a shot wide of the goal, or through the point; the shot ends.</summary>
+	static void Shoot(GameSceneController scene, bool slap, Vector3? through = null)
 	{
 		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
-		var shot = GameplayConfigurationConstants.Instance.ShotPropertiesArray[GameplayConfigurationConstants.ShotPowerMinIndex][(int)type];
-		scene.PlayerController.Shoot(type, new Vector3(-30f, 1f, 0f), shot);
-		if (hit != null) ((TargetSmashGame)scene.Game).HitTarget(hit, Vector3.zero);
-		var verdict = GameRun.Verdict((GameEvents.LocationInGoalKey, new Vector2(0.5f, 0.5f)));
-		if (goal) scene.Game.Scored(verdict); else scene.Game.GoalNotScored(verdict);
-		Assert.True(EngineHost.RunUntil(() => !scene.WaitingForShotToFinish, 300));
+		if (through is Vector3 point) GameRun.SwipeThrough(scene, point, slap);
+		else GameRun.SwipeAt(scene, 3f, 0.5f, slap);
+		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase != GamePhase.Shooting, 300));
 	}
 
 	[Fact]
@@ -260,13 +245,20 @@ public class GameScenePartsTests : EngineTest
 		Object.FindObjectOfType<DialogOld>().Yes();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TutorialModule>() is AnyShotTutorialModule, 100));
 
-		Shoot(scene, ShotType.Wrist, false);   // any shot
+		Shoot(scene, false);   // any shot
 		Assert.IsType<WristShotTutorialModule>(Object.FindObjectOfType<TutorialModule>());
-		Shoot(scene, ShotType.Wrist, false);
-		Shoot(scene, ShotType.Slap, false);
-		for (int i = 0; i < 3; i++) Shoot(scene, ShotType.Wrist, false, game.AllPlays.SelectMany(p => p.Targets).Last());
+		Shoot(scene, false);
+		Shoot(scene, true);
+		for (int i = 0; i < 3; i++)   // at the top of the target shown, on its outer side: over and past the goalie's pads
+		{
+			Collider shown = null;   // the one not broken
+			Assert.True(EngineHost.RunUntil(() => (shown = Object.FindObjectsOfType<TargetBehavior>().Select(t => t.GetComponent<Collider>()).FirstOrDefault(c => c.enabled)) != null, 100));
+			EngineHost.RunFrame();   // it takes its place in the goal
+			var target = shown.bounds;
+			Shoot(scene, false, new Vector3(target.center.x, target.max.y - 0.01f, target.center.z + (target.center.z < 0f ? -0.14f : 0.14f)));
+		}
 		Assert.IsType<StreakTutorialModule>(Object.FindObjectOfType<TutorialModule>());
-		for (int i = 0; i < 3; i++) Shoot(scene, ShotType.Wrist, true);
+		for (int i = 0; i < 3; i++) GameRun.Shot(scene, true);
 		Assert.IsType<PracticeTutorialModule>(Object.FindObjectOfType<TutorialModule>());
 		Assert.True(save.Prefs.PlayedTutorial);
 

@@ -4,8 +4,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The game scene's own parts: shots judged by the puck analyzer from the puck's samples (physics is not
-/// simulated: the test places the puck each physics step), the pause and the period-over dialog.
+/// The game scene's own parts: shots the player swipes, the puck flying and the puck analyzer judging it, the pause and
+/// the period-over dialog.
 /// </summary>
 public class GameSceneTests : EngineTest
 {
@@ -20,71 +20,59 @@ public class GameSceneTests : EngineTest
 		scene = GameRun.OpenScene(save, game);
 		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
 		game.StartPeriod();
+		GameRun.InReach(scene);
 		NotificationCenter.DefaultCenter.AddObserver(verdicts.Add, "GameEventGoalScored", game.Events);
 		NotificationCenter.DefaultCenter.AddObserver(verdicts.Add, "GameEventGoalNotScored", game.Events);
 	}
 
-	/// <summary>Shoots, then moves the puck through the given samples, one per physics step.</summary>
-	void ShootThrough(params (Vector3 position, Vector3 velocity)[] samples)
-	{
-		scene.Shoot(ShotType.Wrist);
-		MoveThrough(samples);
-	}
+	/// <summary>The side of the goal the puck is shot from (the goalie's pad there, the post there).</summary>
+	float Near => scene.Puck.transform.position.z < 0f ? -1f : 1f;
 
-	void MoveThrough(params (Vector3 position, Vector3 velocity)[] samples)
+	/// <summary>The player's swipe (at the goal line, side and height given, or through a point), judged by the analyzer.</summary>
+	Notification Verdict(Action swipe)
 	{
-		var body = scene.Puck.GetComponent<Rigidbody>();
-		foreach (var (position, velocity) in samples) {
-			body.position = position;
-			body.velocity = velocity;
-			EngineHost.RunFrame();
-		}
+		swipe();
+		Assert.True(EngineHost.RunUntil(() => verdicts.Count > 0, 200));
+		return Assert.Single(verdicts);
 	}
-
-	Vector3 Goal => scene.ArenaConstants.GoalLocation;
 
 	[Fact]
-	public void PuckCrossingTheLineInsideTheMouthIsAGoal()
+	public void PuckSwipedIntoTheMouthIsAGoalWhereItCrossedTheLine()
 	{
 		OpenSeasonGame();
-		var v = new Vector3(-30f, 0f, 0f);
-		ShootThrough((Goal + new Vector3(3f, 0.3f, 0.2f), v), (Goal + new Vector3(2.4f, 0.3f, 0.2f), v), (Goal + new Vector3(-0.2f, 0.3f, 0.2f), v));
+		float side = Near * 0.7f;   // past the goalie's pad
+		var verdict = Verdict(() => GameRun.SwipeAt(scene, side, 0.5f));
 
-		Assert.Equal("GameEventGoalScored", Assert.Single(verdicts).Name);
-		var inGoal = (Vector2)verdicts[0].UserInfo[GameEvents.LocationInGoalKey];
-		Assert.Equal(0.2f / scene.ArenaConstants.GoalSize.x + 0.5f, inGoal.x, 3);
-		Assert.Equal(0.3f / scene.ArenaConstants.GoalSize.y, inGoal.y, 3);
+		Assert.Equal("GameEventGoalScored", verdict.Name);
+		var inGoal = (Vector2)verdict.UserInfo[GameEvents.LocationInGoalKey];
+		Assert.InRange(inGoal.x, side / scene.ArenaConstants.GoalSize.x + 0.47f, side / scene.ArenaConstants.GoalSize.x + 0.53f);
+		Assert.InRange(inGoal.y, 0.47f / scene.ArenaConstants.GoalSize.y, 0.53f / scene.ArenaConstants.GoalSize.y);
 		Assert.Equal(1, game.ShotsMadeThisPeriod);
 	}
 
 	[Fact]
-	public void PuckWideOfThePostIsAMissByTheDistanceOutsideIt()
+	public void PuckSwipedWideOfThePostIsAMissByTheDistanceOutsideIt()
 	{
 		OpenSeasonGame();
-		var v = new Vector3(-30f, 0f, 0f);
-		ShootThrough((Goal + new Vector3(3f, 0.3f, 1.5f), v), (Goal + new Vector3(0.1f, 0.3f, 1.5f), v), (Goal + new Vector3(-0.5f, 0.3f, 1.5f), v));
-		EngineHost.RunFrame();
+		var verdict = Verdict(() => GameRun.SwipeAt(scene, Near * 2f, 0.5f));
 
-		Assert.Equal("GameEventGoalNotScored", Assert.Single(verdicts).Name);
-		var missedBy = (Vector2)verdicts[0].UserInfo["MissedBy"];
-		Assert.Equal(1.5f - scene.ArenaConstants.GoalSize.x / 2, missedBy.x, 3);
+		Assert.Equal("GameEventGoalNotScored", verdict.Name);
+		var missedBy = (Vector2)verdict.UserInfo["MissedBy"];
+		Assert.InRange(missedBy.x * Near, 2f - scene.ArenaConstants.GoalSize.x / 2 - 0.05f, 2f - scene.ArenaConstants.GoalSize.x / 2 + 0.05f);
 		Assert.Equal(0f, missedBy.y);
 		Assert.Equal(0, game.ShotsMadeThisPeriod);
 	}
 
 	[Fact]
-	public void PuckStoppedByTheGoalieIsASave()
+	public void PuckSwipedAtTheGoaliesPadIsASave()
 	{
 		OpenSeasonGame();
-		var toward = new Vector3(-30f, 0.5f, 0f);
-		ShootThrough((Goal + new Vector3(3f, 0.3f, 0.35f), toward), (Goal + new Vector3(1f, 0.3f, 0.35f), toward), (Goal + new Vector3(0.4f, 0.3f, 0.35f), toward));   // on the goalie's pad
-		MoveThrough((Goal + new Vector3(1.2f, 0f, 0f), new Vector3(4f, 0f, 0f)), (Goal + new Vector3(1.3f, 0f, 0f), Vector3.zero));
-		EngineHost.RunFrame();
+		var pad = Object.FindObjectsOfType<Collider>().Single(c => c.sharedMaterial == scene.GoaliePadMaterial && c.bounds.center.z * Near > 0f);
+		var verdict = Verdict(() => GameRun.SwipeThrough(scene, pad.bounds.center));
 
-		var verdict = Assert.Single(verdicts);
 		Assert.Equal("GameEventGoalNotScored", verdict.Name);
 		Assert.False(verdict.UserInfo.ContainsKey("MissedBy"));
-		Assert.True(scene.PuckCollisions.GetPuckTouched(MaterialType.GoaliePad));
+		Assert.True((bool)verdict.UserInfo[GameEvents.TouchedGoalieKey]);
 	}
 
 	[Fact]
