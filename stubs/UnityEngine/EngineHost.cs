@@ -60,6 +60,8 @@ namespace UnityEngine
 		public static void TypeOnKeyboard(string text) { TouchScreenKeyboard.opened.text = text; TouchScreenKeyboard.opened.finished = true; }
 		/// <summary>The link the app was opened with (Android hands it to the app's Java bridge, LaunchFromURL); null when opened from the launcher.</summary>
 		public static string LaunchURL { get; set; }
+		/// <summary>The player's fingers on the screen (positions in pixels) in the next frame: Input.touches reports them then.</summary>
+		public static void Touch(params Touch[] touches) { (Input.given, Input.givenFrame) = (touches, Engine.frameCount + 1); }
 		public static void Reset() { Engine.Reset(); }
 	}
 
@@ -616,7 +618,7 @@ namespace UnityEngine
 			loadDestroys.Clear(); loading = false;
 			quitRequested = quitSent = inFrame = inFixed = false;
 			time = fixedTime = realtime = delta = 0;
-			frameCount = 0;
+			frameCount = 0; Input.givenFrame = -1;
 			timeScale = 1f; fixedDeltaTime = 0.02f; EngineHost.FrameStep = 0.02f;
 			EngineHost.LaunchURL = null;
 			sceneName = null;

@@ -41,7 +41,7 @@ public class Fault2Tests : EngineTest
 	public void SiegesFromTheDesignConsoleRecordTheirTriesAndEachEndsWithItsDialog()
 	{
 		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
-		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", GameRun.D(("siege", GameRun.D(("prizes", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 300)))), ("times", GameRun.L(5))))))));
+		var save = GameRun.Start(GameRun.Config(null, ("bonusGames", GameRun.D(("siege", GameRun.D(("prizes", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 300)))), ("times", GameRun.L(60))))))));
 		var scene = SiegeFromTheConsole();
 		GameRun.RunOutClock(scene.Game);   // the chest not reached
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 300));
@@ -50,32 +50,10 @@ public class Fault2Tests : EngineTest
 
 		scene = SiegeFromTheConsole();
 		long basic = save.Currency.Basic.Balance;
-		EngineHost.FrameStep = Time.fixedDeltaTime;   // one physics step a frame
-		var velocity = new Vector3(-30f, 0f, 0f);
-		scene.PlayerController.Shoot(ShotType.Slap, velocity, new ShotProperties { Speed = 30f });
-		var puck = scene.Puck.GetComponent<Rigidbody>();
-		puck.position = Object.FindObjectOfType<SiegeTreasureChestDisplayer>().GetComponent<Collider>().bounds.center;   // it reaches the chest
-		puck.velocity = velocity;
-		EngineHost.RunFrame();
-		puck.velocity = Vector3.zero;   // and stops there
+		while (!scene.Game.PeriodOver) GameScenePartsTests.ShootAt(scene, Object.FindObjectOfType<SiegeTreasureChestDisplayer>());   // through the ice to the chest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 300));
 		Assert.Equal(basic + 300, save.Currency.Basic.Balance);
 		Assert.Empty(exceptions);
-	}
-
-	/// <summary>The puck, shot, stops where given (the puck analyzer judges a puck at rest) and the shot ends.</summary>
-	static void ShotStoppingAt(GameSceneController scene, ShotType type, Vector3 at)
-	{
-		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming && Object.FindObjectsOfType<TargetBehavior>().All(t => t.transform.position.x < -20f), 300));
-		var velocity = new Vector3(-30f, 0f, 0f);
-		scene.PlayerController.Shoot(type, velocity, new ShotProperties { Speed = 30f });
-		var puck = scene.Puck.GetComponent<Rigidbody>();
-		puck.position = at;
-		puck.velocity = velocity;
-		EngineHost.RunFrame();
-		puck.velocity = Vector3.zero;
-		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase != GamePhase.Aiming, 100));
-		Assert.True(EngineHost.RunUntil(() => scene.Game.GamePhase == GamePhase.Aiming, 300));
 	}
 
 	/// <summary>
@@ -94,15 +72,15 @@ public class Fault2Tests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>() != null, 500));   // the coach's intro
 		Tap.On("button_confirm");
 		var scene = Object.FindObjectOfType<GameSceneController>();
-		foreach (var type in new[] { ShotType.Wrist, ShotType.Wrist, ShotType.Slap })   // any shot, a wrist shot, a slap shot
-			ShotStoppingAt(scene, type, scene.Puck.transform.position);
+		foreach (var slap in new[] { false, false, true }) GameScenePartsTests.Shoot(scene, slap);   // any shot, a wrist shot, a slap shot
 		Assert.IsType<HitTargetTutorialModule>(Object.FindObjectOfType<TutorialModule>());
 
-		ShotStoppingAt(scene, ShotType.Wrist, scene.ArenaConstants.GoalLocation + new Vector3(0f, 0.1f, 3f));   // wide of the goal
+		GameScenePartsTests.Shoot(scene, false);   // wide of the goal
 		var target = Object.FindObjectOfType<TargetBehavior>();
 		Assert.NotNull(target);
 		Vector3 first = target.transform.position;
-		ShotStoppingAt(scene, ShotType.Wrist, target.GetComponent<Collider>().bounds.center);
+		var box = target.GetComponent<Collider>().bounds;   // at its top, on its outer side: over and past the goalie's pads
+		GameScenePartsTests.Shoot(scene, false, new Vector3(box.center.x, box.max.y - 0.01f, box.center.z + (box.center.z < 0f ? -0.14f : 0.14f)));
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TargetBehavior>() is var next && next != null && next.transform.position.z > first.z + 0.5f, 100));   // the second, on the right
 		Assert.Empty(exceptions);
 	}
