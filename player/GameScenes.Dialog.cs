@@ -1,8 +1,13 @@
 // The dialogs' and the store's parts, as their prefabs hold them: the wait dialog's cancel button, the word list that
-// the swear filter loads, the store's cells, sale screen, stamina tab and bundle tutorial, the play reward's prize
-// aspects; and the relay by which a button (the settings menu's and the inbox's switches too) tells its handler.
+// the swear filter loads, the store's cells, sale screen, stamina tab, redeem and video buttons and bundle tutorial, the
+// HUD's currency counters and store close, the play reward's prize aspects, each dialog's answer buttons (the redeem
+// dialog's code field, the ratings prompt's answers), the conflict scene's keep buttons, the post-game banner's rows and
+// the tournament summary's format labels; and the relay by which a button (the settings menu's and the inbox's switches
+// too) tells its handler.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Rebar.Ui;
 using UnityEngine;
 
@@ -35,6 +40,23 @@ namespace PlayerHost
 					s.StoreController = store;
 					s.ScrollView = Part<DynamicContentSaleScrollView>(s, "ScrollView", null, asset);
 				}, asset).gameObject;
+				// its buttons: redeem a code, watch a video for a reward
+				Part<NinePointButton>(store, "button_redeem", b => RelayClick(b, store, nameof(StoreController.RedeemCode)), asset);
+				Part<NinePointButton>(store, "button_video", b => RelayClick(b, store, nameof(StoreController.WatchVideo)), asset);
+			};
+			// the HUD's currency counters open the store on their currency's tab (the source: the scene they are in); the store
+			// opens over the scene, below the HUD, whose close button closes it
+			Setups[typeof(Hud)] = (c, asset) =>
+			{
+				var hud = (Hud)c;
+				GameObject Counter(string name, string handler) => Part<Button>(hud, name, b =>
+				{
+					var send = b.gameObject.AddComponent<SendMessageOnClick>();
+					(send.Target, send.MethodName, send.UseStringArgument, send.StringArgument) = (hud, handler, true, hud.transform.root.name);
+				}, asset).gameObject;
+				hud.BasicCurrency = Counter("BasicCurrency", nameof(Hud.AddBasicCurrency));
+				hud.PremiumCurrency = Counter("PremiumCurrency", nameof(Hud.AddPremiumCurrency));
+				Part<Button>(hud, "button_closestore", b => RelayClick(b, hud, nameof(Hud.CloseStore)), asset);
 			};
 			// out of stamina: a light for each of the day's three videos, and the button that watches one
 			Setups[typeof(NoStaminaDialog)] = (c, asset) =>
@@ -56,6 +78,116 @@ namespace PlayerHost
 					aspect.ShowWhenUsed = new[] { objects };
 				}
 			};
+			DialogButtons();
+		}
+
+		/// <summary>A dialog's button under the owner (the dialog, or a part of it), with its label, relaying its answer to the dialog's handler.</summary>
+		static NinePointButton Answer(Component owner, string name, Component dialog, string handler, bool asset) =>
+			Part<NinePointButton>(owner, name, b => { b.ModificationTarget = Part<TextBox>(b, "Label", null, asset).gameObject; RelayClick(b, dialog, handler); }, asset);
+
+		/// <summary>
+		/// The buttons of the dialogs shown by name, as their handlers take them: a dialog's buttons answer it in their order
+		/// (OK is Yes, then No; a code, a name or a streak each with its field or choice).
+		/// </summary>
+		static void DialogButtons()
+		{
+			var yesNo = new[] { ("button_confirm", "Yes"), ("button_cancel", "No") };
+			var answers = new Dictionary<Type, (string, string)[]>
+			{
+				{ typeof(NoStaminaDialog), yesNo }, { typeof(StaminaTutorialDialog), yesNo }, { typeof(MulliganDialog), yesNo },
+				{ typeof(ConfirmDialog), yesNo }, { typeof(SignInErrorDialog), yesNo }, { typeof(PromoRedemptionDialog), yesNo },
+				{ typeof(NotEnoughDialog), yesNo }, { typeof(TutorialPayoutDialog), new[] { ("button_confirm", "Yes") } },
+				{ typeof(CreditsDialog), new[] { ("button_close", "Yes") } }, { typeof(DownloadResourcesDialog), new[] { ("button_cancel", "Cancel") } },
+				{ typeof(TeamPlayNameChangeDialog), new[] { ("button_confirm", nameof(TeamPlayNameChangeDialog.AttemptChangeName)), ("button_cancel", "No") } },
+			};
+			foreach (var a in answers) AlsoSetup(a.Key, (c, asset) => ((DialogOld)c).Buttons = Array.ConvertAll(a.Value, b => Answer(c, b.Item1, c, b.Item2, asset)));
+			// short of gold shields, the player may watch a video instead (Cancel: PurchaseResultError plays one)
+			AlsoSetup(typeof(NotEnoughDialog), (c, asset) =>
+			{
+				if (c.name == "NotEnoughDialogPremium") ((DialogOld)c).Buttons = ((DialogOld)c).Buttons.Append(Answer(c, "button_video", c, "Cancel", asset)).ToArray();
+			});
+			// a promo code is typed in its field: a tap opens the keyboard
+			AlsoSetup(typeof(PromoRedemptionDialog), (c, asset) => ((PromoRedemptionDialog)c).InputTextBox = Part<TextBox>(c, "InputTextBox", box =>
+			{
+				var edit = Add(box.gameObject, typeof(EditText), asset);
+				Wire(edit, asset);
+				RelayClick(Add(box.gameObject, typeof(Button), asset), edit, nameof(EditText.ToggleEdit));
+			}, asset));
+			AlsoSetup(typeof(TeamPlayNameChangeDialog), (c, asset) =>
+				((TeamPlayNameChangeDialog)c).NameButton = Part<NinePointButton>(c, "NameButton", b => RelayClick(b, c, nameof(TeamPlayNameChangeDialog.EditName)), asset));
+			AlsoSetup(typeof(CreditsDialog), (c, asset) => Part<Button>(c, "Logo", b => RelayClick(b, c, "LogoClick"), asset));
+			// the day's smash: Smash! when it needs no video, a video for another smash or to keep a missed day's streak, or a
+			// new streak; closed, it leaves for the main menu
+			AlsoSetup(typeof(DailySmashStartDialog), (c, asset) =>
+			{
+				var dialog = (DailySmashStartDialog)c;
+				GameObject State(string name) => Child(c.gameObject, name, asset);
+				(dialog.NoNeedToWatchVideo, dialog.AdditionalAttempt, dialog.MissedDay) = (State("NoNeedToWatchVideo"), State("AdditionalAttempt"), State("MissedDay"));
+				dialog.Buttons = new[]
+				{
+					Answer(dialog.NoNeedToWatchVideo.transform, "button_smash", dialog, "Yes", asset), Answer(dialog, "button_close", dialog, "No", asset),
+					Answer(dialog.AdditionalAttempt.transform, "button_video", dialog, nameof(DailySmashStartDialog.WatchVideoForDailySmash), asset),
+					Answer(dialog.MissedDay.transform, "button_video", dialog, nameof(DailySmashStartDialog.WatchVideoForKeepingStreak), asset),
+					Answer(dialog.MissedDay.transform, "button_reset", dialog, nameof(DailySmashStartDialog.ResetStreak), asset),
+				};
+			});
+			// the daily smash's prizes: on, or smash again
+			AlsoSetup(typeof(DailySmashPrizeDialog), (c, asset) =>
+			{
+				Answer(c, "button_continue", c, nameof(GameSceneDialogScreen.Continue), asset);
+				Answer(c, "button_resmash", c, nameof(DailySmashPrizeDialog.Resmash), asset);
+			});
+			// the bonus game's end: on; each outcome shows its own objects, a lost game the tries left, with another try
+			// for a video while tries are left
+			AlsoSetup(typeof(BonusGameEndSinglePrizeDialog), (c, asset) =>
+			{
+				var dialog = (BonusGameEndSinglePrizeDialog)c;
+				Answer(dialog, "button_continue", dialog, nameof(GameSceneDialogScreen.Continue), asset);
+				foreach (var aspect in dialog.DialogAspects)
+				{
+					var objects = aspect.ItemName.transform.parent;
+					objects.gameObject.SetActive(false);
+					aspect.ShowWhenUsed = new[] { objects.gameObject };
+					if (aspect.WhenToDisplay == BonusGameEndSinglePrizeDialog.Situation.Won) continue;
+					aspect.RetryIndicators = Parts<IndicatorSprite>(objects, "TryLeft", 3, asset);
+					if (aspect.WhenToDisplay == BonusGameEndSinglePrizeDialog.Situation.LostTryAgain)
+						Answer(objects, "button_retry", dialog, nameof(BonusGameEndSinglePrizeDialog.WatchVideoAndTryAgain), asset);
+				}
+			});
+			// the ratings prompt: how the player likes the game, then, liking it, whether he rates it (0), declines (1) or will later
+			Setups[typeof(RatingsPromptController)] = (c, asset) =>
+			{
+				var prompt = (RatingsPromptController)c;
+				(prompt.dialog1, prompt.dialog2) = (Child(c.gameObject, "dialog1", asset), Child(c.gameObject, "dialog2", asset));
+				prompt.dialog2.SetActive(false);
+				foreach (RatingsPromptController.RatingsPromptResults answer in Enum.GetValues(typeof(RatingsPromptController.RatingsPromptResults)))
+					MenuButton<NinePointButton>(prompt.dialog1.transform, answer.ToString(), prompt, nameof(RatingsPromptController.Answer1Submitted), asset, (int)answer);
+				foreach (var (name, response) in new[] { ("Rate", 0), ("NoThanks", 1), ("Later", 2) })
+					MenuButton<NinePointButton>(prompt.dialog2.transform, name, prompt, nameof(RatingsPromptController.Answer2Submitted), asset, response);
+			};
+			// the post-game banner's rows are copies of its prototype, each telling the banner's points for a tournament
+			Setups[typeof(TeamPlayPostGameBanner)] = (c, asset) => ((TeamPlayPostGameBanner)c).PrototypeRow =
+				Part<TournamentPostGameRow>(c, "PrototypeRow", r => r.Banner = (TeamPlayPostGameBanner)c, asset).gameObject;
+			// the summary's team rank is a format in its label ("1st PLACE"), as are the friends still needed for a prize; the
+			// friends' notes show as they apply
+			Setups[typeof(TournamentSummaryDialog)] = (c, asset) =>
+			{
+				var summary = (TournamentSummaryDialog)c;
+				summary.TeamRank = Part<UnityEngine.UI.Text>(c, "TeamRank", t => t.text = "{0} PLACE", asset);
+				summary.NotEnoughFriends = Part<UnityEngine.UI.Text>(c, "NotEnoughFriends", t => t.text = "INVITE {0} MORE {1} FOR A PRIZE", asset);
+				summary.NoFriends = Part<UnityEngine.UI.Text>(c, "NoFriends", null, asset);
+				summary.TooManyFriends = Part<UnityEngine.UI.Text>(c, "TooManyFriends", null, asset);
+				foreach (var note in new[] { summary.NotEnoughFriends, summary.NoFriends, summary.TooManyFriends }) note.gameObject.SetActive(false);
+			};
+		}
+
+		/// <summary>The conflict scene: the games in conflict, each with its keep button (the local game's 0, the other's 1).</summary>
+		static void ConflictParts(ConflictSceneController conflict)
+		{
+			conflict.LocalDisplayer = Part<ConflictGameDisplayer>(conflict, "LocalDisplayer");
+			conflict.RemoteDisplayer = Part<ConflictGameDisplayer>(conflict, "RemoteDisplayer");
+			MenuButton<NinePointButton>(conflict.LocalDisplayer, "button_keep", conflict, nameof(ConflictSceneController.ChooseGame), argument: 0);
+			MenuButton<NinePointButton>(conflict.RemoteDisplayer, "button_keep", conflict, nameof(ConflictSceneController.ChooseGame), argument: 1);
 		}
 
 		/// <summary>The store's stamina tab: the player's energy drinks, counted, and the button that drinks one.</summary>

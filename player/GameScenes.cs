@@ -77,7 +77,7 @@ namespace PlayerHost
 					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); }));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentRewards));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));
-			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene"));
+			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene", ConflictParts));
 			// the parts of each area, in their own files: they add to the tables below before the prefabs are made
 			GameParts();
 			BonusGameParts();
@@ -299,8 +299,8 @@ namespace PlayerHost
 		}
 
 		/// <summary>
-		/// The alert dialogs that Dialog.ShowAlert picks by the number of buttons (none, one, two), each button with its label,
-		/// named as LowMemoryIntegrationTest finds them (the one-button dialog and its confirm button).
+		/// The alert dialogs that Dialog.ShowAlert picks by the number of buttons (none, one, two), each button with its label
+		/// and relaying its answer, named as LowMemoryIntegrationTest finds them (the one-button dialog and its confirm button).
 		/// </summary>
 		static GameObject[] AlertDialogs()
 		{
@@ -310,7 +310,11 @@ namespace PlayerHost
 				var dialog = (DialogOld)Prefab("genericdialog_" + n + "button", typeof(DialogOld), false);
 				dialog.Buttons = new Rebar.Ui.NinePointButton[n];
 				for (int i = 0; i < n; i++)
-					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b => Part<Rebar.Ui.TextBox>(b, "Label", null, true), true);
+					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b =>
+					{
+						Part<Rebar.Ui.TextBox>(b, "Label", null, true);
+						RelayClick(b, dialog, i == 0 ? "Yes" : "No");   // ShowAlert labels the first with the yes answer, the second with the no
+					}, true);
 				prefabs[n] = dialog.gameObject;
 			}
 			return prefabs;

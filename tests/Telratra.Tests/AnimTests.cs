@@ -39,10 +39,7 @@ public class AnimTests : StartedGameTest
 	[Fact]
 	public void ADismissedPlayRewardLeavesAfterItsClosingAnimation()
 	{
-		var redeem = Object.Instantiate(Resources.Load<GameObject>("RedeemDialog")).GetComponent<PromoRedemptionDialog>();
-		redeem.Setup(Save, Hud.ActiveHud);
-		redeem.InputTextBox.Text = "FREEPUCKS";
-		redeem.Yes();
+		RedeemCode("FREEPUCKS");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PlayRewardDialog>() != null, 100));
 		EngineHost.RunFrames(60);   // it has opened
 		Object.FindObjectOfType<PlayRewardDialog>().Buttons[0].Click();

@@ -31,7 +31,7 @@ public class Audit1Tests : StartedGameTest
 		var dialog = Object.FindObjectOfType<NoStaminaDialog>();
 		Assert.Equal(new[] { "StaminaDialogCannotRefill" }, Shown);
 		Assert.All(dialog.videoLights, light => Assert.Equal(Color.white, light.color));
-		dialog.Yes();
+		Tap.On("button_confirm", dialog);
 		EngineHost.RunFrames(2);
 		Assert.NotNull(Object.FindObjectOfType<StoreController>());
 		Assert.Empty(errors);
@@ -42,7 +42,7 @@ public class Audit1GameTests : EngineTest
 {
 	static void CloseDialogs()
 	{
-		for (int i = 0; i < 10; i++) { EngineHost.RunFrames(10); foreach (var d in Object.FindObjectsOfType<DialogOld>()) d.No(); }
+		for (int i = 0; i < 10; i++) { EngineHost.RunFrames(10); foreach (var d in Object.FindObjectsOfType<DialogOld>().Where(d => !d.Dismissed)) Tap.On(d.Buttons.Last(b => b != null && b.gameObject.activeInHierarchy).name, d); }
 	}
 
 	/// <summary>J15: on the power-up screen after the VS screen the player opens the stick picker, picks, and the period starts.</summary>

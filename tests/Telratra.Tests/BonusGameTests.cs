@@ -48,7 +48,7 @@ public class BonusGameTests : EngineTest
 		Assert.True(Reach("LadderSceneLoaded", () => Object.FindObjectOfType<MainMenuSceneController>().GotoCareer()));
 		Object.FindObjectOfType<LadderController>().StartGame();
 		EngineHost.RunFrames(2);
-		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")).No();   // "Content Available": Later
+		Tap.On("Button1", Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")));   // "Content Available": Later
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 200));
 		var dialog = Object.FindObjectOfType<BonusGameDialog>();
 		Assert.Equal((int)kind, dialog.Spinner.SelectedGame);
@@ -94,7 +94,7 @@ public class BonusGameTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 200));
 		Assert.Equal(basicBefore + prize, save.Currency.Basic.Balance);
 		Assert.True(save.GameData.Season.FinishedBonusGame);
-		Assert.True(Reach("LadderSceneLoaded", () => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>().Continue()));
+		Assert.True(Reach("LadderSceneLoaded", () => Tap.On("button_continue", Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>())));
 		Assert.Empty(exceptions);
 	}
 

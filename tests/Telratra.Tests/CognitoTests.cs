@@ -52,9 +52,7 @@ public class CognitoTests : EngineTest
 	static void PressYes(string prefab)
 	{
 		Assert.True(EngineHost.RunUntil(() => Shown(prefab) != null, 100), prefab + " is not shown");
-		// a message dialog's own button; an alert's buttons are the code's
-		var confirm = Shown(prefab).GetComponentsInChildren<Rebar.Ui.Button>().FirstOrDefault(b => b.name == "button_confirm");
-		if (confirm != null) confirm.Click(); else Shown(prefab).Yes();
+		Tap.On(((DialogOld)Shown(prefab)).Buttons[0].name, Shown(prefab));   // its first button answers Yes
 		EngineHost.RunFrames(30);
 	}
 
@@ -69,7 +67,7 @@ public class CognitoTests : EngineTest
 		var until = DateTime.Now.AddSeconds(10);
 		while (MessageQueue.GameMessages.HasQueuedMessages && DateTime.Now < until)
 		{
-			Shown("genericdialog_")?.Yes();
+			if (Shown("genericdialog_") is DialogOld error && error.Buttons.Length > 0) Tap.On(error.Buttons[0].name, error);
 			EngineHost.RunFrame();
 		}
 	}
@@ -93,7 +91,8 @@ public class CognitoTests : EngineTest
 			// The recovery link's data, as RecoveryManager hands it over once downloaded.
 			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(manager.SaveDataToString(recovered), false).Code);
 			Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<ConflictSceneController>() != null, 100));
-			Object.FindObjectOfType<ConflictSceneController>().ChooseGame(choice);
+			var conflict = Object.FindObjectOfType<ConflictSceneController>();
+			Tap.On("button_keep", choice == 1 ? conflict.RemoteDisplayer : conflict.LocalDisplayer);
 			if (choice == 0) PressYes("genericdialog_");   // "You are keeping your local game ... Are you sure?"
 
 			Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<MainMenuSceneController>() != null, 100));

@@ -70,7 +70,7 @@ public class DialogPartsTests : StartedGameTest
 		Cells(store.Screens.Single(s => s.Tab.TagToDisplay == "bundle").ScrollView)[0].GetComponentInChildren<NinePointButton>().Click();
 		Assert.Equal(3, Save.Inventory[VectorBlade]);
 		Assert.True(Save.Prefs.GetHasSeenTutorial("ShopTutorialDialog"));
-		Hud.ActiveHud.CloseStore();
+		Tap.On("button_closestore", Hud.ActiveHud);
 		EngineHost.RunFrames(2);
 		OpenStore(bundle);
 		Assert.Null(Object.FindObjectOfType<BundleTutorial>());
@@ -98,10 +98,7 @@ public class DialogPartsTests : StartedGameTest
 	[Fact]
 	public void APlayRewardShowsItsPrizesAspect()
 	{
-		var redeem = Object.Instantiate(Resources.Load<GameObject>("RedeemDialog")).GetComponent<PromoRedemptionDialog>();
-		redeem.Setup(Save, Hud.ActiveHud);
-		redeem.InputTextBox.Text = "FREEPUCKS";
-		redeem.Yes();
+		RedeemCode("FREEPUCKS");
 		EngineHost.RunFrames(5);
 		var aspects = Object.FindObjectOfType<PlayRewardDialog>().Aspects;
 		var shown = Assert.Single(aspects, a => a.ShowWhenUsed[0].activeSelf);
@@ -114,8 +111,7 @@ public class DialogPartsTests : StartedGameTest
 	public void ARewardedVideoWaitsInTheWaitDialogWhichCanBeCancelled()
 	{
 		var store = OpenStore(null);
-		store.WatchVideo();
-		EngineHost.RunFrames(1);
+		Tap.On("button_video", store);
 		var wait = Object.FindObjectOfType<WaitDialog>();
 		Assert.True(wait.CancelButtonVisible);
 		wait.Buttons[1].Click();

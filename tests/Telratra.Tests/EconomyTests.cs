@@ -33,6 +33,20 @@ public abstract class StartedGameTest : EngineTest
 		base.Dispose();
 	}
 
+	/// <summary>The player opens the store from the HUD's silver pucks, taps redeem, types the code in the redeem dialog's field and taps OK.</summary>
+	protected static void RedeemCode(string code)
+	{
+		if (!Hud.ActiveHud.StoreIsOpen) Tap.On("BasicCurrency", Hud.ActiveHud);
+		EngineHost.RunFrames(3);
+		Tap.On("button_redeem");
+		EngineHost.RunFrames(3);
+		var dialog = UnityEngine.Object.FindObjectOfType<PromoRedemptionDialog>();
+		Tap.On("InputTextBox", dialog);
+		EngineHost.TypeOnKeyboard(code);
+		EngineHost.RunFrame();
+		Tap.On("button_confirm", dialog);
+	}
+
 	protected static List<object> L(params object[] items) => new List<object>(items);
 	protected static Dictionary<string, object> D(params (string, object)[] pairs) => pairs.ToDictionary(p => p.Item1, p => p.Item2);
 	static Dictionary<string, object> Unlocked(params int[] ids) => ids.ToDictionary(id => id.ToString(), id => (object)D(("Unlocked", Beat("1"))));
@@ -96,16 +110,10 @@ public class EconomyTests : StartedGameTest
 		Assert.Empty(Shown);   // a purchase the player did not pay is no error to show
 	}
 
-	/// <summary>Opens the store's redeem dialog (its button), enters a code, and closes what it shows.</summary>
+	/// <summary>Redeems the code in the store and closes what it shows.</summary>
 	void Redeem(string code)
 	{
-		if (!Hud.ActiveHud.StoreIsOpen) Hud.ActiveHud.OpenStore(null, "menu");
-		EngineHost.RunFrames(3);
-		UnityEngine.Object.FindObjectOfType<StoreController>().RedeemCode();
-		EngineHost.RunFrames(3);
-		var dialog = UnityEngine.Object.FindObjectOfType<PromoRedemptionDialog>();
-		dialog.InputTextBox.Text = code;
-		dialog.Yes();
+		RedeemCode(code);
 		EngineHost.RunFrames(5);
 		MessageQueue.GameMessages.Clear();
 	}

@@ -27,7 +27,7 @@ public class GameScenePartsTests : EngineTest
 		for (int i = 0; i < 10; i++)
 		{
 			EngineHost.RunFrames(10);
-			foreach (var d in Object.FindObjectsOfType<DialogOld>()) d.No();
+			foreach (var d in Object.FindObjectsOfType<DialogOld>().Where(d => !d.Dismissed)) Tap.On(d.Buttons.Last(b => b != null && b.gameObject.activeInHierarchy).name, d);   // "OK", "Later"
 		}
 	}
 
@@ -147,7 +147,7 @@ public class GameScenePartsTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashStartDialog>() != null, 500));
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		EngineHost.RunFrames(10);
-		Object.FindObjectOfType<DailySmashStartDialog>().Yes();   // "Smash!"
+		Tap.On("button_smash", Object.FindObjectOfType<DailySmashStartDialog>());
 		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
 		EngineHost.FrameStep = Time.fixedDeltaTime;
 		var block = Object.FindObjectsOfType<DailySmashIceBlockDisplayer>().Single(b => b.IceBlock.Prize != null);
@@ -165,7 +165,7 @@ public class GameScenePartsTests : EngineTest
 		Assert.Equal("1", shown.Aspects.Single(a => a.WhenToDisplay == Prize.Type.CurrencyBasic).QuantityText.Text);
 		Assert.Equal(basicBefore + 500, save.Currency.Basic.Balance);
 		// smash again: no video comes (the ad stand-in has no fill), so the player is offered to pay in silver pucks instead
-		Object.FindObjectOfType<DailySmashPrizeDialog>().Resmash();
+		Tap.On("button_resmash", Object.FindObjectOfType<DailySmashPrizeDialog>());
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>()?.Message.StartsWith("A video couldn't be loaded") == true, 300));
 		Assert.Empty(exceptions);
 	}
@@ -197,7 +197,7 @@ public class GameScenePartsTests : EngineTest
 		CloseDialogs();
 		Object.FindObjectOfType<LadderController>().StartGame();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<Dialog>() != null, 300));
-		Object.FindObjectOfType<DialogOld>()?.No();   // "Content Available" (once a run): later
+		if (Object.FindObjectOfType<DialogOld>() is DialogOld later) Tap.On("Button1", later);   // "Content Available" (once a run): later
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 300));
 		var dialog = Object.FindObjectOfType<BonusGameDialog>();
 		Assert.False(dialog.Buttons.Single().interactable);   // spinning
@@ -257,7 +257,7 @@ public class GameScenePartsTests : EngineTest
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		var game = Assert.IsType<TutorialGame>(scene.Game);
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>() != null, 500));   // the coach's intro
-		Object.FindObjectOfType<DialogOld>().Yes();
+		Tap.On("button_confirm", Object.FindObjectOfType<DialogOld>());
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TutorialModule>() is AnyShotTutorialModule, 100));
 
 		Shoot(scene, ShotType.Wrist, false);   // any shot
@@ -274,7 +274,7 @@ public class GameScenePartsTests : EngineTest
 		NotificationCenter.DefaultCenter.AddObserver(n => ladder = true, "LadderSceneLoaded");
 		GameRun.RunOutClock(game);   // practice complete: the payout
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TutorialPayoutDialog>() != null, 300));
-		Object.FindObjectOfType<TutorialPayoutDialog>().Yes();
+		Tap.On("button_confirm", Object.FindObjectOfType<TutorialPayoutDialog>());
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
 		Assert.Empty(exceptions);
 	}

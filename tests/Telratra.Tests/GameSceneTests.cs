@@ -143,7 +143,7 @@ public class GameSceneTests : EngineTest
 		NotificationCenter.DefaultCenter.AddObserver(n => menu = true, MainMenuSceneController.LoadedNotification);
 
 		Object.FindObjectOfType<PauseScreen>().GotoMainMenu();
-		Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")).Yes();   // "Forfeit Game: Are you sure?"
+		Tap.On("Button0", Object.FindObjectsOfType<Dialog>().Single(d => d.name.StartsWith("genericdialog_2button")));   // "Forfeit Game: Are you sure?"
 		Assert.True(EngineHost.RunUntil(() => menu, 200));
 		Assert.Equal(1, game.SaveGame.Stats.Data.CurrentLosingGameStreak);   // counted a loss
 	}

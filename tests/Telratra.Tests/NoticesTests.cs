@@ -32,6 +32,9 @@ public class NoticesTests : EngineTest
 		RatingsPromptManager.Instance.ShowRatingsPromptMessage(true);   // the design console's "show now"
 		EngineHost.RunFrames(2);
 		Assert.NotNull(Object.FindObjectOfType<RatingsPromptController>());
+		Tap.On("LoveIt");   // the player likes the game; asked to rate it, later
+		Tap.On("Later");
+		Assert.Null(Object.FindObjectOfType<RatingsPromptController>());
 	}
 
 	static MainMenuSceneController Start()

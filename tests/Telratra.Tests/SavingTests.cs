@@ -88,7 +88,7 @@ public class SavingTests : EngineTest
 		Assert.Equal(SaveManager<MainData, SaveGame>.SaveResult.Error, manager.SaveData(forceSave: true));
 
 		// The user keeps the remote game; the next sync resolves to it, and the backing reports success.
-		Object.FindObjectOfType<ConflictSceneController>().ChooseGame(1);
+		Tap.On("button_keep", Object.FindObjectOfType<ConflictSceneController>().RemoteDisplayer);
 		var resolution = manager.Backing.ConflictHandler(local, remote, "sync:1");
 		Assert.Equal(ConflictResolutionType.NewData, resolution.Type);
 		manager.Backing.PutData(resolution.NewData);

@@ -40,7 +40,7 @@ public class ServerTests : EngineTest
 		menu.GotoVersusScreen();
 		EngineHost.RunFrames(5);
 		var question = Object.FindObjectsOfType<Dialog>().SingleOrDefault(d => d.name.StartsWith("genericdialog_2button"));   // "Download Required"
-		if (accept) question?.Yes(); else question.No();
+		if (!accept || question != null) Tap.On(accept ? "Button0" : "Button1", question);
 		EngineHost.RunUntil(() => versus != null, 300);
 		return versus;
 	}

@@ -91,7 +91,7 @@ public class StartTests : EngineTest
 		["tournaments"] = (m => { m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; m.GotoTeamPlay(); }, TournamentRegistrationSceneController.LoadedNotification, typeof(TournamentRegistrationSceneController)),
 		["versus"] = (m => m.GotoVersusScreen(), "Download RequiredA download is required to play versus mode.", typeof(Dialog)),
 		["daily smash"] = (m => { DailySmashConfig(); m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); m.DailySmash(); }, "GameSceneLoaded", typeof(GameSceneController)),
-		["store"] = (m => m.Hud.AddBasicCurrency("MainMenu"), Hud.StoreWillOpenNotification, typeof(StoreController)),
+		["store"] = (m => Tap.On("BasicCurrency", m.Hud), Hud.StoreWillOpenNotification, typeof(StoreController)),
 		["settings"] = (m => m.SettingsDisplayer.Open(), null, typeof(SettingsMenu)),
 		["credits"] = (m => { m.SettingsDisplayer.Open(); EngineHost.RunFrames(2); Object.FindObjectOfType<SettingsMenu>().SendMessage("ShowCredits"); }, "Credits", typeof(CreditsDialog)),
 		["inbox"] = (m => m.InboxDisplayer.OpenInbox(), "inbox", typeof(Rebar.Sauron.InboxDisplayer)),

@@ -97,16 +97,23 @@ public class TeamPlayTests : EngineTest
 		NotificationCenter.DefaultCenter.AddObserver(n => { foreach (var p in (Dictionary<Tournament, int>)n.UserInfo[TeamPlay.TournamentsToPointsKey]) submitted[p.Key] = p.Value; },
 			TeamPlay.PointsSubmittedNotification);
 		Belvaren.Instance.LoadTestData(GameRun.Config());
+		save.Prefs.SetHasSeenTutorial("UsePowerupsTutorialDialog", true);   // a player who knows the power-ups: no hint between periods
 		var game = new SeasonGame(save);
 		var scene = GameRun.OpenScene(save, game);
-		for (int period = 0; period < game.PeriodsPerGame; period++)
+		while (!game.GameOver)   // each period after its screens (VS, power-ups) and its countdown: a goal, then the clock runs out
 		{
-			game.StartPeriod();
+			Assert.True(EngineHost.RunUntil(() => { ContinueScreens(); return game.PeriodStarted && !game.PeriodOver; }, 1000));
 			GameRun.Shot(scene, true);
 			GameRun.RunOutClock(game);
 		}
 		Assert.True(EngineHost.RunUntil(() => submitted.Count > 0, 300));
 		return game.GetScoreAfterAllBonuses(SeasonGame.HumanPlayerIndex);
+	}
+
+	/// <summary>The player goes on from each game-scene screen shown but the game-over screen.</summary>
+	static void ContinueScreens()
+	{
+		foreach (var screen in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (!(screen is SeasonGameOverScreen)) screen.Continue();
 	}
 
 	[Fact]
@@ -185,6 +192,8 @@ public class TeamPlayTests : EngineTest
 		var submitted = new Dictionary<Tournament, int>();
 
 		int points = PlayGame(submitted);
+		// the game-over screen's banner has a row for the tournament, with the game's points
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<TournamentPostGameRow>().Any(r => r.PointsStatus.text == "+" + points.ToString("N0")), 100));
 		BannerOverlays.AllowBanners = true;   // as the end screen's dismissal does: the points banner shows them
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TeamPlayPointsContributedBanner>()?.Points.Text == points.ToString("N0"), 30));
 
@@ -232,7 +241,7 @@ public class TeamPlayTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => (summary = Object.FindObjectOfType<TournamentSummaryDialog>()) != null, 600));
 
 		Assert.Equal(TournamentState.Completed, tournament.State);
-		Assert.Equal(("1st", "1st"), (summary.TeamMVPRank.text, summary.LeagueMVPRank.text));
+		Assert.Equal(("1st PLACE", "1st", "1st"), (summary.TeamRank.text, summary.TeamMVPRank.text, summary.LeagueMVPRank.text));
 		summary.ViewSeason();
 		EngineHost.RunFrames(100);
 		// the default prize tables: team rank 1 wins 2000 pucks, team MVP rank 1 25 shields, league MVP rank 1 100 shields
