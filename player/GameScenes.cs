@@ -81,12 +81,7 @@ namespace PlayerHost
 					c.PlayButton = Part<UnityEngine.UI.Button>(c, "PlayButton", b => OnClick(b, c, nameof(c.Play))); }));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", c => { TournamentRewards(c); BackButton(c); }));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));
-			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene", c =>
-			{
-				// a keep button under each game: the local one (0) and the other device's or the recovered one (1)
-				RelayClick(Part<Rebar.Ui.Button>(c, "button_keep_local"), c, nameof(ConflictSceneController.ChooseGame), 0);
-				RelayClick(Part<Rebar.Ui.Button>(c, "button_keep_remote"), c, nameof(ConflictSceneController.ChooseGame), 1);
-			}));
+			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene", ConflictParts));
 			// the parts of each area, in their own files: they add to the tables below before the prefabs are made
 			GameParts();
 			BonusGameParts();
@@ -309,8 +304,8 @@ namespace PlayerHost
 		}
 
 		/// <summary>
-		/// The alert dialogs that Dialog.ShowAlert picks by the number of buttons (none, one, two), each button with its label,
-		/// named as LowMemoryIntegrationTest finds them (the one-button dialog and its confirm button).
+		/// The alert dialogs that Dialog.ShowAlert picks by the number of buttons (none, one, two), each button with its label
+		/// and relaying its answer, named as LowMemoryIntegrationTest finds them (the one-button dialog and its confirm button).
 		/// </summary>
 		static GameObject[] AlertDialogs()
 		{
@@ -323,7 +318,7 @@ namespace PlayerHost
 					dialog.Buttons[i] = Part<Rebar.Ui.NinePointButton>(dialog, n == 1 ? "button_confirm" : "Button" + i, b =>
 					{
 						Part<Rebar.Ui.TextBox>(b, "Label", null, true);
-						RelayClick(b, dialog, i == 0 ? nameof(Dialog.Yes) : nameof(Dialog.No));   // the first answers yes, the second no
+						RelayClick(b, dialog, i == 0 ? "Yes" : "No");   // ShowAlert labels the first with the yes answer, the second with the no
 					}, true);
 				prefabs[n] = dialog.gameObject;
 			}

@@ -71,7 +71,7 @@ public class DialogPartsTests : StartedGameTest
 		Cells(store.Screens.Single(s => s.Tab.TagToDisplay == "bundle").ScrollView)[0].GetComponentInChildren<NinePointButton>().Click();
 		Assert.Equal(3, Save.Inventory[VectorBlade]);
 		Assert.True(Save.Prefs.GetHasSeenTutorial("ShopTutorialDialog"));
-		Hud.ActiveHud.CloseStore();
+		Tap.On("button_closestore", Hud.ActiveHud);
 		EngineHost.RunFrames(2);
 		OpenStore(bundle);
 		Assert.Null(Object.FindObjectOfType<BundleTutorial>());
@@ -103,14 +103,9 @@ public class DialogPartsTests : StartedGameTest
 	[Fact]
 	public void APlayRewardShowsItsPrizesAspect()
 	{
-		var store = OpenStore(null);
 		foreach (var (code, prize) in new[] { ("FREEPUCKS", "CurrencyBasic 500"), ("FREESHIELDS", "CurrencyPremium 10") })
 		{
-			store.RedeemCode();
-			EngineHost.RunFrames(3);
-			var redeem = Object.FindObjectOfType<PromoRedemptionDialog>();
-			redeem.InputTextBox.Text = code;
-			redeem.Yes();
+			RedeemCode(code);
 			EngineHost.RunFrames(5);
 			var dialog = Object.FindObjectOfType<PlayRewardDialog>();
 			Assert.Equal(new[] { prize }, ShownPrizes(dialog));   // the second shows only its own
@@ -124,8 +119,7 @@ public class DialogPartsTests : StartedGameTest
 	public void ARewardedVideoWaitsInTheWaitDialogWhichCanBeCancelled()
 	{
 		var store = OpenStore(null);
-		store.WatchVideo();
-		EngineHost.RunFrames(1);
+		Tap.On("button_video", store);
 		var wait = Object.FindObjectOfType<WaitDialog>();
 		Assert.True(wait.CancelButtonVisible);
 		wait.Buttons[1].Click();

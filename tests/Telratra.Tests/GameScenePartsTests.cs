@@ -27,7 +27,7 @@ public class GameScenePartsTests : EngineTest
 		for (int i = 0; i < 10; i++)
 		{
 			EngineHost.RunFrames(10);
-			foreach (var d in Object.FindObjectsOfType<DialogOld>()) d.No();
+			foreach (var d in Object.FindObjectsOfType<DialogOld>().Where(d => !d.Dismissed)) Tap.On(d.Buttons.Last(b => b != null && b.gameObject.activeInHierarchy).name, d);   // "OK", "Later"
 		}
 	}
 
@@ -142,7 +142,7 @@ public class GameScenePartsTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashStartDialog>() != null, 500));
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		EngineHost.RunFrames(10);
-		Object.FindObjectOfType<DailySmashStartDialog>().Yes();   // "Smash!"
+		Tap.On("button_smash", Object.FindObjectOfType<DailySmashStartDialog>());
 		Assert.True(EngineHost.RunUntil(() => scene.Game.PeriodStarted, 500));
 		EngineHost.FrameStep = Time.fixedDeltaTime;
 		foreach (var block in Object.FindObjectsOfType<DailySmashIceBlockDisplayer>().Where(b => b.IceBlock.Prize != null).ToList())
@@ -189,7 +189,7 @@ public class GameScenePartsTests : EngineTest
 		CloseDialogs();
 		Tap.On("button_smash");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<Dialog>() != null, 300));
-		Object.FindObjectOfType<DialogOld>()?.No();   // "Content Available" (once a run): later
+		if (Object.FindObjectOfType<DialogOld>() is DialogOld later) Tap.On("Button1", later);   // "Content Available" (once a run): later
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameDialog>() != null, 300));
 		var dialog = Object.FindObjectOfType<BonusGameDialog>();
 		Assert.False(dialog.Buttons.Single().interactable);   // spinning
@@ -245,7 +245,7 @@ public class GameScenePartsTests : EngineTest
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		var game = Assert.IsType<TutorialGame>(scene.Game);
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>() != null, 500));   // the coach's intro
-		Object.FindObjectOfType<DialogOld>().Yes();
+		Tap.On("button_confirm", Object.FindObjectOfType<DialogOld>());
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TutorialModule>() is AnyShotTutorialModule, 100));
 
 		Shoot(scene, false);   // any shot
@@ -269,7 +269,7 @@ public class GameScenePartsTests : EngineTest
 		NotificationCenter.DefaultCenter.AddObserver(n => ladder = true, "LadderSceneLoaded");
 		GameRun.RunOutClock(game);   // practice complete: the payout
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TutorialPayoutDialog>() != null, 300));
-		Object.FindObjectOfType<TutorialPayoutDialog>().Yes();
+		Tap.On("button_confirm", Object.FindObjectOfType<TutorialPayoutDialog>());
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<LadderController>() != null, 500));
 		Assert.Empty(exceptions);
 	}

@@ -67,7 +67,8 @@ public class SauronServerTests : EngineTest
 			EngineHost.LoadFirstScene(GameScenes.FirstScene);
 			Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<ConflictSceneController>() != null, 1000));
 			Assert.Equal("DATA RECOVERY", Object.FindObjectOfType<ConflictSceneController>().Title.Text);
-			Tap.On(keep == 1 ? "button_keep_remote" : "button_keep_local");
+			var conflict = Object.FindObjectOfType<ConflictSceneController>();
+			Tap.On("button_keep", keep == 1 ? conflict.RemoteDisplayer : conflict.LocalDisplayer);
 			if (keep == 0)   // "You are keeping your local game and discarding the recovery data. ... Are you sure?"
 			{
 				Assert.True(EngineHost.RunUntil(() => Shown("Are you sure?") != null, 100));
