@@ -39,8 +39,9 @@ namespace GameServers
 		public string MinimumVersion { get; set; }
 		/// <summary>The inbox, in the form InboxMessage reads (messageID, title, action...).</summary>
 		public List<JSONObject> Messages { get; } = new List<JSONObject>();
-		/// <summary>The link RecoveryManager opens: the app's scheme, then the key.</summary>
-		public const string RecoveryLinkFormat = "nhlsmash://recovery?";
+		/// <summary>The link RecoveryManager opens: its own RecoveryURLFormat (the app's scheme), then the key.</summary>
+		public static readonly string RecoveryLinkFormat = (string)typeof(RecoveryManager)
+			.GetField("RecoveryURLFormat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 		/// <summary>The recovery link of the last game data uploaded.</summary>
 		public string LastRecoveryLink { get; private set; }
 		// Uploaded game data by key, kept for the process: the server outlives a run of the app (a restart).

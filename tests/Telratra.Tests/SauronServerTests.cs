@@ -88,7 +88,7 @@ public class SauronServerTests : EngineTest
 	[Fact]
 	public void ARecoveryLinkWhoseKeyTheServerDoesNotHoldShowsNoData()
 	{
-		EngineHost.LaunchURL = "nhlsmash://recovery?0123456789abcdef";
+		EngineHost.LaunchURL = GameServers.SauronServer.RecoveryLinkFormat + "0123456789abcdef";
 		EndGameRun();   // the run starts with the link
 		Start();
 		Assert.True(EngineHost.RunUntil(() => Shown("No Data") != null, 300));
