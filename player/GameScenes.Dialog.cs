@@ -2,8 +2,8 @@
 // the swear filter loads, the store's cells, sale screen, stamina tab, redeem and video buttons and bundle tutorial, the
 // HUD's currency counters and store close, the play reward's prize aspects, each dialog's answer buttons (the redeem
 // dialog's code field, the ratings prompt's answers), the conflict scene's keep buttons, the post-game banner's rows and
-// the tournament summary's format labels; and the relay by which a button (the settings menu's and the inbox's switches
-// too) tells its handler.
+// standings button, the tournament summary's format labels and buttons, the Facebook connect dialog's buttons; and the
+// relay by which a button (the settings menu's and the inbox's switches too) tells its handler.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -162,6 +162,10 @@ namespace PlayerHost
 			// the post-game banner's rows are copies of its prototype, each telling the banner's points for a tournament
 			Setups[typeof(TeamPlayPostGameBanner)] = (c, asset) => ((TeamPlayPostGameBanner)c).PrototypeRow =
 				Part<TournamentPostGameRow>(c, "PrototypeRow", r => r.Banner = (TeamPlayPostGameBanner)c, asset).gameObject;
+			// its standings button goes on to team play with the end screen, whose animator it skips
+			Companions[typeof(SeasonGameOverScreen)] = new[] { typeof(Animator) };
+			AlsoSetup(typeof(TeamPlayPostGameBanner), (c, asset) => ((TeamPlayPostGameBanner)c).StandingsButton =
+				UiButton(c, "StandingsButton", c, nameof(TeamPlayPostGameBanner.GoToTeamPlay), asset).gameObject);
 			// the summary's team rank is a format in its label ("1st PLACE"), as are the friends still needed for a prize; the
 			// friends' notes show as they apply
 			Setups[typeof(TournamentSummaryDialog)] = (c, asset) =>
@@ -172,7 +176,13 @@ namespace PlayerHost
 				summary.NoFriends = Part<UnityEngine.UI.Text>(c, "NoFriends", null, asset);
 				summary.TooManyFriends = Part<UnityEngine.UI.Text>(c, "TooManyFriends", null, asset);
 				foreach (var note in new[] { summary.NotEnoughFriends, summary.NoFriends, summary.TooManyFriends }) note.gameObject.SetActive(false);
+				// on to the season's standings, invite friends, or close (No): closed either way, it awards the prizes
+				summary.Buttons = new[] { ("ViewSeasonButton", nameof(summary.ViewSeason)), ("InviteButton", nameof(summary.InviteFriends)), ("CloseButton", "No") }
+					.Select(b => UiButton(c, b.Item1, c, b.Item2, asset)).ToArray();
 			};
+			// connecting with Facebook to play with friends: Connect (Yes) signs in, No Thanks declines
+			Setups[typeof(FacebookConnectWithFriendsDialog)] = (c, asset) => ((DialogNew)c).Buttons = new[] { ("ConnectButton", "Yes"), ("NoThanksButton", "No") }
+				.Select(b => UiButton(c, b.Item1, c, b.Item2, asset)).ToArray();
 		}
 
 		/// <summary>The conflict scene: the games in conflict, each with its keep button (the local game's 0, the other's 1).</summary>

@@ -66,9 +66,17 @@ namespace PlayerHost
 				board.ScrollView = Part<ScrollRect>(board, "ScrollView", s => s.gameObject.AddComponent<RectTransform>(), asset);
 				board.ScrollView.content = Child(board.ScrollView.gameObject, "Content", asset).AddComponent<RectTransform>();
 				board.ScrollViewContent = board.ScrollView.content;
-				board.RowPrototype = Part<TournamentLeaderboardRow>(board.ScrollViewContent, "RowPrototype", r => r.gameObject.AddComponent<RectTransform>(), asset).gameObject;
-				board.MyRowPrototype = Part<TournamentLeaderboardRow>(board.ScrollViewContent, "MyRowPrototype", r => r.gameObject.AddComponent<RectTransform>(), asset).gameObject;
+				// a row is a button: a team's opens its MVPs, a player's his profile
+				void Row(TournamentLeaderboardRow r) { r.gameObject.AddComponent<RectTransform>(); OnClick(r.gameObject.AddComponent<Button>(), r, nameof(r.Click)); }
+				board.RowPrototype = Part<TournamentLeaderboardRow>(board.ScrollViewContent, "RowPrototype", Row, asset).gameObject;
+				board.MyRowPrototype = Part<TournamentLeaderboardRow>(board.ScrollViewContent, "MyRowPrototype", Row, asset).gameObject;
 			};
+			// the friends' header invites friends (the Facebook sign-in asked first)
+			AlsoSetup(typeof(TournamentLeaderboardController), (c, asset) =>
+			{
+				var header = ((TournamentLeaderboardController)c).FriendsHeader;
+				UiButton(header, "InviteButton", header, nameof(header.InviteFriends), asset);
+			});
 		}
 
 		/// <summary>
@@ -82,9 +90,36 @@ namespace PlayerHost
 			home.Scroller = Part<ScrollRect>(home, "Scroller", s => s.gameObject.AddComponent<RectTransform>());
 			home.Scroller.content = Child(home.Scroller.gameObject, "Content", false).AddComponent<RectTransform>();
 			home.EntryPrototype = Part<TournamentHomeEntry>(home.Scroller.content, "EntryPrototype", e => e.gameObject.AddComponent<RectTransform>()).gameObject;
+			// an entry's panel for its tournament's state is a button: join a running one, view the standings of one joined or
+			// finished, set or clear an upcoming one's reminder
+			var entry = home.EntryPrototype.GetComponent<TournamentHomeEntry>();
+			foreach (var (panel, handler) in new[] { (entry.NotJoined.gameObject, nameof(entry.JoinTournament)), (entry.Joined.gameObject, nameof(entry.ViewStandings)),
+				(entry.Finished.gameObject, nameof(entry.ViewStandings)), (entry.Upcoming, nameof(entry.RemindMe)), (entry.UpcomingReminderScheduled, nameof(entry.RemindMe)) })
+				OnClick(panel.AddComponent<Button>(), entry, handler);
 			TournamentRewards(home);
 			BackButton(home);
 		}
+
+		/// <summary>
+		/// The prizes scene's ways in: the fee's button, or, where inviting a friend lets the player in, the invitation's and
+		/// the gold shields' buttons; with too few friends for a friend prize, a button that invites them.
+		/// </summary>
+		static void TournamentPrizes(TournamentPrizesSceneController prizes)
+		{
+			prizes.NonFriendJoin = Child(prizes.gameObject, "NonFriendJoin", false);
+			UiButton(prizes.NonFriendJoin.transform, "EnterButton", prizes, nameof(prizes.EnterTournament));
+			prizes.FriendJoin = Child(prizes.gameObject, "FriendJoin", false);
+			UiButton(prizes.FriendJoin.transform, "InviteButton", prizes, nameof(prizes.EnterTournamentByInvitingAFriend));
+			UiButton(prizes.FriendJoin.transform, "PremiumButton", prizes, nameof(prizes.EnterTournamentByPayingPremium));
+			prizes.NotEnoughFriends = Child(prizes.gameObject, "NotEnoughFriends", false);
+			UiButton(prizes.NotEnoughFriends.transform, "InviteButton", prizes, nameof(prizes.InviteFriends));
+			TournamentRewards(prizes);
+			BackButton(prizes);
+		}
+
+		/// <summary>A uGUI button under the owner whose click calls the target's handler.</summary>
+		static Button UiButton(Component owner, string name, Component target, string handler, bool asset = false) =>
+			Part<Button>(owner, name, b => OnClick(b, target, handler), asset);
 
 		/// <summary>
 		/// The tournament scenes that a player may see first in a session tell him of rewards and of an ended tournament

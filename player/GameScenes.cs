@@ -79,7 +79,7 @@ namespace PlayerHost
 				c => { c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
 					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); BackButton(c);
 					c.PlayButton = Part<UnityEngine.UI.Button>(c, "PlayButton", b => OnClick(b, c, nameof(c.Play))); }));
-			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", c => { TournamentRewards(c); BackButton(c); }));
+			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentPrizes));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene", ConflictParts));
 			// the parts of each area, in their own files: they add to the tables below before the prefabs are made

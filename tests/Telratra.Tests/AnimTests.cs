@@ -29,7 +29,7 @@ public class AnimTests : StartedGameTest
 	[Fact]
 	public void CreditsCloseTheSettingsAndShow()
 	{
-		Object.FindObjectOfType<MainMenuSceneController>().SettingsDisplayer.Open();
+		Tap.On("button_settings");
 		EngineHost.RunFrames(3);
 		GameObject.Find("menu_settings(Clone)/MenuWithVibration/Credits").GetComponent<Rebar.Ui.Button>().Click();
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<SettingsMenu>() == null && Object.FindObjectOfType<CreditsDialog>() != null, 100));

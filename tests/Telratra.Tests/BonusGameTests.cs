@@ -146,9 +146,9 @@ public class BonusGameTests : EngineTest
 		PlayFromLadder(BonusGame.Kind.HardestShot, GameRun.D(("hardestShot", GameRun.D(("time", 5), ("prizes", GameRun.L(Coins(100))), ("speeds", GameRun.L(20))))));
 		GameRun.RunOutClock(scene.Game);   // no shot: nothing won
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 200));
-		Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>().WatchVideoAndTryAgain();   // its button is issue 24's
+		Tap.On("button_retry", Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>());
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DialogOld>()?.Message.StartsWith("A video couldn't be loaded") == true, 3000));
-		Object.FindObjectOfType<DialogOld>().No();   // its buttons are issue 24's
+		Tap.On("Button1", Object.FindObjectOfType<DialogOld>());   // No
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 100));
 		Assert.Empty(exceptions);
 	}

@@ -60,7 +60,7 @@ public class CognitoTests : EngineTest
 	static void SignIn(MainMenuSceneController menu)
 	{
 		FB.TestLogIn("1001", "Test Skater", null, DateTime.Now.AddDays(1));
-		menu.FacebookSignIn();
+		Tap.On("button_signin");
 		PressYes("SignInDialog");
 		Assert.Equal("1001", TelratraSaveManager.Instance.CurrentSaveGame.Identity.ID);
 		// The main menu then logs in to team play behind a wait dialog; where that fails, the player closes its error.
@@ -119,7 +119,7 @@ public class CognitoTests : EngineTest
 			var backing = TelratraSaveManager.Instance.Backing;
 			Assert.Equal(1, backing.ProviderCount);   // the Facebook login is linked to the sync service
 
-			Object.FindObjectOfType<MainMenuSceneController>().FacebookSignIn();
+			Tap.On("button_switchaccount");
 			PressYes("SwitchAccountDialog");
 
 			Assert.Equal(IdentityProvider.State.NotAuthenticated, IdentityProviderFacebook.Instance.AuthenticationState);

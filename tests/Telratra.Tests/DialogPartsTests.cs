@@ -35,9 +35,10 @@ public class DialogPartsTests : StartedGameTest
 		return catalogue;
 	}
 
-	StoreController OpenStore(StoreItem item)
+	/// <summary>The player opens the store from the HUD's silver pucks.</summary>
+	static StoreController OpenStore()
 	{
-		Hud.ActiveHud.OpenStore(item, "test");
+		Tap.On("BasicCurrency", Hud.ActiveHud);
 		EngineHost.RunFrames(3);
 		return Object.FindObjectOfType<StoreController>();
 	}
@@ -48,7 +49,7 @@ public class DialogPartsTests : StartedGameTest
 	[Fact]
 	public void TheStoreShowsTheSaleAndEachTabsItems()
 	{
-		var store = OpenStore(null);
+		var store = OpenStore();
 		var sale = Assert.Single(Cells(store.SaleScreen.transform));
 		Assert.Equal("Vector Blade x3", sale.Name.Text);
 		Assert.Equal("300", sale.Price.Text);
@@ -64,8 +65,12 @@ public class DialogPartsTests : StartedGameTest
 	{
 		Save.Prefs.PlayedTutorial = true;
 		Save.Currency.Basic.AwardInGame(300);
-		var bundle = Belvaren.Instance.Store.GetItems("bundle")[0];
-		var store = OpenStore(bundle);   // as the main menu's "ShopTutorialDialog" does
+		GameRun.MenuAgain();   // the menu tells of the new bundle ("ShopTutorialDialog"), whose OK opens the store at it
+		DialogOld told = null;
+		Assert.True(EngineHost.RunUntil(() => (told = Object.FindObjectsOfType<DialogOld>().FirstOrDefault(d => d.name.StartsWith("ShopTutorialDialog"))) != null, 100));
+		Tap.On("button_confirm", told);
+		EngineHost.RunFrames(3);
+		var store = Object.FindObjectOfType<StoreController>();
 		Assert.Same(store, Object.FindObjectOfType<BundleTutorial>().Controller);
 
 		Cells(store.Screens.Single(s => s.Tab.TagToDisplay == "bundle").ScrollView)[0].GetComponentInChildren<NinePointButton>().Click();
@@ -73,7 +78,7 @@ public class DialogPartsTests : StartedGameTest
 		Assert.True(Save.Prefs.GetHasSeenTutorial("ShopTutorialDialog"));
 		Tap.On("button_closestore", Hud.ActiveHud);
 		EngineHost.RunFrames(2);
-		OpenStore(bundle);
+		OpenStore();
 		Assert.Null(Object.FindObjectOfType<BundleTutorial>());
 		Assert.Empty(exceptions);
 	}
@@ -81,7 +86,7 @@ public class DialogPartsTests : StartedGameTest
 	[Fact]
 	public void TheStaminaTabsDrinkButtonDrinksAnEnergyDrinkUntilStaminaIsFull()
 	{
-		var store = OpenStore(null);
+		var store = OpenStore();
 		store.Screens.Single(s => s.Tab.TagToDisplay == "stamina").Tab.Click();
 		Save.GameData.Stamina.Stamina = Save.GameData.Stamina.MaxStamina - 1;
 		EngineHost.RunFrames(2);
@@ -118,7 +123,7 @@ public class DialogPartsTests : StartedGameTest
 	[Fact]
 	public void ARewardedVideoWaitsInTheWaitDialogWhichCanBeCancelled()
 	{
-		var store = OpenStore(null);
+		var store = OpenStore();
 		Tap.On("button_video", store);
 		var wait = Object.FindObjectOfType<WaitDialog>();
 		Assert.True(wait.CancelButtonVisible);

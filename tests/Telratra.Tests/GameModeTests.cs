@@ -36,6 +36,24 @@ static class GameRun
 		return save;
 	}
 
+	/// <summary>A player back for another game: the tutorial played, the first visit's hints seen.</summary>
+	public static void Returning(SaveGame save)
+	{
+		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "UsePowerupsTutorialDialog" }) save.Prefs.SetHasSeenTutorial(seen, true);
+		save.Prefs.PlayedTutorial = true;
+	}
+
+	/// <summary>The main menu loaded again, as a returning player finds it: its buttons show for the player's state.</summary>
+	public static MainMenuSceneController MenuAgain()
+	{
+		bool loaded = false;
+		NotificationCenter.DefaultCenter.AddObserver(n => loaded = true, MainMenuSceneController.LoadedNotification);
+		SceneLoadHelper.LoadWithBusyIndicator("MainMenu", MainMenuSceneController.LoadedNotification, TelratraSaveManager.Instance.CurrentSaveGame);
+		Assert.True(EngineHost.RunUntil(() => loaded, 500));
+		EngineHost.RunFrames(3);   // its Start, and the buttons it shows after it
+		return UnityEngine.Object.FindObjectOfType<MainMenuSceneController>();
+	}
+
 	/// <summary>Loads GameScene with the game, as the ladder and the legal screen do.</summary>
 	public static GameSceneController OpenScene(SaveGame save, Game game)
 	{

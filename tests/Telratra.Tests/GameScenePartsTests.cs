@@ -34,7 +34,7 @@ public class GameScenePartsTests : EngineTest
 	/// <summary>The player taps each game-scene screen shown (power-ups) on until the period starts (the camera intro, the countdown).</summary>
 	static void ContinueToPeriod(Game game)
 	{
-		Assert.True(EngineHost.RunUntil(() => { foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) s.Continue(); return game.PeriodStarted && !game.PeriodOver; }, 500));
+		Assert.True(EngineHost.RunUntil(() => { foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (s != null) GameRun.GoOn(s); return game.PeriodStarted && !game.PeriodOver; }, 500));
 	}
 
 	/// <summary>The player taps each game-scene screen shown (VS, power-ups, game over) on until none is left.</summary>
@@ -52,8 +52,7 @@ public class GameScenePartsTests : EngineTest
 	{
 		var save = GameRun.Start(config ?? GameRun.Config());
 		MessageQueue.SystemMessages.Clear();   // "No Game Data": the signed configuration is not here
-		foreach (var seen in new[] { "ShopTutorialDialog", "FacebookSignInDialog", "UsePowerupsTutorialDialog" }) save.Prefs.SetHasSeenTutorial(seen, true);
-		save.Prefs.PlayedTutorial = true;
+		GameRun.Returning(save);
 		return save;
 	}
 
@@ -138,7 +137,8 @@ public class GameScenePartsTests : EngineTest
 		var save = ReturningPlayer(GameRun.Config(null, ("dailySmash", GameRun.D(("prizeLists", GameRun.D(("coins", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 500)))),
 			("shields", GameRun.L(GameRun.D(("currency", "premium"), ("quantity", 10)))))), ("days", GameRun.L(day, day, day, day, day, day, day))))));
 		long basicBefore = save.Currency.Basic.Balance;
-		Object.FindObjectOfType<MainMenuSceneController>().DailySmash();
+		GameRun.MenuAgain();   // a returning player's menu shows the daily smash
+		Tap.On("button_dailysmash");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashStartDialog>() != null, 500));
 		var scene = Object.FindObjectOfType<GameSceneController>();
 		EngineHost.RunFrames(10);

@@ -26,7 +26,7 @@ public class LockerRoomTests : StartedGameTest
 		editor.Name = "Gordie";
 		editor.Name = "Pisshead";   // refused by the build's bad-word list
 		editor.Number = "a09";
-		editor.SetSkinColor(2);
+		Tap.On("SkinColor2", editor);
 		Assert.Equal("Gordie", editor.Name);
 		Assert.Equal("That name is unavailable", Shown.Single().Substring("ERROR".Length));
 

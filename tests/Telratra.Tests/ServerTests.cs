@@ -37,7 +37,9 @@ public class ServerTests : EngineTest
 	{
 		VersusSceneController versus = null;
 		NotificationCenter.DefaultCenter.AddObserver(n => versus = (VersusSceneController)n.Sender, VersusSceneController.LoadedNotification);
-		menu.GotoVersusScreen();
+		GameRun.Returning(menu.SaveGame);   // versus opens after the tutorial and the power-ups' hint
+		GameRun.MenuAgain();
+		Tap.On("button_versus");
 		EngineHost.RunFrames(5);
 		var question = Object.FindObjectsOfType<Dialog>().SingleOrDefault(d => d.name.StartsWith("genericdialog_2button"));   // "Download Required"
 		if (!accept || question != null) Tap.On(accept ? "Button0" : "Button1", question);
@@ -82,7 +84,7 @@ public class ServerTests : EngineTest
 	{
 		var menu = Start();
 		Assert.Null(GotoVersus(menu, false));
-		Assert.True(menu != null);
+		Assert.NotNull(Object.FindObjectOfType<MainMenuSceneController>());
 		Assert.Equal(0, GameScenes.ContentService.TokenRequests);
 	}
 

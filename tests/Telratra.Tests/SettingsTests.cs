@@ -12,7 +12,7 @@ public class SettingsTests : EngineTest
 	{
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
-		Object.FindObjectOfType<MainMenuSceneController>().SettingsDisplayer.Open();
+		Tap.On("button_settings");
 		EngineHost.RunFrames(2);
 		return Object.FindObjectOfType<SettingsMenu>();
 	}

@@ -48,7 +48,7 @@ public class SocialTests : StartedGameTest
 		Tap.On("Quests");
 		Tap.On("CloseMenu");
 		Assert.Null(Object.FindObjectOfType<GameServicesMenu>());
-		Hud.ActiveHud.OpenStore(null, "test");
+		Tap.On("BasicCurrency", Hud.ActiveHud);
 		EngineHost.RunFrames(3);
 		Object.FindObjectOfType<StoreController>().Screens.Single(s => s.Tab.TagToDisplay == "stamina").Tab.Click();
 		Save.GameData.Stamina.Stamina = Save.GameData.Stamina.MaxStamina - 2;

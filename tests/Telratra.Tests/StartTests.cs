@@ -88,9 +88,11 @@ public class StartTests : EngineTest
 		["locker room"] = (m => Tap.On("button_lockerroom"), "LockerRoomSceneLoaded", typeof(LockerRoomController)),
 		["team play"] = (m => Tap.On("button_teamplaywarning"), "teamplayForeshadow_coach_0", typeof(DialogOld)),   // locked: its warning shows
 		// a new player (the main menu has logged him in to team play) registers first
-		["tournaments"] = (m => { m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; m.GotoTeamPlay(); }, TournamentRegistrationSceneController.LoadedNotification, typeof(TournamentRegistrationSceneController)),
-		["versus"] = (m => m.GotoVersusScreen(), "Download RequiredA download is required to play versus mode.", typeof(Dialog)),
-		["daily smash"] = (m => { DailySmashConfig(); m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); m.DailySmash(); }, "GameSceneLoaded", typeof(GameSceneController)),
+		// the menu shows team play once unlocked, versus and the daily smash after the tutorial: the player back with them
+		["tournaments"] = (m => { m.SaveGame.GameData.TeamPlay.UnlockedTeamPlay = true; GameRun.MenuAgain(); Tap.On("button_teamplay"); }, TournamentRegistrationSceneController.LoadedNotification, typeof(TournamentRegistrationSceneController)),
+		["versus"] = (m => { GameRun.Returning(m.SaveGame); GameRun.MenuAgain(); Tap.On("button_versus"); }, "Download RequiredA download is required to play versus mode.", typeof(Dialog)),
+		["daily smash"] = (m => { DailySmashConfig(); m.SaveGame.GameData.SetPlayerTeamIdentifier(Team.DefaultTeam.Identifier); GameRun.Returning(m.SaveGame); GameRun.MenuAgain(); Tap.On("button_dailysmash"); },
+			"GameSceneLoaded", typeof(GameSceneController)),
 		["store"] = (m => Tap.On("BasicCurrency", m.Hud), Hud.StoreWillOpenNotification, typeof(StoreController)),
 		["settings"] = (m => Tap.On("button_settings"), null, typeof(SettingsMenu)),
 		["credits"] = (m => { Tap.On("button_settings"); EngineHost.RunFrames(2); Tap.On("Credits"); }, "Credits", typeof(CreditsDialog)),

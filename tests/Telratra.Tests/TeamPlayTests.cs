@@ -1,3 +1,5 @@
+using Facebook.Unity;
+using Rebar.Saving;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
@@ -12,20 +14,19 @@ using Object = UnityEngine.Object;
 public class TeamPlayTests : EngineTest
 {
 	SaveGame save;
-	MainMenuSceneController menu;
 	readonly List<string> exceptions = new List<string>();
 	Application.LogCallback log;
 
-	/// <summary>Starts the game to the main menu, with team play unlocked (as the ladder unlocks it) and a team chosen.</summary>
+	/// <summary>Starts the game to the main menu, with team play unlocked (as the ladder unlocks it) and a team chosen: the menu, shown again, has its button.</summary>
 	void StartGame()
 	{
 		Application.logMessageReceived += log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
 		save = TelratraSaveManager.Instance.CurrentSaveGame;
-		menu = Object.FindObjectOfType<MainMenuSceneController>();
 		save.GameData.TeamPlay.UnlockedTeamPlay = true;
 		save.GameData.SetPlayerTeamIdentifier(Team.Teams[0].Identifier);
+		GameRun.MenuAgain();
 	}
 
 	public override void Dispose()
@@ -36,7 +37,7 @@ public class TeamPlayTests : EngineTest
 		Assert.Empty(exceptions);   // no job leaves an exception in the game's log
 	}
 
-	/// <summary>Does what a button does and runs until the scene it loads is up.</summary>
+	/// <summary>Taps a button (or more) and runs until the scene it loads is up.</summary>
 	static T Loads<T>(string loadedNotification, Action press) where T : Object
 	{
 		bool loaded = false;
@@ -53,7 +54,7 @@ public class TeamPlayTests : EngineTest
 	/// </summary>
 	RegistrationScreenController Registration()
 	{
-		var registration = Loads<RegistrationScreenController>(TournamentRegistrationSceneController.LoadedNotification, menu.GotoTeamPlay);
+		var registration = Loads<RegistrationScreenController>(TournamentRegistrationSceneController.LoadedNotification, () => Tap.On("button_teamplay"));
 		// the tutorial's screens one after the other, Done on the last; past it the tutorial closes
 		TournamentTutorialDialog tutorial = null;
 		Assert.True(EngineHost.RunUntil(() => (tutorial = Object.FindObjectOfType<TournamentTutorialDialog>()) != null, 300));
@@ -79,7 +80,7 @@ public class TeamPlayTests : EngineTest
 
 	TournamentPrizesSceneController Prizes(TournamentHomeEntry entry)
 	{
-		return Loads<TournamentPrizesSceneController>(TournamentPrizesSceneController.LoadedNotification, entry.JoinTournament);
+		return Loads<TournamentPrizesSceneController>(TournamentPrizesSceneController.LoadedNotification, () => Tap.On("NotJoined", entry));
 	}
 
 	/// <summary>Registers, enters the running tournament from the home scene (its fee paid) and comes to its standings.</summary>
@@ -87,7 +88,7 @@ public class TeamPlayTests : EngineTest
 	{
 		Register();
 		var prizes = Prizes(RunningEntry());
-		Loads<TournamentStandingsSceneController>(TournamentStandingsSceneController.LoadedNotification, prizes.EnterTournament);
+		Loads<TournamentStandingsSceneController>(TournamentStandingsSceneController.LoadedNotification, () => Tap.On("EnterButton", prizes));
 		return prizes.Tournament;
 	}
 
@@ -113,7 +114,7 @@ public class TeamPlayTests : EngineTest
 	/// <summary>The player goes on from each game-scene screen shown but the game-over screen.</summary>
 	static void ContinueScreens()
 	{
-		foreach (var screen in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (!(screen is SeasonGameOverScreen)) screen.Continue();
+		foreach (var screen in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (screen != null && !(screen is SeasonGameOverScreen)) GameRun.GoOn(screen);
 	}
 
 	[Fact]
@@ -175,13 +176,35 @@ public class TeamPlayTests : EngineTest
 		int fee = (int)prizes.Tournament.EntryFee.BasicCurrencyFee;
 		save.Currency.Basic.AwardInGame(fee - 1 - save.Currency.Basic.Balance);   // a new player has none
 
-		prizes.EnterTournament();
+		Tap.On("EnterButton", prizes);
 		EngineHost.RunFrames(30);
 
 		Assert.Equal(fee - 1, save.Currency.Basic.Balance);
 		Assert.False(prizes.Tournament.Registered);
 		Assert.NotNull(Object.FindObjectOfType<NotEnoughDialog>());
 		Assert.NotNull(Object.FindObjectOfType<TournamentPrizesSceneController>());
+	}
+
+	[Fact]
+	public void InvitingFriendsFromThePrizesConnectsWithFacebookFirst()
+	{
+		FB.TestLogIn("1001", "Test Skater", new[] { "public_profile", "user_friends" }, DateTime.Now.AddDays(1), new Dictionary<string, string> { { "2001", "Pat" } });
+		StartGame();
+		try
+		{
+			Register();
+			var prizes = Prizes(RunningEntry());
+			Tap.On("InviteButton", prizes.NotEnoughFriends.transform);   // too few friends for a friend prize
+			FacebookConnectWithFriendsDialog connect = null;
+			Assert.True(EngineHost.RunUntil(() => (connect = Object.FindObjectOfType<FacebookConnectWithFriendsDialog>()) != null, 100));
+			Tap.On("ConnectButton", connect);
+			Assert.True(EngineHost.RunUntil(() => IdentityProviderFacebook.Instance.Authenticated, 300));
+		}
+		finally
+		{
+			IdentityProviderFacebook.Instance.Logout(null);
+			FB.LogOut();
+		}
 	}
 
 	[Fact]
@@ -195,29 +218,30 @@ public class TeamPlayTests : EngineTest
 		int points = PlayGame(submitted);
 		// the game-over screen's banner has a row for the tournament, with the game's points
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<TournamentPostGameRow>().Any(r => r.PointsStatus.text == "+" + points.ToString("N0")), 100));
-		BannerOverlays.AllowBanners = true;   // as the end screen's dismissal does: the points banner shows them
-		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TeamPlayPointsContributedBanner>()?.Points.Text == points.ToString("N0"), 30));
+		// its standings button: on from the end screen (the points banner shows them) to the tournaments' home
+		Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () =>
+		{
+			Tap.On("StandingsButton", Object.FindObjectOfType<TeamPlayPostGameBanner>());
+			Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<TeamPlayPointsContributedBanner>()?.Points.Text == points.ToString("N0"), 30));
+		});
 
 		Assert.True(points > 0);
 		Assert.Equal(points, submitted[tournament]);
 		Assert.Equal(points, tournament.PlayerScore.Value);
 		Assert.Equal((1, 1, 1), (tournament.ClanScore.Rank, tournament.PlayerScore.ClanRank, tournament.PlayerScore.OverallRank));
 
-		var standings = Loads<TournamentStandingsSceneController>(TournamentStandingsSceneController.LoadedNotification,
-			() => SceneLoadHelper.LoadWithBusyIndicator("TournamentStandingsScene", TournamentStandingsSceneController.LoadedNotification, save,
-				TournamentStandingsSceneController.Settings(tournament)));
-		standings.SetTeamsTabDisplayed(true);
-		EngineHost.RunFrames(30);
+		var standings = Loads<TournamentStandingsSceneController>(TournamentStandingsSceneController.LoadedNotification, () => Tap.On("Joined", RunningEntry()));
+		EngineHost.RunFrames(30);   // on the teams' tab
 		var rows = Object.FindObjectsOfType<TournamentLeaderboardRow>().Where(r => r.Score != null).ToList();
 		Assert.Equal(Team.Teams.Length, rows.Count);   // every team, the player's first with his points
 		var team = rows.Single(r => r.Score.Name == Team.Teams[0].Name);
 		Assert.Equal(("1", points), (team.Rank.text, (int)team.Score.Value));
 
-		team.Click();   // the team's MVPs
+		Tap.On(team.name, team);   // the team's MVPs
 		EngineHost.RunFrames(30);
 		var mvp = Object.FindObjectsOfType<TournamentLeaderboardRow>().Single(r => r.Score is PlayerScore);
 		Assert.Equal(("Skater", "1", points), (mvp.Score.Name, mvp.Rank.text, (int)mvp.Score.Value));
-		mvp.Click();   // his profile, with the trophies he has won and the tournaments he has played
+		Tap.On(mvp.name, mvp);   // his profile, with the trophies he has won and the tournaments he has played
 		EngineHost.RunFrames(30);
 		var profile = (TournamentProfileController)standings.Aspects.Single(a => a.WhenToDisplay == TournamentContentScreen.Type.Profile).Displayer;
 		Assert.Equal(("Skater", "1", "0"), (profile.Name.text, profile.SeasonsPlayed.text, profile.SeasonsWon.text));
@@ -237,13 +261,13 @@ public class TeamPlayTests : EngineTest
 		int basic = save.Currency.Basic.Balance, premium = save.Currency.Premium.Balance;
 
 		TimeUtil.TimeOffset = TimeSpan.FromDays(8);   // as the design console's time screen moves the clock: the week is over
-		Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, menu.GotoTeamPlay);
+		Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () => Tap.On("button_back"));   // from the standings
 		TournamentSummaryDialog summary = null;
 		Assert.True(EngineHost.RunUntil(() => (summary = Object.FindObjectOfType<TournamentSummaryDialog>()) != null, 600));
 
 		Assert.Equal(TournamentState.Completed, tournament.State);
 		Assert.Equal(("1st PLACE", "1st", "1st"), (summary.TeamRank.text, summary.TeamMVPRank.text, summary.LeagueMVPRank.text));
-		summary.ViewSeason();
+		Tap.On("ViewSeasonButton", summary);
 		EngineHost.RunFrames(100);
 		// the default prize tables: team rank 1 wins 2000 pucks, team MVP rank 1 25 shields, league MVP rank 1 100 shields
 		Assert.Equal((basic + 2000, premium + 125), (save.Currency.Basic.Balance, save.Currency.Premium.Balance));
