@@ -55,6 +55,10 @@ namespace PlayerHost
 				profile.TeamPlayTrophies = Parts<NewTrophyDisplayer>(profile, "TeamPlayTrophy", 3, asset);
 				profile.SinglePlayerTrophies = Parts<NewTrophyDisplayer>(profile, "Trophy", ProfileTrophyDisplayers, asset);
 				profile.EditNameButton = Part<Button>(profile, "EditNameButton", b => OnClick(b, profile, nameof(profile.NameChange)), asset);
+				// the switch that shows the player's Facebook picture to others
+				profile.FacebookSettingUI = Child(profile.gameObject, "FacebookSettingUI", asset);
+				profile.FacebookPreferenceButton = Part<Toggle>(profile.FacebookSettingUI.transform, "FacebookPreferenceButton",
+					t => EngineHost.AddPersistentListener(t.onValueChanged, profile, nameof(profile.ToggleFacebookPreference)), asset);
 			};
 			// a leaderboard's rows (the player's own too) are copies of prototypes that show a score
 			var leaderboard = Setups[typeof(TournamentLeaderboardController)];
@@ -115,6 +119,18 @@ namespace PlayerHost
 			UiButton(prizes.NotEnoughFriends.transform, "InviteButton", prizes, nameof(prizes.InviteFriends));
 			TournamentRewards(prizes);
 			BackButton(prizes);
+		}
+
+		/// <summary>The standings' tabs, one on at a time (the teams' first), each telling the scene that its rankings are shown.</summary>
+		static void StandingsTabs(TournamentStandingsSceneController standings)
+		{
+			var group = Part<ToggleGroup>(standings, "Tabs");
+			foreach (var tab in new[] { "Teams", "Friends", "LeagueMVPs" })
+				Part<Toggle>(group, tab + "Tab", t =>
+				{
+					(t.group, t.isOn) = (group, tab == "Teams");
+					EngineHost.AddPersistentListener(t.onValueChanged, standings, "Set" + tab + "TabDisplayed");
+				});
 		}
 
 		/// <summary>A uGUI button under the owner whose click calls the target's handler.</summary>

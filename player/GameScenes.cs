@@ -77,7 +77,7 @@ namespace PlayerHost
 				c => { Part<RegistrationScreenController>(c, "RegistrationScreen"); BackButton(c); }));
 			EngineHost.RegisterScene("TournamentStandingsScene", () => Scene<TournamentStandingsSceneController>("TournamentStandingsScene",
 				c => { c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
-					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); BackButton(c);
+					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); BackButton(c); StandingsTabs(c);
 					c.PlayButton = Part<UnityEngine.UI.Button>(c, "PlayButton", b => OnClick(b, c, nameof(c.Play))); }));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentPrizes));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));

@@ -30,7 +30,7 @@ namespace UnityEngine
 		/// Gives an event a persistent call to a method of the target (no arguments), as a scene file or prefab holds one
 		/// (the editor's UnityEventTools.AddPersistentListener): a copy made by Instantiate calls the copy's target.
 		/// </summary>
-		public static void AddPersistentListener(Events.UnityEvent unityEvent, Object target, string methodName) { unityEvent.AddPersistentListener(target, methodName); }
+		public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName) { unityEvent.AddPersistentListener(target, methodName); }
 		public static void LoadFirstScene(string name) { Engine.LoadScene(name, false); }
 		public static void RunFrame() { Engine.Frame(); }
 		public static int RunFrames(int count)

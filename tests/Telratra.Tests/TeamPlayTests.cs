@@ -246,6 +246,13 @@ public class TeamPlayTests : EngineTest
 		var profile = (TournamentProfileController)standings.Aspects.Single(a => a.WhenToDisplay == TournamentContentScreen.Type.Profile).Displayer;
 		Assert.Equal(("Skater", "1", "0"), (profile.Name.text, profile.SeasonsPlayed.text, profile.SeasonsWon.text));
 		Assert.Equal(TeamPlayTrophy.WinningTeamTrophy.Name, profile.TeamPlayTrophies[2].TrophyName.text);
+
+		Tap.On("LeagueMVPsTab", standings);   // the league's MVPs: the player, first
+		EngineHost.RunFrames(30);
+		Assert.Equal(TournamentContentScreen.Type.LeagueMVPs, standings.DisplayedScreen.ContentType);
+		var leaders = Object.FindObjectsOfType<TournamentLeaderboardRow>().Where(r => r.Score is PlayerScore).ToList();   // his row, and his own row
+		Assert.NotEmpty(leaders);
+		Assert.All(leaders, r => Assert.Equal(("Skater", "1"), (r.Score.Name, r.Rank.text)));
 	}
 
 	[Fact]

@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine: uGUI selectables (Selectable, Button, Toggle, InputField). Values set are kept and
-// read back; a button clicked (OnPointerClick, as a touch lifted on it) runs its onClick listeners.
+// Stand-in for the Unity engine: uGUI selectables (Selectable, Button, Toggle, ToggleGroup, InputField). Values set are
+// kept and read back; a button clicked (OnPointerClick, as a touch lifted on it) runs its onClick listeners; a toggle
+// clicked flips isOn, and a change of isOn runs its onValueChanged listeners (a toggle of a group turned on turns the
+// group's others off; one on stays on when clicked unless the group allows none on).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -38,9 +40,39 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Toggle : Selectable
+	public class Toggle : Selectable, IPointerClickHandler
 	{
-		public bool isOn { get; set; }
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool>
+		{
+		}
+
+		public ToggleGroup group;
+		public ToggleEvent onValueChanged = new ToggleEvent();
+		[SerializeField] private bool m_IsOn;
+
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set
+			{
+				if (m_IsOn == value) return;
+				m_IsOn = value;
+				if (value && group != null)
+					foreach (var other in Object.FindObjectsOfType<Toggle>()) if (other != this && other.group == group) other.isOn = false;
+				onValueChanged.Invoke(value);
+			}
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (isActiveAndEnabled && IsInteractable() && !(m_IsOn && group != null && !group.allowSwitchOff)) isOn = !isOn;
+		}
+	}
+
+	public class ToggleGroup : UIBehaviour
+	{
+		public bool allowSwitchOff;
 	}
 
 	public class InputField : Selectable
