@@ -91,6 +91,8 @@ public class GameScenePartsTests : EngineTest
 			ContinueToPeriod(scene.Game);
 		}
 		Assert.True(EngineHost.RunUntil(() => shown.Contains("SeasonGameEndScreen"), 300));
+		ContinueScreens();   // the end screen's next: back on the ladder
+		Assert.NotNull(Object.FindObjectOfType<LadderController>());
 		Assert.Empty(exceptions);
 	}
 
