@@ -49,6 +49,8 @@ public abstract class EngineTest : IDisposable
 		saveManager.GetField("instance", Static).SetValue(null, null);
 		saveManager.GetField("savingDisabled", Static).SetValue(null, false);
 		typeof(Rebar.Util.ApplicationUtils).GetField("path", Static).SetValue(null, null);
+		// The design console's tuning, read from its save slot once per run.
+		typeof(GameplayConfigurationConstants).GetField("instance", Static).SetValue(null, null);
 		// The analytics client, set once per run.
 		typeof(Rebar.Analytics.Analytics).GetField("instance", Static).SetValue(null, null);
 		typeof(Rebar.Analytics.Analytics).GetField("fastStartAnalytics", Static).SetValue(null, null);

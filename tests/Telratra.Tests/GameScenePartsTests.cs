@@ -139,6 +139,7 @@ public class GameScenePartsTests : EngineTest
 		var save = ReturningPlayer(GameRun.Config(null, ("dailySmash", GameRun.D(("prizeLists", GameRun.D(("coins", GameRun.L(GameRun.D(("currency", "basic"), ("quantity", 500)))),
 			("shields", GameRun.L(GameRun.D(("currency", "premium"), ("quantity", 10)))))), ("days", GameRun.L(day, day, day, day, day, day, day))))));
 		long basicBefore = save.Currency.Basic.Balance;
+		GameplayConfigurationConstants.Instance.DailySmashTime = 60f;   // tuned as the design console does: time for blocks in front of both prizes
 		GameRun.MenuAgain();   // a returning player's menu shows the daily smash
 		Tap.On("button_dailysmash");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<DailySmashStartDialog>() != null, 500));
