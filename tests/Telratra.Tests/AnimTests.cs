@@ -6,13 +6,6 @@ using Object = UnityEngine.Object;
 /// <summary>The animations that the code waits on end by themselves: the builders' animators play the clips with their events.</summary>
 public class AnimTests : StartedGameTest
 {
-	readonly List<string> exceptions = new List<string>();
-
-	public AnimTests()
-	{
-		Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); };
-	}
-
 	[Fact]
 	public void TheSettingsButtonClosesTheSettingsThroughTheirClosingAnimation()
 	{

@@ -12,19 +12,8 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class BonusGameTests : EngineTest
 {
-	readonly List<string> exceptions = new List<string>();
 	SaveGame save;
 	GameSceneController scene;
-
-	public BonusGameTests() { Application.logMessageReceived += Logged; }
-
-	void Logged(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); }
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= Logged;
-		base.Dispose();
-	}
 
 	static Dictionary<string, object> Coins(int quantity) => GameRun.D(("currency", "basic"), ("quantity", quantity));
 

@@ -10,28 +10,6 @@ using Object = UnityEngine.Object;
 /// <summary>J4 and J25 through the Cognito sync bridge's stand-in (stubs/CognitoBridge): the save game kept and synced in its datasets, conflicts and sign-out.</summary>
 public class CognitoTests : EngineTest
 {
-	readonly List<string> exceptions = new List<string>();
-	readonly Application.LogCallback logged;
-
-	public CognitoTests()
-	{
-		logged = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); };
-		Application.logMessageReceived += logged;
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= logged;
-		base.Dispose();
-	}
-
-	static MainMenuSceneController Start()
-	{
-		GameScenes.Register();
-		Assert.True(GameScenes.StartToMainMenu());
-		return Object.FindObjectOfType<MainMenuSceneController>();
-	}
-
 	[Fact]
 	public void TheSaveGameIsKeptAndSyncedInTheCognitoDatasetAndTheNextStartReadsIt()
 	{

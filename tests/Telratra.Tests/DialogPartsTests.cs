@@ -6,24 +6,6 @@ using Object = UnityEngine.Object;
 /// <summary>The store (J16, J17), the play reward dialog (J21) and the wait dialog (J29) as the start's prefabs hold them.</summary>
 public class DialogPartsTests : StartedGameTest
 {
-	readonly List<string> exceptions = new List<string>();
-
-	public DialogPartsTests()
-	{
-		Application.logMessageReceived += Logged;
-	}
-
-	void Logged(string condition, string stackTrace, LogType type)
-	{
-		if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= Logged;
-		base.Dispose();
-	}
-
 	/// <summary>The catalogue with the stick bundle on sale and among the bundles, each store item with an icon the build holds.</summary>
 	protected override Dictionary<string, object> Catalogue()
 	{

@@ -14,9 +14,14 @@ using Object = UnityEngine.Object;
 public abstract class EngineTest : IDisposable
 {
 	protected static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "telratra-test-" + Environment.ProcessId);
+	/// <summary>The exceptions the game logs during the test, with their stacks.</summary>
+	protected readonly List<string> exceptions = new List<string>();
+	readonly Application.LogCallback logged;
 
 	protected EngineTest()
 	{
+		logged = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); };
+		Application.logMessageReceived += logged;
 		EngineHost.Reset();
 		if (Directory.Exists(DataFolder))
 			Directory.Delete(DataFolder, true);
@@ -107,6 +112,14 @@ public abstract class EngineTest : IDisposable
 		}
 	}
 
+	/// <summary>Starts the game to its main menu, as the start does.</summary>
+	protected static MainMenuSceneController Start()
+	{
+		PlayerHost.GameScenes.Register();
+		Assert.True(PlayerHost.GameScenes.StartToMainMenu());
+		return Object.FindObjectOfType<MainMenuSceneController>();
+	}
+
 	/// <summary>The player closes the game (scripts get OnApplicationQuit); the next run starts as a new process would, on the same data (opened with the link, if any).</summary>
 	protected static void Restart(string launchURL = null)
 	{
@@ -120,6 +133,7 @@ public abstract class EngineTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		Application.logMessageReceived -= logged;
 		Prime31.PlayGameServices.TestSignOut();   // a test's Play Games player leaves the device with it
 		EngineHost.Reset();
 	}

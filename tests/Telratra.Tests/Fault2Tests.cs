@@ -6,18 +6,6 @@ using Object = UnityEngine.Object;
 /// <summary>Issue 26: faults in the jobs' own code, second round, each driven from the start.</summary>
 public class Fault2Tests : EngineTest
 {
-	readonly List<string> exceptions = new List<string>();
-
-	public Fault2Tests() => Application.logMessageReceived += Logged;
-
-	void Logged(string condition, string stackTrace, LogType type) { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); }
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= Logged;
-		base.Dispose();
-	}
-
 	/// <summary>The design console's Game Play → Bonus Games → Siege, from the console opener of the scene shown.</summary>
 	static GameSceneController SiegeFromTheConsole()
 	{

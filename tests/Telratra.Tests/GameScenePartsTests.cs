@@ -6,21 +6,6 @@ using Object = UnityEngine.Object;
 /// <summary>The game scene's parts that the builders hold, each job run from the start through the handlers its buttons call.</summary>
 public class GameScenePartsTests : EngineTest
 {
-	readonly List<string> exceptions = new List<string>();
-
-	public GameScenePartsTests() => Application.logMessageReceived += Logged;
-
-	void Logged(string condition, string stackTrace, LogType type)
-	{
-		if (type == LogType.Exception) exceptions.Add(condition + " " + stackTrace.Split('\n').Skip(1).FirstOrDefault());
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= Logged;
-		base.Dispose();
-	}
-
 	/// <summary>The player taps each plain dialog that comes up away ("OK", "Later").</summary>
 	static void CloseDialogs()
 	{

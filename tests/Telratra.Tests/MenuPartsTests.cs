@@ -8,13 +8,6 @@ using Object = UnityEngine.Object;
 /// <summary>The menu scenes as the builders hold them (Legal, MainMenu, LadderScene, LockerRoomScene, VersusScreen), driven through their buttons.</summary>
 public class MenuPartsTests : StartedGameTest
 {
-	readonly List<string> exceptions = new List<string>();
-
-	public MenuPartsTests()
-	{
-		Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); };
-	}
-
 	protected override Dictionary<string, object> Catalogue()
 	{
 		var catalogue = base.Catalogue();

@@ -37,13 +37,6 @@ public class NoticesTests : EngineTest
 		Assert.Null(Object.FindObjectOfType<RatingsPromptController>());
 	}
 
-	static MainMenuSceneController Start()
-	{
-		GameScenes.Register();
-		Assert.True(GameScenes.StartToMainMenu());
-		return Object.FindObjectOfType<MainMenuSceneController>();
-	}
-
 	[Fact]
 	public void InboxCountsUnreadMessagesAndKeepsTheReadOnesForTheNextRun()
 	{

@@ -10,28 +10,6 @@ using Object = UnityEngine.Object;
 /// <summary>J4's data recovery and J29's house ads through the Sauron stand-in: the game's uploads, downloads and ad lists.</summary>
 public class SauronServerTests : EngineTest
 {
-	readonly List<string> exceptions = new List<string>();
-	readonly Application.LogCallback logged;
-
-	public SauronServerTests()
-	{
-		logged = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace); };
-		Application.logMessageReceived += logged;
-	}
-
-	public override void Dispose()
-	{
-		Application.logMessageReceived -= logged;
-		base.Dispose();
-	}
-
-	static MainMenuSceneController Start()
-	{
-		GameScenes.Register();
-		Assert.True(GameScenes.StartToMainMenu());
-		return Object.FindObjectOfType<MainMenuSceneController>();
-	}
-
 	/// <summary>The dialog shown with that title (the game shows titles in capitals).</summary>
 	static Dialog Shown(string title) => Object.FindObjectsOfType<Dialog>().LastOrDefault(d => d.TitleText == title.ToUpper() && !d.Dismissed);
 

@@ -26,13 +26,6 @@ public class ServerTests : EngineTest
 		base.Dispose();
 	}
 
-	static MainMenuSceneController Start()
-	{
-		GameScenes.Register();
-		Assert.True(GameScenes.StartToMainMenu());
-		return Object.FindObjectOfType<MainMenuSceneController>();
-	}
-
 	static VersusSceneController GotoVersus(MainMenuSceneController menu, bool accept)
 	{
 		VersusSceneController versus = null;

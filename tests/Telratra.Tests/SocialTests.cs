@@ -9,21 +9,8 @@ using Object = UnityEngine.Object;
 /// <summary>J20 and J25 for a signed-in test player: Play Games quests and achievements, Facebook friends and requests.</summary>
 public class SocialTests : StartedGameTest
 {
-	readonly List<string> exceptions = new List<string>();
-
-	public SocialTests()
-	{
-		Application.logMessageReceived += Logged;
-	}
-
-	void Logged(string condition, string stackTrace, LogType type)
-	{
-		if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
-	}
-
 	public override void Dispose()
 	{
-		Application.logMessageReceived -= Logged;
 		IdentityProviderFacebook.Instance.Logout(null);
 		FB.LogOut();
 		base.Dispose();

@@ -8,7 +8,6 @@ using Object = UnityEngine.Object;
 /// <summary>J1 the start from LoadingScene to the main menu, and J2 the main menu's navigation, as player/ joins the game.</summary>
 public class StartTests : EngineTest
 {
-	readonly List<string> exceptions = new List<string>();
 	readonly List<string> logs = new List<string>();
 	readonly ITestOutputHelper output;
 
@@ -21,7 +20,6 @@ public class StartTests : EngineTest
 	void Logged(string condition, string stackTrace, LogType type)
 	{
 		logs.Add(condition);
-		if (type == LogType.Exception) exceptions.Add(condition + "\n" + stackTrace);
 	}
 
 	public override void Dispose()
@@ -32,13 +30,6 @@ public class StartTests : EngineTest
 	}
 
 	static string SaveFile => Path.Combine(DataFolder, "CognitoSync", "datasets", "Main", "records", "Main");
-
-	MainMenuSceneController Start()
-	{
-		GameScenes.Register();
-		Assert.True(GameScenes.StartToMainMenu());
-		return Object.FindObjectOfType<MainMenuSceneController>();
-	}
 
 	/// <summary>The player closes the game, as Program does at the end: scripts get OnApplicationQuit.</summary>
 	static void Quit()

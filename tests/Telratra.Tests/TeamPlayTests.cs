@@ -14,15 +14,11 @@ using Object = UnityEngine.Object;
 public class TeamPlayTests : EngineTest
 {
 	SaveGame save;
-	readonly List<string> exceptions = new List<string>();
-	Application.LogCallback log;
 
 	/// <summary>Starts the game to the main menu, with team play unlocked (as the ladder unlocks it) and a team chosen: the menu, shown again, has its button.</summary>
 	void StartGame()
 	{
-		Application.logMessageReceived += log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
-		GameScenes.Register();
-		Assert.True(GameScenes.StartToMainMenu());
+		Start();
 		save = TelratraSaveManager.Instance.CurrentSaveGame;
 		save.GameData.TeamPlay.UnlockedTeamPlay = true;
 		save.GameData.SetPlayerTeamIdentifier(Team.Teams[0].Identifier);
@@ -32,7 +28,6 @@ public class TeamPlayTests : EngineTest
 	public override void Dispose()
 	{
 		TimeUtil.TimeOffset = TimeSpan.Zero;   // the design console's time adjustment, moved by the tests of an ended tournament
-		Application.logMessageReceived -= log;
 		base.Dispose();
 		Assert.Empty(exceptions);   // no job leaves an exception in the game's log
 	}
