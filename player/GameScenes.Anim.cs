@@ -20,7 +20,7 @@ namespace PlayerHost
 					new AnimatorTransition { from = "open", parameter = "Open", value = false, to = "close" },
 				};
 				((PlayRewardDialog)c).Animator = Animated(c, open);
-				((PlayRewardDialog)c).Buttons = new[] { Part<Rebar.Ui.NinePointButton>(c, "OK", b => RelayClick(b, c, "Yes"), asset) };   // it dismisses the dialog
+				((PlayRewardDialog)c).Buttons = new[] { MenuButton<Rebar.Ui.NinePointButton>(c, "OK", c, "Yes", asset) };   // it dismisses the dialog
 			});
 			// the team-play join bonus dialog opens and closes by its triggers; its spinner's spin picks the prize
 			AlsoSetup(typeof(TeamPlayJoinBonusDialog), (c, asset) => ((TeamPlayJoinBonusDialog)c).Animator =

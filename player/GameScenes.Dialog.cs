@@ -19,7 +19,7 @@ namespace PlayerHost
 		{
 			// a wait dialog has nothing to confirm: only the second button of a dialog's pair, which cancels the wait
 			Setups[typeof(WaitDialog)] = (c, asset) =>
-				((WaitDialog)c).Buttons = new NinePointButton[] { null, Part<NinePointButton>(c, "Cancel", b => RelayClick(b, c, "Cancel"), asset) };
+				((WaitDialog)c).Buttons = new NinePointButton[] { null, MenuButton<NinePointButton>(c, "Cancel", c, "Cancel", asset) };
 			// the names a player may not take, one a line (SwearFilter loads the "swearfilter" text resource)
 			EngineHost.RegisterAsset("swearfilter", new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "swearfilter.txt"))));
 			// a store cell lays out by its size, shows a sprite for each currency (in CurrencyType's order) and has a buy button
@@ -27,7 +27,7 @@ namespace PlayerHost
 			Setups[typeof(SimpleDynamicStoreItem)] = (c, asset) =>
 			{
 				((SimpleDynamicStoreItem)c).CurrencySprites = Array.ConvertAll(Enum.GetNames(typeof(CurrencyType)), Blank<Sprite>);
-				Part<NinePointButton>(c, "BuyButton", b => RelayClick(b, c, "Buy"), asset);
+				MenuButton<NinePointButton>(c, "BuyButton", c, "Buy", asset);
 			};
 			Setups[typeof(DynamicContentSaleScrollView)] = Setups[typeof(DynamicContentStoreScrollView)];
 			// the sale screen, shown by StoreController.Initialize (inactive until then): the sale's items in their scroll view
@@ -41,8 +41,8 @@ namespace PlayerHost
 					s.ScrollView = Part<DynamicContentSaleScrollView>(s, "ScrollView", null, asset);
 				}, asset).gameObject;
 				// its buttons: redeem a code, watch a video for a reward
-				Part<NinePointButton>(store, "button_redeem", b => RelayClick(b, store, nameof(StoreController.RedeemCode)), asset);
-				Part<NinePointButton>(store, "button_video", b => RelayClick(b, store, nameof(StoreController.WatchVideo)), asset);
+				MenuButton<NinePointButton>(store, "button_redeem", store, nameof(StoreController.RedeemCode), asset);
+				MenuButton<NinePointButton>(store, "button_video", store, nameof(StoreController.WatchVideo), asset);
 			};
 			// the HUD's currency counters open the store on their currency's tab (the source: the scene they are in); the store
 			// opens over the scene, below the HUD, whose close button closes it
@@ -56,13 +56,13 @@ namespace PlayerHost
 				}, asset).gameObject;
 				hud.BasicCurrency = Counter("BasicCurrency", nameof(Hud.AddBasicCurrency));
 				hud.PremiumCurrency = Counter("PremiumCurrency", nameof(Hud.AddPremiumCurrency));
-				Part<Button>(hud, "button_closestore", b => RelayClick(b, hud, nameof(Hud.CloseStore)), asset);
+				MenuButton<Button>(hud, "button_closestore", hud, nameof(Hud.CloseStore), asset);
 			};
 			// out of stamina: a light for each of the day's three videos, and the button that watches one
 			Setups[typeof(NoStaminaDialog)] = (c, asset) =>
 			{
 				((NoStaminaDialog)c).videoLights = Parts<SpriteRenderer>(c, "VideoLight", 3, asset);
-				Part<NinePointButton>(c, "WatchVideo", b => RelayClick(b, c, nameof(NoStaminaDialog.WatchVideo)), asset);
+				MenuButton<NinePointButton>(c, "WatchVideo", c, nameof(NoStaminaDialog.WatchVideo), asset);
 			};
 			// the bundle tutorial belongs to the store that shows it (StoreController sets it)
 			Empty.Add((typeof(BundleTutorial), nameof(BundleTutorial.Controller)));
@@ -114,8 +114,8 @@ namespace PlayerHost
 				RelayClick(Add(box.gameObject, typeof(Button), asset), edit, nameof(EditText.ToggleEdit));
 			}, asset));
 			AlsoSetup(typeof(TeamPlayNameChangeDialog), (c, asset) =>
-				((TeamPlayNameChangeDialog)c).NameButton = Part<NinePointButton>(c, "NameButton", b => RelayClick(b, c, nameof(TeamPlayNameChangeDialog.EditName)), asset));
-			AlsoSetup(typeof(CreditsDialog), (c, asset) => Part<Button>(c, "Logo", b => RelayClick(b, c, "LogoClick"), asset));
+				((TeamPlayNameChangeDialog)c).NameButton = MenuButton<NinePointButton>(c, "NameButton", c, nameof(TeamPlayNameChangeDialog.EditName), asset));
+			AlsoSetup(typeof(CreditsDialog), (c, asset) => MenuButton<Button>(c, "Logo", c, "LogoClick", asset));
 			// the day's smash: Smash! when it needs no video, a video for another smash or to keep a missed day's streak, or a
 			// new streak; closed, it leaves for the main menu
 			AlsoSetup(typeof(DailySmashStartDialog), (c, asset) =>

@@ -72,7 +72,7 @@ namespace PlayerHost
 			Wire(Add(script.gameObject, typeof(Button), false), false);
 		}
 
-		/// <summary>A button of the menu scenes whose click calls the target's method (as its SendMessageOnClick does).</summary>
+		/// <summary>A button (of a scene or a prefab) whose click calls the target's method, as its SendMessageOnClick does.</summary>
 		static T MenuButton<T>(Component owner, string name, Component target, string method, bool asset = false, int argument = 0) where T : Button
 		{
 			return Part<T>(owner, name, b => RelayClick(b, target, method, argument), asset);

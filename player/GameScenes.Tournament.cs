@@ -30,7 +30,7 @@ namespace PlayerHost
 			// the registration screen: the name field, the swear filter that checks it, the button that registers
 			Setups[typeof(RegistrationScreenController)] = (c, asset) =>
 			{
-				((RegistrationScreenController)c).RegistrationButton = Part<Button>(c, "RegistrationButton", b => OnClick(b, c, nameof(RegistrationScreenController.Register)), asset);
+				((RegistrationScreenController)c).RegistrationButton = UiButton(c, "RegistrationButton", c, nameof(RegistrationScreenController.Register), asset);
 				Fill(c, c.gameObject, asset, 1);
 			};
 			// the tutorial's screens, one lit step light each; the first shows, with Next (Done on the last)
@@ -45,7 +45,7 @@ namespace PlayerHost
 					dialog.Screens[i].SetActive(i == 0);
 				}
 				// Done, shown in place of Next on the last screen, is a Next past it that closes the tutorial
-				dialog.NextButton = Part<Button>(dialog, "NextButton", b => OnClick(b, dialog, nameof(dialog.Next)), asset);
+				dialog.NextButton = UiButton(dialog, "NextButton", dialog, nameof(dialog.Next), asset);
 				dialog.DoneButton = Part<Button>(dialog, "DoneButton", b => { b.gameObject.SetActive(false); OnClick(b, dialog, nameof(dialog.Next)); }, asset);
 			};
 			// the profile's team-play trophies (team MVP, league MVP, winning team) and its single-player trophies
@@ -54,7 +54,7 @@ namespace PlayerHost
 				var profile = (TournamentProfileController)c;
 				profile.TeamPlayTrophies = Parts<NewTrophyDisplayer>(profile, "TeamPlayTrophy", 3, asset);
 				profile.SinglePlayerTrophies = Parts<NewTrophyDisplayer>(profile, "Trophy", ProfileTrophyDisplayers, asset);
-				profile.EditNameButton = Part<Button>(profile, "EditNameButton", b => OnClick(b, profile, nameof(profile.NameChange)), asset);
+				profile.EditNameButton = UiButton(profile, "EditNameButton", profile, nameof(profile.NameChange), asset);
 				// the switch that shows the player's Facebook picture to others
 				profile.FacebookSettingUI = Child(profile.gameObject, "FacebookSettingUI", asset);
 				profile.FacebookPreferenceButton = Part<Toggle>(profile.FacebookSettingUI.transform, "FacebookPreferenceButton",

@@ -78,7 +78,7 @@ namespace PlayerHost
 			EngineHost.RegisterScene("TournamentStandingsScene", () => Scene<TournamentStandingsSceneController>("TournamentStandingsScene",
 				c => { c.Aspects = Aspects<TournamentStandingsSceneController.TournamentAspect, TournamentContentScreen.Type>(c,
 					t => t <= TournamentContentScreen.Type.Profile ? typeof(TournamentProfileController) : typeof(TournamentLeaderboardController)); TournamentRewards(c); BackButton(c); StandingsTabs(c);
-					c.PlayButton = Part<UnityEngine.UI.Button>(c, "PlayButton", b => OnClick(b, c, nameof(c.Play))); }));
+					c.PlayButton = UiButton(c, "PlayButton", c, nameof(c.Play)); }));
 			EngineHost.RegisterScene("TournamentPrizesScene", () => Scene<TournamentPrizesSceneController>("TournamentPrizesScene", TournamentPrizes));
 			EngineHost.RegisterScene("VersusScreen", () => Scene<VersusSceneController>("VersusScreen", VersusParts));
 			EngineHost.RegisterScene("ConflictScene", () => Scene<ConflictSceneController>("ConflictScene", ConflictParts));
@@ -516,7 +516,7 @@ namespace PlayerHost
 			{ typeof(BonusGameDialog), (c, asset) =>
 			{
 				((BonusGameDialog)c).Spinner = Part<BonusGameSpinScroller>(c, "Spinner", s => s.Dialog = (BonusGameDialog)c, asset);
-				((BonusGameDialog)c).Buttons = new[] { Part<UnityEngine.UI.Button>(c, "Play", b => OnClick(b, c, nameof(BonusGameDialog.Yes)), asset) };   // it starts the game picked
+				((BonusGameDialog)c).Buttons = new[] { UiButton(c, "Play", c, nameof(BonusGameDialog.Yes), asset) };   // it starts the game picked
 			} },
 			// the bonus game's end dialog looks as its prize and its outcome ask
 			{ typeof(BonusGameEndSinglePrizeDialog), (c, asset) =>
