@@ -87,15 +87,15 @@ namespace GameServers
 				lock (gameData) gameData.TryGetValue(parameters.GetValueOrDefault("gameDataKey") ?? "", out data);
 				if (data != null) Record(2, o => o.Write(data));
 				else Record(1, o => o.WriteUTF("No game data for this key"));
-				output.WriteByte(0);
-				output.Flush();
-				return (200, answer.ToArray());
 			}
-			Record(2, o => o.WriteUnsignedLong(ulong.TryParse(parameters.GetValueOrDefault("userID"), out var user) ? user : ++lastID));
-			Record(3, o => o.WriteUnsignedLong(ulong.TryParse(parameters.GetValueOrDefault("appInstanceID"), out var instance) ? instance : ++lastID));
-			if (parameters.GetValueOrDefault("needAppConfig") == "true")
-				Record(4, o => { o.WriteUnsignedInt(appConfigID); o.Write(ConfigFor(AppInstance.EncodeVersion(parameters.GetValueOrDefault("version")))); });
-			Record(5, o => o.WriteLong(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()));
+			else
+			{
+				Record(2, o => o.WriteUnsignedLong(ulong.TryParse(parameters.GetValueOrDefault("userID"), out var user) ? user : ++lastID));
+				Record(3, o => o.WriteUnsignedLong(ulong.TryParse(parameters.GetValueOrDefault("appInstanceID"), out var instance) ? instance : ++lastID));
+				if (parameters.GetValueOrDefault("needAppConfig") == "true")
+					Record(4, o => { o.WriteUnsignedInt(appConfigID); o.Write(ConfigFor(AppInstance.EncodeVersion(parameters.GetValueOrDefault("version")))); });
+				Record(5, o => o.WriteLong(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()));
+			}
 			output.WriteByte(0);
 			output.Flush();
 			return (200, answer.ToArray());
