@@ -54,7 +54,7 @@ public class Difference
 
 	public static void AddNewIfDifferent<T>(List<Difference> differences, string prefix, string name, T originalValue, T newValue, Func<SaveGame, T, string> formatValue = null) where T : IEquatable<T>
 	{
-		if(!originalValue.Equals(newValue))
+		if(!EqualityComparer<T>.Default.Equals(originalValue, newValue))
 		{
 			if(formatValue == null)
 			{

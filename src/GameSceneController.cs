@@ -505,7 +505,7 @@ public partial class GameSceneController : SceneController {
 		}
 	}
 
-	protected virtual void Update() {
+	protected override void Update() {
 		if (!paused) {
 			Game.Update();
 		};

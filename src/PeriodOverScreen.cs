@@ -115,7 +115,9 @@ public class PeriodOverScreen : GameSceneDialogScreen {
 		if (period < 0 || (cumulative && period == 0) || ((player2GoesLast && !cumulative) && GetPeriodsFinished(game, player) - 1 == period)) {
 			textBox.Text = "0";
 		} else	if (cumulative && GetPeriodsFinished(game, player) - (player2GoesLast? 1: 0) == period) {
-			int newPeriod = period - (player2GoesLast? 1: 0);
+			// The total before the animating team's new period, or the other team's total after its
+			// last finished period.
+			int newPeriod = period - 1;
 			// Clamps to the last period so a total after the final period does not index past
 			// PeriodsPerGame.
 			if (newPeriod >= game.PeriodsPerGame) {

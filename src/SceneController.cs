@@ -86,5 +86,11 @@ public abstract class SceneController : MonoBehaviour
 	/// </summary>
 	public virtual void NavigateBack() {
 	}
+
+	protected virtual void Update() {
+		if (Input.GetKeyUp(KeyCode.Escape) && Rebar.Sauron.SauronBehaviour.EscapePressedCanContinue()) {
+			NavigateBack();
+		}
+	}
 	#endregion	
 }

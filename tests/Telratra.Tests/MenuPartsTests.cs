@@ -100,6 +100,28 @@ public class MenuPartsTests : StartedGameTest
 		Assert.Equal("Ann", players[0].Name);
 		Assert.Same(Team.Teams[3], players[1].Team);
 	}
+
+	/// <summary>The device's Back on the main menu closes the settings, and answers the ratings prompt shown over it (later).</summary>
+	[Fact]
+	public void BackOnTheMainMenuClosesTheSettingsAndAnswersTheRatingsPrompt()
+	{
+		var menu = Object.FindObjectOfType<MainMenuSceneController>();
+		Tap.On("button_settings");
+		EngineHost.RunFrames(3);
+		Assert.True(menu.SettingsDisplayer.IsOpen);
+		EngineHost.ReleaseKey(KeyCode.Escape);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<SettingsMenu>() == null, 100));
+		Assert.False(menu.SettingsDisplayer.IsOpen);
+
+		Rebar.Sauron.RatingsPromptManager.Instance.ShowRatingsPromptMessage(true);   // the design console's "show now"
+		EngineHost.RunFrames(2);
+		Assert.NotNull(Object.FindObjectOfType<RatingsPromptController>());
+		EngineHost.ReleaseKey(KeyCode.Escape);
+		EngineHost.RunFrames(2);
+		Assert.Null(Object.FindObjectOfType<RatingsPromptController>());
+		Assert.NotNull(Object.FindObjectOfType<MainMenuSceneController>());
+		Assert.Empty(exceptions);
+	}
 }
 
 /// <summary>J33: the game's LowMemoryIntegrationTest finds the objects it presses and waits for, by their names.</summary>

@@ -1,0 +1,33 @@
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>Issue 32: faults in the jobs' own code, third round, each driven from the start.</summary>
+public class Fault3Tests : EngineTest
+{
+	/// <summary>
+	/// After a season game's first period, the screen before the second shows the computer's first period (its scores
+	/// are set in advance) and its total after that period, not after the next one.
+	/// </summary>
+	[Fact]
+	public void TheOpponentsTotalBetweenPeriodsIsItsScoreAfterThePeriodsItFinished()
+	{
+		var score = GameRun.Value(1000);   // the opponent may or may not be a playoff team
+		var save = GameRun.Start(GameRun.Config(GameRun.D(("OpponentScore", GameRun.D(("RegularSeasonGame", score), ("RegularSeasonPlayoffTeamGame", score))))));
+		MessageQueue.SystemMessages.Clear();   // "No Game Data": the signed configuration is not here
+		GameRun.Returning(save);
+		var game = new SeasonGame(save);
+		var scene = GameRun.OpenScene(save, game);
+		Assert.True(EngineHost.RunUntil(() => { foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (s != null) GameRun.GoOn(s); return game.PeriodStarted; }, 500));
+		GameRun.Shot(scene, true);
+		GameRun.RunOutClock(game);
+
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PeriodOneTwoOverScreen>() != null, 300));
+		var screen = Object.FindObjectOfType<PeriodOneTwoOverScreen>();
+		EngineHost.RunFrames(100);   // past its animations
+		Assert.Equal(game.GetScore(game.AwayPlayerIndex, 0, false).ToString("N0"), screen.OpposingScoreP1.Text);
+		Assert.Equal("-", screen.OpposingScoreP2.Text);
+		Assert.Equal(game.GetScore(game.AwayPlayerIndex, 0, true).ToString("N0"), screen.OpposingScoreTotal.Text);
+		Assert.Empty(exceptions);
+	}
+}
