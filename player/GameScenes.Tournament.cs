@@ -27,7 +27,7 @@ namespace PlayerHost
 			Setups[typeof(TournamentTimeRemainingDisplay)] = (c, asset) => Fill(c, c.gameObject, asset, 1);
 			// a tournament's prize level in dots
 			Setups[typeof(TournamentPrizeMeter)] = (c, asset) => ((TournamentPrizeMeter)c).PrizeDots = Parts<Image>(c, "PrizeDot", PrizeDots, asset);
-			// the registration screen: the name field, the swear filter that checks it, the button that registers
+			// the registration screen: the name field (a tap on it opens the keyboard), the swear filter that checks it, the button that registers
 			Setups[typeof(RegistrationScreenController)] = (c, asset) =>
 			{
 				((RegistrationScreenController)c).RegistrationButton = UiButton(c, "RegistrationButton", c, nameof(RegistrationScreenController.Register), asset);

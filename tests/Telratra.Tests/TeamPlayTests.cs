@@ -60,10 +60,18 @@ public class TeamPlayTests : EngineTest
 		return registration;
 	}
 
+	/// <summary>The player taps the registration's name field and types the name on the keyboard it opens.</summary>
+	static void TypeName(RegistrationScreenController registration, string name)
+	{
+		Tap.On("NameField", registration);
+		EngineHost.TypeOnKeyboard(name);
+		EngineHost.RunFrame();
+	}
+
 	TournamentHomeSceneController Register(string name = "Skater")
 	{
 		var registration = Registration();
-		registration.NameField.text = name;
+		TypeName(registration, name);
 		return Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () => Tap.On("RegistrationButton", registration));
 	}
 
@@ -117,7 +125,7 @@ public class TeamPlayTests : EngineTest
 	{
 		StartGame();
 		var registration = Registration();
-		registration.NameField.text = "Skater";
+		TypeName(registration, "Skater");
 		var home = Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () => Tap.On("RegistrationButton", registration));
 
 		Assert.Equal(LocalPlayerRegistrationState.ExistingPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
@@ -134,11 +142,25 @@ public class TeamPlayTests : EngineTest
 	{
 		StartGame();
 		var registration = Registration();
-		registration.NameField.text = "Skater With A Long Name";
+		TypeName(registration, "Skater With A Long Name");
 		Tap.On("RegistrationButton", registration);
 		EngineHost.RunFrames(30);
 
 		Assert.Contains(Object.FindObjectsOfType<Dialog>(), d => d.Message == "This name is too long.");
+		Assert.Equal(LocalPlayerRegistrationState.NewPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
+		Assert.Equal(0ul, save.GameData.TeamPlay.PlayerID);
+	}
+
+	[Fact]
+	public void AnEmptyNameIsRefused()
+	{
+		StartGame();
+		var registration = Registration();
+		TypeName(registration, "");
+		Tap.On("RegistrationButton", registration);
+		EngineHost.RunFrames(30);
+
+		Assert.Contains(Object.FindObjectsOfType<Dialog>(), d => d.Message.StartsWith("You need to provide a name."));
 		Assert.Equal(LocalPlayerRegistrationState.NewPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
 		Assert.Equal(0ul, save.GameData.TeamPlay.PlayerID);
 	}
