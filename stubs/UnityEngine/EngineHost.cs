@@ -62,6 +62,10 @@ namespace UnityEngine
 		public static string LaunchURL { get; set; }
 		/// <summary>The player's fingers on the screen (positions in pixels) in the next frame: Input.touches reports them then.</summary>
 		public static void Touch(params Touch[] touches) { (Input.given, Input.givenFrame) = (touches, Engine.frameCount + 1); }
+		/// <summary>The player presses the IMGUI button showing that text: GUILayout.Button answers true for it once in the next frame's OnGUI pass.</summary>
+		public static void PressGuiButton(string text) { (GUILayout.pressed, GUILayout.pressedFrame) = (text, Engine.frameCount + 1); }
+		/// <summary>The player moves the IMGUI slider beside that label (the label drawn just before it) to the value in the next frame's OnGUI pass.</summary>
+		public static void SetGuiSlider(string label, float value) { (GUILayout.slid, GUILayout.slidValue, GUILayout.slidFrame) = (label, value, Engine.frameCount + 1); }
 		public static void Reset() { Engine.Reset(); }
 	}
 
@@ -618,7 +622,7 @@ namespace UnityEngine
 			loadDestroys.Clear(); loading = false;
 			quitRequested = quitSent = inFrame = inFixed = false;
 			time = fixedTime = realtime = delta = 0;
-			frameCount = 0; Input.givenFrame = -1;
+			frameCount = 0; Input.givenFrame = -1; GUILayout.pressedFrame = GUILayout.slidFrame = -1;
 			timeScale = 1f; fixedDeltaTime = 0.02f; EngineHost.FrameStep = 0.02f;
 			EngineHost.LaunchURL = null;
 			sceneName = null;

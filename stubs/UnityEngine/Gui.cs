@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUISkin, GUIStyle, GUIContent,
-// RectOffset) and the text enums FontStyle and TextAnchor. Nothing is drawn and nobody clicks: a button answers
-// false, a toggle, text field, slider or selection grid answers the value it was given.
+// RectOffset) and the text enums FontStyle and TextAnchor. Nothing is drawn; the player's input is what the host gives
+// (EngineHost.PressGuiButton, SetGuiSlider): a button answers true once for a press of its text in the next OnGUI pass,
+// else false; a slider drawn after the label the host named takes its value (within its range) once; a toggle, text
+// field, other slider or selection grid answers the value it was given.
 namespace UnityEngine
 {
 	public enum FontStyle
@@ -106,15 +108,28 @@ namespace UnityEngine
 
 	public class GUILayout
 	{
-		public static void Label(string text, params GUILayoutOption[] options) { }
+		// The host's input for the OnGUI pass of frame pressedFrame (slidFrame): the text of the button pressed, the label of
+		// the slider moved and its value. The label drawn last is the one a slider stands beside.
+		internal static string pressed, slid, lastLabel;
+		internal static float slidValue;
+		internal static int pressedFrame = -1, slidFrame = -1;
 
-		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void Label(string text, params GUILayoutOption[] options) { lastLabel = text; }
+
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { lastLabel = text; }
 
 		public static void Box(string text, params GUILayoutOption[] options) { }
 
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+		public static bool Button(string text, params GUILayoutOption[] options) { return Pressed(text); }
 
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return Pressed(text); }
+
+		static bool Pressed(string text)
+		{
+			if (pressedFrame != Engine.frameCount || text != pressed) return false;
+			pressed = null;
+			return true;
+		}
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
 
@@ -128,7 +143,12 @@ namespace UnityEngine
 			return text != null && text.Length > maxLength ? text.Substring(0, maxLength) : text;
 		}
 
-		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
+		{
+			if (slidFrame != Engine.frameCount || lastLabel != slid) return value;
+			slid = null;
+			return Mathf.Clamp(slidValue, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
+		}
 
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
 

@@ -12,10 +12,7 @@ public class Fault2Tests : EngineTest
 		var shown = Object.FindObjectOfType<GameSceneController>();
 		var opener = GameObject.Find("button_console").GetComponent<Rebar.Ui.Button>();
 		opener.Click();
-		var console = opener.GetComponent<DesignConsoleDisplayer>();
-		foreach (var title in new[] { "Game Play", "Bonus Games", "Siege" })
-			((IEnumerable<DesignConsoleControl>)typeof(DesignConsoleScreen).GetField("controls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(console.CurrentScreen))
-				.OfType<DesignConsoleButtonControl>().First(b => b.Title == title).Click(console, console.CurrentScreen);
+		foreach (var title in new[] { "Game Play", "Bonus Games", "Siege" }) DesignConsoleTests.Press(title);
 		EngineHost.FrameStep = 0.1f;   // game time passes faster
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<GameSceneController>() is var s && s != null && s != shown && s.Game.PeriodStarted, 1000));
 		return Object.FindObjectOfType<GameSceneController>();

@@ -15,14 +15,6 @@ public class FaultGameTests : EngineTest
 		base.Dispose();
 	}
 
-	/// <summary>The controls of a design console screen, those of its shown groups included.</summary>
-	static IEnumerable<DesignConsoleControl> Controls(object holder) =>
-		((IEnumerable<DesignConsoleControl>)(holder is DesignConsoleScreen ? typeof(DesignConsoleScreen) : holder.GetType()).GetField("controls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(holder))
-		.SelectMany(c => c is DesignConsoleControlGroup ? Controls(c) : new[] { c });
-
-	internal static void Press(DesignConsoleDisplayer console, string title) =>
-		Controls(console.CurrentScreen).OfType<DesignConsoleButtonControl>().First(b => b.Title == title).Click(console, console.CurrentScreen);
-
 	/// <summary>The design console, opened by the scene's opener (shown when the console was on as the scene loaded).</summary>
 	internal static DesignConsoleDisplayer OpenConsole()
 	{
@@ -91,10 +83,10 @@ public class FaultGameTests : EngineTest
 		var save = GameRun.Start(GameRun.Config());
 		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
 		var scene = GameRun.OpenScene(save, new SeasonGame(save));
-		var console = OpenConsole();
-		Press(console, "Cameras");
-		Press(console, "Game Over Camera");
-		Press(console, "Jump to this camera");
+		OpenConsole();
+		DesignConsoleTests.Press("Cameras");
+		DesignConsoleTests.Press("Game Over Camera");
+		DesignConsoleTests.Press("Jump to this camera");
 		Assert.Equal((int)CameraController.SceneType.Gameplay_GameOver, scene.GameCamera.CameraIndex);
 	}
 
@@ -104,15 +96,15 @@ public class FaultGameTests : EngineTest
 		GameScenes.Register();
 		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
 		Assert.True(GameScenes.StartToMainMenu());
-		var console = OpenConsole();
-		Press(console, "Save: Not Saving Changes");
-		Press(console, "Slot 1...");
-		Press(console, "Use slot");   // saves the configuration to slot 1 and writes there from now on
-		console.PopScreen();
-		console.PopScreen();
-		Press(console, "Game Play");
-		Press(console, "Make Time Per Game Really Long");
-		console.HideConsole();
+		OpenConsole();
+		DesignConsoleTests.Press("Save: Not Saving Changes");
+		DesignConsoleTests.Press("Slot 1...");
+		DesignConsoleTests.Press("Use slot");   // saves the configuration to slot 1 and writes there from now on
+		DesignConsoleTests.Press("Back");
+		DesignConsoleTests.Press("Back");
+		DesignConsoleTests.Press("Game Play");
+		DesignConsoleTests.Press("Make Time Per Game Really Long");
+		DesignConsoleTests.Press("Close");
 
 		GameplayConfigurationConstants.ResetToDefaults();
 		Assert.True(GameplayConfigurationConstants.LoadFile(1));   // as the next launch loads the slot

@@ -44,28 +44,27 @@ public class IntegrationTestTests : EngineTest
 		T Control<T>(string label) where T : DesignConsoleControl => DesignConsoleTests.Controls(console.CurrentScreen).OfType<T>()
 			.First(c => (string)typeof(T).GetField("label", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(c) == label);
 
-		DesignConsoleTests.Press(console, "Rendering Stress Test");
-		Control<DesignConsoleSliderControl>("Draw Calls").SetValue(3);
-		Control<DesignConsoleSliderControl>("Goalie Test").SetValue(2);
-		EngineHost.RunFrame();
+		DesignConsoleTests.Press("Rendering Stress Test");
+		DesignConsoleTests.Slide("Draw Calls", 3);
+		DesignConsoleTests.Slide("Goalie Test", 2);
 		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name.StartsWith("Simple")).Select(r => r.sortingOrder).OrderBy(o => o));
 		Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Goalie(Clone)"));
-		console.PopScreen();
+		DesignConsoleTests.Press("Back");
 
-		DesignConsoleTests.Press(console, "Physics Test");
+		DesignConsoleTests.Press("Physics Test");
 		Control<DesignConsoleToggleControl>("Objects created").SetValue(true);
-		Control<DesignConsoleSliderControl>("Static Colliders").SetValue(3);
+		DesignConsoleTests.Slide("Static Colliders", 3);
 		Control<DesignConsoleToggleControl>("Don't Go Through Things").SetValue(true);
 		EngineHost.RunFrames(5);
 		Assert.True(GameObject.Find("DynamicPhysicsObject(Clone)").GetComponent<DontGoThroughThings>().enabled);
 		Assert.Equal(3, GameObject.Find("StaticPhysicsObject(Clone)").transform.childCount);
-		console.PopScreen();
+		DesignConsoleTests.Press("Back");
 
-		DesignConsoleTests.Press(console, "Prefab Test");
-		DesignConsoleTests.Press(console, "Toggle expensive prefab 1");   // the goalie's scene
+		DesignConsoleTests.Press("Prefab Test");
+		DesignConsoleTests.Press("Toggle expensive prefab 1");   // the goalie's scene
 		EngineHost.RunFrames(3);
 		Assert.NotNull(GameObject.Find("Loaded").GetComponent<GoalieResourceScript>());
-		DesignConsoleTests.Press(console, "Toggle expensive prefab 1");
+		DesignConsoleTests.Press("Toggle expensive prefab 1");
 		EngineHost.RunFrame();
 		Assert.Null(GameObject.Find("Loaded"));
 	}

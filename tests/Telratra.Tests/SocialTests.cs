@@ -56,10 +56,10 @@ public class SocialTests : StartedGameTest
 		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does; the opener shows from the next scene on
 		SceneLoadHelper.LoadWithBusyIndicator("MainMenu", MainMenuSceneController.LoadedNotification, Save);
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("button_console") != null, 300));
-		var console = FaultGameTests.OpenConsole();
-		foreach (var title in new[] { "User Data", "Browse Data", "Game Data", "Achievements/Quest" }) FaultGameTests.Press(console, title);
-		for (int i = 0; i < 2; i++) FaultGameTests.Press(console, "Unlock Achievement " + GameAchievements.TenWinStreak);
-		console.HideConsole();
+		FaultGameTests.OpenConsole();
+		foreach (var title in new[] { "User Data", "Browse Data", "Game Data", "Achievements/Quest" }) DesignConsoleTests.Press(title);
+		for (int i = 0; i < 2; i++) DesignConsoleTests.Press("Unlock Achievement " + GameAchievements.TenWinStreak);
+		DesignConsoleTests.Press("Close");
 		EngineHost.RunFrames(3);
 		Assert.Equal(100, Save.Currency.Basic.Balance);
 		Assert.Single(Shown, "Achievement Unlocked" + GameAchievements.TenWinStreak);
