@@ -30,4 +30,23 @@ public class Fault3Tests : EngineTest
 		Assert.Equal(game.GetScore(game.AwayPlayerIndex, 0, true).ToString("N0"), screen.OpposingScoreTotal.Text);
 		Assert.Empty(exceptions);
 	}
+
+	/// <summary>
+	/// The design console's Data Recovery: the local game, never signed in to Facebook, is loaded with a warning, and its
+	/// upload is refused.
+	/// </summary>
+	[Fact]
+	public void TheConsoleRefusesToUploadAGameWithoutAFacebookSignIn()
+	{
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
+		Start();
+		Tap.On("button_console");
+		var console = GameObject.Find("button_console").GetComponent<DesignConsoleDisplayer>();
+		DesignConsoleTests.Press("Data Recovery");
+		DesignConsoleTests.Press("Load data from local game");
+		Assert.Equal("Not signed into Facebook.", console.CurrentScreen.WindowTitle);   // the warning, over the loaded data
+		foreach (var title in new[] { "Back", "Upload...", "Upload Modified Data Now" }) DesignConsoleTests.Press(title);
+		Assert.Equal("Data without a Facebook sign in cannot be uploaded.", DesignConsoleTests.Controls(console.CurrentScreen).OfType<DesignConsoleTextControl>().Single().Text);
+		Assert.Empty(exceptions);
+	}
 }
