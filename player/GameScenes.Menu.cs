@@ -1,7 +1,8 @@
 // The menu scenes' parts: what the Legal, MainMenu, LadderScene, LockerRoomScene and VersusScreen scene files hold
 // beyond their controllers (see GameScenes.cs): the kept initialization object and its button sounds, the main menu's
 // buttons, reward notifier, daily smash button and design console openers, the ladder's rungs, the locker room's
-// skills, stats and text fields, and the character editors wired to their render parts.
+// skills, stats and text fields, and the character editors wired to their render parts, their team selectors taking
+// swipes through the scene's touch dispatcher.
 using System;
 using System.Collections.Generic;
 using Rebar.Ui;
@@ -158,34 +159,56 @@ namespace PlayerHost
 				field.Scroller = room.scrollController;
 				field.transform.SetParent(page.transform, false);
 			}
-			CharacterEditorParts(room.CharacterEditor);
+			CharacterEditorParts(room.CharacterEditor, 1f);
 			MenuButton<Button>(room, "button_next", room, nameof(LockerRoomController.GotoLadderScene));
 			BackButton(room);
+			TouchUi(room);
 		}
 
 		/// <summary>The versus screen: a character editor for each player, the button that starts the game and the back button.</summary>
 		static void VersusParts(VersusSceneController versus)
 		{
-			versus.CharacterEditors = new CharacterEditor[] { Editor<VsPlayerOneCharacterEditor>(versus, "PlayerOne"), Editor<VsPlayerTwoCharacterEditor>(versus, "PlayerTwo") };
+			versus.CharacterEditors = new CharacterEditor[] { Editor<VsPlayerOneCharacterEditor>(versus, "PlayerOne", -1f), Editor<VsPlayerTwoCharacterEditor>(versus, "PlayerTwo", 1f) };
 			MenuButton<Button>(versus, "button_smash", versus, nameof(VersusSceneController.StartGame));
 			BackButton(versus);
+			TouchUi(versus);
 		}
 
-		/// <summary>A character editor with its team selector, render parts and fields, wired to their depth.</summary>
-		static T Editor<T>(Component owner, string name) where T : CharacterEditor
+		/// <summary>
+		/// A menu scene's UI is seen through its own camera, whose touch dispatcher hands touches to the controls under the
+		/// scene's object (the whole screen), as the game scene's does: a swipe across a team selector pages it.
+		/// </summary>
+		static void TouchUi(SceneController scene)
+		{
+			FillScreen(scene.gameObject.AddComponent<SizeBehavior>());
+			Part<TouchDispatcher>(scene, "UiCamera", d => d.rootObject = scene.gameObject);
+		}
+
+		/// <summary>A character editor on its half of the screen (side -1 left, 1 right) with its team selector, render parts and fields, wired to their depth.</summary>
+		static T Editor<T>(Component owner, string name, float side) where T : CharacterEditor
 		{
 			var editor = (T)Add(Child(owner.gameObject, name, false), typeof(T), false);
 			Fill(editor, editor.gameObject, false, WireDepth);
-			CharacterEditorParts(editor);
+			CharacterEditorParts(editor, 0.5f);
+			editor.transform.localPosition = new Vector3(side * editor.GetComponent<SizeBehavior>().Size.x / 2f, 0f, 0f);
 			return editor;
 		}
 
 		/// <summary>
-		/// The team list scrolls with the team selector and holds the team pages (copies of the prototype); the name and
-		/// number buttons open their fields; a button for each skin color (0 to 3, as the design console offers) picks it.
+		/// The editor takes its share of the screen's width; its team selector is a strip across it below the player, a
+		/// logo high, paging a team (a logo's spacing) a page and settling on the nearest; the team list scrolls with the
+		/// team selector and holds the team pages (copies of the prototype); the name and number buttons open their fields;
+		/// a button for each skin color (0 to 3, as the design console offers) picks it.
 		/// </summary>
-		static void CharacterEditorParts(CharacterEditor editor)
+		static void CharacterEditorParts(CharacterEditor editor, float share)
 		{
+			var area = editor.gameObject.AddComponent<SizeBehavior>();
+			FillScreen(area);
+			area.Size = new Vector2(area.Size.x * share, area.Size.y);
+			var strip = editor.PlayerTeamSelector.GetComponent<SizeBehavior>();
+			(strip.Anchor, strip.Size) = (new Vector2(0.5f, 0.5f), new Vector2(area.Size.x, 1f));
+			strip.transform.localPosition = new Vector3(0f, -3f, 0f);
+			editor.PlayerTeamSelector.GetComponent<ScrollController>().PagingEnabled = true;
 			editor.TeamList.transform.SetParent(editor.PlayerTeamSelector.transform, false);
 			editor.PlayerTeamSelector.Prototype.transform.SetParent(editor.TeamList.transform, false);
 			RelayClick(editor.NameButton, editor, nameof(CharacterEditor.EditName));

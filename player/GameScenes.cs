@@ -376,11 +376,11 @@ namespace PlayerHost
 		static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>
 		{
 			{ typeof(Rebar.Ui.NinePoint), new[] { typeof(MeshFilter), typeof(MeshRenderer) } },
-			{ typeof(Rebar.Ui.ScrollController), new[] { typeof(Rebar.Ui.SizeBehavior) } },
-			{ typeof(LockerRoomPlayerController), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior) } },
+			{ typeof(Rebar.Ui.ScrollController), new[] { typeof(Rebar.Ui.SizeBehavior), typeof(Rebar.Ui.ControlLayer) } },   // a control the touch dispatcher hits ranks by its layer
+			{ typeof(LockerRoomPlayerController), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior), typeof(Rebar.Ui.ControlLayer) } },
 			{ typeof(LadderController), new[] { typeof(Rebar.Ui.ActionRunner) } },
 			{ typeof(Rebar.Ui.EditText), new[] { typeof(Rebar.Ui.TextBox) } },
-			{ typeof(TeamSelector), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior) } },
+			{ typeof(TeamSelector), new[] { typeof(Rebar.Ui.ScrollController), typeof(Rebar.Ui.SizeBehavior), typeof(Rebar.Ui.ControlLayer) } },
 			{ typeof(CameraController), new[] { typeof(Camera), typeof(Animator), typeof(AudioListener) } },
 			{ typeof(IndicatorSprite), new[] { typeof(SpriteRenderer) } },
 			{ typeof(DefenderController), new[] { typeof(Animator) } },

@@ -21,8 +21,11 @@ public class LockerRoomTests : StartedGameTest
 	[Fact]
 	public void TheLockerRoomChangesThePlayersLookAndTheNextLaunchHasIt()
 	{
+		Save.GameData.SetPlayerTeamIdentifier(Team.Teams[3].Identifier);
 		var room = OpenLockerRoom();
 		var editor = room.CharacterEditor;
+		EngineHost.RunFrames(60);   // the team selector scrolls to the player's team
+		Swipe.From(new Vector2(1010f, 216f), new Vector2(902f, 216f), 0.2f);   // a logo's spacing to the left, across the team strip below the player
 		editor.Name = "Gordie";
 		editor.Name = "Pisshead";   // refused by the build's bad-word list
 		editor.Number = "a09";
@@ -42,6 +45,8 @@ public class LockerRoomTests : StartedGameTest
 		Assert.Equal("Gordie", saved.PreferencesData.PlayerName);
 		Assert.Equal("9", saved.PreferencesData.PlayerNumber);
 		Assert.Equal(2, saved.PreferencesData.SkinColor);
+		Assert.Equal(Team.Teams[4].Identifier, saved.GameData.PlayerTeamIdentifier);
+		Assert.Empty(exceptions);
 	}
 
 	[Fact]

@@ -88,17 +88,20 @@ public class MenuPartsTests : StartedGameTest
 	public void TheVersusEditorsBringNamesAndTeamsToTheVersusGame()
 	{
 		Save.PreferencesData.VersusPlayer1Name = "Ann";
-		SceneLoadHelper.LoadWithBusyIndicator("VersusScreen", "VersusSceneLoaded", Save);   // after the away uniforms' download
-		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<VersusSceneController>() != null, 300));
-		EngineHost.RunFrames(3);
-		var versus = Object.FindObjectOfType<VersusSceneController>();
-		versus.CharacterEditors[1].PlayerTeamSelector.SelectTeam(Team.Teams[3].Identifier, false);
-		EngineHost.RunFrame();
+		Save.PreferencesData.VersusPlayer1TeamIdentifier = Save.PreferencesData.VersusPlayer2TeamIdentifier = Team.Teams[3].Identifier;
+		GameRun.Returning(Save);
+		GameRun.MenuAgain();
+		Tap.On("OK", Object.FindObjectOfType<PlayRewardDialog>());   // the day's play reward first
+		Assert.NotNull(ServerTests.GotoVersus(Object.FindObjectOfType<MainMenuSceneController>(), true));   // after the away uniforms' download
+		EngineHost.RunFrames(60);   // the team selectors scroll to the players' teams
+		Swipe.From(new Vector2(1490f, 216f), new Vector2(1382f, 216f), 0.2f);   // a logo's spacing to the left, across player two's team strip
+		EngineHost.RunFrames(30);
 		Assert.Empty(exceptions);
 
 		var players = Press<GameSceneController>("button_smash").Game.Players;
 		Assert.Equal("Ann", players[0].Name);
-		Assert.Same(Team.Teams[3], players[1].Team);
+		Assert.Same(Team.Teams[3], players[0].Team);
+		Assert.Same(Team.Teams[4], players[1].Team);
 	}
 }
 
