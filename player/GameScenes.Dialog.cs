@@ -166,6 +166,14 @@ namespace PlayerHost
 			Companions[typeof(SeasonGameOverScreen)] = new[] { typeof(Animator) };
 			AlsoSetup(typeof(TeamPlayPostGameBanner), (c, asset) => ((TeamPlayPostGameBanner)c).StandingsButton =
 				UiButton(c, "StandingsButton", c, nameof(TeamPlayPostGameBanner.GoToTeamPlay), asset).gameObject);
+			// its countdown (team play still locked) and its note of no tournaments are hidden until it shows one of them
+			AlsoSetup(typeof(TeamPlayPostGameBanner), (c, asset) =>
+			{
+				var banner = (TeamPlayPostGameBanner)c;
+				(banner.Countdown, banner.NoTournaments) = (Child(c.gameObject, "Countdown", asset), Child(c.gameObject, "NoTournaments", asset));
+				banner.Countdown.SetActive(false);
+				banner.NoTournaments.SetActive(false);
+			});
 			// the summary's team rank is a format in its label ("1st PLACE"), as are the friends still needed for a prize; the
 			// friends' notes show as they apply
 			Setups[typeof(TournamentSummaryDialog)] = (c, asset) =>

@@ -94,8 +94,15 @@ namespace PlayerHost
 				var additions = (SeasonGameSceneAdditions)c;
 				additions.UiRoot = Child(c.gameObject, "UiRoot", asset).transform;   // its objects go to the scene's UI root
 				additions.VsScreen = Part<VsScreen>(additions.UiRoot, "vs_screen", s => MenuButton<Rebar.Ui.Button>(s, "button_smash", s, nameof(VsScreen.Continue), asset), asset);
+				additions.VsScreen.gameObject.SetActive(false);   // the game's queue shows it
 			};
 			Setups[typeof(PeriodOverScreen)] = PlayButtons;
+			// the versus end screen's rematch goes on as its next does, and the game after it is a new one of the same two players
+			Setups[typeof(VersusGameOverScreen)] = (c, asset) =>
+			{
+				PlayButtons(c, asset);
+				MenuButton<Rebar.Ui.Button>(c, "button_rematch", c, nameof(VersusGameOverScreen.Rematch), asset);
+			};
 			AlsoSetup(typeof(PeriodOneTwoOverScreen), (c, asset) =>
 			{
 				PlayButtons(c, asset);

@@ -189,6 +189,7 @@ namespace PlayerHost
 			editor.TeamList.transform.SetParent(editor.PlayerTeamSelector.transform, false);
 			editor.PlayerTeamSelector.Prototype.transform.SetParent(editor.TeamList.transform, false);
 			RelayClick(editor.NameButton, editor, nameof(CharacterEditor.EditName));
+			editor.NameField.DefaultText = new PreferencesData().PlayerName;   // an empty entry gives the default name
 			RelayClick(editor.NumberButton, editor, nameof(CharacterEditor.EditNumber));
 			editor.SkinColorButtons = new NinePointButton[4];
 			for (int i = 0; i < editor.SkinColorButtons.Length; i++)

@@ -216,7 +216,7 @@ namespace PlayerHost
 			{ "SeasonGamePauseScreen", typeof(PauseScreen) }, { "VersusGamePauseScreen", typeof(PauseScreen) },
 			{ "SeasonGamePeriodPowerUpScreen", typeof(PeriodOneTwoOverScreen) }, { "VersusPeriodPowerUpScreen1", typeof(PeriodOneTwoOverScreen) },
 			{ "VersusPeriodPowerUpScreen2", typeof(PeriodOneTwoOverScreen) }, { "SeasonGameEndScreen", typeof(SeasonGameOverScreen) },
-			{ "VersusGameOverScreen", typeof(PeriodOverScreen) }, { "BonusGameEndSinglePrize", typeof(BonusGameEndSinglePrizeDialog) },
+			{ "VersusGameOverScreen", typeof(VersusGameOverScreen) }, { "BonusGameEndSinglePrize", typeof(BonusGameEndSinglePrizeDialog) },
 			{ "DailySmashPrizeDialog", typeof(DailySmashPrizeDialog) }, { TrophyScreen.PrefabName, typeof(TrophyScreen) },
 			// dialogs (ScenePrefabDialogMessage takes a Dialog; a plain message one is a DialogOld, or a DialogNew in the new UI)
 			{ "WaitDialog", typeof(WaitDialog) }, { "ConfirmDialog", typeof(ConfirmDialog) }, { "Credits", typeof(CreditsDialog) },

@@ -90,6 +90,43 @@ public class GameScenePartsTests : EngineTest
 		return scene;
 	}
 
+	[Fact]
+	public void TheVsScreenTappedAsSoonAsItShowsGoesOnToThePeriod()
+	{
+		var save = ReturningPlayer();
+		var game = new SeasonGame(save);
+		SceneLoadHelper.LoadWithOutBusyIndicator("GameScene", GameSceneController.GameSceneLoadedNotification, save, new Dictionary<string, object> { { "GameInstance", game } });
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<VsScreen>() != null, 100));
+		Tap.On("button_smash", Object.FindObjectOfType<VsScreen>());   // in the first frame it shows
+		ContinueToPeriod(game);
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
+	public void VersusRematchFromTheGameOverScreenStartsANewGameOfTheSamePlayers()
+	{
+		ReturningPlayer();
+		ServerTests.GotoVersus(Object.FindObjectOfType<MainMenuSceneController>(), true);
+		GameSceneController scene = null;
+		NotificationCenter.DefaultCenter.AddObserver(n => scene = (GameSceneController)n.Sender, GameSceneController.GameSceneLoadedNotification);
+		Tap.On("button_smash");
+		Assert.True(EngineHost.RunUntil(() => scene != null, 300));
+		var (first, game) = (scene, scene.Game);
+		EngineHost.FrameStep = 0.1f;   // game time passes faster
+		while (!game.GameOver)
+		{
+			ContinueToPeriod(game);   // the next player's power-ups
+			GameRun.RunOutClock(game);
+		}
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<VersusGameOverScreen>() != null, 300));
+		EngineHost.RunFrames(100);   // the scores count up
+		Tap.On("button_rematch");
+		Assert.True(EngineHost.RunUntil(() => scene != first, 300));
+		Assert.IsType<VersusGame>(scene.Game);
+		Assert.Same(game.Players, scene.Game.Players);
+		Assert.Empty(exceptions);
+	}
+
 	/// <summary>The player's slap shot through what the collider is on; the shot ends when the shooter is done.</summary>
 	internal static void ShootAt(GameSceneController scene, Component at)
 	{

@@ -45,6 +45,22 @@ public class LockerRoomTests : StartedGameTest
 	}
 
 	[Fact]
+	public void AnEmptyNameEntryGivesTheDefaultName()
+	{
+		var editor = OpenLockerRoom().CharacterEditor;
+		Tap.On("NameButton", editor);
+		EngineHost.TypeOnKeyboard("Gordie");
+		EngineHost.RunFrames(2);
+		Assert.Equal("Gordie", Save.PreferencesData.PlayerName);
+		Tap.On("NameButton", editor);
+		EngineHost.TypeOnKeyboard("");
+		EngineHost.RunFrames(2);
+		Assert.Equal("Player", Save.PreferencesData.PlayerName);
+		Assert.Equal("Player", editor.NameField.GetComponent<TextBox>().Text);
+		Assert.Empty(exceptions);
+	}
+
+	[Fact]
 	public void TheStatsPageShowsTheSavedRecord()
 	{
 		Save.Stats.Data.GamesPlayed = 8;

@@ -26,7 +26,7 @@ public class ServerTests : EngineTest
 		base.Dispose();
 	}
 
-	static VersusSceneController GotoVersus(MainMenuSceneController menu, bool accept)
+	internal static VersusSceneController GotoVersus(MainMenuSceneController menu, bool accept)
 	{
 		VersusSceneController versus = null;
 		NotificationCenter.DefaultCenter.AddObserver(n => versus = (VersusSceneController)n.Sender, VersusSceneController.LoadedNotification);

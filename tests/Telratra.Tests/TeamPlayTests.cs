@@ -213,6 +213,8 @@ public class TeamPlayTests : EngineTest
 		int points = PlayGame(submitted);
 		// the game-over screen's banner has a row for the tournament, with the game's points
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<TournamentPostGameRow>().Any(r => r.PointsStatus.text == "+" + points.ToString("N0")), 100));
+		var banner = Object.FindObjectOfType<TeamPlayPostGameBanner>();
+		Assert.False(banner.Countdown.activeSelf || banner.NoTournaments.activeSelf);   // beside the tournament's row: neither the countdown nor "no tournaments"
 		// its standings button: on from the end screen (the points banner shows them) to the tournaments' home
 		Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () =>
 		{
