@@ -137,30 +137,18 @@ public class TeamPlayTests : EngineTest
 		Assert.True(entry.NotJoined.gameObject.activeSelf);
 	}
 
-	[Fact]
-	public void ATooLongNameIsRefused()
+	[Theory]
+	[InlineData("Skater With A Long Name", "This name is too long.")]
+	[InlineData("", "You need to provide a name.")]
+	public void ANameTooLongOrEmptyIsRefused(string name, string message)
 	{
 		StartGame();
 		var registration = Registration();
-		TypeName(registration, "Skater With A Long Name");
+		TypeName(registration, name);
 		Tap.On("RegistrationButton", registration);
 		EngineHost.RunFrames(30);
 
-		Assert.Contains(Object.FindObjectsOfType<Dialog>(), d => d.Message == "This name is too long.");
-		Assert.Equal(LocalPlayerRegistrationState.NewPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
-		Assert.Equal(0ul, save.GameData.TeamPlay.PlayerID);
-	}
-
-	[Fact]
-	public void AnEmptyNameIsRefused()
-	{
-		StartGame();
-		var registration = Registration();
-		TypeName(registration, "");
-		Tap.On("RegistrationButton", registration);
-		EngineHost.RunFrames(30);
-
-		Assert.Contains(Object.FindObjectsOfType<Dialog>(), d => d.Message.StartsWith("You need to provide a name."));
+		Assert.Contains(Object.FindObjectsOfType<Dialog>(), d => d.Message.StartsWith(message));
 		Assert.Equal(LocalPlayerRegistrationState.NewPlayer, save.TeamPlay.Session.LocalPlayer.RegistrationState);
 		Assert.Equal(0ul, save.GameData.TeamPlay.PlayerID);
 	}
