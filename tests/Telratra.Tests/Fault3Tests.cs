@@ -13,12 +13,10 @@ public class Fault3Tests : EngineTest
 	public void TheOpponentsTotalBetweenPeriodsIsItsScoreAfterThePeriodsItFinished()
 	{
 		var score = GameRun.Value(1000);   // the opponent may or may not be a playoff team
-		var save = GameRun.Start(GameRun.Config(GameRun.D(("OpponentScore", GameRun.D(("RegularSeasonGame", score), ("RegularSeasonPlayoffTeamGame", score))))));
-		MessageQueue.SystemMessages.Clear();   // "No Game Data": the signed configuration is not here
-		GameRun.Returning(save);
+		var save = GameScenePartsTests.ReturningPlayer(GameRun.Config(GameRun.D(("OpponentScore", GameRun.D(("RegularSeasonGame", score), ("RegularSeasonPlayoffTeamGame", score))))));
 		var game = new SeasonGame(save);
 		var scene = GameRun.OpenScene(save, game);
-		Assert.True(EngineHost.RunUntil(() => { foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (s != null) GameRun.GoOn(s); return game.PeriodStarted; }, 500));
+		GameScenePartsTests.ContinueToPeriod(game);
 		GameRun.Shot(scene, true);
 		GameRun.RunOutClock(game);
 

@@ -17,7 +17,7 @@ public class GameScenePartsTests : EngineTest
 	}
 
 	/// <summary>The player taps each game-scene screen shown (power-ups) on until the period starts (the camera intro, the countdown).</summary>
-	static void ContinueToPeriod(Game game)
+	internal static void ContinueToPeriod(Game game)
 	{
 		Assert.True(EngineHost.RunUntil(() => { foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (s != null) GameRun.GoOn(s); return game.PeriodStarted && !game.PeriodOver; }, 500));
 	}
@@ -33,7 +33,7 @@ public class GameScenePartsTests : EngineTest
 	}
 
 	/// <summary>Starts the game to the main menu as a player back for another game (the first visit's hints seen).</summary>
-	static SaveGame ReturningPlayer(Dictionary<string, object> config = null)
+	internal static SaveGame ReturningPlayer(Dictionary<string, object> config = null)
 	{
 		var save = GameRun.Start(config ?? GameRun.Config());
 		MessageQueue.SystemMessages.Clear();   // "No Game Data": the signed configuration is not here
