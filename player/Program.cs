@@ -22,9 +22,10 @@ namespace PlayerHost
 				else if (args[i].StartsWith("--data=", StringComparison.Ordinal)) data = args[i].Substring("--data=".Length);
 				else if (args[i] == "--test-scene" && i + 1 < args.Length) testScene = args[++i];
 				else if (args[i] == "--url" && i + 1 < args.Length) EngineHost.LaunchURL = args[++i];   // the link the app is opened with
+				else if (args[i] == "--test-device") EngineHost.TestDevice = true;   // one of the maker's test devices, not a phone from a shop
 				else
 				{
-					Console.Error.WriteLine("usage: dotnet run --project player [--data DIR] [--url LINK] [--test-scene NAME]   (default data folder: ./" + DefaultDataFolder + ")");
+					Console.Error.WriteLine("usage: dotnet run --project player [--data DIR] [--url LINK] [--test-device] [--test-scene NAME]   (default data folder: ./" + DefaultDataFolder + ")");
 					return 2;
 				}
 			}

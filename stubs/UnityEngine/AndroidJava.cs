@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine: the Android Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI,
 // AndroidJNIHelper). There is no Java VM here. The bridge answers what this machine can answer for real
 // (free space on the disk of persistentDataPath, no external storage, the machine id as device id, the app's
-// files folder), the link the app was opened with as the host gives it (EngineHost.LaunchURL), and default values
-// otherwise; the ad plugin reports "no fill" through its own callback.
+// files folder), the link the app was opened with and whether the device is a test device, as the host gives them
+// (EngineHost.LaunchURL, TestDevice), and default values otherwise; the ad plugin reports "no fill" through its own callback.
 using System;
 using System.IO;
 
@@ -71,6 +71,8 @@ namespace UnityEngine
 					return false;
 				case Bridge + "LaunchFromURL.launchURL":
 					return EngineHost.LaunchURL;
+				case Bridge + "TestDeviceHelper.isTestDevice":
+					return EngineHost.TestDevice;
 				case Bridge + "DeviceUIDHelper.getPersistentID":
 				case Bridge + "DeviceUIDHelper.getCacheDeviceUIDNow.getID":
 					return MachineId();

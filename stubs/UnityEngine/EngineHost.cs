@@ -62,10 +62,14 @@ namespace UnityEngine
 		public static string LaunchURL { get; set; }
 		/// <summary>The player's fingers on the screen (positions in pixels) in the next frame: Input.touches reports them then.</summary>
 		public static void Touch(params Touch[] touches) { (Input.given, Input.givenFrame) = (touches, Engine.frameCount + 1); }
-		/// <summary>The player presses the IMGUI button showing that text: GUILayout.Button answers true for it once in the next frame's OnGUI pass.</summary>
+		/// <summary>The player presses the IMGUI button, toggle or selection grid option showing that text, once in the next frame's OnGUI pass.</summary>
 		public static void PressGuiButton(string text) { (GUILayout.pressed, GUILayout.pressedFrame) = (text, Engine.frameCount + 1); }
 		/// <summary>The player moves the IMGUI slider beside that label (the label drawn just before it) to the value in the next frame's OnGUI pass.</summary>
 		public static void SetGuiSlider(string label, float value) { (GUILayout.slid, GUILayout.slidValue, GUILayout.slidFrame) = (label, value, Engine.frameCount + 1); }
+		/// <summary>The player types that text into the IMGUI text field beside that label (the label drawn just before it) in the next frame's OnGUI pass.</summary>
+		public static void TypeInGuiField(string label, string text) { (GUILayout.typed, GUILayout.typedText, GUILayout.typedFrame) = (label, text, Engine.frameCount + 1); }
+		/// <summary>Whether the device is one of the maker's test devices, as the app's Java bridge (TestDeviceHelper) tells; a phone from a shop is not.</summary>
+		public static bool TestDevice { get; set; }
 		public static void Reset() { Engine.Reset(); }
 	}
 
@@ -622,9 +626,10 @@ namespace UnityEngine
 			loadDestroys.Clear(); loading = false;
 			quitRequested = quitSent = inFrame = inFixed = false;
 			time = fixedTime = realtime = delta = 0;
-			frameCount = 0; Input.givenFrame = -1; GUILayout.pressedFrame = GUILayout.slidFrame = -1;
+			frameCount = 0; Input.givenFrame = -1; GUILayout.pressedFrame = GUILayout.slidFrame = GUILayout.typedFrame = -1;
 			timeScale = 1f; fixedDeltaTime = 0.02f; EngineHost.FrameStep = 0.02f;
 			EngineHost.LaunchURL = null;
+			EngineHost.TestDevice = false;
 			sceneName = null;
 			Application.ResetState();
 			PlayerPrefs.ClearCache();

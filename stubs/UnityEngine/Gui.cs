@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUISkin, GUIStyle, GUIContent,
 // RectOffset) and the text enums FontStyle and TextAnchor. Nothing is drawn; the player's input is what the host gives
-// (EngineHost.PressGuiButton, SetGuiSlider): a button answers true once for a press of its text in the next OnGUI pass,
-// else false; a slider drawn after the label the host named takes its value (within its range) once; a toggle, text
-// field, other slider or selection grid answers the value it was given.
+// (EngineHost.PressGuiButton, SetGuiSlider, TypeInGuiField): a press of a text in the next OnGUI pass is taken once, by
+// the first button (true), toggle (flipped) or selection grid option (selected) of that text; a slider or text field
+// drawn after the label the host named takes its value (a slider's within its range) once; otherwise a button answers
+// false and a control the value it was given.
 namespace UnityEngine
 {
 	public enum FontStyle
@@ -108,11 +109,12 @@ namespace UnityEngine
 
 	public class GUILayout
 	{
-		// The host's input for the OnGUI pass of frame pressedFrame (slidFrame): the text of the button pressed, the label of
-		// the slider moved and its value. The label drawn last is the one a slider stands beside.
-		internal static string pressed, slid, lastLabel;
+		// The host's input for the OnGUI pass of frame pressedFrame (slidFrame, typedFrame): the text pressed, the label of
+		// the slider moved and its value, the label of the text field typed in and its text. The label drawn last is the one
+		// a slider or a text field stands beside.
+		internal static string pressed, slid, typed, typedText, lastLabel;
 		internal static float slidValue;
-		internal static int pressedFrame = -1, slidFrame = -1;
+		internal static int pressedFrame = -1, slidFrame = -1, typedFrame = -1;
 
 		public static void Label(string text, params GUILayoutOption[] options) { lastLabel = text; }
 
@@ -131,16 +133,24 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return Pressed(text) ? !value : value; }
 
-		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, params GUILayoutOption[] options) { return Typed(text); }
 
-		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return Typed(text); }
 
 		// The text is cut to maxLength, as Unity's field does.
 		public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options)
 		{
+			text = Typed(text);
 			return text != null && text.Length > maxLength ? text.Substring(0, maxLength) : text;
+		}
+
+		static string Typed(string text)
+		{
+			if (typedFrame != Engine.frameCount || lastLabel != typed) return text;
+			typed = null;
+			return typedText;
 		}
 
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
@@ -150,7 +160,11 @@ namespace UnityEngine
 			return Mathf.Clamp(slidValue, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
 		}
 
-		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options)
+		{
+			int option = System.Array.IndexOf(texts, pressed);
+			return option >= 0 && Pressed(pressed) ? option : selected;
+		}
 
 		public static void Space(float pixels) { }
 

@@ -2,6 +2,7 @@ using System.Reflection;
 using Rebar.Ui;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>J32 design console: opened by its ShowConsole button, browsing to a data screen whose controls edit the save game.</summary>
 public class DesignConsoleTests : EngineTest
@@ -20,6 +21,13 @@ public class DesignConsoleTests : EngineTest
 	internal static void Slide(string label, float value)
 	{
 		EngineHost.SetGuiSlider(label, value);
+		EngineHost.RunFrame();
+	}
+
+	/// <summary>The player types the text into the console's text field beside that label; the next frame's OnGUI pass takes it.</summary>
+	internal static void Type(string label, string text)
+	{
+		EngineHost.TypeInGuiField(label, text);
 		EngineHost.RunFrame();
 	}
 
@@ -108,6 +116,100 @@ public class DesignConsoleTests : EngineTest
 		Assert.Contains("Scheduling rollover because Rebar.Sauron.ConcreteInterstitialAdapter failed to load an ad. (Reason: No available ad inventory)", log);
 		var status = Rebar.Sauron.AdManager.Instance.GetAdPointStatus(SmartAdManager.BetweenGamesAdPoint);
 		Assert.Null(status.CurrentAdAdapter ?? status.LoadingAdAdapter);
+		Assert.Empty(exceptions);
+	}
+
+	/// <summary>A console toggle pressed flips what the game reads (team play unlocked); a grid option pressed sets Sauron's log level.</summary>
+	[Fact]
+	public void APressedToggleAndGridOptionSetWhatTheGameReads()
+	{
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
+		Start();
+		var save = TelratraSaveManager.Instance.CurrentSaveGame;
+		Tap.On("button_console");
+		foreach (var title in new[] { "User Data", "Browse Data", "Preferences Data", "Unlocked Team Play" }) Press(title);
+		Assert.True(save.GameData.TeamPlay.UnlockedTeamPlay);
+		Press("Unlocked Team Play");
+		Assert.False(save.GameData.TeamPlay.UnlockedTeamPlay);
+
+		foreach (var title in new[] { "Back", "Back", "Back", "Logging", "Error" }) Press(title);
+		Assert.Equal(Rebar.Sauron.Sauron.LogLevel.Error, Rebar.Sauron.Sauron.DebugMessageLevel);
+		Assert.Equal((int)Rebar.Sauron.Sauron.LogLevel.Error, PlayerPrefs.GetInt("SauronLogLevel"));
+		Assert.Empty(exceptions);
+	}
+
+	/// <summary>Data Recovery: the signed-in player's game, uploaded from the console, downloads again by its key typed into the Key field (and not without it).</summary>
+	[Fact]
+	public void DataUploadedFromDataRecoveryDownloadsByItsTypedKey()
+	{
+		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does
+		Start();
+		try
+		{
+			Facebook.Unity.FB.TestLogIn("1001", "Test Skater", null, DateTime.Now.AddDays(1));
+			Tap.On("button_signin");
+			Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<Dialog>().Any(d => d.name.StartsWith("SignInDialog")), 100));
+			Tap.On("button_confirm");
+			EngineHost.RunFrames(30);
+			Tap.On("button_console");
+			var console = GameObject.Find("button_console").GetComponent<DesignConsoleDisplayer>();
+			foreach (var title in new[] { "Data Recovery", "Load data from local game", "Upload...", "Upload Modified Data Now" }) Press(title);
+			string Status() => Controls(console.CurrentScreen).OfType<DesignConsoleTextControl>().First().Text;
+			Assert.True(EngineHost.RunUntil(() => Status() == "Upload Completed.", 100), Status());
+			string key = PlayerHost.GameScenes.SauronServer.LastRecoveryLink.Substring(GameServers.SauronServer.RecoveryLinkFormat.Length);
+
+			Press("Back");
+			Assert.Equal("Data Recovery", console.CurrentScreen.WindowTitle);
+			Press("Download data for above key");   // no key typed yet
+			Assert.True(EngineHost.RunUntil(() => Status().StartsWith("Error loading data: "), 100), Status());
+			Type("Key", key);
+			Press("Download data for above key");
+			Assert.True(EngineHost.RunUntil(() => Status().StartsWith("Downloaded "), 100), Status());
+			Assert.Empty(exceptions);
+		}
+		finally
+		{
+			Rebar.Saving.IdentityProviderFacebook.Instance.Logout(null);
+			Facebook.Unity.FB.LogOut();
+		}
+	}
+
+	/// <summary>
+	/// The credits' logo: on a test device its tenth tap opens "Enter code"; OK on an empty entry queues nothing, and a wrong
+	/// code typed and OK is refused ("Invalid Code", shown once the credits close), the console staying off; on a phone from a
+	/// shop ten taps open nothing.
+	/// </summary>
+	[Theory, InlineData(true), InlineData(false)]
+	public void TheCreditsLogoOpensTheCodePromptOnATestDeviceOnly(bool testDevice)
+	{
+		EngineHost.TestDevice = testDevice;
+		Start();
+		Tap.On("button_settings");
+		EngineHost.RunFrames(2);
+		Tap.On("Credits");
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<CreditsDialog>() != null, 100));
+		void TenTaps() { for (int i = 0; i < 10; i++) Tap.On("Logo"); }
+		TenTaps();
+		if (!testDevice)
+		{
+			Assert.Null(Object.FindObjectOfType<GUIDialog>());
+			return;
+		}
+		Assert.Equal("Enter code", Object.FindObjectOfType<GUIDialog>().Message);
+		Press("OK");
+		EngineHost.RunFrames(2);
+		Assert.Null(Object.FindObjectOfType<GUIDialog>());
+
+		TenTaps();
+		Type("Enter code", "hattrick");
+		Press("OK");
+		Tap.On("button_close");
+		Dialog Shown() => Object.FindObjectsOfType<Dialog>().LastOrDefault(d => !d.Dismissed);
+		Assert.True(EngineHost.RunUntil(() => Shown()?.Message == "Invalid Code", 100));
+		Tap.On("button_confirm");
+		EngineHost.RunFrames(10);
+		Assert.Null(Shown());   // the empty entry queued nothing
+		Assert.False(DesignConsoleToggler.DesignConsoleEnabled);
 		Assert.Empty(exceptions);
 	}
 }

@@ -39,10 +39,6 @@ public class IntegrationTestTests : EngineTest
 		GameScenes.Register();
 		Assert.True(GameScenes.StartToMainMenu());
 		Tap.On("button_profiling");
-		var console = GameObject.Find("button_profiling").GetComponent<DesignConsoleDisplayer>();
-		// the control of the screen shown under that label, as the player finds it
-		T Control<T>(string label) where T : DesignConsoleControl => DesignConsoleTests.Controls(console.CurrentScreen).OfType<T>()
-			.First(c => (string)typeof(T).GetField("label", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(c) == label);
 
 		DesignConsoleTests.Press("Rendering Stress Test");
 		DesignConsoleTests.Slide("Draw Calls", 3);
@@ -52,9 +48,9 @@ public class IntegrationTestTests : EngineTest
 		DesignConsoleTests.Press("Back");
 
 		DesignConsoleTests.Press("Physics Test");
-		Control<DesignConsoleToggleControl>("Objects created").SetValue(true);
+		DesignConsoleTests.Press("Objects created");
 		DesignConsoleTests.Slide("Static Colliders", 3);
-		Control<DesignConsoleToggleControl>("Don't Go Through Things").SetValue(true);
+		DesignConsoleTests.Press("Don't Go Through Things");
 		EngineHost.RunFrames(5);
 		Assert.True(GameObject.Find("DynamicPhysicsObject(Clone)").GetComponent<DontGoThroughThings>().enabled);
 		Assert.Equal(3, GameObject.Find("StaticPhysicsObject(Clone)").transform.childCount);
