@@ -166,11 +166,13 @@ namespace PlayerHost
 			Companions[typeof(SeasonGameOverScreen)] = new[] { typeof(Animator) };
 			AlsoSetup(typeof(TeamPlayPostGameBanner), (c, asset) => ((TeamPlayPostGameBanner)c).StandingsButton =
 				UiButton(c, "StandingsButton", c, nameof(TeamPlayPostGameBanner.GoToTeamPlay), asset).gameObject);
-			// its countdown (team play still locked) and its note of no tournaments are hidden until it shows one of them
+			// its standings button (team play unlocked), its countdown (team play still locked) and its note of no tournaments
+			// are hidden until it shows one of them
 			AlsoSetup(typeof(TeamPlayPostGameBanner), (c, asset) =>
 			{
 				var banner = (TeamPlayPostGameBanner)c;
 				(banner.Countdown, banner.NoTournaments) = (Child(c.gameObject, "Countdown", asset), Child(c.gameObject, "NoTournaments", asset));
+				banner.StandingsButton.SetActive(false);
 				banner.Countdown.SetActive(false);
 				banner.NoTournaments.SetActive(false);
 			});

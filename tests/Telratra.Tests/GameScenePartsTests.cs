@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 public class GameScenePartsTests : EngineTest
 {
 	/// <summary>The player taps each plain dialog that comes up away ("OK", "Later").</summary>
-	static void CloseDialogs()
+	internal static void CloseDialogs()
 	{
 		for (int i = 0; i < 10; i++)
 		{

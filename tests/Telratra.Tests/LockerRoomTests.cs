@@ -24,7 +24,6 @@ public class LockerRoomTests : StartedGameTest
 		Save.GameData.SetPlayerTeamIdentifier(Team.Teams[3].Identifier);
 		var room = OpenLockerRoom();
 		var editor = room.CharacterEditor;
-		EngineHost.RunFrames(60);   // the team selector scrolls to the player's team
 		Swipe.From(new Vector2(1010f, 216f), new Vector2(902f, 216f), 0.2f);   // a logo's spacing to the left, across the team strip below the player
 		editor.Name = "Gordie";
 		editor.Name = "Pisshead";   // refused by the build's bad-word list

@@ -93,7 +93,6 @@ public class MenuPartsTests : StartedGameTest
 		GameRun.MenuAgain();
 		Tap.On("OK", Object.FindObjectOfType<PlayRewardDialog>());   // the day's play reward first
 		Assert.NotNull(ServerTests.GotoVersus(Object.FindObjectOfType<MainMenuSceneController>(), true));   // after the away uniforms' download
-		EngineHost.RunFrames(60);   // the team selectors scroll to the players' teams
 		Swipe.From(new Vector2(1490f, 216f), new Vector2(1382f, 216f), 0.2f);   // a logo's spacing to the left, across player two's team strip
 		EngineHost.RunFrames(30);
 		Assert.Empty(exceptions);

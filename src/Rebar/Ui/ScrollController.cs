@@ -54,17 +54,17 @@ namespace Rebar.Ui
             get { return Mathf.Clamp(Mathf.RoundToInt(current.y), 0, Mathf.Max(PageCountY - 1, 0)); }
         }
 
-        /// <summary>Setting a target page scrolls there over the next frames.</summary>
+        /// <summary>Setting a target page goes there at once, as a first selection is set; SetTargetPageX(page, true) scrolls there.</summary>
         public int TargetPageX
         {
             get { return Mathf.RoundToInt(target.x); }
-            set { SetTargetPageX(value, true); }
+            set { SetTargetPageX(value); }
         }
 
         public int TargetPageY
         {
             get { return Mathf.RoundToInt(target.y); }
-            set { SetTargetPageY(value, true); }
+            set { SetTargetPageY(value); }
         }
 
         // Every caller passes true to scroll to the page over the next frames and false to jump
@@ -171,6 +171,7 @@ namespace Rebar.Ui
 
         protected override bool TouchEnded(ConcreteTouch touch)
         {
+            TouchMoved(touch);
             return EndDrag();
         }
 
