@@ -182,7 +182,24 @@ public class DesignConsoleTests : EngineTest
 	[Theory, InlineData(true), InlineData(false)]
 	public void TheCreditsLogoOpensTheCodePromptOnATestDeviceOnly(bool testDevice)
 	{
-		EngineHost.TestDevice = testDevice;
+		// The game asks the Java bridge once per process whether it runs on a test device: this run is a new process on
+		// that device, and the runs after it on a phone from a shop, as those before it (asked at once, on the main thread).
+		void NewProcessOn(bool test)
+		{
+			EngineHost.TestDevice = test;
+			typeof(Rebar.Analytics.TestDevice).GetField("hasCachedTestDevice", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		}
+		NewProcessOn(testDevice);
+		try { CreditsLogo(testDevice); }
+		finally
+		{
+			NewProcessOn(false);
+			Rebar.Analytics.TestDevice.IsTestDevice();
+		}
+	}
+
+	void CreditsLogo(bool testDevice)
+	{
 		Start();
 		Tap.On("button_settings");
 		EngineHost.RunFrames(2);

@@ -56,8 +56,6 @@ public abstract class EngineTest : IDisposable
 		typeof(Rebar.Util.ApplicationUtils).GetField("path", Static).SetValue(null, null);
 		// The design console's tuning, read from its save slot once per run.
 		typeof(GameplayConfigurationConstants).GetField("instance", Static).SetValue(null, null);
-		// Whether the device is a test device, asked of the Java bridge once per run.
-		typeof(Rebar.Analytics.TestDevice).GetField("hasCachedTestDevice", Static).SetValue(null, false);
 		// The analytics client, set once per run.
 		typeof(Rebar.Analytics.Analytics).GetField("instance", Static).SetValue(null, null);
 		typeof(Rebar.Analytics.Analytics).GetField("fastStartAnalytics", Static).SetValue(null, null);
