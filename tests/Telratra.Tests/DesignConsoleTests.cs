@@ -147,10 +147,7 @@ public class DesignConsoleTests : EngineTest
 		try
 		{
 			Facebook.Unity.FB.TestLogIn("1001", "Test Skater", null, DateTime.Now.AddDays(1));
-			Tap.On("button_signin");
-			Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<Dialog>().Any(d => d.name.StartsWith("SignInDialog")), 100));
-			Tap.On("button_confirm");
-			EngineHost.RunFrames(30);
+			SocialTests.SignInToFacebook();
 			Tap.On("button_console");
 			var console = GameObject.Find("button_console").GetComponent<DesignConsoleDisplayer>();
 			foreach (var title in new[] { "Data Recovery", "Load data from local game", "Upload...", "Upload Modified Data Now" }) Press(title);

@@ -21,10 +21,7 @@ public class SauronServerTests : EngineTest
 		{
 			// the player signs in (recovery data belongs to an account) and plays
 			FB.TestLogIn("1001", "Test Skater", null, DateTime.Now.AddDays(1));
-			Tap.On("button_signin");
-			Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<Dialog>().Any(d => d.name.StartsWith("SignInDialog")), 100));
-			Tap.On("button_confirm");
-			EngineHost.RunFrames(30);
+			SocialTests.SignInToFacebook();
 			var manager = TelratraSaveManager.Instance;
 			manager.CurrentSaveGame.Currency.Basic.AwardInGame(900);
 			int uploaded = manager.CurrentSaveGame.Currency.Basic.Balance;

@@ -67,7 +67,7 @@ public class SocialTests : StartedGameTest
 	}
 
 	/// <summary>The player signs in with Facebook from the main menu's button (the stand-in's test user).</summary>
-	static void SignInToFacebook()
+	internal static void SignInToFacebook()
 	{
 		Tap.On("button_signin");
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<Dialog>().Any(d => d.name.StartsWith("SignInDialog")), 100));
