@@ -406,12 +406,15 @@ public abstract class TargetSmashGame : Game
 		}
 	}
 
-	/// <summary>A target was broken: it leaves its play and counts for the shot.</summary>
+	/// <summary>
+	/// A target was broken: it leaves its play and counts for the shot (one broken between shots, for the next), but not
+	/// when its shot's puck broke it after the shot was judged.
+	/// </summary>
 	public void HitTarget(TargetInstance target, Vector3 hitPosition)
 	{
 		foreach (ActivePlay play in activePlays) {
 			if (play.DestroyTarget(target)) {
-				targetsBrokenThisShot.Add(new BreakTargetEvent(target.Target, TimeElapsed));
+				if (!(ShotJudged && GamePhase == GamePhase.Shooting)) targetsBrokenThisShot.Add(new BreakTargetEvent(target.Target, TimeElapsed));
 				Events.PostNotification(GameEvents.TargetHitNotification, new Dictionary<string, object> {
 					{ GameEvents.TargetKey, target }, { GameEvents.TargetHitPositionKey, hitPosition } });
 				CheckPerks(PerkTiming.Event.TargetHit);
