@@ -3,6 +3,8 @@
 // (free space on the disk of persistentDataPath, no external storage, the machine id as device id, the app's
 // files folder), the link the app was opened with and whether the device is a test device, as the host gives them
 // (EngineHost.LaunchURL, TestDevice), and default values otherwise; the ad plugin reports "no fill" through its own callback.
+// A native dialog (NativeDialog.show) is shown as on a phone: it waits, the host reading it (EngineHost.Dialog), until the
+// player presses one of its buttons (EngineHost.PressDialogButton); then its index goes to the listener the call named.
 using System;
 using System.IO;
 
@@ -73,6 +75,11 @@ namespace UnityEngine
 					return EngineHost.LaunchURL;
 				case Bridge + "TestDeviceHelper.isTestDevice":
 					return EngineHost.TestDevice;
+				case Bridge + "NativeDialog.show":
+					// shown until the player presses one of its buttons (EngineHost.PressDialogButton)
+					EngineHost.Dialog = new NativeDialogShown((string)args[0], (string)args[1], (string[])args[2], (string)args[3], (string)args[4]);
+					Debug.Log("NativeDialog shown: " + EngineHost.Dialog.Title + ": " + EngineHost.Dialog.Message + " [" + string.Join(" | ", EngineHost.Dialog.Buttons) + "]");
+					return true;
 				case Bridge + "DeviceUIDHelper.getPersistentID":
 				case Bridge + "DeviceUIDHelper.getCacheDeviceUIDNow.getID":
 					return MachineId();
@@ -130,6 +137,9 @@ namespace UnityEngine
 			return Answer<FieldType>(fieldName, null);
 		}
 	}
+
+	/// <summary>A dialog the app's Java bridge shows: its title, message and buttons, and where the pressed button's index goes.</summary>
+	public sealed record NativeDialogShown(string Title, string Message, string[] Buttons, string ListenerObject, string ListenerMethod);
 
 	public struct jvalue
 	{

@@ -70,6 +70,13 @@ namespace UnityEngine
 		public static void TypeInGuiField(string label, string text) { (GUILayout.typed, GUILayout.typedText, GUILayout.typedFrame) = (label, text, Engine.frameCount + 1); }
 		/// <summary>Whether the device is one of the maker's test devices, as the app's Java bridge (TestDeviceHelper) tells; a phone from a shop is not.</summary>
 		public static bool TestDevice { get; set; }
+		/// <summary>The native dialog that the app's Java bridge shows, until the player presses one of its buttons; null when none is up.</summary>
+		public static NativeDialogShown Dialog { get; internal set; }
+		/// <summary>
+		/// The player presses the shown native dialog's button of that text: in the next frame the bridge sends the button's
+		/// index (as text) to the listener object and method that the dialog was shown with, once, and the dialog is gone.
+		/// </summary>
+		public static void PressDialogButton(string text) { (Engine.dialogPress, Engine.dialogPressFrame) = (text, Engine.frameCount + 1); }
 		public static void Reset() { Engine.Reset(); }
 	}
 
@@ -98,6 +105,8 @@ namespace UnityEngine
 		internal static int frameCount;
 		internal static float timeScale = 1f, fixedDeltaTime = 0.02f;
 		internal static string sceneName;
+		internal static string dialogPress;
+		internal static int dialogPressFrame = -1;
 
 		sealed class InvokeEntry { public MonoBehaviour target; public string method; public double due; public float repeat; }
 
@@ -117,6 +126,7 @@ namespace UnityEngine
 			time += delta;
 			realtime += EngineHost.FrameStep;
 			StartPending();
+			AnswerDialog();
 			inFixed = true;
 			for (int i = 0; i < 20 && fixedDeltaTime > 0 && fixedTime + fixedDeltaTime <= time + 1e-9; i++)
 			{
@@ -137,6 +147,16 @@ namespace UnityEngine
 			Resume(c => c.waitKind == WaitEnd);
 			EndOfFrame();
 			inFrame = false;
+		}
+
+		/// <summary>The player's press of the shown native dialog's button, sent on by the bridge as UnitySendMessage does.</summary>
+		static void AnswerDialog()
+		{
+			var dialog = EngineHost.Dialog;
+			int index = dialog is null || dialogPressFrame != frameCount ? -1 : Array.IndexOf(dialog.Buttons, dialogPress);
+			if (index < 0) return;
+			EngineHost.Dialog = null;
+			GameObject.Find(dialog.ListenerObject)?.SendMessage(dialog.ListenerMethod, index.ToString());
 		}
 
 		static void StartPending()
@@ -630,6 +650,8 @@ namespace UnityEngine
 			timeScale = 1f; fixedDeltaTime = 0.02f; EngineHost.FrameStep = 0.02f;
 			EngineHost.LaunchURL = null;
 			EngineHost.TestDevice = false;
+			EngineHost.Dialog = null;
+			dialogPressFrame = -1;
 			sceneName = null;
 			Application.ResetState();
 			PlayerPrefs.ClearCache();

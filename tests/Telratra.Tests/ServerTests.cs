@@ -117,12 +117,38 @@ public class ServerTests : EngineTest
 		Assert.False(opener.UnreadMessageCounter.activeSelf);
 	}
 
+	[Theory]
+	[InlineData("Install Update Now", true)]
+	[InlineData("Continue", false)]
+	public void AnAppOlderThanTheLatestVersionOffersTheUpdateAndWaitsForThePlayersChoice(string button, bool toStore)
+	{
+		GameScenes.Register();
+		GameScenes.SauronServer.LatestVersion = "1.7";
+		Assert.True(GameScenes.StartToMainMenu());
+		Assert.True(EngineHost.RunUntil(() => EngineHost.Dialog != null, 100));
+		Assert.Equal("Update Available", EngineHost.Dialog.Title);
+		Assert.Equal(new[] { "Install Update Now", "Continue" }, EngineHost.Dialog.Buttons);
+		EngineHost.RunFrames(100);   // it waits for the player
+		Assert.NotNull(EngineHost.Dialog);
+		Assert.DoesNotContain(logs, l => l.StartsWith("Log: Application.OpenURL"));
+
+		EngineHost.PressDialogButton(button);
+		EngineHost.RunFrames(5);
+		Assert.Null(EngineHost.Dialog);
+		Assert.Equal(toStore, logs.Contains("Log: Application.OpenURL: market://details?id=com.example.game"));
+		Assert.False(EngineHost.QuitRequested);   // the game goes on
+		Assert.NotNull(Object.FindObjectOfType<MainMenuSceneController>());
+		Assert.Empty(exceptions);
+	}
+
 	[Fact]
 	public void AnAppOlderThanTheLeastVersionIsSentToTheStore()
 	{
 		GameScenes.Register();
 		GameScenes.SauronServer.MinimumVersion = "1.7";
 		GameScenes.StartToMainMenu();   // the config's critical "expired": the update prompt has one button
+		Assert.True(EngineHost.RunUntil(() => EngineHost.Dialog != null, 100));
+		EngineHost.PressDialogButton("Install Update Now");
 		EngineHost.RunUntil(() => EngineHost.QuitRequested, 100);
 		Assert.Contains("Log: Application.OpenURL: market://details?id=com.example.game", logs);
 		Assert.True(EngineHost.QuitRequested);
