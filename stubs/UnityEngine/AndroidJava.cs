@@ -77,8 +77,8 @@ namespace UnityEngine
 					return EngineHost.TestDevice;
 				case Bridge + "NativeDialog.show":
 					// shown until the player presses one of its buttons (EngineHost.PressDialogButton)
-					EngineHost.Dialog = new NativeDialogShown((string)args[0], (string)args[1], (string[])args[2], (string)args[3], (string)args[4]);
-					Debug.Log("NativeDialog shown: " + EngineHost.Dialog.Title + ": " + EngineHost.Dialog.Message + " [" + string.Join(" | ", EngineHost.Dialog.Buttons) + "]");
+					var dialog = EngineHost.Dialog = new NativeDialogShown((string)args[0], (string)args[1], (string[])args[2], (string)args[3], (string)args[4]);
+					Debug.Log("NativeDialog shown: " + dialog.Title + ": " + dialog.Message + " [" + string.Join(" | ", dialog.Buttons) + "]");
 					return true;
 				case Bridge + "DeviceUIDHelper.getPersistentID":
 				case Bridge + "DeviceUIDHelper.getCacheDeviceUIDNow.getID":

@@ -27,8 +27,7 @@ public class Fault5Tests : EngineTest
 		NotificationCenter.DefaultCenter.AddObserver(n => scored = true, GameEvents.GoalScoredNotification);
 		NotificationCenter.DefaultCenter.AddObserver(n => brokenAfter = scored ? (TargetInstance)n.UserInfo[GameEvents.TargetKey] : null, GameEvents.TargetHitNotification);
 		int multiplier = game.CurrentMultiplier;
-		GameRun.SwipeAt(scene, (scene.Puck.transform.position.z < 0f ? -1f : 1f) * 0.7f, 0.5f);
-		Assert.True(EngineHost.RunUntil(() => game.GamePhase != GamePhase.Shooting, 300));
+		GameRun.Shot(scene, true);
 		Assert.NotNull(brokenAfter);
 		Assert.DoesNotContain(brokenAfter, game.AllPlays.SelectMany(p => p.Targets));
 		Assert.Equal(multiplier, game.CurrentPeriodScore);   // the goal alone
