@@ -122,11 +122,12 @@ public class BonusGameEndSinglePrizeDialog : GameSceneDialogScreen
 				break;
 			}
 
-			// Currencies already print their quantity and bundles take no prefix. Other kinds get
+			// Currencies and experience already print their quantity and bundles take no prefix. Other kinds get
 			// a count prefix, so 2 energy drinks become "2x energy drink".
 			if ((int)prize.Quantity != 1
 			    && prize.PrizeType != Prize.Type.CurrencyBasic
 			    && prize.PrizeType != Prize.Type.CurrencyPremium
+			    && prize.PrizeType != Prize.Type.Experience
 			    && prize.PrizeType != Prize.Type.Bundle) {
 
 				ActiveDialogAspect.ItemName.Text = prize.Quantity + "x " + ActiveDialogAspect.ItemName.Text;
