@@ -126,8 +126,11 @@ public class CameraPositionModuleChaseBehind : CameraPositionModuleChase
         float height = idealPosition.y;
         // This scales the second-target-to-chase vector so the camera sits FollowDistance beyond
         // the chase target. For example, a distance of 4 with FollowDistance 6 gives a factor of
-        // 10/4. If the two targets coincide, mag is 0 and the result is not finite.
-        idealPosition = (mag + FollowDistance) / mag * targetToChase + targetPosition;
+        // 10/4. If the two targets coincide, mag is 0 and the base chase position is kept.
+        if (mag > 0f)
+        {
+            idealPosition = (mag + FollowDistance) / mag * targetToChase + targetPosition;
+        }
         // Keeps the height that the base chase calculation chose.
         idealPosition.y = height;
     }
