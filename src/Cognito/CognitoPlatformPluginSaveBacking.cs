@@ -88,8 +88,8 @@ namespace Cognito
 							break;
 							
 						case ConflictResolutionType.NewData:
-							// destData is not updated to the new value, so the next source is
-							// still compared with the previous value.
+							// destData takes the new value, so the next source is compared with it.
+							destData = resolution.NewData;
 							destinationDataset[MainRecordName] = resolution.NewData;
 							break;
 						}
