@@ -57,6 +57,7 @@ public class DailySmashGame : Game
 				missedDays = 0;
 			}
 
+			dailySmash.PaidForNextPlay = false;
 			dailySmash.PlaysToday = 0;
 		}
 		else if (now > this.SaveGame.GameData.DailySmash.ResetTime)
@@ -135,9 +136,9 @@ public class DailySmashGame : Game
 				weight -= config.Get("weight", (float)0);
 				// Subtracting weights until the roll goes negative picks each config in proportion
 				// to its weight, e.g. weights 1 and 3 with a roll of 2.5 pick the second.
+				chosenConfig = config;
 				if (weight < 0)
 				{
-					chosenConfig = config;
 					break;
 				}
 			}
