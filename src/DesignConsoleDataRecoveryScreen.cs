@@ -127,6 +127,7 @@ public class DesignConsoleDataRecoveryScreen : DesignConsoleScreen
 		// edit.
 		int firstEarned = -1;
 		int firstSpent = -1;
+		SaveGame baselineGame = null;
 		
 		// Balance is never written directly; the updater only moves earned or spent so that the
 		// balance shown afterwards matches the typed value. Input that does not parse as an int is
@@ -137,9 +138,10 @@ public class DesignConsoleDataRecoveryScreen : DesignConsoleScreen
 				
 				// Keep track of the old earned and spent numbers so that every time we change the 
 				// balance we don't recompute them.
-				if(firstEarned == -1) {
+				if(firstEarned == -1 || baselineGame != LoadedGame) {
 					firstEarned = getEarned();
 					firstSpent = getSpent();
+					baselineGame = LoadedGame;
                 } else {
 					// Restoring the baselines first undoes the previous edit. Without this,
 					// repeated edits would pile up in earned and spent. Example: earned 50, spent
