@@ -55,7 +55,7 @@ public class DesignConsoleEditShotLocationsScreen : DesignConsoleScreen
                 // Keeps the current location index on the same entry, or on its neighbour when the
                 // deleted entry was the current one. For example, current 3 with 1 deleted becomes
                 // 2.
-                if ((smashGame != null) && (smashGame.LocationIndex >= l))
+                if ((smashGame != null) && (smashGame.LocationIndex >= l) && (smashGame.LocationIndex > 0))
                     smashGame.LocationIndex--;
             }
             if (DesignConsoleButtonControl.DisplayOnce("Add New"))
