@@ -49,7 +49,10 @@ public class FacebookSignoutFlow
 	{
 		Queue.QueueMessage(new DialogMessage(
 			"Unknown error initializing game saving system. Please contact support@studio.example.",
-			"Error", "OK"));
+			"Error", "OK"),
+			delegate(MessageQueue.MessageResult r) {
+				SaveGameThenSignOut();
+			});
 	}
 
 	/// <summary>
