@@ -25,7 +25,7 @@ public static class GZipUtil
 				}
 			}
 		}
-		catch (IOException e)
+		catch (System.Exception e) when (e is IOException || e is GZipException)
 		{
 			Debug.LogWarning("Error while decompressing. " + e);
 			return null;
