@@ -191,7 +191,7 @@ public partial class GameSceneController : SceneController {
 		};
 
 		var levelUpInfo = new Dictionary<string, object>();
-		// The level shown on every level-up screen is the pre-game level, not the loop index.
+		// Base info for the level-up screens; each screen sets CurrentLevel to the level reached.
 		levelUpInfo.Add("CurrentLevel", oldValues.Level);
 
 		var screenInfo = new Dictionary<string, object>(note.UserInfo);
@@ -209,7 +209,9 @@ public partial class GameSceneController : SceneController {
 			// twice.
 			SaveGame.Inventory.AwardInGame(9000, 1, 0);
 
-			QueueDeferred("SeasonGameLevelUpScreen", levelUpInfo);
+			var levelInfo = new Dictionary<string, object>(levelUpInfo);
+			levelInfo["CurrentLevel"] = i + 1;
+			QueueDeferred("SeasonGameLevelUpScreen", levelInfo);
 		}
 
 		currencyEarned = SaveGame.Currency.Premium.Balance - oldValues.PremiumCurrency;
