@@ -672,7 +672,7 @@ public partial class GameSceneController : SceneController {
 			return base.MainContentHidden;
 		}
 		set {
-			UnityEngine.Camera.main.GetComponent<AudioListener>().enabled = value;
+			UnityEngine.Camera.main.GetComponent<AudioListener>().enabled = !value;
 			CrowdSounds.Paused = value;
 			base.MainContentHidden = value;
 			additions.ForEach((addition) => {
