@@ -24,10 +24,11 @@ public class GameTimer
             return;
 
         long nowTime = TimeManager.GetElapsedRealtime();
-        // Whole seconds are truncated on each update, so the fraction is lost: calls every 1.5 s
-        // add 1 s each time, and calls under 1 s apart add nothing.
-        this.SaveGame.PreferencesData.TotalPlayTime += (int)((nowTime - this.loadTimestamp) / 1000.0);
-        this.loadTimestamp = nowTime;
+        // Whole seconds are added on each update; the remaining fraction is carried over to the
+        // next call by advancing the timestamp only by the seconds counted.
+        long elapsedSeconds = (nowTime - this.loadTimestamp) / 1000;
+        this.SaveGame.PreferencesData.TotalPlayTime += (int)elapsedSeconds;
+        this.loadTimestamp += elapsedSeconds * 1000;
 	}
 
     // Call this when pausing the game 
