@@ -36,7 +36,7 @@ public class IceBlock {
 			return;
 		
 		amount -= damageThisShot;
-		if(amount > 0) {
+		if(amount > 0 && HitPoints > 0) {
 			if(amount > HitPoints)
 				amount = HitPoints;
 			this.damageThisShot += amount;
