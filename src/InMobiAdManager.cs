@@ -19,6 +19,7 @@ using UnityEngine;
             InMobiAndroidManager.onDismissInterstitialScreenEvent += adapter.onDismissInterstitialScreenEvent;
             // Failure events are routed through onInterstitialFailed so the IMErrorCode can be
             // turned into a string before adapters see it.
+            InMobiAndroidManager.onInterstitialFailedEvent -= onInterstitialFailed;
             InMobiAndroidManager.onInterstitialFailedEvent += onInterstitialFailed;
             // This private event is the one onInterstitialFailed raises; adapters subscribe to it
             // rather than to the InMobiAndroidManager event.
