@@ -81,6 +81,7 @@ public class IncentivizedVideoLoader
 
     void HandleIncentivizedInterstitialResult(IncentivizedAdResult result)
     {
+        NotificationCenter.DefaultCenter.RemoveObserver(this);
         DeliverCallback(result);
     }
 
