@@ -91,9 +91,8 @@ public class InventoryManager
                     itemStoreCost = storeItem.AnalyticsItemType();
             }
             
-            // item is not null-checked here, unlike in Spend, so an unknown positive ID throws
-            // after the earned count is already updated.
-            this.stats.VirtualGoodAcquired(item.AnalyticsItemType, id, amount, storeItemID, itemStoreCost, actionID);
+            // As in Spend, an unknown positive ID is reported with an item type of zero.
+            this.stats.VirtualGoodAcquired(item != null ? item.AnalyticsItemType : 0, id, amount, storeItemID, itemStoreCost, actionID);
         }
     }
 
