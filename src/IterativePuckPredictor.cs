@@ -87,9 +87,8 @@ public abstract class IterativePuckPredictor : IPuckPredictor
         {
             // Past the cap, dropping consumed entries can bring the frame back into range; with no
             // offset there is nothing to drop and the query fails with zeros.
-            if (timeOffset > 0f)
+            if (timeOffset > 0f && OverwriteObsoleteEntries() > 0)
             {
-                OverwriteObsoleteEntries();
                 return GetValues(t, out v, out p);
             }
 
@@ -164,10 +163,27 @@ public abstract class IterativePuckPredictor : IPuckPredictor
         int sectionsToMove = Mathf.RoundToInt(timeOffset / dt);
         if (sectionsToMove > 0)
         {
-            System.Array.Copy(predictedVelocities, sectionsToMove, predictedVelocities, 0, validCount - sectionsToMove);
-            System.Array.Copy(predictedPositions, sectionsToMove, predictedPositions, 0, validCount - sectionsToMove);
+            if (sectionsToMove >= validCount)
+            {
+                // Steps beyond the computed span are run without storing; only the state at the new zero is kept.
+                Vector3 v = predictedVelocities[validCount - 1];
+                Vector3 p = predictedPositions[validCount - 1];
+                for (int i = validCount; i <= sectionsToMove; i++)
+                {
+                    Step(v, p, out v, out p);
+                }
 
-            validCount -= sectionsToMove;
+                predictedVelocities[0] = v;
+                predictedPositions[0] = p;
+                validCount = 1;
+            }
+            else
+            {
+                System.Array.Copy(predictedVelocities, sectionsToMove, predictedVelocities, 0, validCount - sectionsToMove);
+                System.Array.Copy(predictedPositions, sectionsToMove, predictedPositions, 0, validCount - sectionsToMove);
+
+                validCount -= sectionsToMove;
+            }
 
             // Offset is cleared as the kept entries now start at the new time zero.
             timeOffset = 0f;
