@@ -58,8 +58,8 @@ public class LockerRoomPlayerController : MonoBehaviour, IScrollable
         var playerRenderTexture = new RenderTexture(powerOfTwoSize, powerOfTwoSize, 16, RenderTextureFormat.ARGB32);
         PlayerQuadMaterial.SetTexture("_MainTex", playerRenderTexture);
         PlayerRenderCamera.targetTexture = playerRenderTexture;
-        PlayerRenderCamera.aspect = logicalSize.x / logicalSize.y;
         PlayerRenderCamera.ResetAspect();
+        PlayerRenderCamera.aspect = logicalSize.x / logicalSize.y;
         
         // Both objects stay hidden until RemakeUniform has a loaded uniform to show.
         PlayerDisplayer.SetActive(false);
