@@ -249,11 +249,11 @@ public class MessageQueue: IQueueableMessageDisplayer {
 	}
 
 	/// <summary>
-	/// Clearing delivers Destroyed callbacks, and after that the display is re-evaluated once.
+	/// Clearing delivers Destroyed callbacks, and after that the display is re-evaluated.
 	/// </summary>
 	private static void ClearGameMessages(Notification note)
 	{
-		foreach(MessageQueue queue in activeMessageQueues)
+		foreach(MessageQueue queue in new List<MessageQueue>(activeMessageQueues))
 		{
 			if(queue.ClearOnGameReload)
 			{
@@ -392,6 +392,8 @@ public class MessageQueue: IQueueableMessageDisplayer {
 				Debug.LogError("Messages added while clearing the queue. These messages will not receive callbacks.");
 				messages.Clear();
 			}
+
+			UpdateDisplayedMessage();
 		}
 	}
 
