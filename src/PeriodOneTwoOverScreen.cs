@@ -140,8 +140,8 @@ public class PeriodOneTwoOverScreen : PeriodOverScreen {
 	}
 
 	private void DisplayHintWithStoreOption(string dialogName, InventoryItem item) {
-		// GetStoreItem is called on item before the null check below, so a null item fails here.
-		StoreItem storeItem = item.GetStoreItem(Belvaren.Instance, Controller.SaveGame, Controller.Game);
+		// A null item gets no store item and is skipped by the null check below.
+		StoreItem storeItem = item != null ? item.GetStoreItem(Belvaren.Instance, Controller.SaveGame, Controller.Game) : null;
 
 		if (item == null) {
 			Debug.Log ("Not showing hint " + dialogName + " because the item was null, or because " + item + " is not available in the store.");
