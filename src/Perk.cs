@@ -22,8 +22,8 @@ public abstract class Perk
             //  activated at the beginning of the first period.
             activationConditions = new PerkTiming[] { new PerkTiming( PerkTiming.Event.PeriodStart ) };
         } else {
-            // The array is sized for every entry. Entries that are not dictionaries leave null
-            // slots at the end, and CheckActivated would throw on those.
+            // The array is sized for every entry, then trimmed to the entries that are
+            // dictionaries.
             activationConditions = new PerkTiming[ activations.Count ];
             int i=0;
             foreach( var activationObj in activations ) {
@@ -31,6 +31,7 @@ public abstract class Perk
                     activationConditions[i++] = new PerkTiming( (Dictionary<string,object>)activationObj, evaluator );
                 }
             }
+            Array.Resize( ref activationConditions, i );
         }
         if( ! instantaneous ) {
             var deactivations = dict.GetList( "deactivation" );
@@ -44,6 +45,7 @@ public abstract class Perk
                         deactivationConditions[i++] = new PerkTiming( (Dictionary<string,object>)deactivationObj, evaluator );
                     }
                 }
+                Array.Resize( ref deactivationConditions, i );
             }
         }
     }
