@@ -35,7 +35,7 @@ public class PerkAdjustStreakForFire : Perk
             this.adjustment = adjustment;
         }
         public override void UpdateGameState( PeriodStats stats ) {
-            stats.StreakLengthForPuckToStartOnFire += adjustment;
+            stats.StreakLengthForPuckToStartOnFire -= adjustment;
         }
     }
 }
