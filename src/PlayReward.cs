@@ -41,7 +41,7 @@ public class PlayReward {
 	public int CurrentPeriod {
 		get {
 			var date	= TimeUtil.BestGuessCurrentDateTime.ToLocalTime();
-			if(date > EndDate) return -1;
+			if(date > EndDate || date < StartDate) return -1;
 			// Example: Period 24 and Duration 2, 25.5 hours after start gives period 1, which
 			// began 1.5 hours ago, so it is active.
 			var period	= (int)((date-StartDate).TotalHours / Period);
@@ -56,8 +56,8 @@ public class PlayReward {
 		get {
 			var date	= TimeUtil.BestGuessCurrentDateTime.ToLocalTime();
 			// NextPeriod is always the one after the current slot, whether or not the current one
-			// is active.
-			var period	= 1 + (int)((date-StartDate).TotalHours / Period);
+			// is active; before the start it is the first.
+			var period	= date < StartDate ? 0 : 1 + (int)((date-StartDate).TotalHours / Period);
 			var start	= GetPeriodStart(period);
 			if(start >= EndDate) return -1;
 			return period;
@@ -81,14 +81,13 @@ public class PlayReward {
 	
 	DateTime ParseDate(string str) {
 		var parts = str.Split('/');
-		// Missing or unparseable parts fall back to 2015, January and day 1; a failed TryParse
-		// sets the part to 0, and new DateTime then throws.
+		// Missing or unparseable parts fall back to 2015, January and day 1.
 		int year = 2015;
 		int month = 1;
 		int day = 1;
-		if (parts.Length > 0) int.TryParse(parts[0], out year);
-		if (parts.Length > 1) int.TryParse(parts[1], out month);
-		if (parts.Length > 2) int.TryParse(parts[2], out day);
+		if (parts.Length > 0 && !int.TryParse(parts[0], out year)) year = 2015;
+		if (parts.Length > 1 && !int.TryParse(parts[1], out month)) month = 1;
+		if (parts.Length > 2 && !int.TryParse(parts[2], out day)) day = 1;
 		return new DateTime(year, month, day, 0, 0, 0, DateTimeKind.Local);
 	}
 }
