@@ -80,7 +80,10 @@ public class PlayRewardDialog: DialogOld
 	public void ConfigureForReward(PlayReward reward)
 	{
 		Prize prize = reward.Prize;
-		SetupWithPrize(prize);
+		if (prize != null)
+		{
+			SetupWithPrize(prize);
+		}
 		Message = reward.DialogConfiguration.Get("text", "Thank you for playing!");
 	}
 	
