@@ -294,12 +294,20 @@ public class AnalyticsQueue{
                 //  create a new batch if we must
                 if (  this.currentSummary  ==  null  ){
                     this.AssignNewCurrentSummary ( action.AppInstance );
+                    if (  this.currentSummary  ==  null  ){
+                        AnalyticsLog.E ( "Couldn't find a new current summary for the action.", true, new Exception ( "Couldn't find a new current summary for the action." ) );
+                        continue;
+                    }
                 }
                 //  start a new one if the current one is full or belongs to another app instance
                 if (  ((  this.currentSummary.GetActionCount() >= Batch.MaxActionsPerBatch)
                             ||  action.AppInstance.Matches ( this.currentSummary.GetAppInstance (  ) )  ==  false ) ){
                     this.CloseBatch ( this.currentSummary.GetStartBatchID (  ), true );
                     this.AssignNewCurrentSummary ( action.AppInstance );
+                    if (  this.currentSummary  ==  null  ){
+                        AnalyticsLog.E ( "Couldn't find a new current summary for the action.", true, new Exception ( "Couldn't find a new current summary for the action." ) );
+                        continue;
+                    }
                 }
 
                 //  drop batches if we hit a maximum
@@ -714,21 +722,25 @@ public class AnalyticsQueue{
         // This is taken only after maintenanceLock is released, so the
         // maintenanceLock-then-queueLock order is never held nested here. Add keeps running and
         // writes into the fresh lists while the swapped ones are processed.
-        lock ( this.queueLock ){
-            this.Add ( actions, notificationActions );
-            this.LogToSummary ( errors );
-            // dirty is cleared before the save, so a SetQueueDirty that arrives during the save
-            // still causes a later save.
-            if (  dirty  ){
-                this.dirty  =  false;
-                this.SaveQueueNow (  );
+        try {
+            lock ( this.queueLock ){
+                this.Add ( actions, notificationActions );
+                this.LogToSummary ( errors );
+                // dirty is cleared before the save, so a SetQueueDirty that arrives during the save
+                // still causes a later save.
+                if (  dirty  ){
+                    this.dirty  =  false;
+                    this.SaveQueueNow (  );
+                }
             }
         }
-        lock ( this.maintenanceLock ){
-            this.threadsSwappingLists  --  ;
-            // Wakes other flushers waiting on the counter and the maintenance thread, which skips
-            // its flush while the count is above zero.
-            Monitor.PulseAll ( this.maintenanceLock );
+        finally {
+            lock ( this.maintenanceLock ){
+                this.threadsSwappingLists  --  ;
+                // Wakes other flushers waiting on the counter and the maintenance thread, which skips
+                // its flush while the count is above zero.
+                Monitor.PulseAll ( this.maintenanceLock );
+            }
         }
     }
 
