@@ -63,19 +63,22 @@ namespace Rebar.Analytics
         private void DoLogEvent(string eventName, Dictionary<string, Object> parameters)
         {
             EnsureSessionStarted();
-            // Read outside the lock, so an event can be queued just after a flush and wait there
-            // until the next flush.
-            if (sessionStarted)
+            // Read under the same lock as the flush, so an event is either queued before a flush
+            // or sent directly after it.
+            lock (lockObject)
             {
-                ThreadingUtil.Instance.RunOnUnityMainThread(delegate
-                    {
-                        FB.LogAppEvent(eventName, 0, parameters);
-                    });
-            }
-            else
-            {
-                queuedEventNames.Enqueue(eventName);
-                queuedParameters.Enqueue(parameters);
+                if (sessionStarted)
+                {
+                    ThreadingUtil.Instance.RunOnUnityMainThread(delegate
+                        {
+                            FB.LogAppEvent(eventName, 0, parameters);
+                        });
+                }
+                else
+                {
+                    queuedEventNames.Enqueue(eventName);
+                    queuedParameters.Enqueue(parameters);
+                }
             }
         }
 
