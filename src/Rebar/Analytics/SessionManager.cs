@@ -263,9 +263,9 @@ namespace Rebar.Analytics
         private void EndSession(Session session, Timestamp endTimestamp)
         {
             session.EndTime = endTimestamp;
-            // When the end time equals LatestTime, the last stretch is assumed to have been
-            // counted by AppPaused already, so it is not added again.
-            if (session.ResumedTimestamp > 0 && !endTimestamp.Equals(session.LatestTime) && endTimestamp.ElapsedRealtimeTimestamp > session.ResumedTimestamp)
+            // AppPaused zeroes ResumedTimestamp, so a nonzero value means the last stretch has
+            // not been counted yet.
+            if (session.ResumedTimestamp > 0 && endTimestamp.ElapsedRealtimeTimestamp > session.ResumedTimestamp)
             {
                 session.LengthInMillis += (int) (endTimestamp.ElapsedRealtimeTimestamp - session.ResumedTimestamp);
             }
