@@ -66,10 +66,10 @@ namespace Rebar.Sauron
 				if (settings != null)
 				{
 					object loadedValue;
-					// A refreshInterval stored as anything other than a boxed float, such as a
-					// double or int from JSON, makes this cast throw.
+					// A refreshInterval may be stored as a double or int from JSON, so it is
+					// converted rather than cast.
 					if (settings != null && settings.TryGetValue ("refreshInterval", out loadedValue))
-						loadedRefreshInterval = (float)loadedValue;
+						loadedRefreshInterval = Convert.ToSingle (loadedValue);
 				}
 			}
 			else
