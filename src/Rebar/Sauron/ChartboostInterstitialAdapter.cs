@@ -59,8 +59,9 @@ namespace Rebar.Sauron
 			}
 
 			// With missing credentials no callbacks are bound and the SDK is never initialised,
-			// yet LoadAd still calls into the SDK.
+			// so LoadAd fails at once.
 			if (appID == null || appSignature == null || appID.Length == 0 || appSignature.Length == 0) {
+				nativeFailure = true;
 				return;
 			}
 
