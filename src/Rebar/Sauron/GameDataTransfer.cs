@@ -207,6 +207,13 @@ namespace Rebar.Sauron
 					// Any other type falls through the switch and is logged and skipped.
 					Debug.Log("Skipping unknown object type " + response.Type + " of length " + response.Length);
 				}
+				
+				string missing = "No game data in response from the server";
+				Debug.LogError(missing);
+				
+				if (callback != null) {
+					callback(null, new Error(Error.Type.ServerError, missing));
+				}
 			}
 		}
 	}
