@@ -49,8 +49,12 @@ namespace Rebar.Sauron
 		// Use this for initialization
 		void Start ()
 		{
+			bool isAndroid = Application.platform == RuntimePlatform.Android;
 			if(SocialLayoutAndroid) {
-				SocialLayoutAndroid.SetActive(true);
+				SocialLayoutAndroid.SetActive(isAndroid);
+			}
+			if(SocialLayoutIOS) {
+				SocialLayoutIOS.SetActive(!isAndroid);
 			}
 			RefreshMessageList();
 			NotificationCenter.DefaultCenter.AddObserver(delegate(Notification note) {
