@@ -82,10 +82,11 @@ namespace Rebar.Sauron
 			// SetAnalytics, because it writes its values through Analytics.
 			if ((!string.IsNullOrEmpty(AppID) && !string.IsNullOrEmpty(BuildType)) || !string.IsNullOrEmpty(flurryID))
 			{
-				bool androidAnalyticsGoogle = this.EnableGoogleAnalyticsAndroid;
-				bool androidAnalytics = this.EnableAndroidAnalytics;
-				bool androidAnalyticsFacebook = this.EnableFacebookAnalyticsAndroid;
-				bool androidAnalyticsUnity = this.EnableUnityAnalyticsAndroid;
+				bool isIOS = Application.platform == RuntimePlatform.IPhonePlayer;
+				bool androidAnalyticsGoogle = isIOS ? this.EnableGoogleAnalyticsiOS : this.EnableGoogleAnalyticsAndroid;
+				bool androidAnalytics = isIOS ? this.EnableIosAnalytics : this.EnableAndroidAnalytics;
+				bool androidAnalyticsFacebook = isIOS ? this.EnableFacebookAnalyticsiOS : this.EnableFacebookAnalyticsAndroid;
+				bool androidAnalyticsUnity = isIOS ? this.EnableUnityAnalyticsiOS : this.EnableUnityAnalyticsAndroid;
 
 				if (androidAnalytics)
 				{
@@ -147,6 +148,8 @@ namespace Rebar.Sauron
 		private static void SubmitReferrerIfNeeded()
 		{
 			LogReferrerDebug("In submit if needed");
+			if (Application.platform != RuntimePlatform.Android)
+				return;
 			AndroidJavaClass pluginClass = new AndroidJavaClass("com.valdarel.unityjavabridge.InstallSourceBroadcastReceiver");
 			string referrer = pluginClass.CallStatic<string>("consumeAndReturnReferrer");
 			if (referrer != null)
