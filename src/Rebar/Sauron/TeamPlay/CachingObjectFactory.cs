@@ -144,6 +144,10 @@ namespace Rebar.Sauron.TeamPlay {
 			// unchanged.
 			if (!entry.Retained) {
 				if (entry != newest) {
+					if (!newEntry) {
+						RemoveEntryFromLinkedList(entry);
+						nonretainedItems++;
+					}
 					if (newest != null) {
 						newest.Next = entry;
 					}
