@@ -123,9 +123,10 @@ namespace Rebar.Sauron.TeamPlay
                 if(value != null){
                     // we have a new value
                     foreach(Tournament tournament in oldValue){
-                        // Only tournaments present in both the old and the new array are released
-                        // and retained. Entries found in just one of them are left alone.
-                        if(Array.IndexOf(value, tournament) != -1){
+                        // Only tournaments missing from the new array and from the other slots
+                        // are released; one moving to another slot stays retained.
+                        if(Array.IndexOf(value, tournament) == -1 &&
+                           !Array.Exists(tournaments, slot => slot != oldValue && slot != null && Array.IndexOf(slot, tournament) != -1)){
                             Session.TournamentFactory.Release(tournament.TournamentID);
                         }
                     }   
@@ -140,7 +141,7 @@ namespace Rebar.Sauron.TeamPlay
             if(value != null){
                 if(oldValue != null){
                     foreach(Tournament tournament in value){
-                        if(Array.IndexOf(oldValue, tournament) != -1){
+                        if(Array.IndexOf(oldValue, tournament) == -1){
                             Session.TournamentFactory.Retain(tournament.TournamentID, tournament);
                         }
                     }   
