@@ -99,7 +99,7 @@ namespace Rebar.Saving
 			}
 			if (!valid && resultListener != null)
 				resultListener(this, IdentityProviderError.InvalidStateError);
-			else
+			else if (valid)
 				currentResultListener = resultListener;
 
 			return valid;
