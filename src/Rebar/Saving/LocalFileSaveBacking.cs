@@ -35,7 +35,10 @@ namespace Rebar.Saving
 
 		public override void WipeData () 
 		{
-			File.Delete(FilePath);
+			if (File.Exists(FilePath))
+			{
+				File.Delete(FilePath);
+			}
 		}
 
 		public override string GetData () 
