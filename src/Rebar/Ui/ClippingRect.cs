@@ -31,7 +31,7 @@ namespace Rebar.Ui
 				GetComponent<Renderer>().material = material;
 			}
 
-			RenderTexture existing = GetComponent<Renderer>().sharedMaterial.GetTexture(0) as RenderTexture;
+			RenderTexture existing = GetComponent<Renderer>().sharedMaterial.mainTexture as RenderTexture;
 			// 100 pixels per world unit; 3.2×1.8 gives a 320×180 texture.
 			int newWidth = (int)(ClippingSize.x * 100f);
 			int newHeight = (int)(ClippingSize.y * 100f);
@@ -60,7 +60,7 @@ namespace Rebar.Ui
 				}
 				layersString += "]";
 				texture.name = layersString;
-				material.SetTexture(0, texture);
+				material.mainTexture = texture;
 				GetComponent<Camera>().targetTexture = texture;
 				doClear = true;
 			}
