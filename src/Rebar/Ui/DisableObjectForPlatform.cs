@@ -10,7 +10,13 @@ namespace Rebar.Ui
 
         void Awake()
         {
+#if UNITY_ANDROID
             gameObject.SetActive(!DisableForAndroid);
+#elif UNITY_IOS
+            gameObject.SetActive(!DisableForiOS);
+#else
+            gameObject.SetActive(!DisableForOther);
+#endif
         }
     }
 }
