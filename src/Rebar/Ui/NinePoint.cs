@@ -273,8 +273,8 @@ namespace Rebar.Ui {
 				// A sprite centred on its pivot has bounds.center 0, giving 0.5 and an offset of
 				// -desiredSize/2, which centres the mesh on the transform.
 				this.pivot = new Vector2 (
-					this.sprite.bounds.center.x / this.sprite.bounds.size.x + 0.5f,
-					this.sprite.bounds.center.y / this.sprite.bounds.size.y + 0.5f
+					0.5f - this.sprite.bounds.center.x / this.sprite.bounds.size.x,
+					0.5f - this.sprite.bounds.center.y / this.sprite.bounds.size.y
 				) ;
 				
 				// Only updated when a sprite is set. Otherwise the previous offset stays.
