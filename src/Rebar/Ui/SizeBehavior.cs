@@ -96,7 +96,15 @@ namespace Rebar.Ui
             get { return this.currentSize; }
             // Assigning Size is turned into a delta from the current size, so children are re-laid
             // out by their masks. Assigning the current size changes nothing.
-            set { this.Resize(value - this.currentSize, Vector2.zero); }
+            set
+            {
+                if (!this.InitialSizeApplied)
+                {
+                    this.currentSize = this.layoutSize;
+                    this.InitialSizeApplied = true;
+                }
+                this.Resize(value - this.currentSize, Vector2.zero);
+            }
         }
 
         /// <summary>
@@ -223,8 +231,9 @@ namespace Rebar.Ui
             float positionX = rotationTypeRequiresReversalOfHeightAndWidth ? childTransform.localPosition.y : childTransform.localPosition.x;
             float positionY = rotationTypeRequiresReversalOfHeightAndWidth ? childTransform.localPosition.x : childTransform.localPosition.y;
 
-            float sequenceSizeX = rotationTypeRequiresReversalOfHeightAndWidth ? childLayoutHeight : childLayoutWidth;
-            float sequenceSizeY = rotationTypeRequiresReversalOfHeightAndWidth ? childLayoutWidth : childLayoutHeight;
+            Vector2 childCurrentSize = childSize.InitialSizeApplied ? childSize.currentSize : new Vector2(childLayoutWidth, childLayoutHeight);
+            float sequenceSizeX = rotationTypeRequiresReversalOfHeightAndWidth ? childCurrentSize.y : childCurrentSize.x;
+            float sequenceSizeY = rotationTypeRequiresReversalOfHeightAndWidth ? childCurrentSize.x : childCurrentSize.y;
 
 
             // Each setter rewrites one component only, so z and the other axis are kept.
@@ -253,7 +262,7 @@ namespace Rebar.Ui
             Vector2 orig = childSize.transform.localPosition;
             // Each pass returns how much the child's size changed along it, or 0 when its size
             // flag is clear.
-            float widthDelta = MegaResize(rotationTypeRequiresReversalOfHeightAndWidth ? delta.y : delta.x, sequenceSizeX, this.layoutSize.x, this.anchor.x, 
+            float widthDelta = MegaResize(rotationTypeRequiresReversalOfHeightAndWidth ? delta.y : delta.x, sequenceSizeX, this.currentSize.x - delta.x, this.anchor.x, 
                                                    childTransform.localScale.x, 
                                                    childSize.anchor.x, 
                                                    positionX, 
@@ -263,7 +272,7 @@ namespace Rebar.Ui
 													getRotationTypeRequiresReversalOfAnchor(type, true),
                                                    positionXSetter);
 
-            float heightDelta = MegaResize(rotationTypeRequiresReversalOfHeightAndWidth ? delta.x : delta.y, sequenceSizeY, this.layoutSize.y, this.anchor.y, 
+            float heightDelta = MegaResize(rotationTypeRequiresReversalOfHeightAndWidth ? delta.x : delta.y, sequenceSizeY, this.currentSize.y - delta.y, this.anchor.y, 
                                                     childTransform.localScale.y, 
                                                     childSize.anchor.y, 
                                                     positionY,
