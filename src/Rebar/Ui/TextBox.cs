@@ -307,6 +307,14 @@ namespace Rebar.Ui
 
 		private void UpdateLayout()
 		{
+			if (this.font != null)
+			{
+				this.textMesh.font = this.font;
+				this.textMesh.GetComponent<Renderer>().material = this.font.material;
+			}
+			this.textMesh.fontSize = (int) (this.fontSize*4*this.scaleFactor);
+			this.textMesh.characterSize = 0.1f/this.scaleFactor;
+			this.textMesh.fontStyle = this.fontStyle;
 			this.textMesh.anchor = getTextAnchor();
 
 			float offsetX = 0.0f;
@@ -323,14 +331,14 @@ namespace Rebar.Ui
 				offsetX = 0.0f;
 				break;
 			case HorizontalAlignment.Right:
-				offsetX = this.size.x*this.anchor.x;
+				offsetX = this.size.x*(1.0f - this.anchor.x);
 				break;
 			}
 
 			switch (this.verticalAlignment)
 			{
 			case VerticalAlignment.Top:
-				offsetY = this.size.y*this.anchor.y;
+				offsetY = this.size.y*(1.0f - this.anchor.y);
 				break;
 			case VerticalAlignment.Middle:
 				// The lineSpacing terms are zero at lineSpacing 1. With fontSize 24 and
@@ -589,7 +597,10 @@ namespace Rebar.Ui
 					this.textMesh.font = this.font;
 				}
 				Renderer renderer = this.textMesh.GetComponent<Renderer>();
-				renderer.material = this.font.material;
+				if (this.font != null)
+				{
+					renderer.material = this.font.material;
+				}
 
 				this.textMesh.fontSize = (int) (this.fontSize*4*this.scaleFactor);
 				this.textMesh.characterSize = 0.1f/scaleFactor;
