@@ -159,7 +159,15 @@ namespace Rebar.Ui {
 					if(numTouches > 0) {
 						// A listener that handles a phase takes every touch in that phase away
 						// from the controls.
-						touchesHandled[(int)phase] = OnTouchOccurred(new TouchEvent(this, phase), touches);
+						var phaseTouches = new ConcreteTouch[numTouches];
+						int n = 0;
+						foreach(var phaseTouch in touches) {
+							if(phaseTouch != null && phaseTouch.Phase == phase) {
+								phaseTouches[n] = phaseTouch;
+								n++;
+							}
+						}
+						touchesHandled[(int)phase] = OnTouchOccurred(new TouchEvent(this, phase), phaseTouches);
 					}
 				}
 			}
