@@ -124,7 +124,7 @@ public class Aragog
 
 	public void SimulateHandleURL(string url)
 	{
-		behaviour.SendMessage("HandleURL", url);
+		behaviour.SendMessage("ApplyURL", url);
 	}
 
 	public string RegisterOneShotCallback(Action<Dictionary<string, object>> callback)
@@ -335,7 +335,11 @@ public class Aragog
 		{
 			// The URL is read again from the Java side. A null result leaves LastHandledURL
 			// unchanged and does not raise OnHandleURL.
-			string url = GetLastHandledURL();
+			ApplyURL(GetLastHandledURL());
+		}
+
+		private void ApplyURL(string url)
+		{
 			if (url != null)
 			{
 				Debug.Log("HandleURL(" + url + ")");
