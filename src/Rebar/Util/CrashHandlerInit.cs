@@ -9,7 +9,7 @@ namespace Rebar.Util
 
         private void DoInitialization()
         {
-            CrashHandler.Init(AndroidAppID);
+            CrashHandler.Init(UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer ? IOSAppID : AndroidAppID);
         }
     }
 }
