@@ -165,7 +165,7 @@ namespace Rebar.Util
 					if (!comparer.Equals(kvp.Value, otherValue)) {
 						return false;
 					}
-				} else if (!kvp.Value.Equals(otherValue)) {
+				} else if (!object.Equals(kvp.Value, otherValue)) {
 					return false;
 				}
 			}
