@@ -125,7 +125,7 @@ namespace Rebar.Util
             }
             num = numInt;
           }
-          else if ( !double.TryParse( item, out num ) )
+          else if ( !double.TryParse( item, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out num ) )
           {
             if ( LogErrors )
             {
@@ -294,6 +294,7 @@ namespace Rebar.Util
         {
           Log.W( "Invalid expression; too many results - {0}", rpnExpression );
         }
+        return false;
       }
       else if ( stack.Count < 1 )
       {
@@ -691,9 +692,17 @@ namespace Rebar.Util
 
     private static bool HasHigherPrecedence( string cur, string test )
     {
-      // Strictly greater, so an operator of equal precedence stays stacked: a = b = c becomes a =
-      // (b = c).
-      return Precedence( test ) > Precedence( cur );
+      // An operator of equal precedence is popped only for left-associative operators: a - b - c
+      // becomes (a - b) - c, while a = b = c becomes a = (b = c).
+      int testPrec = Precedence( test );
+      int curPrec = Precedence( cur );
+      return testPrec > curPrec || ( testPrec == curPrec && IsLeftAssociative( cur ) );
+    }
+
+    private static bool IsLeftAssociative( string op )
+    {
+      int prec = Precedence( op );
+      return prec == 1 || ( prec >= 4 && prec <= 13 );
     }
 
     private static bool IsValidOp( string op )
