@@ -72,6 +72,10 @@ namespace Rebar.Util
             catch (Exception)
             {
                 // probably means it's not a valid file, but it will be overwritten
+                if (fileStream == null)
+                {
+                    throw;
+                }
             }
 
             // is it a new file, or invalid for some reason?
@@ -140,8 +144,8 @@ namespace Rebar.Util
                 int entryPosition = GetPositionOfEntry(entryNumber);
                 if (entryPosition >= GetTotalHeaderLength())
                 {
-                    fileStream.Position = entryPosition;
                     byte[] data = new byte[GetLengthOfEntry(entryNumber)];
+                    fileStream.Position = entryPosition;
                     fileStream.Read(data, 0, data.Length);
                     return data;
                 }
