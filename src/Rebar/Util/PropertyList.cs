@@ -319,6 +319,9 @@ public class PropertyList
                  break;              
          } 
      }
+     if(force && loadedObjects[id] is DeferredLoadObject) {
+         return ((DeferredLoadObject)loadedObjects[id]).realize();
+     }
      return loadedObjects[id]; 
  }
   
@@ -450,7 +453,16 @@ public class DeferredLoadDictionary : IDictionary<string, object> {
  
   //Go through the wrapper...
   IEnumerator System.Collections.IEnumerable.GetEnumerator() {
+      realizeAll();
       return wrapped.GetEnumerator();
+  }
+
+  private void realizeAll() {
+      foreach(string key in wrapped.Keys.ToList()) {
+          if(wrapped[key] is DeferredLoadObject) {
+              wrapped[key] = ((DeferredLoadObject)wrapped[key]).realize();
+          }
+      }
   }
     
 
@@ -480,7 +492,7 @@ public class DeferredLoadDictionary : IDictionary<string, object> {
   }
 
   public ICollection<object> Values {
-      get { return wrapped.Values; }
+      get { realizeAll(); return wrapped.Values; }
   }
   
   public virtual object this[string key] {
@@ -510,6 +522,7 @@ public class DeferredLoadDictionary : IDictionary<string, object> {
   }
 
   public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex) {
+      realizeAll();
       ((ICollection<KeyValuePair<string, object>>)wrapped).CopyTo(array, arrayIndex);
   }
   
@@ -530,6 +543,7 @@ public class DeferredLoadDictionary : IDictionary<string, object> {
   }
       
   public IEnumerator<KeyValuePair<string, object>> GetEnumerator() {
+      realizeAll();
       return wrapped.GetEnumerator();
   }
  }
