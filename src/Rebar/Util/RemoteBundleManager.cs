@@ -428,6 +428,7 @@ namespace Rebar.Util
           lastProgress = contentResponse.progress;
 
           // Note that this go at least .1 seconds between checks. 
+          float waitStart = Time.time;
           if (!contentResponse.isDone)
             yield return new WaitForSeconds(0.1f);
 
@@ -440,7 +441,7 @@ namespace Rebar.Util
             continue;
 
           // Check for timeout.
-          if ((timeout -= Time.deltaTime) < 0)
+          if ((timeout -= Time.time - waitStart) < 0)
             break;
         }
 
