@@ -118,7 +118,7 @@ public class ScenePrefabLoader : MonoBehaviour
 		GameObject loaded = null;
 		
 		// Bundles are searched in the order they were added, and the first match wins.
-		foreach (AssetBundle bundle in assetBundles)
+		foreach (AssetBundle bundle in assetBundles.ToArray())
 		{
 			if (!asynchronous)
 			{
