@@ -90,13 +90,13 @@ using UnityEngine.UI;
 				switch(align)
 				{
 					case ScrollAlignment.Top:
-						scrollY = scroll.yMin * anchorMultiplier.y;
+						scrollY = scroll.yMax * anchorMultiplier.y;
 					break;
 					case ScrollAlignment.Middle:
 						scrollY = scroll.center.y * anchorMultiplier.y - viewportSize.y * 0.5f;
 					break;
 					case ScrollAlignment.Bottom:
-						scrollY = scroll.yMax * anchorMultiplier.y - viewportSize.y;
+						scrollY = scroll.yMin * anchorMultiplier.y - viewportSize.y;
 					break;
 				}
 
