@@ -634,9 +634,8 @@ public class SeasonGame : TargetSmashGame
 				// Forfeitting counts as declining a mulligan
 				if(forfeit)
 				{
-					// Running the decline immediately clears nothing, so mulliganAction stays set;
-					// it is only cleared through MulliganChosen.
-					mulliganAction(false);
+					// The decline runs through MulliganChosen, which also clears mulliganAction.
+					MulliganChosen(false);
 				}
 			}
 			else
