@@ -354,8 +354,8 @@ public class SeasonGameSceneAdditions : GameSceneAdditions {
 			if(SeasonManager.GetSeason(SaveGame).IsRegularSeasonSeriesAgainstPlayoffTeam(seriesNumber)) {
 
 				// We can display both dialogs: "win" and "lose".
-				if(SaveGame.Prefs.GetHasSeenTutorial("PostToughTeamsWinDialog") != game.PlayerWon() ||
-				   SaveGame.Prefs.GetHasSeenTutorial("PostToughTeamsLoseDialog") == game.PlayerWon()) {
+				if((!SaveGame.Prefs.GetHasSeenTutorial("PostToughTeamsWinDialog") && game.PlayerWon()) ||
+				   (!SaveGame.Prefs.GetHasSeenTutorial("PostToughTeamsLoseDialog") && !game.PlayerWon())) {
 
 					dialogName = "tutorial_toughteams";
 
