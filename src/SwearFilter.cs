@@ -16,7 +16,7 @@ public class SwearFilter : MonoBehaviour
             if (badWords == null)
             {
                 var textAsset = Resources.Load<TextAsset>("swearfilter");
-                badWords = textAsset.text.Split('\n');                
+                badWords = textAsset.text.Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
             }
             return badWords;
         }
