@@ -247,14 +247,14 @@ public class TargetMovementBehaviorPatrol : TargetMovementBehavior
 			{
 				points[index].posthandle = put(posthandle.Value);
 			}
-			// A leg with an explicit time and no speed uses that time; otherwise the previous
-			// leg's time is filled from distance and that leg's speed once this point's position
-			// is known.
+			// A leg with an explicit time and no speed uses that time; the previous leg's time,
+			// if still unset, is filled from distance and that leg's speed once this point's
+			// position is known.
 			if(timeToNext > 0 && speedToNext <= 0)
 			{
 				points[index].timeToNext = timeToNext;
 			}
-			else if(index > 0)
+			if(index > 0)
 			{
 				FillInTime(index - 1, index, lastPointSpeed, defaultTimeToNext);
 			}
