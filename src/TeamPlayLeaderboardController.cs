@@ -212,6 +212,7 @@ public class TeamPlayLeaderboardController : TeamPlayContentScreenDisplayer {
 			// 5, so the fetch does not miss the player's newest total.
 			timeLimit = Controller.SaveGame.TeamPlay.LastUserPointSubmission;
 		}
+		var requestedScreen = DisplayedScreen;
 		switch(DisplayedScreen.ContentType) {
 		case TeamPlayContentScreen.Type.TeamRankings:
 			prizes = Controller.Tournament.TeamPrizes;
@@ -219,6 +220,9 @@ public class TeamPlayLeaderboardController : TeamPlayContentScreenDisplayer {
 			Controller.DataLoading++;
 			Controller.Tournament.GetClanScores(timeLimit, delegate (Response<Tournament, ScoreList<ClanScore>> response, Tournament tournament, ScoreList<ClanScore> scoreList) {
 				Controller.DataLoading--;
+				if (DisplayedScreen != requestedScreen || Controller.DisplayedScreen != requestedScreen) {
+					return;
+				}
 				if (scoreList == null) {
 					DisplayError(response, "There are no scores available.");
                 } else {
@@ -232,6 +236,9 @@ public class TeamPlayLeaderboardController : TeamPlayContentScreenDisplayer {
 			Controller.DataLoading++;
 			Controller.Tournament.GetTopPlayersScores(timeLimit, delegate (Response<Tournament, ScoreList<PlayerScore>> response, Tournament tournament, ScoreList<PlayerScore> scoreList) {
 				Controller.DataLoading--;
+				if (DisplayedScreen != requestedScreen || Controller.DisplayedScreen != requestedScreen) {
+					return;
+				}
 				if (scoreList == null) {
 					DisplayError(response, "There are no scores available.");
 				} else {
@@ -253,6 +260,9 @@ public class TeamPlayLeaderboardController : TeamPlayContentScreenDisplayer {
 			Controller.DataLoading++;
             Controller.Tournament.GetClanTopPlayerScores(clan, timeLimit, delegate (Response<Tournament, ScoreList<PlayerScore>> response, Tournament tournament, ScoreList<PlayerScore> scoreList) {
 				Controller.DataLoading--;
+				if (DisplayedScreen != requestedScreen || Controller.DisplayedScreen != requestedScreen) {
+					return;
+				}
 				if (scoreList == null) {
 					DisplayError(response, "There are no scores available.");
 				} else {
