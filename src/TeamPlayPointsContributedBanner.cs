@@ -208,7 +208,8 @@ public class TeamPlayPointsContributedBanner
 
       // An out-of-range index keeps whatever team logo sprite is already set.
       if(
-         logoIndex >= 0
+         Logos
+         && logoIndex >= 0
          && logoIndex < Logos.UILogos.Length
       )
       {
