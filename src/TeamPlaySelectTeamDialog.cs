@@ -186,7 +186,7 @@ public class TeamPlaySelectTeamDialog : DialogOld
             //percentThroughSeason for evaluator
             var maxContestDuration = 6d * 24 * 3600;
             var percentThroughSeason = 1f;
-            var timeRemaining = (float)(countdownDate - TimeUtil.BestGuessCurrentDateTime).TotalSeconds;
+            var timeRemaining = (float)(Tournament.EndDate - TimeUtil.BestGuessCurrentDateTime).TotalSeconds;
             percentThroughSeason -= (float)(timeRemaining / maxContestDuration);
             var costNCash = Price = CalculateCost(place, percentThroughSeason);
             // A cost of zero or less is shown as FREE in a yellow color.
