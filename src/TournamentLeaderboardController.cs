@@ -34,6 +34,8 @@ public class TournamentLeaderboardController : TournamentContentScreenDisplayer
 	
 	private List<GameObject> InstantiatedRows = new List<GameObject>();
 	
+	private int LoadGeneration;
+	
 	private void Start()
 	{
 		// The prototypes stay inactive so they never show as rows themselves; each clone is
@@ -121,6 +123,7 @@ public class TournamentLeaderboardController : TournamentContentScreenDisplayer
 	
 	private void CleanUp()
 	{
+		++LoadGeneration;
 		HideError();
 		
 		foreach (GameObject obj in InstantiatedRows)
@@ -155,10 +158,13 @@ public class TournamentLeaderboardController : TournamentContentScreenDisplayer
 		
 		// Each increment of DataLoading is matched by a decrement in the callback, so the count
 		// falls back to zero only once every request has answered.
+		int generation = LoadGeneration;
 		++Controller.DataLoading;
 		Controller.SaveGame.TeamPlay.Login(delegate (Rebar.Sauron.TeamPlay.Error error)
 		{
 			--Controller.DataLoading;
+			if (generation != LoadGeneration)
+				return;
 			
 			// Read at callback time, so this uses the screen shown when the login answers, not the
 			// one shown when it was requested.
@@ -172,6 +178,8 @@ public class TournamentLeaderboardController : TournamentContentScreenDisplayer
 					Controller.Tournament.GetClanScores(delegate (Rebar.Sauron.TeamPlay.Response<Tournament, ScoreList<ClanScore>> response, Tournament tournament, ScoreList<ClanScore> scoreList)
 					{
 						--Controller.DataLoading;
+						if (generation != LoadGeneration)
+							return;
 						
 						if (scoreList == null)
 						{
@@ -192,6 +200,8 @@ public class TournamentLeaderboardController : TournamentContentScreenDisplayer
 					Controller.Tournament.GetTopPlayersScores(delegate (Rebar.Sauron.TeamPlay.Response<Tournament, ScoreList<PlayerScore>> response, Tournament tournament, ScoreList<PlayerScore> scoreList)
 					{
 						--Controller.DataLoading;
+						if (generation != LoadGeneration)
+							return;
 						
 						if (scoreList == null)
 						{
@@ -215,6 +225,8 @@ public class TournamentLeaderboardController : TournamentContentScreenDisplayer
 						Controller.Tournament.GetClanTopPlayerScores(team, delegate (Rebar.Sauron.TeamPlay.Response<Tournament, ScoreList<PlayerScore>> response, Tournament tournament, ScoreList<PlayerScore> scoreList)
 						{
 							--Controller.DataLoading;
+							if (generation != LoadGeneration)
+								return;
 							
 							if (scoreList == null)
 							{
@@ -239,6 +251,8 @@ public class TournamentLeaderboardController : TournamentContentScreenDisplayer
 					Controller.Tournament.GetFriendScores(delegate (Rebar.Sauron.TeamPlay.Response<Tournament, ScoreList<PlayerScore>> response, Tournament tournament, ScoreList<PlayerScore> scoreList)
 					{
 						--Controller.DataLoading;
+						if (generation != LoadGeneration)
+							return;
 						
 						if (scoreList == null)
 						{
