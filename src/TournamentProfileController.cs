@@ -41,6 +41,7 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 
 	private Rebar.Sauron.TeamPlay.Player DisplayedPlayer;
 	private int pictureRequest;
+	private int displayRequest;
 	private bool originalFacebookPreference;
 
 	/// <summary>
@@ -50,6 +51,7 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 	public override void DisplayContent(TournamentContentScreen screen)
 	{
 		this.SaveFacebookPreference();
+		int myDisplayRequest = ++this.displayRequest;
 
 		switch (screen.ContentType)
 		{
@@ -71,6 +73,8 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 			                                                            delegate(Response<Rebar.Sauron.TeamPlay.Player> response, Rebar.Sauron.TeamPlay.Player player)
 			                                                            {
 				this.Controller.DataLoading--;
+				if (myDisplayRequest != this.displayRequest)
+					return;
 				if (player == null)
 					this.Controller.DisplayTeamPlayError(response, "This player does not exist.");
 				else
@@ -160,10 +164,13 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 			TeamLogo.sprite = UnsetTeamLogo;
 			if (DisplayedPlayer != null)
 			{
+				int myDisplayRequest = this.displayRequest;
 				this.Controller.DataLoading++;
 				DisplayedPlayer.GetClan(Controller.Tournament.TournamentID, delegate(Response<Rebar.Sauron.TeamPlay.Player, Clan> response, Rebar.Sauron.TeamPlay.Player player, Clan clan)
 				                        {
 					this.Controller.DataLoading--;
+					if (myDisplayRequest != this.displayRequest)
+						return;
 					// A null response counts as success here, and a null clan becomes clan ID 0.
 					if (response == null || response.Error == null)
 					{
