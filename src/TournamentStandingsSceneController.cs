@@ -144,6 +144,8 @@ public class TournamentStandingsSceneController : TournamentSceneController
 					if (error == null)
 						this.SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(1, TeamPlaySession.NoTimeRequirement, null, delegate(Response<TournamentSchedule> response, TournamentSchedule schedule)
 						{
+							if (!this)
+								return;
 							if (schedule == null)
 							{
 								this.DataLoading--;
@@ -156,6 +158,8 @@ public class TournamentStandingsSceneController : TournamentSceneController
 							{
 								schedule.GetCurrentTournaments(delegate(Response<Tournament[]> response2, Tournament[] tournaments)
 								{
+									if (!this)
+										return;
 									this.DataLoading--;
 									// Only the first current tournament is used; if there is none,
 									// null goes to ConfigureForTournament.
