@@ -101,9 +101,9 @@ public class VersusGameSceneAdditions : GameSceneAdditions
 	/// Return to the main menu.
 	/// </summary>
 	private void ReturnToMainMenu() {
-		// The ladder-loaded handler is registered and the data saved before the main menu scene
+		// The main-menu-loaded handler is registered and the data saved before the main menu scene
 		// loads.
-		SceneLoadHelper.RunOnLoad("LadderSceneLoaded", SaveGame, null);
+		SceneLoadHelper.RunOnLoad("MainMenuLoaded", SaveGame, null);
 		TelratraSaveManager.Instance.SaveData(false, false);
 		UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
 	}
