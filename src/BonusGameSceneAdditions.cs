@@ -92,7 +92,7 @@ public abstract class BonusGameSceneAdditions : GameSceneAdditions
 
 			SceneLoadHelper.LoadWithBusyIndicator("GameScene", "GameSceneLoaded", SaveGame, userInfo);
 		} else {
-			SceneLoadHelper.RunOnLoad("MainMenuLoaded", SaveGame);
+			SceneLoadHelper.RunOnLoad("LadderSceneLoaded", SaveGame);
 			CheckAndQueueCoachMessage();
 
 			UnityEngine.SceneManagement.SceneManager.LoadScene("LadderScene");

@@ -138,7 +138,7 @@ public class IceBlockSmashGameSceneAdditions : GameSceneAdditions {
 
 			SceneLoadHelper.LoadWithBusyIndicator("GameScene", "GameSceneLoaded", SaveGame, userInfo);
 		} else if (DailySmashGame.isBonusGame) {
-			SceneLoadHelper.RunOnLoad(MainMenuSceneController.LoadedNotification, SaveGame, null);
+			SceneLoadHelper.RunOnLoad(LadderController.LadderSceneLoadedNotification, SaveGame, null);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("LadderScene");
 		} else {
 			SceneLoadHelper.RunOnLoad(MainMenuSceneController.LoadedNotification, SaveGame, null);
