@@ -54,6 +54,7 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 
 	Rebar.Sauron.TeamPlay.Player DisplayedPlayer;
 	int pictureRequest;
+	int displayRequest;
 	bool originalFacebookPreference;
 	/// <summary>
 	/// Any change the player made to the Facebook picture preference on the previous profile is
@@ -62,6 +63,7 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 	public override void DisplayContent(TeamPlayContentScreen screen)
 	{
 		SaveFacebookPreference();
+		int myDisplayRequest = ++displayRequest;
 
 		if (screen.ContentType == TeamPlayContentScreen.Type.MyProfile)
 		{
@@ -89,6 +91,8 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 			Controller.SaveGame.TeamPlay.Session.PlayerFactory.Get(screen.PlayerID, TeamPlaySession.NoTimeRequirement, new PlayerFetchContext(tournamentScheduleID, tournamentID), delegate(Response<Rebar.Sauron.TeamPlay.Player> response, Rebar.Sauron.TeamPlay.Player player)
 			{
 				Controller.DataLoading--;
+				if (myDisplayRequest != displayRequest)
+					return;
 				if (player == null)
 				{
 					Controller.DisplayTeamPlayError(response, "This player does not exist.");
@@ -174,13 +178,15 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 			TeamLogo.sprite = UnsetTeamLogo;
 			if (DisplayedPlayer != null)
 			{
+				int myDisplayRequest = displayRequest;
 				Controller.DataLoading++;
-				// The callback may land after another player is shown, and it then writes this
-				// clan over the newer one; the picture path guards against this with a request
-				// counter.
+				// A callback that lands after another player is shown is dropped, as on the picture
+				// path.
 				DisplayedPlayer.GetClan(Controller.Tournament.TournamentID, delegate(Response<Rebar.Sauron.TeamPlay.Player, Clan> response, Rebar.Sauron.TeamPlay.Player player, Clan clan)
 				{
 					Controller.DataLoading--;
+					if (myDisplayRequest != displayRequest)
+						return;
 					if (response == null || response.Error == null)
 					{
 						// No clan becomes clan ID 0, which GetTeamName shows as "- NO TEAM -".
