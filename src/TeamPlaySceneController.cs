@@ -209,6 +209,8 @@ public class TeamPlaySceneController : SceneController
 			// The current season is loaded at start only for a Facebook-authenticated player.
 			SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(1, TeamPlaySession.NoTimeRequirement, null, delegate (Response<TournamentSchedule> response, TournamentSchedule schedule)
 			{
+				if (!this)
+					return;
 				if (schedule == null)
 				{
 					DataLoading--;
@@ -223,6 +225,8 @@ public class TeamPlaySceneController : SceneController
 				{
 					schedule.GetCurrentTournaments(delegate (Response<Tournament[]> tournamentResponse, Tournament[] tournaments)
 					{
+						if (!this)
+							return;
 						DataLoading--;
 						Tournament currentTournament = tournaments == null || tournaments.Length == 0 ? null : tournaments[0];
 						ConfigureForTournament(true, currentTournament);
