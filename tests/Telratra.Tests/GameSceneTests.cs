@@ -76,6 +76,23 @@ public class GameSceneTests : EngineTest
 	}
 
 	[Fact]
+	public void SeasonGameThatGainsALevelShowsTheLevelReachedOnItsLevelUpScreen()
+	{
+		var experience = GameRun.D(("Win", GameRun.Value(910)), ("Lose", GameRun.Value(910)));   // level 2 starts at 910
+		var save = GameRun.Start(GameRun.Config(GameRun.D(("Experience", experience))));
+		save.Prefs.SetHasSeenTutorial("UsePowerupsTutorialDialog", true);
+		game = new SeasonGame(save);
+		GameRun.OpenScene(save, game);
+		while (!game.GameOver)   // the player taps through the screens before each period, then the clock runs out
+		{
+			EngineHost.RunUntil(() => { if (Object.FindObjectOfType<GameSceneDialogScreen>() is { } s) GameRun.GoOn(s); return game.PeriodStarted && !game.PeriodOver; }, 1000);
+			GameRun.RunOutClock(game);
+		}
+		Assert.True(EngineHost.RunUntil(() => { if (Object.FindObjectOfType<SeasonGameOverScreen>() is { } s) Tap.On("button_next", s); return Object.FindObjectOfType<SeasonGameLevelUpScreen>() != null; }, 500));
+		Assert.Equal("2", Object.FindObjectOfType<SeasonGameLevelUpScreen>().LevelLabel.Text);
+	}
+
+	[Fact]
 	public void PredictorFollowsGravityInTheAirAndFrictionOnTheIce()
 	{
 		var flying = new FlyingPuckPredictor(new Vector3(-10f, 5f, 0f), new Vector3(0f, 1f, 0f), 0f, 0f, 0.1f);

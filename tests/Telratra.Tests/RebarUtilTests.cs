@@ -124,6 +124,9 @@ public class RebarUtilTests : EngineTest
 		Assert.False(isConstant);
 		Assert.True(evaluator.Evaluate(amount, out value, out isConstant, context));
 		Assert.Equal(8, value);
+		// Operators of equal precedence group left to right.
+		Assert.True(evaluator.Evaluate(Evaluator.ConvertInfixToRPN("10 - 3 - 2"), out value, out isConstant, context));
+		Assert.Equal(5, value);
 
 		context.SetVariable("Opponent.TotalScore", 5);
 		Assert.True(evaluator.Evaluate(condition, out value, out isConstant, context));
