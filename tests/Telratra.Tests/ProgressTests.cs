@@ -78,6 +78,38 @@ public class ProgressTests : StartedGameTest
 	}
 
 	[Fact]
+	public void AnAchievementWhoseStickIsMissingFromTheCataloguePaysAndShowsItsBanner()
+	{
+		SocialTests.SignInToPlayGames();
+		DesignConsoleToggler.DesignConsoleEnabled = true;
+		SceneLoadHelper.LoadWithBusyIndicator("MainMenu", MainMenuSceneController.LoadedNotification, Save);
+		Assert.True(EngineHost.RunUntil(() => GameObject.Find("button_console") != null, 300));
+		FaultGameTests.OpenConsole();
+		foreach (var title in new[] { "User Data", "Browse Data", "Game Data", "Achievements/Quest" }) DesignConsoleTests.Press(title);
+		DesignConsoleTests.Press("Unlock Achievement " + GameAchievements.Storied);   // two sticks of ID 1005, which this catalogue does not list
+		DesignConsoleTests.Press("Close");
+		EngineHost.RunFrames(3);
+		Assert.Equal(2, Save.Inventory[1005]);
+		Assert.Contains("Achievement Unlocked" + GameAchievements.Storied, Shown);   // the unlock goes on to its banner
+	}
+
+	[Fact]
+	public void APlayRewardStartingTomorrowPaysNothingToday()
+	{
+		var catalogue = Catalogue();
+		var reward = (Dictionary<string, object>)DailyReward()[0];
+		var tomorrow = DateTime.Now.AddDays(1);
+		reward["startDate"] = $"{tomorrow.Year}/{tomorrow.Month}/{tomorrow.Day}";
+		catalogue["playRewards"] = L(reward);
+		Belvaren.Instance.LoadTestData(catalogue);
+		Save.Prefs.PlayedTutorial = true;
+		ComeBackToTheGame();
+		EngineHost.RunFrames(3);
+		Assert.Equal(0, Save.Currency.Premium.Balance);
+		Assert.Empty(Shown);
+	}
+
+	[Fact]
 	public void AchievementsAndLeaderboardsWhileNotSignedInAskToLogInAndAwardNothing()
 	{
 		Save.Achievements.UnlockAchievement(GameAchievements.TenQuick);
