@@ -125,6 +125,18 @@ public class BonusGameTests : EngineTest
 		FinishAtTheLadder(basic, 55);
 	}
 
+	[Fact]
+	public void ExperiencePrizeShowsItsAmountOnceInTheEndDialog()
+	{
+		var experience = GameRun.D(("experience", true), ("quantity", 50));
+		PlayFromLadder(BonusGame.Kind.HardestShot, GameRun.D(("hardestShot", GameRun.D(("time", 5), ("prizes", GameRun.L(experience)), ("speeds", GameRun.L(20))))));
+		ShootInto(0.5f, 0f);
+		GameRun.RunOutClock(scene.Game);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>() != null, 200));
+		var won = Object.FindObjectOfType<BonusGameEndSinglePrizeDialog>().DialogAspects.Single(a => a.WhenToDisplay == BonusGameEndSinglePrizeDialog.Situation.Won);
+		Assert.Equal("50 xp", won.ItemName.Text);
+	}
+
 	/// <summary>
 	/// A game lost with tries left: the end dialog's watch-video retry finds no video (the ad stand-in has no fill), so the
 	/// offer to pay instead comes up while the end dialog waits (hidden) behind it, and No brings the end dialog back.

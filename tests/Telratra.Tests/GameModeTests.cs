@@ -287,6 +287,23 @@ public class GameModeTests : EngineTest
 	}
 
 	[Fact]
+	public void DailySmashAfterAPaidReplayAndAWeekAwayStartsANewStreak()
+	{
+		var day = L(D(("weight", 1.0), ("coins", 1)));
+		var save = GameScenePartsTests.ReturningPlayer(GameRun.Config(null, ("dailySmash", D(("prizeLists", D(("coins", L(Coins(5))))), ("days", L(day, day, day, day, day, day, day))))));
+		var smash = save.GameData.DailySmash;   // three days played, a replay bought, then a week away
+		(smash.CompletedDays, smash.ResetTime, smash.PaidForNextPlay) = (3, TimeUtil.BestGuessCurrentDateTime.AddDays(-8), true);
+		GameRun.MenuAgain();
+		Tap.On("button_dailysmash");
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<DailySmashStartDialog>() != null, 500));
+		EngineHost.RunFrames(10);
+		Tap.On("button_smash", UnityEngine.Object.FindObjectOfType<DailySmashStartDialog>());
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameSceneController>().Game.PeriodStarted, 500));
+		Assert.Equal(1, save.GameData.DailySmash.CompletedDays);   // more than five days missed: the streak starts again
+		Assert.True(save.GameData.DailySmash.ResetTime > TimeUtil.BestGuessCurrentDateTime);
+	}
+
+	[Fact]
 	public void VersusGameAlternatesTwoPlayersAndRecordsTheWinner()
 	{
 		var save = GameRun.Start(GameRun.Config());

@@ -103,6 +103,24 @@ public class GameScenePartsTests : EngineTest
 	}
 
 	[Fact]
+	public void TheStoreOpenedFromTheHudBetweenPeriodsSilencesTheGameUntilItIsClosed()
+	{
+		var save = ReturningPlayer();
+		var game = new SeasonGame(save);
+		var scene = GameRun.OpenScene(save, game);
+		ContinueToPeriod(game);
+		GameRun.RunOutClock(game);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PeriodOneTwoOverScreen>() != null, 300));   // between periods the HUD shows
+		var listener = Camera.main.GetComponent<AudioListener>();
+		Tap.On("BasicCurrency", scene.Hud);
+		EngineHost.RunFrames(3);
+		Assert.NotNull(Object.FindObjectOfType<StoreController>());
+		Assert.False(listener.enabled);
+		Tap.On("button_closestore", scene.Hud);
+		Assert.True(listener.enabled);
+	}
+
+	[Fact]
 	public void VersusRematchFromTheGameOverScreenStartsANewGameOfTheSamePlayers()
 	{
 		ReturningPlayer();

@@ -42,4 +42,21 @@ public class ScreenTests : EngineTest
 		for (int i = 0; i < 3 && screen != null; i++) { Tap.On("button_next", screen); EngineHost.RunFrames(10); }
 		Assert.True(EngineHost.RunUntil(() => game.PeriodStarted, 500));
 	}
+
+	[Fact]
+	public void AfterThreeLossesWithTheDefaultItemsThePowerUpScreenComesUpThoughTheHintsItemIsNotInTheInventory()
+	{
+		var save = GameRun.Start(GameRun.Config());   // a configuration with no inventory: no item for the loss-streak hint
+		GameRun.Returning(save);
+		var thrown = new List<string>();
+		Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Exception) thrown.Add(condition); };
+		SeasonGame.LossStreakWithDefaultItems = 3;   // three games lost with the default puck and stick
+		var game = new SeasonGame(save);
+		GameRun.OpenScene(save, game);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<VsScreen>() != null, 100));
+		Tap.On("button_smash");
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<PeriodOneTwoOverScreen>() != null, 300));
+		Assert.Empty(thrown);
+		GameScenePartsTests.ContinueToPeriod(game);   // its next goes on to the period
+	}
 }
