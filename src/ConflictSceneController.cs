@@ -33,7 +33,7 @@ public class ConflictSceneController : SceneController
 
 
 	/// <summary>
-	/// Index 1 keeps the local game and anything else keeps the remote one, as passed to Resolve.
+	/// Index 1 keeps the remote game and anything else keeps the local one, as passed to Resolve.
 	/// </summary>
 	public void ChooseGame(int index)
 	{
@@ -53,10 +53,10 @@ public class ConflictSceneController : SceneController
 
             // Warns when the chosen game has less play time than the discarded one by more than
             // the threshold.
-            bool pickingLocalGame = index == 1;
+            bool pickingRemoteGame = index == 1;
             bool willLosePlayTime = 
-                (pickingLocalGame && localPlayTime > remotePlayTime + playTimeWarningThreshold)
-                || (!pickingLocalGame && remotePlayTime > localPlayTime + playTimeWarningThreshold);
+                (pickingRemoteGame && localPlayTime > remotePlayTime + playTimeWarningThreshold)
+                || (!pickingRemoteGame && remotePlayTime > localPlayTime + playTimeWarningThreshold);
 
             if (willLosePlayTime)
             {
