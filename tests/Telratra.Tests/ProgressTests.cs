@@ -84,7 +84,7 @@ public class ProgressTests : StartedGameTest
 		DesignConsoleToggler.DesignConsoleEnabled = true;
 		SceneLoadHelper.LoadWithBusyIndicator("MainMenu", MainMenuSceneController.LoadedNotification, Save);
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("button_console") != null, 300));
-		FaultGameTests.OpenConsole();
+		GameSceneAndDesignConsoleTests.OpenConsole();
 		foreach (var title in new[] { "User Data", "Browse Data", "Game Data", "Achievements/Quest" }) DesignConsoleTests.Press(title);
 		DesignConsoleTests.Press("Unlock Achievement " + GameAchievements.Storied);   // two sticks of ID 1005, which this catalogue does not list
 		DesignConsoleTests.Press("Close");

@@ -56,7 +56,7 @@ public class SocialTests : StartedGameTest
 		DesignConsoleToggler.DesignConsoleEnabled = true;   // as its unlock does; the opener shows from the next scene on
 		SceneLoadHelper.LoadWithBusyIndicator("MainMenu", MainMenuSceneController.LoadedNotification, Save);
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("button_console") != null, 300));
-		FaultGameTests.OpenConsole();
+		GameSceneAndDesignConsoleTests.OpenConsole();
 		foreach (var title in new[] { "User Data", "Browse Data", "Game Data", "Achievements/Quest" }) DesignConsoleTests.Press(title);
 		for (int i = 0; i < 2; i++) DesignConsoleTests.Press("Unlock Achievement " + GameAchievements.TenWinStreak);
 		DesignConsoleTests.Press("Close");

@@ -3,8 +3,8 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Issue 36: faults in the jobs' own code, fourth round, each driven from the start.</summary>
-public class Fault4Tests : EngineTest
+/// <summary>The team selectors and the post-game banner while team play is locked, each driven from the start.</summary>
+public class TeamSelectorAndPostGameBannerTests : EngineTest
 {
 	static void OpenLockerRoom()
 	{

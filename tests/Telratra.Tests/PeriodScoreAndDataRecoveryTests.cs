@@ -2,8 +2,8 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Issue 32: faults in the jobs' own code, third round, each driven from the start.</summary>
-public class Fault3Tests : EngineTest
+/// <summary>The opponent's total between periods and the console's game upload, each driven from the start.</summary>
+public class PeriodScoreAndDataRecoveryTests : EngineTest
 {
 	/// <summary>
 	/// After a season game's first period, the screen before the second shows the computer's first period (its scores

@@ -3,12 +3,12 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Gaps found by trying J1–J17 from the start: each fails without its mend.</summary>
-public class Audit1Tests : StartedGameTest
+/// <summary>The locker room's editor and the out-of-stamina dialog, from the started game.</summary>
+public class LockerRoomAndStaminaDialogTests : StartedGameTest
 {
 	readonly List<string> errors = new List<string>();
 
-	public Audit1Tests() => Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(condition); };
+	public LockerRoomAndStaminaDialogTests() => Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(condition); };
 
 	/// <summary>J2: the locker room's editor gets the team logos that its scene's Awake loads before the editor starts.</summary>
 	[Fact]
@@ -38,7 +38,7 @@ public class Audit1Tests : StartedGameTest
 	}
 }
 
-public class Audit1GameTests : EngineTest
+public class PowerUpScreenTests : EngineTest
 {
 	static void CloseDialogs()
 	{

@@ -6,8 +6,8 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Issue 15: faults in the jobs' own code, each driven as the program joins the job.</summary>
-public class FaultGameTests : EngineTest
+/// <summary>The game scene's end screens and shots, and the design console's cameras and slots, each driven as the program joins the job.</summary>
+public class GameSceneAndDesignConsoleTests : EngineTest
 {
 	public override void Dispose()
 	{
@@ -112,8 +112,8 @@ public class FaultGameTests : EngineTest
 	}
 }
 
-/// <summary>Issue 15: faults in the economy, quests, ads and locker room, from the started game with its catalogue.</summary>
-public class FaultEconomyTests : StartedGameTest
+/// <summary>The economy, quests, ads and locker room, from the started game with its catalogue.</summary>
+public class QuestPurchaseAndVideoTests : StartedGameTest
 {
 	/// <summary>The signed-in Play Games player accepts a quest done by the next game played, which the game then counts.</summary>
 	void CompleteQuest(string reward)
@@ -156,7 +156,7 @@ public class FaultEconomyTests : StartedGameTest
 	[Fact]
 	public void ASecondRewardedVideoIsRequestedToo()
 	{
-		// what the store's IncentivizedVideoLoader asks (its "Loading Video" wait dialog lacks its buttons: issue 14)
+		// what the store's IncentivizedVideoLoader asks (its "Loading Video" wait dialog lacks its buttons)
 		for (int video = 0; video < 2; video++)
 		{
 			Rebar.Sauron.IncentivizedAdResult? result = null;
@@ -182,8 +182,8 @@ public class FaultEconomyTests : StartedGameTest
 	}
 }
 
-/// <summary>Issue 15: the tournament standings' way back.</summary>
-public class FaultTournamentTests : EngineTest
+/// <summary>The tournament standings' way back.</summary>
+public class TournamentStandingsNavigationTests : EngineTest
 {
 	[Fact]
 	public void StandingsBackReachesTheHomeSceneWithItsSaveGame()

@@ -3,8 +3,8 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Issue 26: faults in the jobs' own code, second round, each driven from the start.</summary>
-public class Fault2Tests : EngineTest
+/// <summary>Sieges from the design console and the tutorial's target, each driven from the start.</summary>
+public class SiegeAndTutorialTargetTests : EngineTest
 {
 	/// <summary>The design console's Game Play → Bonus Games → Siege, from the console opener of the scene shown.</summary>
 	static GameSceneController SiegeFromTheConsole()

@@ -2,8 +2,8 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 40: faults in the jobs' own code, fifth round, each driven from the start.</summary>
-public class Fault5Tests : EngineTest
+/// <summary>A target broken after its shot was judged, driven from the start.</summary>
+public class TargetBrokenAfterJudgedShotTests : EngineTest
 {
 	/// <summary>
 	/// A goal whose puck goes on into the net and breaks the target there, after the goal was judged: the break takes the
