@@ -376,7 +376,7 @@ public class AnalyticsQueue{
             //  this should never happen, something's wrong!
             AnalyticsLog.E ( "A Batch file existed for a batch that we hadn't created a summary for yet {0}", true, new Exception ( "A Batch file existed for a batch that we hadn't created a summary for yet" ), this.nextBatchID );
         }
-        BatchSummary summary  =  new BatchSummary( BatchType.Normal, this.nextBatchID, ((BatchSummary)(this.currentSummary != null ? this.currentSummary : this.lastKnownCurrentSummary)), newAppInstance );
+        BatchSummary summary  =  new BatchSummary( BatchType.Normal, this.nextBatchID, (this.currentSummary != null ? this.currentSummary : this.lastKnownCurrentSummary), newAppInstance );
         this.nextBatchID  +=  1;
 
         //  Make room for the new summary if there are too many active batches
@@ -386,15 +386,15 @@ public class AnalyticsQueue{
                 //  drop a summary until we can, to make room for the one we're about to create.
                 BatchSummary toDrop  =  null;
                 for(int i  =  this.sendIndex  +  1; i  <  this.batchSummaries.Count; i  ++  ){
-                    BatchSummary dr  =  this.batchSummaries[i];
-                    if (  dr.GetBatchType (  )  ==  BatchType.Normal  &&  (  object.ReferenceEquals ( dr, this.currentSummary )  ==  false  )  ){
+                    BatchSummary candidate  =  this.batchSummaries[i];
+                    if (  candidate.GetBatchType (  )  ==  BatchType.Normal  &&  (  object.ReferenceEquals ( candidate, this.currentSummary )  ==  false  )  ){
 
                         //  drop the batch
-                        this.DropBatchSummary ( dr );
+                        this.DropBatchSummary ( candidate );
 
                         if (  this.TryToCondenseSummaries (  )  == true  ){
                             //  we found a batch, so we can break out of the loop
-                            toDrop  =  dr;
+                            toDrop  =  candidate;
                             break;
                         }
                     }
@@ -600,14 +600,14 @@ public class AnalyticsQueue{
             //  due to an error trying to send something, we want to put error logs for
             //  the batch summary you just send there, not to the current one.
             for(int i  =  this.batchSummaries.Count  -  1; i  >  this.sendIndex; i  --  ){
-                BatchSummary dr  =  this.batchSummaries[i];
-                if (  (dr.GetBatchType (  )  ==  BatchType.Error)  &&  dr.GetStartBatchID (  )  ==  batchID &&  batchID != 0  ){
-                    summary  =  dr;
+                BatchSummary candidate  =  this.batchSummaries[i];
+                if (  (candidate.GetBatchType (  )  ==  BatchType.Error)  &&  candidate.GetStartBatchID (  )  ==  batchID &&  batchID != 0  ){
+                    summary  =  candidate;
                     break;
                 }
             }
             if (  summary  ==  null  ){
-                summary  =  new BatchSummary( BatchType.Error, batchID, null, ((AppInstance)(batchSummaryForAppInstanceID != null ? batchSummaryForAppInstanceID.GetAppInstance (  ) : ConcreteAnalytics.GetAppInstanceManager (  ).GetCurrentAppInstance (  )) ) );
+                summary  =  new BatchSummary( BatchType.Error, batchID, null, (batchSummaryForAppInstanceID != null ? batchSummaryForAppInstanceID.GetAppInstance (  ) : ConcreteAnalytics.GetAppInstanceManager (  ).GetCurrentAppInstance (  ) ) );
                 if (  this.batchSummaries.Count < AnalyticsQueue.maxActiveBatches || this.TryToCondenseSummaries (  )  ==  true  ){
                         if (  batchID  ==  0  ){
                             //  it's not a batch, so we need to send it at the end of the list

@@ -16,7 +16,7 @@ namespace Rebar.Analytics {
 			this.queue = queue;
 			// Only queue-added notifications posted by this queue are observed; each one asks for
 			// an upload through the batch ID it carries.
-			NotificationCenter.DefaultCenter.AddObserver (ImportantActionAdded, "AnalyticsQueueActionAddedNotification", queue);
+			NotificationCenter.DefaultCenter.AddObserver (ImportantActionAdded, AnalyticsQueue.AnalyticsQueueActionAddedNotification, queue);
 		}
 
 
@@ -71,7 +71,7 @@ namespace Rebar.Analytics {
 				} else {
 					// No current request, schedule a whole new request, but in fastDuration seconds so we can send the last bit of analytics
 					// but not wait longer than that once we're done.
-					nextRequest = new RequestInfo (GetMinimumDelayForNextRequest (), fastDuration);
+					nextRequest = new RequestInfo (GetEarliestNextRequestStart (), fastDuration);
 				}
 
 				running = false;
@@ -103,7 +103,7 @@ namespace Rebar.Analytics {
 		/// after the last request ended, never earlier than now. Example: last start 10000,
 		/// duration 1500, now 12000 gives max(12000, 13500) = 13500.
 		/// </summary>
-		private long GetMinimumDelayForNextRequest () {
+		private long GetEarliestNextRequestStart () {
 			long currentTime = TimeManager.GetElapsedRealtime ();
 			long minimumTime = currentRequest != null ? currentTime + minDelayMillis :
 			lastRequest != null ? lastRequest.startTimestamp + lastRequest.duration + minDelayMillis : currentTime;
@@ -115,7 +115,7 @@ namespace Rebar.Analytics {
 			lock (lockObject) {
 				// Replacing nextRequest keeps its maxDuration, so a fastDuration request set by
 				// Stop stays fast.
-				nextRequest = new RequestInfo (GetMinimumDelayForNextRequest (), nextRequest == null ? normalDuration : nextRequest.maxDuration);
+				nextRequest = new RequestInfo (GetEarliestNextRequestStart (), nextRequest == null ? normalDuration : nextRequest.maxDuration);
 				Monitor.PulseAll (lockObject);
 			}
 		}
@@ -132,7 +132,7 @@ namespace Rebar.Analytics {
 
 		public void ImportantActionAdded(Notification note) {
 			// A missing batch ID reads as 0, which leaves an existing target unchanged.
-			long batchID = note.UserInfo.Get ("AnalyticsQueueBatchID", 0L);
+			long batchID = note.UserInfo.Get (AnalyticsQueue.AnalyticsQueueBatchID, 0L);
 			SendThrough (batchID);
 		}
 
@@ -298,10 +298,10 @@ namespace Rebar.Analytics {
 							string error = response.Get ("ErrorKey", null as string);
 
 							// offline or server error, wait longer
-							if (error.StartsWith ("Bad response code: 5") || error.Contains ("No Connection")) {
+							if (error.StartsWith (AnalyticsClient.ErrorBadResponse + "5") || error.Contains (AnalyticsClient.ErrorNoConnection)) {
 								IncrementWaitTime (timer);
 							// client error, go to normal time to try again
-							} else if (error.StartsWith ("Client Error: ")) {
+							} else if (error.StartsWith (AnalyticsClient.ErrorClient)) {
 								timer.waitTime = normalDelayMillis;
 							} else {
 								timer.waitTime = minDelayMillis;

@@ -47,19 +47,19 @@ namespace Rebar.Analytics {
 		public void ServerResponse(Notification note) {
 			var info = note.UserInfo;
 
-			ulong local_UserIDKey = info.Get ("UserIDKey", 0ul);
-			ulong local_AppInstanceIDKey = info.Get ("AppInstanceIDKey", 0ul);
-			AppConfig local_AppConfigKey = info.Get ("AppConfigKey", null as AppConfig);
+			ulong userID = info.Get ("UserIDKey", 0ul);
+			ulong appInstanceID = info.Get ("AppInstanceIDKey", 0ul);
+			AppConfig appConfig = info.Get ("AppConfigKey", null as AppConfig);
 
-			long local_serverConfigVersion = local_AppConfigKey == null ? 0 : local_AppConfigKey.appConfigID;
+			long appConfigID = appConfig == null ? 0 : appConfig.appConfigID;
 
 			// Server didn't tell us.
-			if (local_UserIDKey == 0 || local_AppInstanceIDKey == 0 || local_serverConfigVersion == 0)
+			if (userID == 0 || appInstanceID == 0 || appConfigID == 0)
 				return;
 
 			// An ID already held is never replaced by the server's.
 			if (currentAppInstance.GetAppInstanceID () == 0)
-				currentAppInstance.SetAppInstanceID (local_AppInstanceIDKey);
+				currentAppInstance.SetAppInstanceID (appInstanceID);
 
 			SaveInfoToFile ();
 		}

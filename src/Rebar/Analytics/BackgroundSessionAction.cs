@@ -48,7 +48,7 @@ namespace Rebar.Analytics
 		/// </summary>
 		protected override long CheckContent(object checkInfo)
 		{
-			return (long)timeUserActive % 19;
+			return timeUserActive % 19;
 		}
 	}
 }

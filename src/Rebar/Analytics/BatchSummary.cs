@@ -309,8 +309,7 @@ namespace Rebar.Analytics
 
         public static BatchSummary PrepareToRead()
         {
-            BatchSummary batchSummary = new BatchSummary();
-            return batchSummary;
+            return new BatchSummary();
         }
         
         public object Read(ExtendedDataInputStream input)
@@ -333,29 +332,29 @@ namespace Rebar.Analytics
             
             startBatchID = input.ReadUnsignedInt();
             endBatchID = input.ReadUnsignedInt();
-            long continuedSessionHash = input.ReadUnsignedInt();
-            // A zero hash marks that there is no continued session, matching the zero Write emits.
-            if (continuedSessionHash != 0)
+            long continuedSessionID = input.ReadUnsignedInt();
+            // A zero ID marks that there is no continued session, matching the zero Write emits.
+            if (continuedSessionID != 0)
             {
                 continuedSession = new Session(appInstance);
-                checkInfos.Add(continuedSession.Read(continuedSessionHash, input, false, true));
+                checkInfos.Add(continuedSession.Read(continuedSessionID, input, false, true));
             }
             sessionsStarted = (int) input.ReadUnsignedInt();
             
-            long lastSessionHash = input.ReadUnsignedInt();
-            // Sessions are read until a zero hash is met, at most three times, which matches the
+            long lastSessionID = input.ReadUnsignedInt();
+            // Sessions are read until a zero ID is met, at most three times, which matches the
             // zero Write puts after the list.
-            for (int x = 0; x < 3 && lastSessionHash != 0; x++)
+            for (int x = 0; x < maxLastSessions && lastSessionID != 0; x++)
             {
                 Session session = new Session(appInstance);
-                checkInfos.Add(session.Read(lastSessionHash, input, false, false));
+                checkInfos.Add(session.Read(lastSessionID, input, false, false));
                 lastSessions.Add(session);
                 if (session.StartTime == null)
                 {
                     AnalyticsLog.E("Null startTime for {0}th last session of batch with ID: {1}", false, new Exception(string.Empty), x, startBatchID);
                 }
-                lastSessionHash = input.ReadUnsignedInt();
-                if (session.EndTime == null && lastSessionHash != 0)
+                lastSessionID = input.ReadUnsignedInt();
+                if (session.EndTime == null && lastSessionID != 0)
                 {
                     AnalyticsLog.E("Null endTime for {0}th last session, but we have more last sessions to load for batch with ID: {1}", false, new Exception(string.Empty), x, startBatchID);
                 }
@@ -443,7 +442,7 @@ namespace Rebar.Analytics
             List<object> checkInfos = (List<object>) checkInfo;
             object continuedSessionCheckInfo = null;
             if (continuedSession != null) {
-                continuedSessionCheckInfo = checkInfos[0]; // Get the first drop for this batch from the list
+                continuedSessionCheckInfo = checkInfos[0]; // The continued session's check info is first in the list
                 checkInfos.RemoveAt(0);
             }
 

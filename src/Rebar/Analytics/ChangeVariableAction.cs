@@ -55,7 +55,7 @@ namespace Rebar.Analytics
         /// </summary>
         protected override long CheckContent(object checkInfo)
         {
-            return (long)variableID / 5 + change % 17 + reasonCode % 93;
+            return variableID / 5 + change % 17 + reasonCode % 93;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Rebar.Analytics
 		public override AppInstance GetCurrentAppInstance()
         {
 			// The version override from PlayerPrefs is used only when its flag is exactly "true".
-			string version = PlayerPrefs.GetString(TestingOverrideVersionPreference, "false").Equals("true") ? PlayerPrefs.GetString(TestingOverrideVersionValue) : "1.6.3";
+			string version = PlayerPrefs.GetString(TestingOverrideVersionPreference, "false").Equals("true") ? PlayerPrefs.GetString(TestingOverrideVersionValue) : BuildInfo.VersionNumber;
             long versionCode = AppInstance.EncodeVersion(version);
             
             String deviceName = SystemInfo.deviceModel;

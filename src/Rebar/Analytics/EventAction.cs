@@ -42,7 +42,7 @@ namespace Rebar.Analytics
                 for (int i = 0; i < parameterTypes.Length; i++)
                 {
                     string parameterType = parameterTypes[i];
-                    if (parameterType.Equals("String"))
+                    if (parameterType.Equals(EventMetadata.StringType))
                     {
                         string currentString = (string)parameterValues[i];
                         if (currentString != null)
@@ -56,17 +56,15 @@ namespace Rebar.Analytics
                             serializer.WriteUTF("null");
                         }
                     }
-                    else if (parameterType.Equals ("long"))
+                    else if (parameterType.Equals (EventMetadata.LongType))
                     {
                         // These are unboxing casts, so the boxed value must be exactly a long here
                         // and an int below, or an InvalidCastException is thrown.
-                        long currentLong = (long)parameterValues[i];
-                        serializer.WriteLong (currentLong);
+                        serializer.WriteLong ((long)parameterValues[i]);
                     }
-                    else if (parameterType.Equals ("int"))
+                    else if (parameterType.Equals (EventMetadata.IntType))
                     {
-                        int currentInt = (int)parameterValues[i];
-                        serializer.WriteInt (currentInt);
+                        serializer.WriteInt ((int)parameterValues[i]);
                     }
                     else
                     {
@@ -110,7 +108,7 @@ namespace Rebar.Analytics
         {
             // For example, an ID of 70 with 16 bytes of parameter data gives 10 + 2 = 12. Null
             // data contributes 72.
-            return (long)this.eventID / 7 + (this.parameterData != null ? this.parameterData.Length / 8 : 72);
+            return this.eventID / 7 + (this.parameterData != null ? this.parameterData.Length / 8 : 72);
         }
 
         //A null string is written as "null", so any string made of slashes followed by "null"

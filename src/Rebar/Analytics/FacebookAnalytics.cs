@@ -90,8 +90,7 @@ namespace Rebar.Analytics
             // least as many entries as parameters.
             for (int i = 0; i < parameters.Length; i++)
             {
-                Object parameter = parameters[i];
-                dict.Put(eventMetadata.ParameterNames[i], parameter);
+                dict.Put(eventMetadata.ParameterNames[i], parameters[i]);
 
             }
 

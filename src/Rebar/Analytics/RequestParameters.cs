@@ -70,15 +70,15 @@ if (TestDevice.IsTestDevice())
 parameters.Put("testDevice", "true");
 }
 // This may block a worker thread until the main thread fetches the device UID.
-DeviceUID deviceUIDStruct = DeviceUID.GetCachedDeviceUID();
-if (!deviceUIDStruct.OptedOut)
+DeviceUID deviceUID = DeviceUID.GetCachedDeviceUID();
+if (!deviceUID.OptedOut)
 {
-parameters.Put("deviceUID", deviceUIDStruct.ID);
+parameters.Put("deviceUID", deviceUID.ID);
 bool hasLimitAdTrackingPerm = true;
 // A reset is requested only when both the previous and the current IDs are advertising IDs and the
 // ID changed. The stored user ID is then cleared so a new one is assigned.
-if (hasLimitAdTrackingPerm && !deviceUIDStruct.ID.Equals(lastReportedDeviceUID) && lastReportedDeviceUID != null
-&& lastReportedUsingAdvertisingID && deviceUIDStruct.UsingAdvertisingID)
+if (hasLimitAdTrackingPerm && !deviceUID.ID.Equals(lastReportedDeviceUID) && lastReportedDeviceUID != null
+&& lastReportedUsingAdvertisingID && deviceUID.UsingAdvertisingID)
 {
 parameters.Put("resetDeviceUID", "true");
 if (UserID != 0)
@@ -91,8 +91,8 @@ else if (UserID != 0)
 {
 parameters.Put("userID", UserID.ToString());
 }
-lastReportedDeviceUID = deviceUIDStruct.ID;
-lastReportedUsingAdvertisingID = deviceUIDStruct.UsingAdvertisingID;
+lastReportedDeviceUID = deviceUID.ID;
+lastReportedUsingAdvertisingID = deviceUID.UsingAdvertisingID;
 }
 else
 {
@@ -130,7 +130,7 @@ foreach (string key in customParams.Keys)
 parameters.Put(key, customParams[key]);
 }
 }
-canSendAnalyticsParameters = !deviceUIDStruct.OptedOut;
+canSendAnalyticsParameters = !deviceUID.OptedOut;
 }
 public void WriteParametersToStream(ExtendedDataOutputStream output, bool requireAllParameters, bool requestAppConfig, out bool canSendAnalyticsParameters, bool addPushParameters)
 {

@@ -143,10 +143,10 @@ namespace Rebar.Analytics {
 			Timestamp endTime = (Timestamp)array[2];
 			// The sum is truncated to int before being widened back to long, so large values wrap.
 			// A null timestamp contributes a fixed constant instead.
-			return (int)((long)(AppSessionID / 3) +
-				(long)((startTime != null) ? startTime.Check() / 2 : 123) +
-				(long)((latestTime != null) ? latestTime.Check() / 4 : 223) +
-				(long)((endTime != null) ? endTime.Check() / 4 : 456) +
+			return (int)((AppSessionID / 3) +
+				((startTime != null) ? startTime.Check() / 2 : 123) +
+				((latestTime != null) ? latestTime.Check() / 4 : 223) +
+				((endTime != null) ? endTime.Check() / 4 : 456) +
 				(LengthInMillis % 13));
 		}
 
@@ -177,12 +177,12 @@ namespace Rebar.Analytics {
 		/// clock is behind the epoch, the raw Unix seconds are used instead.
 		/// </summary>
 		public static long NewAppSessionID() {
-			long currentSessionID = TimeManager.CurrentTimeMillis() / 1000;
+			long nowSeconds = TimeManager.CurrentTimeMillis() / 1000;
 
-			long appSessionID = currentSessionID - sessionIDEpoch;
+			long appSessionID = nowSeconds - sessionIDEpoch;
 			if (appSessionID <= 0) {
 				// Only happens when the session ID epoch is ahead of the client's clock.
-				appSessionID = currentSessionID;
+				appSessionID = nowSeconds;
 			}
 			
 			return appSessionID;

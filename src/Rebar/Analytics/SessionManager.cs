@@ -287,8 +287,9 @@ namespace Rebar.Analytics
         }
 
         /// <summary>
-        /// File layout: int version 1, unsigned length, session bytes, long checksum. Returns null
-        /// on a missing file, wrong version, zero length, failed checksum or read error.
+        /// File layout: int version 1, unsigned app session ID, rest of the session bytes, long
+        /// checksum. Returns null on a missing file, wrong version, zero app session ID, failed
+        /// checksum or read error.
         /// </summary>
         private static Session LoadCurrentSession()
         {
@@ -310,13 +311,13 @@ namespace Rebar.Analytics
                             AnalyticsLog.E("Invalid session data version: {0}", false, new Exception("Invalid session data version"), version);
                             return null;
                         }
-                        long sessionLength = stream.ReadUnsignedInt();
-                        // A zero length is what SaveCurrentSession writes for a null session.
-                        if (sessionLength <= 0)
+                        long appSessionID = stream.ReadUnsignedInt();
+                        // A zero app session ID is what SaveCurrentSession writes for a null session.
+                        if (appSessionID <= 0)
                             return null;
                         
                         Session session = new Session(ConcreteAnalytics.GetAppInstanceManager().GetCurrentAppInstance());
-                        object sessionHandle = session.Read(sessionLength, stream, true, false);
+                        object sessionHandle = session.Read(appSessionID, stream, true, false);
                         if (session.Check(sessionHandle) != stream.ReadLong())
                         {
                             AnalyticsLog.E("session checksum failed: {0}", false, new Exception("session checksum failed"), session);
@@ -351,8 +352,8 @@ namespace Rebar.Analytics
                 }
                 else
                 {
-                    // A zero length marks that no session is saved; LoadCurrentSession reads it
-                    // back as null.
+                    // A zero app session ID marks that no session is saved; LoadCurrentSession
+                    // reads it back as null.
                     stream.WriteUnsignedInt(0);
                 }
 
@@ -487,17 +488,17 @@ namespace Rebar.Analytics
                     return;
                 }
 
-                // Reading stops at the first zero length or failed checksum; sessions read before
-                // that point are kept.
+                // Reading stops at the first zero app session ID or failed checksum; sessions read
+                // before that point are kept.
                 int size = stream.ReadInt();
                 for (int i = 0; i < size; i++)
                 {
-                    long sessionLength = stream.ReadUnsignedInt();
-                    if (sessionLength <= 0)
+                    long appSessionID = stream.ReadUnsignedInt();
+                    if (appSessionID <= 0)
                         break;
 
                     Session session = new Session(ConcreteAnalytics.GetAppInstanceManager().GetCurrentAppInstance());
-                    object sessionHandle = session.Read(sessionLength, stream, true, false);
+                    object sessionHandle = session.Read(appSessionID, stream, true, false);
                     if (session.Check(sessionHandle) != stream.ReadLong())
                     {
                         AnalyticsLog.E("session checksum failed: {0}", false, new Exception("session checksum failed"), session);

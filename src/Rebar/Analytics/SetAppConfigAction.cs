@@ -50,7 +50,7 @@ namespace Rebar.Analytics
 		/// </summary>
 		protected override long CheckContent(object checkInfo)
 		{
-			return (long)this.appConfigID % 34;
+			return this.appConfigID % 34;
 		}
 	}
 }

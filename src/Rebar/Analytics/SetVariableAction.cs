@@ -57,7 +57,7 @@ namespace Rebar.Analytics
 		/// </summary>
 		protected override long CheckContent(object checkInfo)
 		{
-            return (long)variableID / 5 + value % 44 + reasonCode % 71;
+            return variableID / 5 + value % 44 + reasonCode % 71;
 		}
 	}
 }

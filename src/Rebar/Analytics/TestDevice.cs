@@ -8,7 +8,6 @@ namespace Rebar.Analytics
         private static bool cachedTestDeviceValue;
         private static bool hasCachedTestDevice;
         private static object lockObject = new object();
-        private static System.Action bkg;
 
 
         /// <summary>
