@@ -43,7 +43,7 @@ namespace Rebar.Sauron
 
 		#endregion
 
-		private int timeout;
+		private int loadChecks;
 
 		protected bool notified = false;
 
@@ -214,7 +214,7 @@ namespace Rebar.Sauron
 		{
 			// Resets the check counter and the notified flag for a new load. Any earlier timer is
 			// stopped first.
-			timeout = 0;
+			loadChecks = 0;
 			notified = false;
 			if (loadAdTimer != null){
 				loadAdTimer.Stop();
@@ -240,12 +240,12 @@ namespace Rebar.Sauron
 			if (notified){
 				return false;
 			}
-			// A load fails after 20 checks. At 0.5 seconds per check, that means 10 seconds.
-			if (++timeout >= 20){
+			// A load fails after 20 checks. At 1 second per check, as the callers use, that means 20 seconds.
+			if (++loadChecks >= 20){
 				// notified stops further checks, so the timeout failure is posted only once per
 				// load.
 				notified = true;			
-				timeout = 0;
+				loadChecks = 0;
 				FailedToLoadAd("Failed to load an ad in a timely manner.", false, AdAnalytics.AdapterEventTypes.AdAdditionalFail);
 					return false;
 			}

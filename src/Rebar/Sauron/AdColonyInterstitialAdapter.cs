@@ -83,7 +83,7 @@ namespace Rebar.Sauron
             
 			// Configure runs on the Unity main thread because the plugin is called from there.
 			ThreadingUtil.Instance.RunOnUnityMainThread (delegate {
-				adColonyClassReference.GetMethod ("Configure").Invoke (null, new object[] {"version:1.6.3" + storeExtra , appID, new string[] {zoneID}});
+				adColonyClassReference.GetMethod ("Configure").Invoke (null, new object[] {"version:" + BuildInfo.VersionNumber + storeExtra , appID, new string[] {zoneID}});
 			});
 		}
 

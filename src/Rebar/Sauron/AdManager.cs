@@ -34,7 +34,7 @@ namespace Rebar.Sauron {
 			aragog.OnResume += () => HandleOnApplicationPauseEvent(true);
 			aragog.OnPause += () => HandleOnApplicationPauseEvent(false);
 
-			NotificationCenter.DefaultCenter.AddObserver(AppConfigRefreshed, "ConfigurationLoadedNotification", null, false);
+			NotificationCenter.DefaultCenter.AddObserver(AppConfigRefreshed, Sauron.ConfigurationLoadedNotification, null, false);
 
 			var config = Sauron.Instance.GetConfig();
 			if(config != null) {
@@ -241,7 +241,7 @@ namespace Rebar.Sauron {
 		}
 
 		private int GetLastBuildNumber() {
-			return 839;
+			return BuildInfo.BuildNumber;
 		}
 		
 		private Dictionary<string, object> GetConfigForAdPoint(string adPointName) {

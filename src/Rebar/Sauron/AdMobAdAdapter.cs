@@ -121,7 +121,7 @@ namespace Rebar.Sauron
 		
 		private void HandleFailedToReceiveAdEvent (string errorMessage)
 		{
-			// workaround for OAT-2062
+			// an error message containing 'fill' counts as no fill
 			if (errorMessage.ToLower().IndexOf("fill") > -1)
 	            FailedToLoadAd (errorMessage, false, AdAnalytics.AdapterEventTypes.AdNotFilled);
 			else
@@ -184,19 +184,17 @@ namespace Rebar.Sauron
   			if (appId == null || appId.Length == 0) 
 				return;
 
-			// Collapse counts as the end of the modal and load counts as a loaded ad, whatever the
-			// local variable names say.
-			System.Reflection.EventInfo didReceiveAdEvent = amazonManagerClassReference.GetEvent ("AdViewDidCollapseEvent");
-	        Delegate didCollapseAd = Delegate.CreateDelegate (didReceiveAdEvent.EventHandlerType, this, "HandleAdViewDidCollapseEvent"); 
-			didReceiveAdEvent.AddEventHandler(null, didCollapseAd);
+			System.Reflection.EventInfo didCollapseEvent = amazonManagerClassReference.GetEvent ("AdViewDidCollapseEvent");
+	        Delegate didCollapseAd = Delegate.CreateDelegate (didCollapseEvent.EventHandlerType, this, "HandleAdViewDidCollapseEvent"); 
+			didCollapseEvent.AddEventHandler(null, didCollapseAd);
 			
-			System.Reflection.EventInfo failedToReceiveAdEvent = amazonManagerClassReference.GetEvent ("AdViewDidFailToLoadEvent");
-	        Delegate failedToReceiveAd = Delegate.CreateDelegate (failedToReceiveAdEvent.EventHandlerType, this, "HandleAdViewDidFailToLoadEvent"); 
-			failedToReceiveAdEvent.AddEventHandler(null, failedToReceiveAd);
+			System.Reflection.EventInfo didFailToLoadEvent = amazonManagerClassReference.GetEvent ("AdViewDidFailToLoadEvent");
+	        Delegate didFailToLoad = Delegate.CreateDelegate (didFailToLoadEvent.EventHandlerType, this, "HandleAdViewDidFailToLoadEvent"); 
+			didFailToLoadEvent.AddEventHandler(null, didFailToLoad);
                                      
-			System.Reflection.EventInfo willPresentScreenEvent = amazonManagerClassReference.GetEvent ("AdViewDidLoadEvent");
-	        Delegate willPresentScreen = Delegate.CreateDelegate (willPresentScreenEvent.EventHandlerType, this, "HandleAdViewDidLoadEvent"); 
-			willPresentScreenEvent.AddEventHandler(null, willPresentScreen);
+			System.Reflection.EventInfo didLoadEvent = amazonManagerClassReference.GetEvent ("AdViewDidLoadEvent");
+	        Delegate didLoad = Delegate.CreateDelegate (didLoadEvent.EventHandlerType, this, "HandleAdViewDidLoadEvent"); 
+			didLoadEvent.AddEventHandler(null, didLoad);
 			
 			System.Reflection.EventInfo willExpandEvent = amazonManagerClassReference.GetEvent ("AdViewWillExpandEvent");
 	        Delegate willExpand = Delegate.CreateDelegate (willExpandEvent.EventHandlerType, this, "HandleAdViewWillExpandEvent"); 
@@ -268,7 +266,7 @@ namespace Rebar.Sauron
 		
 		private void HandleAdViewDidFailToLoadEvent (string errorMessage)
 		{
-			// workaround for OAT-2062
+			// an error message containing 'fill' counts as no fill
 			if (errorMessage.ToLower().IndexOf("fill") > -1)
 	            FailedToLoadAd (errorMessage, false, AdAnalytics.AdapterEventTypes.AdNotFilled);
 			else

@@ -50,8 +50,8 @@ namespace Rebar.Sauron
 			maxBannerWidth = maxWidth;
 			maxBannerHeight = maxHeight;
 			
-			NotificationCenter.DefaultCenter.AddObserver (new NotificationCenter.NotificationHandler(AnyAdapterWillShowModal), "AdapterWillShowModalNotification");
-			NotificationCenter.DefaultCenter.AddObserver (new NotificationCenter.NotificationHandler(AnyAdapterDidHideModal), "AdapterDidHideModalNotification");
+			NotificationCenter.DefaultCenter.AddObserver (new NotificationCenter.NotificationHandler(AnyAdapterWillShowModal), AdAdapter.AdapterWillShowModalNotification);
+			NotificationCenter.DefaultCenter.AddObserver (new NotificationCenter.NotificationHandler(AnyAdapterDidHideModal), AdAdapter.AdapterDidHideModalNotification);
 		}
 		
 		/// <summary> Reads the refresh interval from the AdPoint settings once the configuration is complete. </summary>

@@ -71,12 +71,12 @@ namespace Rebar.Sauron
 			
 			//invoke delegates to track events
 
-			var issue = chartboostClass.GetEvent ("didFailToLoadInterstitial");
+			var failToLoadEvent = chartboostClass.GetEvent ("didFailToLoadInterstitial");
 			// Looked up with NonPublic and Instance flags because the handler is a private
 			// instance method.
-			var info = typeof(ChartboostInterstitialAdapter).GetMethod ("DidFailToLoadInterstitialEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			var dele = Delegate.CreateDelegate (issue.EventHandlerType, this, info);
-			issue.AddEventHandler (null, dele);
+			var failToLoadHandler = typeof(ChartboostInterstitialAdapter).GetMethod ("DidFailToLoadInterstitialEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			var failToLoadDelegate = Delegate.CreateDelegate (failToLoadEvent.EventHandlerType, this, failToLoadHandler);
+			failToLoadEvent.AddEventHandler (null, failToLoadDelegate);
 			
 			var dismiss = chartboostClass.GetEvent ("didDismissInterstitial");
 			var dismissDelegate = Delegate.CreateDelegate (dismiss.EventHandlerType, this, "DidDismissInterstitialEvent");

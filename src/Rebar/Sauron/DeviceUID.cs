@@ -46,27 +46,27 @@ public static bool HasCachedDeviceUID
 /// </summary>
 public static DeviceUID GetCachedDeviceUID()
 {
-	bool nullCheck;
-	bool needToDoItNow = false;
+	bool notCached;
+	bool requestQueued = false;
 	lock (lockObject)
 	{
-		nullCheck = (cachedDeviceUID == null);
+		notCached = (cachedDeviceUID == null);
 	}
-	while (nullCheck)
+	while (notCached)
 	{
 		// Only reached on a worker thread after the main-thread request was queued. Wait releases
 		// the lock so DoGetDeviceIDFromAndroid can take it.
-		if (needToDoItNow)
+		if (requestQueued)
 		{
 			lock (lockObject)
 			{
 				Monitor.Wait(lockObject, 1000);
-				nullCheck = (cachedDeviceUID == null);
+				notCached = (cachedDeviceUID == null);
 			}
 		}
 		else
 		{
-			needToDoItNow = true;
+			requestQueued = true;
 			if (ThreadingUtil.Instance.IsMainThread)
 			{
 				DoGetDeviceIDFromAndroid();

@@ -188,7 +188,7 @@ namespace Rebar.Sauron
 				foreach (var response in responseObjects) {
 					switch (response.Type) {
 					// Type 1 carries the server's error text as its payload.
-					case 1: {
+					case ResponseObject.ResponseTypeError: {
 						string error = "Server returned error: " + response.PayloadAsString;
 						Debug.LogError(error);
 						

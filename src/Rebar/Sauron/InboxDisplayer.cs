@@ -59,7 +59,7 @@ namespace Rebar.Sauron
 			RefreshMessageList();
 			NotificationCenter.DefaultCenter.AddObserver(delegate(Notification note) {
 				RefreshMessageList();
-			}, "InboxManagerMessagesReloaded", InboxManager.Instance);
+			}, InboxManager.MessagesReloadedNotification, InboxManager.Instance);
 
 			// Setting the opposite value first makes the next line always a change of value. The
 			// button ends up equal to ArePushesEnabled().

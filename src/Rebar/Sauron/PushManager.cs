@@ -93,7 +93,7 @@ public class PushManager
 		string lastReportedTokenForAppVersion = PlayerPrefs.GetString( LastReportedTokenForAppVersion, string.Empty );
 		// Must match the version string saved on success, or registration is requested on every
 		// launch.
-		string appVersion = "1.6.3";
+		string appVersion = BuildInfo.VersionNumber;
 
 		if( !appVersion.Equals( lastReportedTokenForAppVersion ) )
 			return true;
@@ -111,7 +111,7 @@ public class PushManager
 
 				// PlayerPrefs is only usable on the Unity main thread.
 				ThreadingUtil.Instance.RunOnUnityMainThread( ()=>{
-					PlayerPrefs.SetString( LastReportedTokenForAppVersion, "1.6.3" );
+					PlayerPrefs.SetString( LastReportedTokenForAppVersion, BuildInfo.VersionNumber );
 					PlayerPrefs.SetString( LastReportedToken, token );
 				});
 			}

@@ -31,7 +31,7 @@ public class RatingsPromptManager {
 	public static RatingsPromptManager Instance { get; private set; }
 	
 	private const string lastPromptedTimeKey = "RatingsPromptManager:lastPromptedTime";
-	private const string lastRatedVersion = "RatingsPromptManager:lastRatedVersion";
+	private const string lastRatedVersionKey = "RatingsPromptManager:lastRatedVersion";
 	private const string dontShowAgainKey = "RatingsPromptManager:dontShowAgain";
 	
 	private const long requiredSessionMillis = 1200000; // 20 minutes
@@ -172,15 +172,15 @@ public class RatingsPromptManager {
 			return false;
 		}
 
-		string version = PlayerPrefs.GetString( lastRatedVersion );
+		string version = PlayerPrefs.GetString( lastRatedVersionKey );
 		if( version == null )
 		{
 			return true;
 		}
 		
-		string currentVersion = "1.6.3";
+		string currentVersion = BuildInfo.VersionNumber;
 
-		// Must match the version literal written in DisallowPopupInThisVersion.
+		// Must match the version written in DisallowPopupInThisVersion.
 		return !version.Equals( currentVersion );
 	}
 	
@@ -192,7 +192,7 @@ public class RatingsPromptManager {
 	{
 		// Also stops the prompt for the rest of this run, not only from the next launch.
 		popupCanBeShown = false;
-		PlayerPrefs.SetString( lastRatedVersion, "1.6.3" );
+		PlayerPrefs.SetString( lastRatedVersionKey, BuildInfo.VersionNumber );
 	}
 
 	private void DisallowPopupForever()

@@ -167,7 +167,7 @@ public class Sauron
         ThreadingUtil.Instance.RunOnUnityMainThread( ()=>{
             // GetConfig trusts the cache file only when this marker is present. Both places must
             // use the same value.
-            PlayerPrefs.SetInt( CachedConfigVersionKey, 839 );
+            PlayerPrefs.SetInt( CachedConfigVersionKey, BuildInfo.BuildNumber );
         });
         SaveUtil.WriteAllBytes( GetCacheConfigFilePath(), data );
     }
@@ -185,7 +185,7 @@ public class Sauron
 
         // The cache is read once and kept. If loading fails it stays null and is retried on the
         // next call.
-        if( cachedConfig == null && PlayerPrefs.GetInt( CachedConfigVersionKey ) == 839 )
+        if( cachedConfig == null && PlayerPrefs.GetInt( CachedConfigVersionKey ) == BuildInfo.BuildNumber )
         {
             try
             {

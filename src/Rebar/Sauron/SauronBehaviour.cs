@@ -46,8 +46,6 @@ namespace Rebar.Sauron
 		/// </summary>
 		private static BackPressedInterruptionListener backPressedInterruptor = null;
 
-		static Action bok = null;
-
 		private void DoInitialization ()
 		{
 			// The device UID is cached first because LogReferrerDebug reads only the cached value.
@@ -83,17 +81,17 @@ namespace Rebar.Sauron
 			if ((!string.IsNullOrEmpty(AppID) && !string.IsNullOrEmpty(BuildType)) || !string.IsNullOrEmpty(flurryID))
 			{
 				bool isIOS = Application.platform == RuntimePlatform.IPhonePlayer;
-				bool androidAnalyticsGoogle = isIOS ? this.EnableGoogleAnalyticsiOS : this.EnableGoogleAnalyticsAndroid;
-				bool androidAnalytics = isIOS ? this.EnableIosAnalytics : this.EnableAndroidAnalytics;
-				bool androidAnalyticsFacebook = isIOS ? this.EnableFacebookAnalyticsiOS : this.EnableFacebookAnalyticsAndroid;
-				bool androidAnalyticsUnity = isIOS ? this.EnableUnityAnalyticsiOS : this.EnableUnityAnalyticsAndroid;
+				bool googleAnalyticsEnabled = isIOS ? this.EnableGoogleAnalyticsiOS : this.EnableGoogleAnalyticsAndroid;
+				bool analyticsEnabled = isIOS ? this.EnableIosAnalytics : this.EnableAndroidAnalytics;
+				bool facebookAnalyticsEnabled = isIOS ? this.EnableFacebookAnalyticsiOS : this.EnableFacebookAnalyticsAndroid;
+				bool unityAnalyticsEnabled = isIOS ? this.EnableUnityAnalyticsiOS : this.EnableUnityAnalyticsAndroid;
 
-				if (androidAnalytics)
+				if (analyticsEnabled)
 				{
 					// The unchecked cast keeps only the low 16 bits, so a variation ID of 70000 is
 					// sent as 4464.
 					Analytics.Analytics.SetAnalytics(new CompoundAnalytics(AppID, BuildType, store, unchecked((short) variationId), flurryID,
-						            androidAnalyticsGoogle, androidAnalyticsFacebook, androidAnalyticsUnity, EditorLogsAnalyticsActions));
+						            googleAnalyticsEnabled, facebookAnalyticsEnabled, unityAnalyticsEnabled, EditorLogsAnalyticsActions));
 				}
 				else
 				{

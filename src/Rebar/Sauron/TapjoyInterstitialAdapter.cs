@@ -10,8 +10,8 @@ namespace Rebar.Sauron
 	/// </summary>
 	public class TapjoyInterstitialAdapter : InterstitialAdAdapter
 	{
-		private TapjoyUnity.TJPlacement tapjoyEvent;
-		private string eventName;
+		private TapjoyUnity.TJPlacement placement;
+		private string placementName;
 
 		private bool adShowing = false;
 
@@ -30,16 +30,16 @@ namespace Rebar.Sauron
 		
 		private void ConfigureTapjoy(Dictionary<string, object> config)
 		{
-			this.eventName = config.Get<string>("placement");
+			this.placementName = config.Get<string>("placement");
 		}
 		
 		internal override void LoadAd()
 		{
-			if(string.IsNullOrEmpty(this.eventName))
+			if(string.IsNullOrEmpty(this.placementName))
 			{
 				FailedToLoadAd("No eventName for Tapjoy ad", true, AdAnalytics.AdapterEventTypes.AdAdditionalFail);
 			}
-			else if(this.tapjoyEvent != null && this.tapjoyEvent.IsContentAvailable())
+			else if(this.placement != null && this.placement.IsContentAvailable())
 			{
 				LoadedAd();
 				this.loadingAd = false;
@@ -48,18 +48,18 @@ namespace Rebar.Sauron
 			{
 				// Each new request makes a fresh placement and registers observers keyed to it, so
 				// notifications for older placements are not delivered to these handlers.
-				this.tapjoyEvent = TapjoyUnity.TJPlacement.CreatePlacement(this.eventName);
+				this.placement = TapjoyUnity.TJPlacement.CreatePlacement(this.placementName);
 				TapjoyPlacementNotifier.Instance.EnsureInitialized();
-				NotificationCenter.DefaultCenter.AddObserver(RequestSuccess, "TapjoyPlacementNotifierRequestSucceeded", tapjoyEvent, false);
-				NotificationCenter.DefaultCenter.AddObserver(RequestFailed, "TapjoyPlacementNotifierRequestFailed", tapjoyEvent, false);
-				NotificationCenter.DefaultCenter.AddObserver(ContentDidAppear, "TapjoyPlacementNotifierContentShown", tapjoyEvent, false);
-				NotificationCenter.DefaultCenter.AddObserver(ContentDidDisappear, "TapjoyPlacementNotifierContentDismissed", tapjoyEvent, false);
+				NotificationCenter.DefaultCenter.AddObserver(RequestSuccess, "TapjoyPlacementNotifierRequestSucceeded", placement, false);
+				NotificationCenter.DefaultCenter.AddObserver(RequestFailed, "TapjoyPlacementNotifierRequestFailed", placement, false);
+				NotificationCenter.DefaultCenter.AddObserver(ContentDidAppear, "TapjoyPlacementNotifierContentShown", placement, false);
+				NotificationCenter.DefaultCenter.AddObserver(ContentDidDisappear, "TapjoyPlacementNotifierContentDismissed", placement, false);
 				// When Tapjoy is not connected, loadingAd stays false, so the next LoadAd tries
 				// again.
 				if(TapjoyUnity.Tapjoy.IsConnected)
 				{
 					this.loadingAd = true;
-					this.tapjoyEvent.RequestContent();
+					this.placement.RequestContent();
 				}
 				else
 				{
@@ -72,7 +72,7 @@ namespace Rebar.Sauron
 		
 		protected override void ShowInterstitial()
 		{
-            tapjoyEvent.ShowContent();
+            placement.ShowContent();
             loadingAd = false;
 		}
 		
@@ -82,7 +82,7 @@ namespace Rebar.Sauron
 			if(loadingAd)
 			{
 				loadingAd = false;
-				if( tapjoyEvent.IsContentAvailable() ) 
+				if( placement.IsContentAvailable() ) 
 				{
 					LoadedAd();
 				}

@@ -20,7 +20,7 @@ namespace Rebar.Sauron
 		internal static void Initialize()
 		{
 			Instance = new VersionManager();
-			NotificationCenter.DefaultCenter.AddObserver(Instance.ConfigurationLoaded, "ConfigurationLoadedNotification");
+			NotificationCenter.DefaultCenter.AddObserver(Instance.ConfigurationLoaded, Sauron.ConfigurationLoadedNotification);
 		}
 		
 		private void ConfigurationLoaded(Notification note)
@@ -111,17 +111,17 @@ namespace Rebar.Sauron
 				string region = RegionInfo.CurrentRegion.TwoLetterISORegionName.ToLowerInvariant(); // two-letter, lowercase
 				string languageRegion = lang + "_" + region;
 				
-				string string2 = dict.Get(languageRegion, (string)null);
-				if (string2 != null)
-					return string2;
+				string regionText = dict.Get(languageRegion, (string)null);
+				if (regionText != null)
+					return regionText;
 				
-				string string1 = dict.Get(lang, (string)null);
-				if (string1 != null)
-					return string1;
+				string languageText = dict.Get(lang, (string)null);
+				if (languageText != null)
+					return languageText;
 				
-				string string0 = dict.Get("en", (string)null);
-				if (string0 != null)
-					return string0;
+				string englishText = dict.Get("en", (string)null);
+				if (englishText != null)
+					return englishText;
 			}
 			
 			return defaultValue;

@@ -795,8 +795,7 @@ namespace Rebar.Sauron.TeamPlay
 				player.SetClanID(tournamentID, clanID);
 
 				stream.ReadLong(); // timestamp, not used here
-				string name = stream.ReadUTF();
-				player.Name = name;
+				player.Name = stream.ReadUTF();
 				player.DisplaySocialImage = stream.ReadBoolean();
 				ReadSocialNetworks( stream, player.SetSocialNetworkID );
 				player.CheaterType = stream.ReadInt64();
@@ -966,7 +965,7 @@ namespace Rebar.Sauron.TeamPlay
 				if (tournament.Registered && tournament.State == TournamentState.Completed)
 				{
 					// Tournament ended notification
-					NotificationCenter.DefaultCenter.PostNotification("TeamPlayTournamentEndedNotification", tournament);
+					NotificationCenter.DefaultCenter.PostNotification(Tournament.EndedNotification, tournament);
 				}
 			}
 			

@@ -369,38 +369,35 @@ namespace Rebar.Sauron.TeamPlay {
         /// <param name="leaderboardsToRefresh">The leaderboards to refresh, only those that are in our cache.</param>
         /// <param name="callback">An optional callback that notifies the caller if the refresh scores call is finished.</param>
         public void RefreshScores(DateTime timeRequirement, LeaderboardType leaderboardsToRefresh, TeamPlayCallback<Tournament> callback) {
-            // The name is misleading: when this is true, a server request is sent. It becomes true
-            // as soon as any requested leaderboard is missing from the cache or is older than
-            // timeRequirement.
-            bool fastTrackCallback = false;
+            bool needsServerRequest = false;
 
             // Are we trying to refresh the clan rankings?
             if((leaderboardsToRefresh & LeaderboardType.ClanRankings) == LeaderboardType.ClanRankings) {
                 ScoreList<ClanScore> clanScoreList = Session.ClanScoreListFactory.GetCached(new ScoreListIdentifier(this.TournamentSchedule.TournamentScheduleID, this.TournamentID, 0, false));
                 // The clan rankings and the overall MVPs use the same identifier (clan 0, not
                 // friends). They are kept apart only because they come from different factories.
-                fastTrackCallback = (clanScoreList == null) || clanScoreList.LastUpdate < timeRequirement;
+                needsServerRequest = (clanScoreList == null) || clanScoreList.LastUpdate < timeRequirement;
             }
 
             // Are we trying to refresh the overall mvps?
-            if(!fastTrackCallback && (leaderboardsToRefresh & LeaderboardType.OverallMVPs) == LeaderboardType.OverallMVPs) {
+            if(!needsServerRequest && (leaderboardsToRefresh & LeaderboardType.OverallMVPs) == LeaderboardType.OverallMVPs) {
                 ScoreList<PlayerScore> overallMVPList = Session.PlayerScoreListFactory.GetCached(new ScoreListIdentifier(this.TournamentSchedule.TournamentScheduleID, this.TournamentID, 0, false));
-                fastTrackCallback = (overallMVPList == null) || overallMVPList.LastUpdate < timeRequirement;
+                needsServerRequest = (overallMVPList == null) || overallMVPList.LastUpdate < timeRequirement;
             }
 
             // Are we trying to refresh the clan mvps?
-            if(!fastTrackCallback && (leaderboardsToRefresh & LeaderboardType.ClanMVPs) == LeaderboardType.ClanMVPs && this.PlayerClanID != 0) {
+            if(!needsServerRequest && (leaderboardsToRefresh & LeaderboardType.ClanMVPs) == LeaderboardType.ClanMVPs && this.PlayerClanID != 0) {
                 ScoreList<PlayerScore> clanMVPList = Session.PlayerScoreListFactory.GetCached(new ScoreListIdentifier(this.TournamentSchedule.TournamentScheduleID, this.TournamentID, this.PlayerClanID, false));
-                fastTrackCallback = (clanMVPList == null) || clanMVPList.LastUpdate < timeRequirement;
+                needsServerRequest = (clanMVPList == null) || clanMVPList.LastUpdate < timeRequirement;
             }
 
             // Are we trying to refresh the friend mvps?
-            if(!fastTrackCallback && (leaderboardsToRefresh & LeaderboardType.FriendMVPs) == LeaderboardType.FriendMVPs && Session.LocalPlayer.RegistrationState == LocalPlayerRegistrationState.ExistingPlayer) {
+            if(!needsServerRequest && (leaderboardsToRefresh & LeaderboardType.FriendMVPs) == LeaderboardType.FriendMVPs && Session.LocalPlayer.RegistrationState == LocalPlayerRegistrationState.ExistingPlayer) {
                 ScoreList<PlayerScore> friendMVPList = Session.PlayerScoreListFactory.GetCached(new ScoreListIdentifier(this.TournamentSchedule.TournamentScheduleID, this.TournamentID, 0, true));
-                fastTrackCallback = (friendMVPList == null) || friendMVPList.LastUpdate < timeRequirement;
+                needsServerRequest = (friendMVPList == null) || friendMVPList.LastUpdate < timeRequirement;
             }
 
-            if(fastTrackCallback) {
+            if(needsServerRequest) {
                 // If the reply has no score lists, the callback gets a null tournament. Otherwise
                 // it gets the tournament of the first list.
                 Session.GetRankings(string.Empty, PlayerClanID, this.TournamentSchedule.TournamentScheduleID, this.TournamentSchedule.LastUpdate, TournamentID, 1, leaderboardsToRefresh, delegate(Response<ScoreList[]> response, ScoreList[] scoreLists) {

@@ -157,7 +157,7 @@ namespace Rebar.Sauron.TeamPlay
         }
         
         /// <summary>
-        /// Gets the "recent" - over 7 days ago - tournaments if desired.  Recent tournaments are already local, this call is
+        /// Gets the "recent" - completed - tournaments if desired.  Recent tournaments are already local, this call is
         /// provided for consistency sake.
         /// </summary>
         /// <param name="callback">The callback to notify when the recent tournaments are available.</param>
@@ -228,7 +228,7 @@ namespace Rebar.Sauron.TeamPlay
         }
 
         /// <summary>
-        /// Gets the "recent" - over 7 days ago - tournaments if desired.  Recent tournaments are already local, this call is
+        /// Gets the "recent" - completed - tournaments if desired.  Recent tournaments are already local, this call is
         /// provided for consistency sake.
         /// </summary>
         /// <param name="timeRequirement">The time requirement of the recent tournaments.</param>
