@@ -244,7 +244,7 @@ namespace Rebar
             else
             {
                 inf = 0;
-                int keepBitsSet = pp[pos] & 0x7F;
+                int lowSevenBits = pp[pos] & 0x7F;
                 
                 // In the long form, the low seven bits count the length bytes, at most four. For
                 // example, 0x82 0x01 0x00 gives 256. The short form stores lengths 0 to 127
@@ -255,11 +255,11 @@ namespace Rebar
                     {
                         return false;
                     }
-                    if (keepBitsSet > sizeof(int))
+                    if (lowSevenBits > sizeof(int))
                     {
                         return false;
                     }
-                    while (keepBitsSet-- > 0)
+                    while (lowSevenBits-- > 0)
                     {
                         ret <<= 8;
                         ret |= pp[pos++];
@@ -279,7 +279,7 @@ namespace Rebar
                 }
                 else
                 {
-                    ret = (int)keepBitsSet;
+                    ret = lowSevenBits;
                 }
             }
 

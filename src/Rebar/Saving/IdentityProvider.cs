@@ -41,7 +41,7 @@ namespace Rebar.Saving
 				authenticationState = State.PreviouslyAuthenticated;
 			else
 				authenticationState = State.NotAuthenticated;
-				// _authenticationState is not modified directly elsewhere so as not to conflict with the synchronization
+				// Elsewhere authenticationState is changed only under stateLock, so as not to conflict with the synchronization
 		}
 
 		public string ProviderName { get { return providerName; } }
@@ -173,7 +173,7 @@ namespace Rebar.Saving
 		{
 			if (code == 0)
 				return null;
-			else if (code >= 1 && code <= 7) // the number of error codes in IdentityProviderErrorCode
+			else if (code >= (int)IdentityProviderError.ConfigurationError && code <= (int)IdentityProviderError.InvalidStateError) // the range of IdentityProviderError values
 				return ((IdentityProviderError?)code);
 			Debug.Log("Uknown error code " + code + "; using InternalError");
 			return (IdentityProviderError.InternalError);

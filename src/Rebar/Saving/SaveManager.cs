@@ -91,7 +91,7 @@ namespace Rebar.Saving
 
 				if (provider != null) {
 					NotificationCenter.DefaultCenter.AddObserver(IdentityProviderAuthenticationChanged,
-							"IdentityProviderAuthenticationChangedNotification", provider);
+							IdentityProvider.AuthenticationChangedNotification, provider);
 
 					if (provider.Authenticated) {
 						DebugLog("Identity Provider is already authenticated");
@@ -563,11 +563,11 @@ namespace Rebar.Saving
 				if (fromSync) {
 					if (saveGame != null) {
 						// Test whether the local game is still using the data at sync start
-						TMainData dataAtSyncStart;
+						TMainData mainDataAtSyncStart;
 						TSaveGame gameAtSyncStart = null;
-						Error recordLoadError = LoadRecord(this.dataAtSyncStart, out dataAtSyncStart);
+						Error recordLoadError = LoadRecord(this.dataAtSyncStart, out mainDataAtSyncStart);
 						if (recordLoadError.Code == ErrorCode.NoError) {
-							recordLoadError = LoadSaveGameFromMainData(dataAtSyncStart, out gameAtSyncStart);
+							recordLoadError = LoadSaveGameFromMainData(mainDataAtSyncStart, out gameAtSyncStart);
 						}
 						if (recordLoadError.Code != ErrorCode.NoError) {
 							Debug.LogWarning("Couldn't reload data from sync start: " + recordLoadError.Code);
@@ -895,10 +895,10 @@ namespace Rebar.Saving
 					
 					int patch = minVersion;
 					
-					string minMinVersion = major + "." + minor + "." + patch;
+					string minVersionText = major + "." + minor + "." + patch;
 					
 					mainData = null;
-					return new Error(ErrorCode.IncompatibleData, new Dictionary <string, object> { { "appVersion", minMinVersion } });
+					return new Error(ErrorCode.IncompatibleData, new Dictionary <string, object> { { "appVersion", minVersionText } });
 				}
 				mainData.DeserializeAll ();
 				return error;
@@ -991,8 +991,8 @@ namespace Rebar.Saving
 		}
 
 		/// <summary>
-		/// Loads the record. Does not deserialize mainData.AllData or mainData.SubsetData, but does deserialize 
-		/// mainData.Metadata.
+		/// Loads the record: checks the header, decodes the text, verifies the hash, rejects forbidden
+		/// data, then deserializes the record with BinaryFormatter. Does not call DeserializeAll on it.
 		/// </summary>
 		/// <param name="loadedRecord">Loaded record.</param>
 		private Error LoadRecord<T>(string stringValue, out T loadedRecord) where T : class
@@ -1078,15 +1078,15 @@ namespace Rebar.Saving
 			if (forbiddenHashes != null) {
 				for (int j = 0; j < forbiddenHashes.Length; j++) {
 					var forbiddenHash = forbiddenHashes[j];
-					bool corrupt = false;
+					bool differsFromForbidden = false;
 					for (int i = 0; i < computedHash.Length; i++) {
 						if (forbiddenHash[i] != computedHash[i]) {
-							corrupt = true;
+							differsFromForbidden = true;
 							break;
 						}
 					}
 					
-					if (!corrupt) {
+					if (!differsFromForbidden) {
 						UnityEngine.Debug.LogError("Data is forbidden (cheater)");
 						return new Error(ErrorCode.ForbiddenData);
 					}

@@ -147,8 +147,7 @@ namespace Rebar.Ui
                     for(int i = 0, actionsCount = actions.Count; i < actionsCount; i++)
                     {
                         var action = actions[i];
-                        var flag = action.Update(dt);
-                        if (flag)
+                        if (action.Update(dt))
                         {
                             actions.RemoveAt(i--);
                             actionsCount--;

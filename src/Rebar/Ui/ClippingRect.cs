@@ -45,18 +45,18 @@ namespace Rebar.Ui
 				string layersString = "Clipping Rect [";
 				bool firstLayer = true;
 				int maskValue = ClippingLayers.value;
-				int bitCount = 0;
+				int layer = 0;
 				// The texture name lists the mask's layer names, lowest layer first.
 				while(maskValue > 0) {
 					if((maskValue & 0x1) == 1) {
 						if(!firstLayer) {
 							layersString += ", ";
 						}
-						layersString += LayerMask.LayerToName(bitCount);
+						layersString += LayerMask.LayerToName(layer);
 						firstLayer = false;
 					}
 					maskValue = maskValue >> 1;
-					bitCount++;
+					layer++;
 				}
 				layersString += "]";
 				texture.name = layersString;

@@ -88,22 +88,22 @@ namespace Rebar.Ui
                     case 2: return (controlPoints[1] - controlPoints[0]) * t + controlPoints[0];
                     case 3:
                     {
-                        float temp = 1 - t;
-                        float temp2 = temp * temp;
+                        float oneMinusT = 1 - t;
+                        float oneMinusTSquared = oneMinusT * oneMinusT;
                         // Quadratic Bernstein form. Example: points {0,0.5,1} at t=0.5 give 0.25*0
                         // + 0.5*0.5 + 0.25*1 = 0.5.
-                        return (temp2) * controlPoints[0] + 2 * temp * t * controlPoints[1] + (t * t) * controlPoints[2];
+                        return (oneMinusTSquared) * controlPoints[0] + 2 * oneMinusT * t * controlPoints[1] + (t * t) * controlPoints[2];
                     }
                     default:
                     {
                         int n = controlPoints.Length - 1;
                         float result = 0;
-                        float temp2 = 1 - t;
+                        float oneMinusT = 1 - t;
                         for(int i = 0; i <= n; i++)
                         {
                             // General Bernstein term, the binomial of n and i times (1-t)^(n-i)
                             // times t^i. With 4 points, n is 3.
-                            float term = Mathf.Pow(temp2, n - i) * Mathf.Pow(t, i) * MathUtilities.Binomial(n, i);
+                            float term = Mathf.Pow(oneMinusT, n - i) * Mathf.Pow(t, i) * MathUtilities.Binomial(n, i);
                             result += term * controlPoints[i];
                         }
                         return result;

@@ -406,14 +406,14 @@ namespace Rebar.Ui {
 				
 				int indexOffset = 0; // row offset
 				for(int i = 0; i < rowCount - 1; i++) {
-					bool force1 = i == forcedRow && stretchEdges;
-					this.computeIndexRow(indexOffset, i, rowWidth, i > forcedRow && stretchEdges ? 1 : 0, rowWidth, force1);
+					bool centreRowIsShort = i == forcedRow && stretchEdges;
+					this.computeIndexRow(indexOffset, i, rowWidth, i > forcedRow && stretchEdges ? 1 : 0, rowWidth, centreRowIsShort);
 					indexOffset += rowWidth;
 				}
 			} else if(drawMode == DrawMode.Tile || drawMode == DrawMode.TileEdges) {
 				// In TileEdges, middle rows are "short": they hold only the border-column
 				// vertices, so the centre is left empty.
-				bool northEdge = drawMode == DrawMode.TileEdges;
+				bool tileEdgesOnly = drawMode == DrawMode.TileEdges;
 				
 				int contentLength = Mathf.RoundToInt(imageHeight - (bottomBorder + topBorder) * unitsToPixels);
 				int contentRows = Mathf.Max((Mathf.RoundToInt((desiredSize.y - bottomBorder - topBorder) * unitsToPixels) + contentLength - 1) / contentLength - (Mathf.RoundToInt((desiredSize.y - bottomBorder - topBorder) * unitsToPixels) == contentLength ? 1 : 0), 0);
@@ -423,13 +423,13 @@ namespace Rebar.Ui {
 				int rowWidth = 2 + (leftBorder == 0 ? 0 : 1) + (rightBorder == 0 ? 0 : 1) + contentWidthCount * 2 + ((Mathf.RoundToInt((desiredSize.x - leftBorder - rightBorder) * unitsToPixels) % contentWidth != 0) ? 1 : 0);
 				
 				int extraEdgeVertices = (leftBorder == 0 ? 0 : 2) + (rightBorder == 0 ? 0 : 2);
-				int northEdgeRows = northEdge ? rowCount - (bottomBorder != 0 ? 2 : 0) - (topBorder != 0 ? 2 : 0) : 0;
+				int tileEdgeRows = tileEdgesOnly ? rowCount - (bottomBorder != 0 ? 2 : 0) - (topBorder != 0 ? 2 : 0) : 0;
 				
-				int vertexCount = (rowCount - northEdgeRows) * rowWidth + northEdgeRows * extraEdgeVertices;
+				int vertexCount = (rowCount - tileEdgeRows) * rowWidth + tileEdgeRows * extraEdgeVertices;
 				ensureVertexCapacity(vertexCount);
 				
-				computeVertexRow(0, texCoordY0, 0, rowWidth, 0, extraEdgeVertices, contentWidthCount, contentWidth, bottomBorder == 0 && northEdge);
-				int shortRows = ((northEdge && bottomBorder == 0) ? 1 : 0);
+				computeVertexRow(0, texCoordY0, 0, rowWidth, 0, extraEdgeVertices, contentWidthCount, contentWidth, bottomBorder == 0 && tileEdgesOnly);
+				int shortRows = ((tileEdgesOnly && bottomBorder == 0) ? 1 : 0);
 				
 				int currentRowY = 1;
 				if(bottomBorder != 0) {
@@ -440,26 +440,26 @@ namespace Rebar.Ui {
 					// Each tile seam emits two rows at the same height, one ending a tile at
 					// texCoordY2 and one starting the next at texCoordY1. The UVs therefore jump
 					// instead of interpolating across the seam.
-					computeVertexRow(bottomBorder + contentLength * i * pixelsToUnits, texCoordY2, currentRowY + i * 2, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, northEdge);
-					if(northEdge) shortRows++;
-					computeVertexRow(bottomBorder + contentLength * i * pixelsToUnits, texCoordY1, currentRowY + i * 2 + 1, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, northEdge);
-					if(northEdge) shortRows++;
+					computeVertexRow(bottomBorder + contentLength * i * pixelsToUnits, texCoordY2, currentRowY + i * 2, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, tileEdgesOnly);
+					if(tileEdgesOnly) shortRows++;
+					computeVertexRow(bottomBorder + contentLength * i * pixelsToUnits, texCoordY1, currentRowY + i * 2 + 1, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, tileEdgesOnly);
+					if(tileEdgesOnly) shortRows++;
 				}
 				currentRowY += contentRows * 2;
 				
 				// A leftover partial tile takes its UV from the remaining pixel count past the
 				// bottom border.
 				if(Mathf.RoundToInt((desiredSize.y - bottomBorder - topBorder) * unitsToPixels) % contentLength != 0) {
-					computeVertexRow(desiredSize.y - topBorder, (Mathf.RoundToInt((desiredSize.y - bottomBorder - topBorder) * unitsToPixels) % contentLength + imageY + bottomBorder * unitsToPixels) / texHeight, currentRowY, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, northEdge);
+					computeVertexRow(desiredSize.y - topBorder, (Mathf.RoundToInt((desiredSize.y - bottomBorder - topBorder) * unitsToPixels) % contentLength + imageY + bottomBorder * unitsToPixels) / texHeight, currentRowY, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, tileEdgesOnly);
 					currentRowY++;
-					if(northEdge) shortRows++;
+					if(tileEdgesOnly) shortRows++;
 				}
 				
 				if(topBorder != 0) {
 					computeVertexRow(desiredSize.y - topBorder, texCoordY2, currentRowY, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, false);
 					currentRowY++;
 				}
-				computeVertexRow(desiredSize.y, texCoordY3, currentRowY, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, topBorder == 0 && northEdge);
+				computeVertexRow(desiredSize.y, texCoordY3, currentRowY, rowWidth, shortRows, extraEdgeVertices, contentWidthCount, contentWidth, topBorder == 0 && tileEdgesOnly);
 				
 				int rowCount2 = contentRows + (Mathf.RoundToInt((desiredSize.y - bottomBorder - topBorder) * unitsToPixels) % contentLength != 0 ? 1 : 0);
 				int shortRowsLastTime = contentRows + (contentRows == rowCount2 ? 1 : 0);
@@ -470,7 +470,7 @@ namespace Rebar.Ui {
 				
 				// Must equal the quads computeIndexRow writes below, because the index array is
 				// sized exactly.
-				int surfaceArea = (rowCount - (northEdge ? northEdgeRows : rowCount2) - ((northEdge && bottomBorder == 0 && topBorder == 0) ? 0 : 1) - ((northEdge && bottomBorder != 0 && topBorder != 0) ? 1 : 0)) * rowWidth2 + (northEdge ? Mathf.Max(shortRowsLastTime, rowCount2) : 0) * extraEdgeVertices2;
+				int surfaceArea = (rowCount - (tileEdgesOnly ? tileEdgeRows : rowCount2) - ((tileEdgesOnly && bottomBorder == 0 && topBorder == 0) ? 0 : 1) - ((tileEdgesOnly && bottomBorder != 0 && topBorder != 0) ? 1 : 0)) * rowWidth2 + (tileEdgesOnly ? Mathf.Max(shortRowsLastTime, rowCount2) : 0) * extraEdgeVertices2;
 				
 				int indexCount = 6 * surfaceArea;
 				ensureIndexCapacity(indexCount);
@@ -480,19 +480,19 @@ namespace Rebar.Ui {
 				int indexOffset = 0;
 				int currentRow = 0;
 				if(bottomBorder != 0) {
-					computeIndexRow(indexOffset, 0, rowWidth, 0, extraEdgeVertices, northEdge && bottomBorder == 0, false, shortRowsLastTime > 0);
+					computeIndexRow(indexOffset, 0, rowWidth, 0, extraEdgeVertices, tileEdgesOnly && bottomBorder == 0, false, shortRowsLastTime > 0);
 					currentRow = 1;
 					indexOffset += rowWidth;
 				}
 				
 				for(int i = 0; i < shortRowsLastTime; i++) {
-					bool northEdgeShortRow = northEdge && (i > 0 || bottomBorder == 0);
+					bool tileEdgeShortRow = tileEdgesOnly && (i > 0 || bottomBorder == 0);
 					bool shortNextRow = !(i + 1 == shortRowsLastTime && !(shortRowsLastTime == contentRows));
-					computeIndexRow(indexOffset, currentRow + i, rowWidth, shortRows, extraEdgeVertices, northEdge, northEdgeShortRow, shortNextRow);
-					if(northEdgeShortRow) indexOffset += extraEdgeVertices;
+					computeIndexRow(indexOffset, currentRow + i, rowWidth, shortRows, extraEdgeVertices, tileEdgesOnly, tileEdgeShortRow, shortNextRow);
+					if(tileEdgeShortRow) indexOffset += extraEdgeVertices;
 					else indexOffset += rowWidth;
 					
-					if(northEdge) {
+					if(tileEdgesOnly) {
 						indexOffset += extraEdgeVertices;
 						shortRows++;
 					} else indexOffset += rowWidth;
@@ -500,16 +500,16 @@ namespace Rebar.Ui {
 				currentRow += shortRowsLastTime;
 				
 				if(shortRowsLastTime != contentRows) {
-					if(northEdge) indexOffset -= extraEdgeVertices;
+					if(tileEdgesOnly) indexOffset -= extraEdgeVertices;
 					else indexOffset -= rowWidth;
 				} else {
-					bool northEdgeShortRow = northEdge && shortRowsLastTime > 0;
-					computeIndexRow(indexOffset, currentRow, rowWidth, shortRows, extraEdgeVertices, northEdge, northEdgeShortRow, true);
+					bool tileEdgeShortRow = tileEdgesOnly && shortRowsLastTime > 0;
+					computeIndexRow(indexOffset, currentRow, rowWidth, shortRows, extraEdgeVertices, tileEdgesOnly, tileEdgeShortRow, true);
 					currentRow++;
-					if(northEdgeShortRow) indexOffset += extraEdgeVertices;
+					if(tileEdgeShortRow) indexOffset += extraEdgeVertices;
 					else indexOffset += rowWidth;
 					
-					if(northEdge) {
+					if(tileEdgesOnly) {
 						indexOffset += extraEdgeVertices;
 						shortRows++;
 					} else indexOffset += rowWidth;

@@ -220,7 +220,7 @@ namespace Rebar.Ui
             AutosizeMask rightMarginMask = rotationTypeRequiresReversalOfHeightAndWidth ? AutosizeMask.FlexibleBottomMargin : AutosizeMask.FlexibleRightMargin;
 
             // The bottom margin lies on the low-coordinate side of the y axis, so it is passed to
-            // MegaResize as the low margin and the top as the high one.
+            // ResizeAlongAxis as the low margin and the top as the high one.
             AutosizeMask bottomMarginMask = rotationTypeRequiresReversalOfHeightAndWidth ? AutosizeMask.FlexibleRightMargin : AutosizeMask.FlexibleBottomMargin;
             AutosizeMask heightMask = rotationTypeRequiresReversalOfHeightAndWidth ? AutosizeMask.FlexibleWidth : AutosizeMask.FlexibleHeight;
             AutosizeMask topMarginMask = rotationTypeRequiresReversalOfHeightAndWidth ? AutosizeMask.FlexibleLeftMargin : AutosizeMask.FlexibleTopMargin;
@@ -262,7 +262,7 @@ namespace Rebar.Ui
             Vector2 orig = childSize.transform.localPosition;
             // Each pass returns how much the child's size changed along it, or 0 when its size
             // flag is clear.
-            float widthDelta = MegaResize(rotationTypeRequiresReversalOfHeightAndWidth ? delta.y : delta.x, sequenceSizeX, this.currentSize.x - delta.x, this.anchor.x, 
+            float widthDelta = ResizeAlongAxis(rotationTypeRequiresReversalOfHeightAndWidth ? delta.y : delta.x, sequenceSizeX, this.currentSize.x - delta.x, this.anchor.x, 
                                                    childTransform.localScale.x, 
                                                    childSize.anchor.x, 
                                                    positionX, 
@@ -272,7 +272,7 @@ namespace Rebar.Ui
 													getRotationTypeRequiresReversalOfAnchor(type, true),
                                                    positionXSetter);
 
-            float heightDelta = MegaResize(rotationTypeRequiresReversalOfHeightAndWidth ? delta.x : delta.y, sequenceSizeY, this.currentSize.y - delta.y, this.anchor.y, 
+            float heightDelta = ResizeAlongAxis(rotationTypeRequiresReversalOfHeightAndWidth ? delta.x : delta.y, sequenceSizeY, this.currentSize.y - delta.y, this.anchor.y, 
                                                     childTransform.localScale.y, 
                                                     childSize.anchor.y, 
                                                     positionY,
@@ -345,7 +345,7 @@ namespace Rebar.Ui
         /// <param name="adjustHighMargin">If set to <c>true</c> adjust high margin.</param>
         /// <param name="reverseAnchor">If set to <c>true</c> the anchor is mirrored.</param>
         /// <param name="positionSetter">Position setter.</param>
-        private float MegaResize(float amount, float size, float sequenceSize, float sequenceAnchor, float scale, float anchor, float pos, bool adjustSize, bool adjustLowMargin, bool adjustHighMargin, bool reverseAnchor, setter positionSetter) {
+        private float ResizeAlongAxis(float amount, float size, float sequenceSize, float sequenceAnchor, float scale, float anchor, float pos, bool adjustSize, bool adjustLowMargin, bool adjustHighMargin, bool reverseAnchor, setter positionSetter) {
             
             float startSize = size;
 
@@ -643,9 +643,7 @@ namespace Rebar.Ui
                 {
                     foreach (Transform child in this.transform)
                     {
-                        GameObject gOject = child.gameObject;
-
-                        SizeBehavior s = gOject.GetComponent<SizeBehavior>();
+                        SizeBehavior s = child.gameObject.GetComponent<SizeBehavior>();
                         if (s != null)
                         {
                             ResizeChild(s,delta);

@@ -542,16 +542,16 @@ namespace Rebar.Ui
 				lines.Add(new Line(lineStart, lastBreakingPos));
 			}
 
-			var longLine = string.Empty;
+			var wrappedText = string.Empty;
 			foreach (Line line in lines)
 			{
-				if (longLine.Length > 0)
+				if (wrappedText.Length > 0)
 				{
-					longLine += "\n";
+					wrappedText += "\n";
 				}
-				longLine += this.text.Substring(line.start, line.end - line.start);
+				wrappedText += this.text.Substring(line.start, line.end - line.start);
 			}
-			this.textMesh.text = longLine;
+			this.textMesh.text = wrappedText;
 		}
 
 		private class Line

@@ -280,8 +280,7 @@ namespace Rebar.Ui {
 				return null;
 			}
 
-			var control = root.HitTest(touch);
-			return control;
+			return root.HitTest(touch);
 		}
 
 		

@@ -16,11 +16,11 @@ namespace Rebar.Util
 			// On other platforms this returns false without touching Java. On Android it asks
 			// ActivityManager through JNI.
 			if (Application.platform == RuntimePlatform.Android) {
-				AndroidJavaClass atmClass = new AndroidJavaClass ("android.app.ActivityManager");
+				AndroidJavaClass activityManagerClass = new AndroidJavaClass ("android.app.ActivityManager");
 
 				//http://developer.android.com/reference/android/app/ActivityManager.html#isUserAMonkey%28%29
 				//http://stackoverflow.com/questions/1211177/android-programmatically-detect-a-monkey
-				return atmClass.CallStatic<bool> ("isUserAMonkey");
+				return activityManagerClass.CallStatic<bool> ("isUserAMonkey");
 			}
 			return false;
 		}

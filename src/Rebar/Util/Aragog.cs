@@ -258,15 +258,15 @@ public class Aragog
 		{
 			if (prioritizedActions != null)
 			{
-				bool onPauseCalled = false;
+				bool eventInvoked = false;
 				for (int i = 0; i < prioritizedActions.Count; ++i)
 				{
 					int priority = (int)prioritizedActions.GetKey(i);
 					// The event runs once, before the first positive priority, or after the whole
 					// list when no priority is positive.
-					if (!onPauseCalled && priority > 0)
+					if (!eventInvoked && priority > 0)
 					{
-						onPauseCalled = true;
+						eventInvoked = true;
 						if (action != null)
 						{
 							action();
@@ -278,7 +278,7 @@ public class Aragog
 						priorityAction();
 					}
 				}
-				if (!onPauseCalled && (action != null))
+				if (!eventInvoked && (action != null))
 				{
 					action();
 				}

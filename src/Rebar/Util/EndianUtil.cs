@@ -7,7 +7,7 @@ namespace Rebar.Util
 	{
 		public static byte[] Reverse (byte[] data)
 		{
-			for (int i=0; i < (int) data.Length / 2; i++) {
+			for (int i=0; i < data.Length / 2; i++) {
 				byte tmp = data[i];
 				data[i] = data[data.Length-i-1];
 				data[data.Length-i-1] = tmp;

@@ -145,8 +145,7 @@ namespace Rebar.Util
           {
             lvalueName = actualToken;
           }
-          double val = GetVariable( actualToken, evaluationContext ) * sign;
-          stack.Push( val );
+          stack.Push( GetVariable( actualToken, evaluationContext ) * sign );
         }
         // Or an operator
         else
@@ -507,8 +506,8 @@ namespace Rebar.Util
     private static Dictionary<string, Func<double, double, double, double>> ternaryFunctions = new Dictionary<string, Func<double, double, double, double>>()
     {
       {"@clamp", (val, min, max) => Mathd.Clamp( val, min, max )},
-      {"@lerp", (val, min, max) => Mathd.Lerp( val, min, max )},
-      {"@inverseLerp", (val, min, max) => Mathd.InverseLerp( val, min, max )},
+      {"@lerp", (a, b, t) => Mathd.Lerp( a, b, t )},
+      {"@inverseLerp", (a, b, value) => Mathd.InverseLerp( a, b, value )},
     };
     private static Dictionary<string, FunctionProperties> functionProperties;
 
@@ -922,15 +921,15 @@ namespace Rebar.Util
 
       // Get rid of double spaces
 
-      var backwardPutsTheLengthHere = outStr.Length;
-      var forwardPutsTheLengthHere = backwardPutsTheLengthHere + 1;
+      var length = outStr.Length;
+      var previousLength = length + 1;
 
       // Repeats until a pass leaves the length unchanged; the +1 forces at least one pass, and
       // four spaces collapse to two, then one.
-      while ( backwardPutsTheLengthHere != forwardPutsTheLengthHere )
+      while ( length != previousLength )
       {
-        forwardPutsTheLengthHere = backwardPutsTheLengthHere;
-        backwardPutsTheLengthHere = outStr.Replace( "  ", " " ).Length;
+        previousLength = length;
+        length = outStr.Replace( "  ", " " ).Length;
       }
 
       return outStr.ToString().Trim();

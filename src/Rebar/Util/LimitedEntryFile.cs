@@ -11,8 +11,8 @@ namespace Rebar.Util
     {
         /// <summary>
         /// Layout: tag, next-entry index (int32), maxEntries pairs of (position, length) int32, tag
-        /// again, then data. Ints use platform byte order. With a 4-byte tag and 10 entries, the
-        /// header is 4*2+4+10*8 = 92 bytes.
+        /// again, then data. Ints use platform byte order. With the 8-byte tag (4 UTF-16 chars) and
+        /// 10 entries, the header is 8*2+4+10*8 = 100 bytes.
         /// </summary>
         private const int headerNextEntrySize = 4;
         private const int headerSizePerEntry = 8;
@@ -212,7 +212,7 @@ namespace Rebar.Util
         /// <summary>
         /// Skips the slot being replaced and sorts the others by position. It then takes the first
         /// gap, scanning from the header, that is strictly larger than dataLength. Example: header
-        /// 92, entries at (92,50) and (200,10), data 50: the gap at 142 is used because 142+50 &lt;
+        /// 100, entries at (100,50) and (200,10), data 40: the gap at 150 is used because 150+40 &lt;
         /// 200. If no gap is found, data goes at the end of the file.
         /// </summary>
         int FindWrappingPositionOfSize(int dataLength)
@@ -228,16 +228,16 @@ namespace Rebar.Util
             sortedEntries.Sort((x, y) => x.Key.CompareTo(y.Key));
 
             // find the first gap big enough
-            int headerLength = GetTotalHeaderLength();
+            int gapStart = GetTotalHeaderLength();
             foreach (var entry in sortedEntries)
             {
                 int start = entry.Key;
                 int length = entry.Value;
-                if ((headerLength + dataLength) < start)
+                if ((gapStart + dataLength) < start)
                 {
-                    return headerLength;
+                    return gapStart;
                 }
-                headerLength = start + length;
+                gapStart = start + length;
             }
 
             // none found, insert it at the end

@@ -31,18 +31,18 @@ namespace Rebar.Util
 		/// </summary>
 		public static void SetScales(float[] validScales, int designResolution)
 		{
-			var defaultScale = (float)Screen.height / designResolution;
-			var minDistance = 10f;
+			var wantedScale = (float)Screen.height / designResolution;
+			var chosenScale = 10f;
 			
 			foreach (var scale in validScales)
 			{
-				if (scale >= defaultScale && scale < minDistance)
+				if (scale >= wantedScale && scale < chosenScale)
 				{
-					minDistance = scale;
+					chosenScale = scale;
 				}
 			}
 			
-			DefaultAssetBundleScale = minDistance;
+			DefaultAssetBundleScale = chosenScale;
 		}
 		
 		

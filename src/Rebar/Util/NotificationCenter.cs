@@ -10,7 +10,7 @@ namespace Rebar.Util
 	/// </summary>
 	/// <remarks>
 	/// The observer is the handler's target object, or the declaring type for a static handler.
-	/// AddObserver returns it as the receipt that RemoveObserver takes. Unless retainObserver is
+	/// AddObserver returns it as the receipt that RemoveObserver takes. Unless holdObserverWeakly is
 	/// false the center holds the observer weakly: an observer nothing else references goes away
 	/// with its registrations, which is why callers keep the receipt of an anonymous handler. An
 	/// observer that is a destroyed engine object is not called and is dropped. Registering the
@@ -27,11 +27,11 @@ namespace Rebar.Util
 
 		private readonly List<Registration> registrations = new List<Registration>();
 
-		public object AddObserver(NotificationHandler handler, string name, object sender = null, bool retainObserver = true)
+		public object AddObserver(NotificationHandler handler, string name, object sender = null, bool holdObserverWeakly = true)
 		{
 			if (handler == null)
 				throw new ArgumentNullException("handler");
-			var registration = new Registration(handler, name, sender, retainObserver);
+			var registration = new Registration(handler, name, sender, holdObserverWeakly);
 			lock (registrations)
 			{
 				foreach (Registration existing in registrations)

@@ -208,8 +208,8 @@ public class PropertyList
                  loadedObjects[id] = 0;
              }
              else {
-                 long longer = readLong(reader, intSize);
-                 loadedObjects[id] = longer;
+                 long integer = readLong(reader, intSize);
+                 loadedObjects[id] = integer;
              }
              break;              
            case 0x20: //real
@@ -252,8 +252,8 @@ public class PropertyList
                   asciiLength = readVariableLengthLong(reader);
               }
               int asciiStringSize = checkLength(asciiLength, 1);
-              byte[] stringmap = reader.ReadBytes(asciiStringSize);
-              loadedObjects[id] = System.Text.Encoding.UTF8.GetString (stringmap, 0, asciiStringSize);                
+              byte[] asciiBytes = reader.ReadBytes(asciiStringSize);
+              loadedObjects[id] = System.Text.Encoding.UTF8.GetString (asciiBytes, 0, asciiStringSize);                
               break;                
            case 0x60: //UTF16 String with a certain number of characters
               long utf16Length = type & 0x0F;
@@ -310,8 +310,7 @@ public class PropertyList
               for(int c = 0; c < dictNumber; c++) {
                  object key = loadedObjects[keyReferences[c]];
                  if(key is string) {
-                   string key2 = (string)key;
-                   dict[key2] = loadedObjects[valueReferences[c]];
+                   dict[(string)key] = loadedObjects[valueReferences[c]];
                  }
               }
               break;
@@ -351,7 +350,7 @@ public class PropertyList
       case 4:
                        return (long)BitConverter.ToUInt32(data, 0);
       case 8:
-                       return (long)BitConverter.ToInt64(data, 0);
+                       return BitConverter.ToInt64(data, 0);
       default:
                        Array.Reverse(data);
 

@@ -282,8 +282,7 @@ namespace Rebar.Util
       form.AddField("contentName", contentName);
       form.AddField("screenWidth", Screen.width);
       form.AddField("screenHeight", Screen.height);
-      string platform = "android";
-      form.AddField("platform", platform);
+      form.AddField("platform", "android");
       return new WWW(ContentRequestURL, form);
     }
 
