@@ -45,12 +45,11 @@ public class AchievementsData
 	}
 
 	/// <summary>
-	/// Determines whether this object has all its fields equal to another object's.
+	/// Determines whether any field differs from another object's.
 	/// </summary>
 	/// <param name="other">The other object to compare for equality.</param>
 	public bool DiffersFrom (AchievementsData other)
 	{
-		// Returns true on any difference, despite the summary wording.
 		return
 			Unlocked != other.Unlocked ||
 			FiredPeriodStreak != other.FiredPeriodStreak ||

@@ -675,9 +675,9 @@ public class Belvaren {
             } else if (item is Dictionary<string, object>) {
                 Dictionary<string, object> dict = item as Dictionary<string, object>;
                 if (dict.ContainsKey("plays")) {
-                    PlayCollection games1 = PlayCollection.CreateCollection(myLocation, dict, this);
-                    if (games1 != null) {
-                        gamesList = new PlayCollectionLeaf(games1);
+                    PlayCollection playCollection = PlayCollection.CreateCollection(myLocation, dict, this);
+                    if (playCollection != null) {
+                        gamesList = new PlayCollectionLeaf(playCollection);
                     } else {
                         gamesList = null;
                     }
@@ -1390,8 +1390,8 @@ public class Belvaren {
                     return time.Series - series;
                 }
                 
-                int seasons = 34 - series;
-                seasons += (time.Season - season - 1) * 34; // Should probably factor this out to a "series per season" or method.
+                int seasons = Season.TotalLength - series;
+                seasons += (time.Season - season - 1) * Season.TotalLength; // Should probably factor this out to a "series per season" or method.
                 seasons += time.Series;
                 return seasons;
             }

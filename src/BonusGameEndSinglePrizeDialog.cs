@@ -137,7 +137,7 @@ public class BonusGameEndSinglePrizeDialog : GameSceneDialogScreen
 		if (ActiveDialogAspect.RetryIndicators != null) {
 			// Three tries in total, and the indicators show how many remain. With 1 try used, the
 			// first two are filled. At 3 or more used, all are empty.
-			int filledCount = 3 - Controller.SaveGame.GameData.Season.BonusGameTries;
+			int filledCount = SeasonData.MaxBonusGameTries - Controller.SaveGame.GameData.Season.BonusGameTries;
 			for (int i = 0; i < ActiveDialogAspect.RetryIndicators.Length; i++) {
 				ActiveDialogAspect.RetryIndicators[i].SetState(i < filledCount ? 1 : 0);
 			}
@@ -150,7 +150,7 @@ public class BonusGameEndSinglePrizeDialog : GameSceneDialogScreen
 
 		// Below three tries a retry is offered, so the rewarded video starts loading now and can
 		// be ready when the player asks.
-		if (Controller.SaveGame.GameData.Season.BonusGameTries < 3) {
+		if (Controller.SaveGame.GameData.Season.BonusGameTries < SeasonData.MaxBonusGameTries) {
 			situation = Situation.LostTryAgain;
 			AdManager.Instance.EnsureIncentivizedInterstitialLoading(AdPointName);
 

@@ -12,5 +12,5 @@ public class BonusGamePrize : Prize
 	/// <summary>
 	/// Every prize built through this class reports this source value to the base Prize.
 	/// </summary>
-	protected override int AwardSource { get { return 5; } }
+	protected override int AwardSource { get { return InventoryManager.PrizeSourceBonuseGames; } }
 }

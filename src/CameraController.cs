@@ -100,7 +100,7 @@ public class CameraController : MonoBehaviour
         myCamera = GetComponent<Camera>();
         // cameraIndex already starts at 0, so this call returns at once. The Reset below is what
         // applies configuration 0.
-        SetCameraIndex(0, false);
+        SetCameraIndex(GameplayConfigurationConstants.PreGameCamera, false);
         Reset(null);
     }
     
@@ -112,13 +112,13 @@ public class CameraController : MonoBehaviour
         if (Game.Game.Paused)
             return;
         if (phase == GamePhase.Aiming)
-            SetCameraIndex(2, true);
+            SetCameraIndex(GameplayConfigurationConstants.MainCamera, true);
         else if (phase == GamePhase.Shooting)
-            SetCameraIndex(3, false);
+            SetCameraIndex(GameplayConfigurationConstants.ShotCamera, false);
         else if (phase == GamePhase.PeriodOver)
-            SetCameraIndex(4, true);
+            SetCameraIndex(GameplayConfigurationConstants.GameOverCamera, true);
         else if (phase == GamePhase.Ragdolling)
-            SetCameraIndex(5, false);
+            SetCameraIndex(GameplayConfigurationConstants.RagdollCamera, false);
     }
 
     private void Reset(Notification note)
@@ -135,8 +135,7 @@ public class CameraController : MonoBehaviour
         note.UserInfo.TryGetValue("hitPos", out lastTargetHitPosition);
         // This reads target.Target without a check, so every "GameEventTargetHit" notification
         // must carry a "target" entry.
-        var ttype = target.Target.Type;
-        if (ttype.Style == TargetStyle.WaterBottle)
+        if (target.Target.Type.Style == TargetStyle.WaterBottle)
             WaterBottleHit();
     }
 
@@ -145,10 +144,10 @@ public class CameraController : MonoBehaviour
     /// </summary>
     private void WaterBottleHit()
     {
-        SetCameraIndex(6, false);
+        SetCameraIndex(GameplayConfigurationConstants.WaterBottleCamera, false);
         // The shake starts even when configuration 6 was already active and the index call did
         // nothing.
-        GameplayConfigurationConstants.Instance.CameraSettings[6].Rotation.Shake();
+        GameplayConfigurationConstants.Instance.CameraSettings[GameplayConfigurationConstants.WaterBottleCamera].Rotation.Shake();
     }
 
     /// <summary>
@@ -162,7 +161,7 @@ public class CameraController : MonoBehaviour
         if (!this.LockCamera) {
             // Only the water bottle configuration follows the hit point. All others receive a zero
             // vector.
-            if (cameraIndex == 6)
+            if (cameraIndex == GameplayConfigurationConstants.WaterBottleCamera)
                 GameplayConfigurationConstants.Instance.CameraSettings[cameraIndex].UpdateAndChangeCamera(this.Game, myCamera, this.lastTargetHitPosition);
             else
                 GameplayConfigurationConstants.Instance.CameraSettings[cameraIndex].UpdateAndChangeCamera(this.Game, myCamera, new Vector3());

@@ -93,12 +93,12 @@ public class DailySmashGame : Game
 			if (prizeList != null) 
 			{
 				List<DailySmashPrize> smashPrizeList = new List<DailySmashPrize>();
-				foreach (object forge in prizeList)
+				foreach (object prizeEntry in prizeList)
 				{
-					if (forge is Dictionary<string, object>)
+					if (prizeEntry is Dictionary<string, object>)
 					{
-						Dictionary<string, object> forgeDictionary = (Dictionary<string, object>)forge;
-						smashPrizeList.Add(new DailySmashPrize(forgeDictionary, belvaren));
+						Dictionary<string, object> prizeDictionary = (Dictionary<string, object>)prizeEntry;
+						smashPrizeList.Add(new DailySmashPrize(prizeDictionary, belvaren));
 					}
 				}
 				prizeLists.Add(entry.Key, smashPrizeList);
@@ -108,10 +108,10 @@ public class DailySmashGame : Game
 		List<object> configDays = DictionaryExtensions.GetList(configDictionary, "days");
 		// Day configs cycle weekly, e.g. day 9 uses entry 2. A null entry is logged but the weight
 		// loop below still reads it.
-		List<object> configDay = configDays[days % 7] as List<object>;
+		List<object> configDay = configDays[days % PrizeDays] as List<object>;
 		if (configDay == null) 
 		{
-			Debug.LogError("Invalid daily smash config, nothing for day " + days + " (" + (days % 7) + ")");
+			Debug.LogError("Invalid daily smash config, nothing for day " + days + " (" + (days % PrizeDays) + ")");
 		}
 
 		// Total up weights
@@ -358,7 +358,7 @@ public class DailySmashGame : Game
 
 	public override void SaveDataAfterFinishingGame() 
 	{
-		AnalyticsEvents.TelratraDailySmashCompleted(Mathf.RoundToInt(Day + 1), Mathf.RoundToInt(TotalPrizes), Mathf.RoundToInt(PrizesCollected), Mathf.RoundToInt(TimeLeft), wristShots, slapShots, this.SaveGame.GameData.DailySmash.PlaysToday);
+		AnalyticsEvents.TelratraDailySmashCompleted(Day + 1, TotalPrizes, PrizesCollected, Mathf.RoundToInt(TimeLeft), wristShots, slapShots, this.SaveGame.GameData.DailySmash.PlaysToday);
 
 		AwardPrizes();
 	}

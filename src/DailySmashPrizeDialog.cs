@@ -94,7 +94,7 @@ public class DailySmashPrizeDialog : GameSceneDialogScreen
 
                 // Three plays per day. PlaysToday values above 3 produce a negative count, and the
                 // checks below treat that as zero.
-                int PlaysRemaining = 3 - Controller.SaveGame.GameData.DailySmash.PlaysToday;
+                int PlaysRemaining = DailySmashData.MaxPlaysPerDay - Controller.SaveGame.GameData.DailySmash.PlaysToday;
                 for (int i = 0; i < RemainingTriesIndicators.Length; ++i)
                 {
                     RemainingTriesIndicators[i].sprite = i < PlaysRemaining ? RemainingOnSprite : RemainingOffSprite;

@@ -35,7 +35,7 @@ public class DailySmashStartDialog : DialogOld
 			playsToday = 0;
 		}
 		// Three plays a day; clamped so extra paid plays never show a negative count.
-		SetSmashesRemaining(Mathf.Max(3 - playsToday, 0));
+		SetSmashesRemaining(Mathf.Max(DailySmashData.MaxPlaysPerDay - playsToday, 0));
 		
 		DialogState state;
 		if(DailySmashGame.MissedDays > 0)
@@ -45,8 +45,8 @@ public class DailySmashStartDialog : DialogOld
 		else
 		{
 			// Having played today without a paid next play means another play needs a video.
-			bool paidForAttempt = !data.PaidForNextPlay && playsToday != 0;
-			state = paidForAttempt ? DialogState.AdditionalWatch : DialogState.FirstWatchOfDay;
+			bool needsAnotherWatch = !data.PaidForNextPlay && playsToday != 0;
+			state = needsAnotherWatch ? DialogState.AdditionalWatch : DialogState.FirstWatchOfDay;
 		}
 		
 		MakeChangesForState(state);

@@ -56,7 +56,7 @@ public class DesignConsoleCognitoScreen : DesignConsoleScreen
 
 		AddButton("Perform Debug Action", delegate()
 		{
-			string s = Cognito.Cognito.CognitoBridgePerformDebugActions((int)action);
+			string s = Cognito.Cognito.CognitoBridgePerformDebugActions(action);
 			resultText.Text = "Result: " + (s ?? "<i>null</i>");
 		});
 

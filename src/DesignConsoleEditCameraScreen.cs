@@ -52,12 +52,12 @@ public class DesignConsoleEditCameraScreen : DesignConsoleScreen
 	{
 		switch (cameraIndex)
 		{
-			case 0: return "Pre Game Camera";
-			case 1: return "Intro Camera";
-			case 2: return "Main Camera";
-			case 3: return "Shot Camera";
-			case 4: return "Game Over Camera";
-			case 6: return "Water bottle hit camera";
+			case GameplayConfigurationConstants.PreGameCamera: return "Pre Game Camera";
+			case GameplayConfigurationConstants.IntroCamera: return "Intro Camera";
+			case GameplayConfigurationConstants.MainCamera: return "Main Camera";
+			case GameplayConfigurationConstants.ShotCamera: return "Shot Camera";
+			case GameplayConfigurationConstants.GameOverCamera: return "Game Over Camera";
+			case GameplayConfigurationConstants.WaterBottleCamera: return "Water bottle hit camera";
 			default: return "Unknown Camera";
 		}
 	}

@@ -113,7 +113,7 @@ public class DesignConsoleMainScreen : DesignConsoleScreen
     {
         // -1 means no slot is stored. Any other value, including 0, is a slot number, so 2 shows
         // "Save: Writing to slot 2".
-        int saveSlot = PlayerPrefs.GetInt("GameplayConfigurationConstantsSaveSlot", -1);
+        int saveSlot = PlayerPrefs.GetInt(GameplayConfigurationConstants.PlayerPrefsSaveSlotKey, -1);
         string buttonText;
 
         if (saveSlot == -1)

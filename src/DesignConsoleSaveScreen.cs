@@ -23,7 +23,7 @@ public class DesignConsoleSaveScreen : DesignConsoleScreen
     {
         // The save-slot preference uses -1 to mean autosave is off, and this is also the default
         // when the key is unset.
-        int currentSlot = PlayerPrefs.GetInt("GameplayConfigurationConstantsSaveSlot", -1);
+        int currentSlot = PlayerPrefs.GetInt(GameplayConfigurationConstants.PlayerPrefsSaveSlotKey, -1);
         if (currentSlot == -1)
         {
             message.Text = "Changes are <b>NOT</b> being autosaved. Console values will revert to their defaults on application launch.";
@@ -36,7 +36,7 @@ public class DesignConsoleSaveScreen : DesignConsoleScreen
 
     private void DisableAutoSave()
     {
-        PlayerPrefs.SetInt("GameplayConfigurationConstantsSaveSlot", -1);
+        PlayerPrefs.SetInt(GameplayConfigurationConstants.PlayerPrefsSaveSlotKey, -1);
         UpdateMessage();
     }
 

@@ -38,7 +38,7 @@ public class DesignConsoleSaveSlotScreen : DesignConsoleScreen
 
     private bool CanUseSlot()
     {
-        return PlayerPrefs.GetInt("GameplayConfigurationConstantsSaveSlot", -1) != slot;
+        return PlayerPrefs.GetInt(GameplayConfigurationConstants.PlayerPrefsSaveSlotKey, -1) != slot;
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ public class DesignConsoleSaveSlotScreen : DesignConsoleScreen
     /// </summary>
     private void Use()
     {
-        PlayerPrefs.SetInt("GameplayConfigurationConstantsSaveSlot", slot);
+        PlayerPrefs.SetInt(GameplayConfigurationConstants.PlayerPrefsSaveSlotKey, slot);
         Save();
         UpdateMessage();
     }
@@ -95,7 +95,7 @@ public class DesignConsoleSaveSlotScreen : DesignConsoleScreen
     /// </summary>
     private void UpdateMessage(string extraText = null)
     {
-        int currentSlot = PlayerPrefs.GetInt("GameplayConfigurationConstantsSaveSlot", -1);
+        int currentSlot = PlayerPrefs.GetInt(GameplayConfigurationConstants.PlayerPrefsSaveSlotKey, -1);
         if (currentSlot == slot)
         {
             message.Text = "Changes are being saved automatically to this slot and it will be reloaded on application launch";

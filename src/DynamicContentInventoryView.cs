@@ -34,8 +34,6 @@ public class DynamicContentInventoryView : DynamicContentScrollView
 		return typeof(Stick);
 	}
 
-	private static Dictionary<string, int> avv;
-
 	public InventoryItem[] GetItems()
 	{		
 		// Built once and cached; later inventory or store changes are not picked up.

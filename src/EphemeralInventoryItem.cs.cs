@@ -36,7 +36,7 @@ public class EphemeralInventoryItem : Item {
 	
 	public EphemeralInventoryItem(Dictionary<string, object> dict, int sortOrder) : base(dict, sortOrder) {
 		// With no "duration" key the item lasts 86400 seconds, one day.
-		Duration = dict.Get("duration", (int)86400); // one day
+		Duration = dict.Get("duration", CommonTimes.SecondsPerDay);
 		AccurateTimeRequired = dict.Get("accuracyRequired", false);
 	}
 	

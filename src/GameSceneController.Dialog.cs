@@ -118,7 +118,7 @@ public partial class GameSceneController : SceneController {
 
 				if (AllowInterstitialAtEndOfGame) AdManager.Instance.EnsureInterstitialLoading("betweenGames");
 			} else {
-				GameCamera.SetCameraIndex(2, true);
+				GameCamera.SetCameraIndex(GameplayConfigurationConstants.MainCamera, true);
 				Game.PrepareForNextPeriod();
 				PlayCountdownAnimation();
 			}
@@ -207,7 +207,7 @@ public partial class GameSceneController : SceneController {
 			SaveGame.Currency.AwardStandardPayout("LevelUp", new BelvarenTime(0, 0, 0, 0, 0, i + 1));
 			// One inventory award per level gained; e.g. going from level 3 to 5 runs the loop
 			// twice.
-			SaveGame.Inventory.AwardInGame(9000, 1, 0);
+			SaveGame.Inventory.AwardInGame(SkillManager.SkillPointInventoryID, 1, 0);
 
 			var levelInfo = new Dictionary<string, object>(levelUpInfo);
 			levelInfo["CurrentLevel"] = i + 1;

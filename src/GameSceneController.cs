@@ -537,7 +537,7 @@ public partial class GameSceneController : SceneController {
 	/// </summary>
 	public void EndPregamePhase() {
 		NotificationCenter.DefaultCenter.AddObserver(EndIntro, "CameraAnimationFinished", GameCamera);
-		GameCamera.SetCameraIndex(1, false);
+		GameCamera.SetCameraIndex(GameplayConfigurationConstants.IntroCamera, false);
 	}
 	void EndIntro(Notification note) {
 		NotificationCenter.DefaultCenter.PostNotification(CameraIntroFinishedNotification, this);

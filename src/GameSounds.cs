@@ -244,9 +244,9 @@ public class GameSounds : MonoBehaviour
 	{
 		bool touchedGoalie = note.UserInfo.Get("TouchedGoalie", false);
 		bool touchedPipe = note.UserInfo.Get("TouchedPipe", false);
-		object mby = null;
-		bool reallyClose = note.UserInfo.TryGetValue("MissedBy", out mby);
-		Vector2 missedBy = (mby == null) ? Vector2.zero : (Vector2)mby;
+		object missedByValue = null;
+		bool reallyClose = note.UserInfo.TryGetValue("MissedBy", out missedByValue);
+		Vector2 missedBy = (missedByValue == null) ? Vector2.zero : (Vector2)missedByValue;
 		
 		Vector3 finalLocation = note.UserInfo.Get("FinalPuckLocation", Vector3.zero);
 		List<TargetStyle> targets = note.UserInfo.Get("BrokeTargets", (List<TargetStyle>) null);
@@ -436,10 +436,10 @@ public class GameSounds : MonoBehaviour
 		int highestPriority = int.MinValue;
 		List<GameSoundGroup> selectNow = new List<GameSoundGroup>();
 		List<GameSoundGroup> queueableGroups = new List<GameSoundGroup>();
-		HashSet<GameSoundEvent> firedQueueableEvents = new HashSet<GameSoundEvent>();
+		HashSet<GameSoundEvent> immediateTriggers = new HashSet<GameSoundEvent>();
 
 		// Only non-queueable groups at the single highest priority survive into selectNow; a
-		// higher priority found later clears both selectNow and firedQueueableEvents.
+		// higher priority found later clears both selectNow and immediateTriggers.
 		foreach (var evt in triggeredEvents)
 		{
 			foreach (var grp in Groups)
@@ -456,15 +456,14 @@ public class GameSounds : MonoBehaviour
 						{
 							highestPriority = grp.Priority;
 							selectNow.Clear();
-							// Despite its name this set holds the triggers of the immediate
-							// groups; a queueable group sharing such a trigger joins selectNow
+							// A queueable group sharing one of these triggers joins selectNow
 							// below instead of being queued twice.
-							firedQueueableEvents.Clear();
+							immediateTriggers.Clear();
 						}
 						if (grp.Priority == highestPriority)
 						{
 							selectNow.Add(grp);
-							firedQueueableEvents.Add(evt);
+							immediateTriggers.Add(evt);
 						}
 					}
 				}
@@ -479,7 +478,7 @@ public class GameSounds : MonoBehaviour
 		{
 			if (group.Sounds.Length > 0)
 			{
-				if (firedQueueableEvents.Contains(group.Trigger))
+				if (immediateTriggers.Contains(group.Trigger))
 					selectNow.Add(group); // Don't queue it since we're playing it now anyway.
 				else
 				{
@@ -575,7 +574,7 @@ public class GameSounds : MonoBehaviour
 	
 	private void QueueSound(GameSound sound, int priority)
 	{
-		var thing = new QueuedSound(sound, priority);
+		var queuedSound = new QueuedSound(sound, priority);
 		// Inserted before the first entry of strictly lower priority, so equal priorities stay
 		// first-in, first-out behind earlier entries.
 		int insertAt = queuedClips.Count;
@@ -588,7 +587,7 @@ public class GameSounds : MonoBehaviour
 			}
 		}
 		
-		queuedClips.Insert(insertAt, thing);
+		queuedClips.Insert(insertAt, queuedSound);
 	}
 	
 	private int GetPlayingOrNextPriority()
@@ -615,10 +614,10 @@ public class GameSounds : MonoBehaviour
 			checkSoundCoroutine = null;
 		}
 		
-		QueuedSound thing = new QueuedSound(sound, priority);
+		QueuedSound queuedSound = new QueuedSound(sound, priority);
 		// Always true here because the block above has just cleared playingSource.
 		if (playingSource == null)
-			ActuallyPlayClip(thing);
+			ActuallyPlayClip(queuedSound);
 	}
 	
 	private void ActuallyPlayClip(QueuedSound sound)

@@ -511,10 +511,10 @@ public class GameplayConfigurationConstants
 			// This gives the diagonal in pixels, and dividing by dpi turns it into inches. For
 			// example, 2048x1536 gives a 2560 px diagonal, and at 264 dpi that is about 9.7 in, so
 			// the device counts as a tablet.
-			float a = Mathf.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height);	
+			float diagonalPixels = Mathf.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height);	
 			// If Screen.dpi reports 0, this division yields infinity and the device counts as a
 			// tablet.
-			float size = a / Screen.dpi;
+			float size = diagonalPixels / Screen.dpi;
 			return size >= 6.9f;
 		}
 	}

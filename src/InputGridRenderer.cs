@@ -72,13 +72,11 @@ public class InputGridRenderer : MonoBehaviour
             CreateRenderers();
         }
 
-        GameplayConfigurationConstants.InputBounds bounds = GameplayConfigurationConstants.Instance.ActiveInputSettings;
+        GameplayConfigurationConstants.InputBounds inputBounds = GameplayConfigurationConstants.Instance.ActiveInputSettings;
 
         // Goal width is scaled by the active input settings before projecting, so the lines follow
         // the widened goal rather than the real one.
-        Vector2 AdjustedGoalSize = GoalSize * bounds.ExpandGoalFactor;
-
-        var inputBounds = GameplayConfigurationConstants.Instance.ActiveInputSettings;
+        Vector2 AdjustedGoalSize = GoalSize * inputBounds.ExpandGoalFactor;
 
         float ForgivenessZoneStart = GameplayConfigurationConstants.Instance.ForgivenessZoneStart;
 
@@ -102,10 +100,8 @@ public class InputGridRenderer : MonoBehaviour
         Vector3 lc = ViewportToDesignCoordinates(new Vector3(viewportWorldGoalLocation.x, viewportWorldGoalLocation.y - inputBounds.ScreenYToHitOnIce));
 
 
-        // Top and bottom are named the other way round from screen y; they only span the full
-        // height of the vertical lines, so the swap does not change the drawing.
-        float designTop = DesignHeight * -0.5f;
-        float designBottom = DesignHeight * 0.5f;
+        float designBottom = DesignHeight * -0.5f;
+        float designTop = DesignHeight * 0.5f;
 
         float designLeft = ScreenWidth * -0.5f;
         float designRight = ScreenWidth * 0.5f;
@@ -123,28 +119,28 @@ public class InputGridRenderer : MonoBehaviour
         float rightStart = rri.x + (inputBounds.ForgivenessZone * DesignHeight);
 
         //Left forgiveness zone start line
-        leftGoalLine.SetPosition(0, new Vector3(leftStart, designTop));
-        leftGoalLine.SetPosition(1, new Vector3(leftStart, designBottom));
+        leftGoalLine.SetPosition(0, new Vector3(leftStart, designBottom));
+        leftGoalLine.SetPosition(1, new Vector3(leftStart, designTop));
 
         //Right forgiveness zone start line
-        rightGoalLine.SetPosition(0, new Vector3(rightStart, designTop));
-        rightGoalLine.SetPosition(1, new Vector3(rightStart, designBottom));
+        rightGoalLine.SetPosition(0, new Vector3(rightStart, designBottom));
+        rightGoalLine.SetPosition(1, new Vector3(rightStart, designTop));
 
         //Left goal line
-        leftForgivenessStartLine.SetPosition(0, new Vector3(leftGoalLineStart, designTop));
-        leftForgivenessStartLine.SetPosition(1, new Vector3(leftGoalLineStart, designBottom));
+        leftForgivenessStartLine.SetPosition(0, new Vector3(leftGoalLineStart, designBottom));
+        leftForgivenessStartLine.SetPosition(1, new Vector3(leftGoalLineStart, designTop));
 
         //Right goal line
-        rightForgivenessStartLine.SetPosition(0, new Vector3(rightGoalLineStart, designTop));
-        rightForgivenessStartLine.SetPosition(1, new Vector3(rightGoalLineStart, designBottom));
+        rightForgivenessStartLine.SetPosition(0, new Vector3(rightGoalLineStart, designBottom));
+        rightForgivenessStartLine.SetPosition(1, new Vector3(rightGoalLineStart, designTop));
 
         //Left goal line forgibness
-        leftForgivenessEndLine.SetPosition(0, new Vector3(leftGoalLineEnd, designTop));
-        leftForgivenessEndLine.SetPosition(1, new Vector3(leftGoalLineEnd, designBottom));
+        leftForgivenessEndLine.SetPosition(0, new Vector3(leftGoalLineEnd, designBottom));
+        leftForgivenessEndLine.SetPosition(1, new Vector3(leftGoalLineEnd, designTop));
 
         //Right goal line forgiveness
-        rightForgivenessEndLine.SetPosition(0, new Vector3(rightGoalLineEnd, designTop));
-        rightForgivenessEndLine.SetPosition(1, new Vector3(rightGoalLineEnd, designBottom));
+        rightForgivenessEndLine.SetPosition(0, new Vector3(rightGoalLineEnd, designBottom));
+        rightForgivenessEndLine.SetPosition(1, new Vector3(rightGoalLineEnd, designTop));
 
         float y = lp.y;
         hitGoalLineLine.SetPosition(0, new Vector3(designLeft, y));

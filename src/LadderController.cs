@@ -223,7 +223,7 @@ public class LadderController : SceneController {
 
     void CheckForFirstLadderGame()
     {
-        if (SaveGame.GameData.Season.SeriesNumber == 29
+        if (SaveGame.GameData.Season.SeriesNumber == Season.SeasonLength
             && SaveGame.GameData.Season.FinishedBonusGame
             && !SaveGame.Prefs.GetHasSeenTutorial("PlayoffsRuleDialog"))
         {
@@ -362,7 +362,7 @@ public class LadderController : SceneController {
                 rung.SetPlayerTeam(playerTeam, logos);
                 // Series 29 onward are playoff rounds, so playoffIndex 0 is the first round and
                 // series 33 is the final.
-                int playoffIndex = seriesIndex - 29;
+                int playoffIndex = seriesIndex - Season.SeasonLength;
                 // A series shows its opponent once reached, with regular-season series
                 // (playoffIndex below 0) always revealed. The current series stays hidden while
                 // its bonus game is still pending.
@@ -663,7 +663,7 @@ public class LadderController : SceneController {
         }
         else
         {
-            bool started = RemoteResourceDownloader.Instance.AreResourcesDownloaded(SceneClassificationInfo.Classifications.AwayUniforms);
+            bool alreadyDownloaded = RemoteResourceDownloader.Instance.AreResourcesDownloaded(SceneClassificationInfo.Classifications.AwayUniforms);
 
             BelvarenTime belvarenTime = new BelvarenTime(SaveGame, 0, 0);
             float chanceGlobal = (float)Belvaren.Instance.GetValue("Gameplay.Defender.Global.Probability", belvarenTime, null, 0.0);
@@ -709,7 +709,7 @@ public class LadderController : SceneController {
                 }
             };
 
-            if (started)
+            if (alreadyDownloaded)
             {
                 if (required)
                 {

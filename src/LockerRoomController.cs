@@ -50,7 +50,7 @@ public class LockerRoomController : SceneController
         });
 
         AvailableSkillPointDisplayer.SaveGame = SaveGame;
-        AvailableSkillPointDisplayer.InventoryItemID = 9000;
+        AvailableSkillPointDisplayer.InventoryItemID = SkillManager.SkillPointInventoryID;
 
         foreach (var skill in Skills)
         {

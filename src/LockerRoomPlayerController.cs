@@ -42,9 +42,9 @@ public class LockerRoomPlayerController : MonoBehaviour, IScrollable
 
     private void Start()
     {
-        var glitch = GetComponent<ScrollController>();
-        glitch.AddScrollable(this);
-        TotalPages = glitch.PageCountX;
+        var scrollController = GetComponent<ScrollController>();
+        scrollController.AddScrollable(this);
+        TotalPages = scrollController.PageCountX;
 
         // The design height is 16 units, so on a 1080-pixel screen 1 unit is 67.5 pixels. A 6-unit
         // box then needs 405 pixels, which rounds up to a 512 texture.

@@ -99,8 +99,7 @@ public class MainData : MainDataBase
 				+ typeof( OldIdentityData ).AssemblyQualifiedName + "]]";
 			byte[] replTypeNameBytes = Encoding.UTF8.GetBytes( replTypeName );
 
-			byte[] ret = GetLengthPrefix(replTypeNameBytes.Length).Concat( replTypeNameBytes ).ToArray();
-			return ret;
+			return GetLengthPrefix(replTypeNameBytes.Length).Concat( replTypeNameBytes ).ToArray();
 		};
 
 		byte[] newIdentityBytes = FindAndReplace( IdentityBytes, typeNameBytes, replaceBytes );

@@ -89,23 +89,23 @@ public class TimeWindowedRewardMonitor : MonoBehaviour
 		if(saveGame.PreferencesData.PlayedTutorial)
 		{
 			var rewardData = saveGame.GameData.PlayRewards;
-			var peeYews = Belvaren.Instance.PlayRewards;
-			foreach(var peeYew in peeYews)
+			var playRewards = Belvaren.Instance.PlayRewards;
+			foreach(var playReward in playRewards)
 			{
-				int nextPeriod = peeYew.NextPeriod;
-				int rightPeriod = peeYew.CurrentPeriod;
+				int nextPeriod = playReward.NextPeriod;
+				int currentPeriod = playReward.CurrentPeriod;
 				// Awards the current period only when a lower one was last recorded, so repeated
 				// calls never pay out twice for the same period.
-				if(rewardData.GetLastAwardedPeriod(peeYew.ID) < rightPeriod)
+				if(rewardData.GetLastAwardedPeriod(playReward.ID) < currentPeriod)
 				{
-					peeYew.ApplyAwardForPeriod(saveGame, rightPeriod);
+					playReward.ApplyAwardForPeriod(saveGame, currentPeriod);
 					NotificationCenter.DefaultCenter.PostNotification(RewardAppliedNotification, this);
 				}
 				// A NextPeriod of -1 means no further periods; otherwise the earliest upcoming
 				// start across all rewards sets the next check.
 				if(nextPeriod > -1)
 				{
-					DateTime start = peeYew.GetPeriodStart(nextPeriod);
+					DateTime start = playReward.GetPeriodStart(nextPeriod);
 					if(start < nextPeriodStart)
 					{
 						nextPeriodStart = start;
@@ -117,17 +117,17 @@ public class TimeWindowedRewardMonitor : MonoBehaviour
 		if(nextPeriodStart < DateTime.MaxValue)
 		{
 			var now = TimeUtil.BestGuessCurrentDateTime.ToLocalTime();
-			float injuryTime = (float)(nextPeriodStart - now).TotalSeconds;
+			float secondsUntilNextPeriod = (float)(nextPeriodStart - now).TotalSeconds;
 			// A start time that is already past triggers a retry after 1 second instead of a
 			// negative delay.
-			if(injuryTime < 0)
+			if(secondsUntilNextPeriod < 0)
 			{
-				Debug.Log("Next reward time is " + nextPeriodStart + " but it's currently " + now + " which is " + -injuryTime + " seconds before that!");
-				injuryTime = 1;
+				Debug.Log("Next reward time is " + nextPeriodStart + " but it's currently " + now + " which is " + -secondsUntilNextPeriod + " seconds before that!");
+				secondsUntilNextPeriod = 1;
 			}
 			// The scheduled check calls this method again, so checks keep chaining from one period
 			// to the next.
-			rescheduleCheckReceipt = ThreadingUtil.Instance.RunLater(RescheduleReward, injuryTime);
+			rescheduleCheckReceipt = ThreadingUtil.Instance.RunLater(RescheduleReward, secondsUntilNextPeriod);
 		}
 	}
 

@@ -54,11 +54,11 @@ public class NewTrophyDisplayer : MonoBehaviour
             NotificationCenter.DefaultCenter.AddObserver(new NotificationCenter.NotificationHandler(this.TrophyIconLoaded), "ItemIconLoaded", this.trophy, false);
             this.trophy.LoadIcon();
             this.TrophyName.text = this.trophy.Name;
-            int num = this.Controller.SaveGame.Inventory[this.trophy.ID];
-            this.MultipleCard.SetActive(num > 1);
-            if (num > 1)
+            int count = this.Controller.SaveGame.Inventory[this.trophy.ID];
+            this.MultipleCard.SetActive(count > 1);
+            if (count > 1)
             {
-                this.TrophyCount.text = num.ToString();
+                this.TrophyCount.text = count.ToString();
             }
         }
     }

@@ -49,7 +49,7 @@ public class PeriodOneTwoOverScreen : PeriodOverScreen {
 		PeriodRenderer.sprite = PeriodSprites[game.NextPeriod];
 
 		// The puck select button stays disabled until the powerups tutorial has been seen.
-		PowerupItems[0].SelectButton.GetComponent<SpriteButton>().Disabled = ! game.SaveGame.Prefs.GetHasSeenTutorial("UsePowerupsTutorialDialog");
+		PowerupItems[PuckPowerupIndex].SelectButton.GetComponent<SpriteButton>().Disabled = ! game.SaveGame.Prefs.GetHasSeenTutorial("UsePowerupsTutorialDialog");
 
 		ConfigureButton(PuckPowerupIndex, NextPlayer.Puck, Puck.DefaultPuck);
 		ConfigureButton(StickPowerupIndex, NextPlayer.Stick, Stick.DefaultStick);

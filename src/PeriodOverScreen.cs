@@ -108,13 +108,13 @@ public class PeriodOverScreen : GameSceneDialogScreen {
 	private delegate int GetScore(int player, int period, bool cumulative);
 
 	private void SetScoreForPeriod(TargetSmashGame game, TextBox textBox, int player, int period, bool cumulative, GetScore getScoreMethod) {
-		bool player2GoesLast = AnimateBothTeamsTotals || player == game.ActivePlayerIndex;
+		bool animateNow = AnimateBothTeamsTotals || player == game.ActivePlayerIndex;
 
 		// The period being animated starts at zero, and a cumulative total before any period
 		// counts as zero.
-		if (period < 0 || (cumulative && period == 0) || ((player2GoesLast && !cumulative) && GetPeriodsFinished(game, player) - 1 == period)) {
+		if (period < 0 || (cumulative && period == 0) || ((animateNow && !cumulative) && GetPeriodsFinished(game, player) - 1 == period)) {
 			textBox.Text = "0";
-		} else	if (cumulative && GetPeriodsFinished(game, player) - (player2GoesLast? 1: 0) == period) {
+		} else	if (cumulative && GetPeriodsFinished(game, player) - (animateNow? 1: 0) == period) {
 			// The total before the animating team's new period, or the other team's total after its
 			// last finished period.
 			int newPeriod = period - 1;

@@ -12,10 +12,8 @@ public class PerkAdjustFireMultiplier : Perk
 
     public PerkAdjustFireMultiplier( Dictionary<string, object> dict, Evaluator evaluator ) : base( dict, evaluator, false ) {
 
-        // A positive adjustment is added to a streak value of zero when
-        //  determining whether the puck should catch on fire.
-        // A negative adjustment or 0 effectively increases the streak-length
-        //  requirement.
+        // The adjustment becomes the fire multiplier outright (stats.FireMultiplier is set to it,
+        //  not added to); the default is 2, the normal fire multiplier.
         adjustment = dict.Get( "adjustment", 2 );
     }
     

@@ -12,7 +12,7 @@ public sealed class PlayCollection
 {
 	private readonly Play[] Plays;
 	private readonly float[] Weights;
-	private readonly float MaxWeight;
+	private readonly float TotalWeight;
 
 	/// <summary>
 	/// Throws on null or empty input, so later code may assume at least one play.
@@ -34,9 +34,9 @@ public sealed class PlayCollection
 		this.Weights = new float[plays.Length];
 		
 		Array.Copy(weights, this.Weights, Math.Min(plays.Length, weights.Length));
-		// MaxWeight is the sum of all weights, e.g. 1, 3 gives 4; the random draw is scaled by it.
+		// TotalWeight is the sum of all weights, e.g. 1, 3 gives 4; the random draw is scaled by it.
 		foreach ( float weight in this.Weights ) {
-			this.MaxWeight += weight;
+			this.TotalWeight += weight;
 		}
 	}
 	
@@ -125,7 +125,7 @@ public sealed class PlayCollection
 	public Play GetPlay(System.Random rng, Play lastPlay, bool onFire, bool hasArmor ) {
 		// Weighted pick: with weights 1, 3 a draw of 2.5 skips the first (2.5 >= 1), becomes 1.5,
 		// and lands on the second.
-		float randomValue = (float)(rng.NextDouble() * this.MaxWeight);
+		float randomValue = (float)(rng.NextDouble() * this.TotalWeight);
 		int i;
 		for ( i = 0; i < this.Weights.Length; ++i ) {
 			if ( randomValue < this.Weights[i] ) {

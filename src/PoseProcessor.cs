@@ -95,7 +95,7 @@ public class PoseProcessor: MonoBehaviour
 		var block = new MaterialPropertyBlock();
 
 		// Do we need to create a texture for it?
-		const string alphabet = "abcdefghijklmnopqrstuvwxyz0123456789";
+		const string alphabet = UniformResourceScript.CharacterOrder;
 		// Only a full set of 36 font characters, one per letter and digit, builds a custom
 		// textured uniform; otherwise the stock texture is used.
 		if (uniformRes.FontCharacters != null && uniformRes.FontCharacters.Length == alphabet.Length)

@@ -69,16 +69,16 @@ public class PreferencesData
         if (VersusPlayer1Number == null) VersusPlayer1Number = "1";
         if (VersusPlayer2Name == null) VersusPlayer2Name = "Player";
         if (VersusPlayer2Number == null) VersusPlayer2Number = "2";
-		int numVersions = HasSeenTutorial.Length;
+		int savedFlagCount = HasSeenTutorial.Length;
 		int numTutorialEnums = Enum.GetNames(typeof(TutorialPrefs)).Length;
 
-		if (numVersions < numTutorialEnums) {
+		if (savedFlagCount < numTutorialEnums) {
 			// Resize keeps the saved flags and adds the new entries as false, so a later tutorial
 			// still shows unless it is marked seen below.
 			Array.Resize(ref HasSeenTutorial, numTutorialEnums);
 			// resizing an existing array, so need to handle values for existing indices properly
 			// explicitly set new Player2 hints tutorial values to true so they don't appear unexpectedly
-			if (numVersions == (int) TutorialPrefs.OLD_COUNT) {
+			if (savedFlagCount == (int) TutorialPrefs.OLD_COUNT) {
 				HasSeenTutorial[(int) TutorialPrefs.PasserNotAvailable] = true;
 				HasSeenTutorial[(int) TutorialPrefs.ReceiverLockingOnToPlayer2] = true;
 				HasSeenTutorial[(int) TutorialPrefs.FunctionalityLock] = true;

@@ -52,7 +52,7 @@ public class PromoCode : Item
     /// <summary>
     /// True when the start date has not yet passed; Consume treats it as not started.
     /// </summary>
-    public bool Started { get { return this.StartingDate >= TimeUtil.BestGuessCurrentDateTime; } }
+    public bool NotYetStarted { get { return this.StartingDate >= TimeUtil.BestGuessCurrentDateTime; } }
 
     public PromoPrize Award
     {
@@ -101,12 +101,12 @@ public class PromoCode : Item
         if ( saleItem != null && saleItem != null && !saleItem.OnSale )
         {
             int originalPrice = (int)saleItem.Price;
-            string originalPriceLabel;
+            string salePriceLabel;
             string originalPriceString = originalPrice.ToString();
 
             // Sale price is rounded down, e.g. 150 with modifier 0.75 gives 112.
             originalPrice = (int)(originalPrice * saleModifier);
-            originalPriceLabel = originalPrice.ToString();
+            salePriceLabel = originalPrice.ToString();
 
             double duration = GetSaleDuration();
 
@@ -114,7 +114,7 @@ public class PromoCode : Item
             double expirationTimestamp = saveGame.GameData.PromoCodeData.GetConsumedPromoCode(ID).ConsumtionTimeStamp;
             expirationTimestamp += duration;
 
-            saleItem.PutOnSale(originalPriceString,(SecureValue)originalPrice, expirationTimestamp, originalPriceLabel);
+            saleItem.PutOnSale(originalPriceString,(SecureValue)originalPrice, expirationTimestamp, salePriceLabel);
         }
     }
 	
@@ -168,7 +168,7 @@ public class PromoCode : Item
         if (this.Expired)
             return ConsumeResult.Expired;
 
-        if (this.Started)
+        if (this.NotYetStarted)
             return ConsumeResult.NotStarted;
 
         saveGame.GameData.PromoCodeData.ConsumePromoCode(this);
@@ -189,7 +189,7 @@ public class PromoCode : Item
     public double GetSaleDuration()
     {        
         //1 day in seconds.
-        return this.ContentDict.Get<int>("durationInSeconds", 1 * 24 * 60 * 60);
+        return this.ContentDict.Get<int>("durationInSeconds", CommonTimes.SecondsPerDay);
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 public class RandomPlayCollectionBranch : PlayCollectionBranch
 {
 	private float[] Weights; // Weights for each child
-	private float MaxWeight; // Sum of all weights
+	private float TotalWeight; // Sum of all weights
 	
 	public RandomPlayCollectionBranch( IPlayCollectionNode[] children, float[] weights ) : base(children) {
 		// One weight per child; missing weights are zero and extra ones are ignored.
@@ -18,7 +18,7 @@ public class RandomPlayCollectionBranch : PlayCollectionBranch
 		Array.Copy(weights, this.Weights, Math.Min(weights.Length, children.Length));
 		// Calculate the total weight of all values
 		foreach ( float weight in this.Weights ) {
-			this.MaxWeight += weight;
+			this.TotalWeight += weight;
 		}
 	}
 	
@@ -41,7 +41,7 @@ public class RandomPlayCollectionBranch : PlayCollectionBranch
 			// This enables us to repeatedly return the same results
 			int rngSeed = wholepath.GetHashCode();
 			System.Random rng = new System.Random(rngSeed);
-			float randomValue = (float)(rng.NextDouble() * this.MaxWeight);
+			float randomValue = (float)(rng.NextDouble() * this.TotalWeight);
 			// Check each child to see if they're greater than the weight of child i. If
 			// so they're the one we pick, returning their results.
 			for ( int i = 0; i < this.Weights.Length; ++i ) {

@@ -173,7 +173,8 @@ public class RewardNotifier : MonoBehaviour {
         tournament.GetFriendScores(tournament.EndDate);
     }
 
-    /// Displays a non-colliding bonus points reward notification
+    /// Fetches the ended tournament's friend scores, then queues its summary dialog; only the first
+    /// call on this instance does anything.
     void DisplayTournamentEndedNotification(Tournament tournament) {
         // Once set, this flag stops any further summary from this instance, even if the score
         // fetch below fails.
@@ -185,14 +186,14 @@ public class RewardNotifier : MonoBehaviour {
             // Get the friend information
             tournament.GetFriendScores(tournament.EndDate,
                     delegate (Response<Tournament, ScoreList<PlayerScore>> response,
-                        Tournament tournament2, ScoreList<PlayerScore> scoreList) {
+                        Tournament fetchedTournament, ScoreList<PlayerScore> scoreList) {
                 // A failed fetch only logs an error and shows no dialog, and the flag above stays
                 // set for this instance.
                 if (scoreList == null) {
                     Debug.LogError("Unable to fetch friend scores for ended tournament "
                             + tournament.TournamentID + ": " + response);
                 } else {
-                    int numberOfFriends = tournament2.NumberOfFriendsRegistered;
+                    int numberOfFriends = fetchedTournament.NumberOfFriendsRegistered;
                     int friendRank;
                     if (scoreList.PlayerScore == null) {
                         Debug.LogError("No player score in score list for ended tournament"
@@ -211,7 +212,7 @@ public class RewardNotifier : MonoBehaviour {
                         TournamentSummaryDialog dialog = go.GetComponent<TournamentSummaryDialog>();
                         // The cast assumes the tournament passed to the callback is a
                         // TelratraTournament, and it throws if it is not.
-                        dialog.ConfigureDialog(Controller, (TelratraTournament) tournament2,
+                        dialog.ConfigureDialog(Controller, (TelratraTournament) fetchedTournament,
                             numberOfFriends, friendRank
                         );
                     }, true));
@@ -226,7 +227,7 @@ public class RewardNotifier : MonoBehaviour {
     public static bool TournamentReadyToBeUpdatedFromServer(Tournament tournament) {
         // The 50 second margin means a tournament whose end date passed 40 seconds ago is not yet
         // spot checked.
-        DateTime safeTime = TimeUtil.BestGuessCurrentDateTime.AddSeconds(-50);
+        DateTime safeTime = TimeUtil.BestGuessCurrentDateTime.AddSeconds(-TeamPlay.TournamentCompletionBufferInSeconds);
         if (safeTime > tournament.EndDate) {
             // Completed or other states are already settled, so only active or unknown tournaments
             // need a server check.

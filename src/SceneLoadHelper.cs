@@ -103,7 +103,7 @@ public static class SceneLoadHelper
 		
 		yield return loadOperation;
 		
-		Application.targetFrameRate = 60;
+		Application.targetFrameRate = TelratraInitializationScript.TargetFrameRate;
 		QualitySettings.vSyncCount = oldVsyncCount;
 		
 		MixedUIUtil.InputEnabled = true;

@@ -235,7 +235,7 @@ public class Season
         int playoffGamesAssigned = 0; int i2 = 0;
         // Expects at least four same-conference opponents; with fewer this loop runs past the end
         // of the list.
-        while (playoffGamesAssigned < 4) {
+        while (playoffGamesAssigned < PlayoffLength) {
 			if (ranked[i2].Conference == playerTeam.Conference){
 	            // The strongest same-conference team fills the last playoff slot, so playoffs go
 	            // from weakest to strongest.
@@ -286,13 +286,13 @@ public class Season
     public static bool IsPlayoffSeries(int seriesIndex)
     {
         // Series 29 to 32 are playoffs and 33 is the championship.
-        return seriesIndex >= SeasonLength && seriesIndex < (SeasonLength + 4);
+        return seriesIndex >= SeasonLength && seriesIndex < (SeasonLength + PlayoffLength);
     }
 
 	/// In the cup anymore, we want to see if they won the Stanley Cup.
     public static bool IsChampionshipSeries(int seriesIndex)
     {
-        return seriesIndex == SeasonLength + 4;
+        return seriesIndex == SeasonLength + PlayoffLength;
     }
 
     public bool IsRegularSeasonSeriesAgainstPlayoffTeam(int seriesNumber)

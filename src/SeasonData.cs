@@ -9,9 +9,9 @@ public class SeasonData {
 	/// Indexed by series number: series 0 to 28 are regular season, and AdvanceToNextSeries maps
 	/// series 29 to 32 onto PlayoffLosses indices 0 to 3.
 	/// </summary>
-	public int[] RegularSeasonPlayerScores = new int[29];
+	public int[] RegularSeasonPlayerScores = new int[Season.SeasonLength];
 
-	public int[] RegularSeasonOpponentScores = new int[29];
+	public int[] RegularSeasonOpponentScores = new int[Season.SeasonLength];
 
     public int[] PlayoffLosses = new int[4];
 
@@ -79,7 +79,7 @@ public class SeasonData {
     /// </summary>
     public float Progress {
         get {
-            return SeriesNumber / 34f;
+            return SeriesNumber / (float)Season.TotalLength;
         }
     }
 
@@ -137,7 +137,7 @@ public class SeasonData {
     /// </summary>
     public void AdvanceToNextSeries() {
         if (Season.IsPlayoffSeries(SeriesNumber)) {
-            PlayoffLosses[SeriesNumber - 29] = CurrentSeries.Losses;
+            PlayoffLosses[SeriesNumber - Season.SeasonLength] = CurrentSeries.Losses;
         }
         SeriesNumber++;
         finishedBonusGame = false;

@@ -71,15 +71,15 @@ public class SeasonGame : TargetSmashGame
 		BelvarenTime belvarenTime = new BelvarenTime(this.SaveGame, 0, 0);
 		Belvaren belvaren = Belvaren.Instance;
 		
-		SeasonData season = SaveGame.GameData.Season;
-		Season seasonData = SeasonManager.GetSeason(this.SaveGame);
-		int seriesNumber = season.SeriesNumber;
+		SeasonData seasonData = SaveGame.GameData.Season;
+		Season season = SeasonManager.GetSeason(this.SaveGame);
+		int seriesNumber = seasonData.SeriesNumber;
 		float opponentScore;
 		// Series 0–28 are regular season, 29–32 playoffs, and 33 and up the Stanley Cup; these
 		// bounds must match the 29/33/34 checks in FinishGame.
-		if(seriesNumber < 29)
+		if(seriesNumber < Season.SeasonLength)
 		{
-			if(seasonData.IsRegularSeasonSeriesAgainstPlayoffTeam(seriesNumber))
+			if(season.IsRegularSeasonSeriesAgainstPlayoffTeam(seriesNumber))
 			{
 				opponentScore = (float)belvaren.GetValue("OpponentScore.RegularSeasonPlayoffTeamGame", belvarenTime);
 			}
@@ -88,7 +88,7 @@ public class SeasonGame : TargetSmashGame
 				opponentScore = (float)belvaren.GetValue("OpponentScore.RegularSeasonGame", belvarenTime);
 			}
 		}
-		else if (seriesNumber < 33)
+		else if (seriesNumber < Season.SeasonLength + Season.PlayoffLength)
 		{
 			opponentScore = (float)belvaren.GetValue("OpponentScore.PlayoffGame", belvarenTime);
 		}
@@ -360,7 +360,7 @@ public class SeasonGame : TargetSmashGame
 		
 		// Team play unlocks once, the first time a game finishes after series 8; the flag keeps
 		// the notification from being posted again.
-		if(seasonData.SeriesNumber > 8 && !saveGame.GameData.TeamPlay.UnlockedTeamPlay)
+		if(seasonData.SeriesNumber > LadderController.TeamPlayUnlocked && !saveGame.GameData.TeamPlay.UnlockedTeamPlay)
 		{
 			saveGame.GameData.TeamPlay.UnlockedTeamPlay = true;
 			Events.PostNotification("TeamPlayUnlocked", null);
@@ -535,38 +535,38 @@ public class SeasonGame : TargetSmashGame
 			
 			// After advancing, series 29 means the regular season was just completed, and a
 			// 29-game win streak means every regular-season game was won.
-			if(seasonData.SeriesNumber == 29 && seasonData.CurrentWinningGameStreak == 29)
+			if(seasonData.SeriesNumber == Season.SeasonLength && seasonData.CurrentWinningGameStreak == Season.SeasonLength)
 			{
 				achievements.UnlockAchievement("GPG_ACHIEVEMENT_UNBEATEN_REGULAR_SEASON");
 			}
 			
 			// Advancing to 33 means the last playoff series was won; advancing to 34 means the
 			// Stanley Cup series was won.
-			if(seasonData.SeriesNumber == 33) // Won playoffs
+			if(seasonData.SeriesNumber == Season.SeasonLength + Season.PlayoffLength) // Won playoffs
 			{
 				seasonData.ConferenceTrophiesWon ++;
 				if(Team.GetTeam(saveGame.GameData.PlayerTeamIdentifier).Conference == Conference.East)
 				{
 					achievements.UnlockAchievement("GPG_ACHIEVEMENT_EAST_CONFERENCE");
 					AwardTrophy(Trophy.EasternConferenceTrophy, "PlayoffWin");
-					AnalyticsVariables.SetTrophy_princeofwalesBecauseGameplay(saveGame.Inventory[10001]);
+					AnalyticsVariables.SetTrophy_princeofwalesBecauseGameplay(saveGame.Inventory[Trophy.EasternConferenceTrophyID]);
 				}
 				else
 				{
 					achievements.UnlockAchievement("GPG_ACHIEVEMENT_WEST_CONFERENCE");
 					AwardTrophy(Trophy.WesternConferenceTrophy, "PlayoffWin");
-					AnalyticsVariables.SetTrophy_campbellBecauseGameplay(saveGame.Inventory[10002]);
+					AnalyticsVariables.SetTrophy_campbellBecauseGameplay(saveGame.Inventory[Trophy.WesternConferenceTrophyID]);
 				}
 
 				stats.PlayoffSeriesWin ++;
 			}
 			else
-			if(seasonData.SeriesNumber == 34) // Won SC
+			if(seasonData.SeriesNumber == Season.TotalLength) // Won SC
 			{
 				AwardTrophy(Trophy.StanleyCup, "StanleyCupWin");
 				// The count is read after AwardTrophy has added this cup, so it already includes
 				// it.
-				int stanleyCupCount = saveGame.Inventory[10000];
+				int stanleyCupCount = saveGame.Inventory[Trophy.StanleyCupID];
 				seasonData.StanleyCupsWon ++;
 				AnalyticsVariables.SetStanley_cup_series_winBecauseGameplay(stanleyCupCount);
 				AnalyticsVariables.SetTrophy_stanleycupBecauseGameplay(stanleyCupCount);
@@ -651,7 +651,7 @@ public class SeasonGame : TargetSmashGame
 		this.SaveGame.Inventory.AwardInGame(trophy.ID, 1);
 		if(trophy == Trophy.StanleyCup)
 		{
-			LeaderboardsManager.SubmitScore("GPG_LEADERBOARD_CUPS_WON", this.SaveGame.Inventory[10000]);
+			LeaderboardsManager.SubmitScore("GPG_LEADERBOARD_CUPS_WON", this.SaveGame.Inventory[Trophy.StanleyCupID]);
 		}
 		// The payout key is the PayoutGetTrophy prefix joined with the trophy ID.
 		AwardPayout(standardPayoutName, PayoutGetTrophy + trophy.ID);

@@ -254,7 +254,7 @@ public class SeasonGameSceneAdditions : GameSceneAdditions {
 		// Set the number of wins and losses appropriately
 		game.FinishGame(SaveGame, false, true);
 		
-		// Immediately go to the ladder scene to end the game.
+		// Immediately go to the main menu scene to end the game.
 		SceneLoadHelper.RunOnLoad("MainMenuLoaded", Controller.SaveGame);
 		TelratraSaveManager.Instance.SaveData( false );
 		UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
@@ -278,8 +278,8 @@ public class SeasonGameSceneAdditions : GameSceneAdditions {
 		
 		// See if we have a message to display...
 		Belvaren belvaren = Belvaren.Instance;
-		var message_2 = belvaren.GetEvent("message", new BelvarenTime(Controller.SaveGame, Controller.Game));
-		DisplayBelvarenMessages(message_2, "before", messageID);
+		var messages = belvaren.GetEvent("message", new BelvarenTime(Controller.SaveGame, Controller.Game));
+		DisplayBelvarenMessages(messages, "before", messageID);
 	}
 
 	/// <summary>

@@ -36,9 +36,9 @@ public class ShowProfilingControls : MonoBehaviour
 		Application.targetFrameRate = 60;
 		QualitySettings.vSyncCount = 1;
         StressTest vertices = new StressTest("Vertices Test", this.HighPolySphere, maxCount: 50);
-        StressTest verticies2 = new StressTest("Goalie Test", this.Goalie, maxCount: 50);
+        StressTest goalie = new StressTest("Goalie Test", this.Goalie, maxCount: 50);
         StressTest drawCalls = new DrawCallStressTest("Draw Calls", this.Simple1, this.Simple2, maxCount: 1000);
-        this.StressTestScreen = new StressTestScreen(vertices, verticies2, drawCalls);
+        this.StressTestScreen = new StressTestScreen(vertices, goalie, drawCalls);
 		this.PhysicsTestScreen = new PhysicsTestScreen();
         this.PrefabTestScreen = new PrefabTestScreen(this);
     }

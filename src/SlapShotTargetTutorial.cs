@@ -28,8 +28,8 @@ public class SlapShotTargetTutorial : TutorialModule
 
 	private void SpawnTarget()
 	{
-		TutorialGame i = (TutorialGame)Controller.Game;
-		i.KillAllPlays();
+		TutorialGame game = (TutorialGame)Controller.Game;
+		game.KillAllPlays();
 		TargetType t = new TargetType("Large", 2);
 		// Six targets in two rows of three across the goal.
 		Target[] targets = new Target[] {
@@ -41,6 +41,6 @@ public class SlapShotTargetTutorial : TutorialModule
 			new Target(t, new TargetMovement(new Vector2(1, 0)))
 		};
 		Play p = new Play(int.MaxValue, targets, false, false);
-		i.ManuallySpawnPlay(new ActivePlay(p, false));
+		game.ManuallySpawnPlay(new ActivePlay(p, false));
 	}
 }

@@ -121,11 +121,11 @@ public class Stats
 		AnalyticsVariables.SetBest_target_streakBecauseCloudDataReset(Data.BestTargetStreak);
 
 		//trophies
-		AnalyticsVariables.SetTrophy_campbellBecauseCloudDataReset(Game.Inventory[10002]);
+		AnalyticsVariables.SetTrophy_campbellBecauseCloudDataReset(Game.Inventory[Trophy.WesternConferenceTrophyID]);
 		// Trophy inventory ids are fixed: 10000, 10001 and 10002 are read here for the three
 		// trophies.
-		AnalyticsVariables.SetTrophy_princeofwalesBecauseCloudDataReset(Game.Inventory[10001]);
-		AnalyticsVariables.SetTrophy_stanleycupBecauseCloudDataReset(Game.Inventory[10000]);
+		AnalyticsVariables.SetTrophy_princeofwalesBecauseCloudDataReset(Game.Inventory[Trophy.EasternConferenceTrophyID]);
+		AnalyticsVariables.SetTrophy_stanleycupBecauseCloudDataReset(Game.Inventory[Trophy.StanleyCupID]);
 
 		//the rest
 		AnalyticsVariables.SetGame_winsBecauseCloudDataReset(Data.GameWins);

@@ -49,8 +49,8 @@ public class StickDesigner : MonoBehaviour {
 		// height.
 		float t = 0;
 		do {
-			Vector3 blah;
-			predictor.GetValues(t, out blah, out pos);
+			Vector3 velocity;
+			predictor.GetValues(t, out velocity, out pos);
 
 			var obj = MonoBehaviour.Instantiate(Controller.Puck, pos, Quaternion.identity);
 			obj.transform.SetParent(transform);

@@ -132,10 +132,10 @@ public sealed class TargetType
         }
     }
 
-    /// The shotPower is the number of hits this target has taken
+    /// The shotPower is the power of the shot that hit this target (callers pass the shot power)
     public int GetValue(int shotPower)
     {
-        // Three or more hits switch to the max-power value.
+        // A shot power of three or more switches to the max-power value.
         if (shotPower >= 3) {
             return ValueMaxPower;
         } else {
@@ -163,8 +163,8 @@ public sealed class TargetType
         if (BreakStreak) sb.Append("-streak ");
         if (CompletesPlay) sb.Append("+complete play ");
         if (!CountsTowardPlayCompletion) sb.Append(" not required ");
-        // Removes the second-to-last character, the space before the final appended character,
-        // when at least two characters were written.
+        // Removes the second-to-last character, i.e. the character just before the trailing space
+        // (for example "+5 points " becomes "+5 point "), when at least two characters were written.
         if (sb.Length >= 2) sb.Remove(sb.Length - 2, 1);
         return string.Format("[TargetType: Style={0}, HP={1}, Action={2}]", Style, HP, sb.ToString());
     }

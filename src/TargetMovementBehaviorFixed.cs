@@ -46,9 +46,9 @@ public class TargetMovementBehaviorFixed : TargetMovementBehavior
 
 
 
-    var prop1 = targetMovementDefinition.Properties.Get("center", string.Empty);
+    var centerText = targetMovementDefinition.Properties.Get("center", string.Empty);
 
-    if (!prop1.TryParse(out center))
+    if (!centerText.TryParse(out center))
 
     {
 
@@ -61,9 +61,9 @@ public class TargetMovementBehaviorFixed : TargetMovementBehavior
 
     Vector3 size;
 
-    var prop2 = targetMovementDefinition.Properties.Get("size", string.Empty);
+    var sizeText = targetMovementDefinition.Properties.Get("size", string.Empty);
 
-    if (!prop2.TryParse(out size))
+    if (!sizeText.TryParse(out size))
 
     {
 

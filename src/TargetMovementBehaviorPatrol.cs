@@ -151,7 +151,7 @@ public class TargetMovementBehaviorPatrol : TargetMovementBehavior
 	protected override void Configure(TargetMovement targetMovementDefinition)
 	{
 		bool synchronizedPath = targetMovementDefinition.Type == SynchronizedPatrolType;
-		float defaultTimeToNext = targetMovementDefinition.Properties.Get("speed", synchronizedPath ? -1f : 0.3f);
+		float defaultSpeed = targetMovementDefinition.Properties.Get("speed", synchronizedPath ? -1f : 0.3f);
 		float totalTime = targetMovementDefinition.Properties.Get("time", synchronizedPath ? 1f: -1f);
 		noiseIntensity = targetMovementDefinition.Properties.Get("noiseIntensity", 0f);
 		noiseSpeed = targetMovementDefinition.Properties.Get("noiseSpeed", 5f);
@@ -161,9 +161,9 @@ public class TargetMovementBehaviorPatrol : TargetMovementBehavior
 			// A random seed gives each target its own wobble pattern.
 			noiseSeed = UnityEngine.Random.Range(-100000, 100000);
 		}
-		if(defaultTimeToNext <= 0f && !synchronizedPath)
+		if(defaultSpeed <= 0f && !synchronizedPath)
 		{
-			defaultTimeToNext = 0.3f;
+			defaultSpeed = 0.3f;
 		}
 		if(totalTime <= 0f && synchronizedPath)
 		{
@@ -205,7 +205,7 @@ public class TargetMovementBehaviorPatrol : TargetMovementBehavior
 			Vector3? prehandle = null;
 			Vector3? posthandle = null;
 			float timeToNext = totalTime;
-			float speedToNext = defaultTimeToNext;
+			float speedToNext = defaultSpeed;
 			if(o is string)
 			{
 				VectorUtilities.TryParse((string)o, out point);
@@ -233,7 +233,7 @@ public class TargetMovementBehaviorPatrol : TargetMovementBehavior
 					}
 					else
 					{
-						speedToNext = defaultTimeToNext;
+						speedToNext = defaultSpeed;
 					}
 				}
 			}
@@ -256,17 +256,17 @@ public class TargetMovementBehaviorPatrol : TargetMovementBehavior
 			}
 			if(index > 0)
 			{
-				FillInTime(index - 1, index, lastPointSpeed, defaultTimeToNext);
+				FillInTime(index - 1, index, lastPointSpeed, defaultSpeed);
 			}
 
-			lastPointSpeed = speedToNext > 0 ? speedToNext : defaultTimeToNext > 0 ? defaultTimeToNext : 0.3f;
+			lastPointSpeed = speedToNext > 0 ? speedToNext : defaultSpeed > 0 ? defaultSpeed : 0.3f;
 			
 			index++;
 		}
 
 		// The closing leg back to the first point is filled last, since its end point exists only
 		// now.
-		FillInTime(points.Length - 1, 0, lastPointSpeed, defaultTimeToNext);
+		FillInTime(points.Length - 1, 0, lastPointSpeed, defaultSpeed);
 
 		totalTime = 0;
 		foreach(var point in points)

@@ -61,8 +61,8 @@ public abstract class TargetSmashGame : Game
 	{
 		get {
 			PeriodStats stats = CurrentStats;
-			int location = ShotLocation.ClampMultiplier(CurrentLocation.Style.GetMultiplier() + stats.MultiplierAdjustment);
-			return PeriodStats.GetEffectiveMultiplier((stats.CurrentStreakLength + 1) * location, stats.OnFire, stats.FireMultiplier);
+			int locationMultiplier = ShotLocation.ClampMultiplier(CurrentLocation.Style.GetMultiplier() + stats.MultiplierAdjustment);
+			return PeriodStats.GetEffectiveMultiplier((stats.CurrentStreakLength + 1) * locationMultiplier, stats.OnFire, stats.FireMultiplier);
 		}
 	}
 

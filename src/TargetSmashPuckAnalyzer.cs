@@ -223,17 +223,17 @@ public class TargetSmashPuckAnalyzer : GoalPuckAnalyzer
 
 
 
-        var up = a2;
+        var origin = a2;
 
-        var right = b2 - a2;
+        var unitPoint = b2 - a2;
 
         // Turns the foot direction into a unit-length point offset from the left foot, used as the
         // second reference point for projection.
-        right = right.normalized + a2;
+        unitPoint = unitPoint.normalized + a2;
 
-        var intersectionRot = ProjectOnLineAboveIce(intersection3d, up, right);
+        var intersectionRot = ProjectOnLineAboveIce(intersection3d, origin, unitPoint);
 
-        var previousRot = ProjectOnLineAboveIce(GoalieLegLoop[GoalieLegLoop.Length-1].Point, up, right);
+        var previousRot = ProjectOnLineAboveIce(GoalieLegLoop[GoalieLegLoop.Length-1].Point, origin, unitPoint);
 
         bool same = true;
 
@@ -245,15 +245,15 @@ public class TargetSmashPuckAnalyzer : GoalPuckAnalyzer
 
         {
 
-          var currentRot = ProjectOnLineAboveIce(GoalieLegLoop[i].Point, up, right);
+          var currentRot = ProjectOnLineAboveIce(GoalieLegLoop[i].Point, origin, unitPoint);
 
-          var a1 = intersectionRot - previousRot;
+          var toIntersection = intersectionRot - previousRot;
 
-          var a3 = currentRot - previousRot;
+          var segment = currentRot - previousRot;
 
 
 
-          bool positiveSign = a1.x * a3.y - a3.x * a1.y < 0;
+          bool positiveSign = toIntersection.x * segment.y - segment.x * toIntersection.y < 0;
 
 
 

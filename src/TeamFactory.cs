@@ -50,7 +50,7 @@ public partial class TeamFactory : ITeamPlayObjectFactory<ulong, Clan, object>, 
 	/// <summary>
 	/// Clans are permanent, so retain and release keep no reference counts.
 	/// </summary>
-	public void Retain(ulong objectID, Clan tournament)
+	public void Retain(ulong objectID, Clan clan)
 	{
 	}
 

@@ -125,9 +125,9 @@ public class TeamPlay {
 			
 			// Runs on every access, not only on creation: a player saved with a PlayerID but with
 			// no session player yet is logged in automatically.
-			int state = (int) session.LocalPlayer.RegistrationState;
+			LocalPlayerRegistrationState state = session.LocalPlayer.RegistrationState;
 			
-			if (state == (int) LocalPlayerRegistrationState.NoPlayer && SaveGame.GameData.TeamPlay.PlayerID != 0)
+			if (state == LocalPlayerRegistrationState.NoPlayer && SaveGame.GameData.TeamPlay.PlayerID != 0)
 			{
 				Login(null);
 			}
@@ -138,8 +138,7 @@ public class TeamPlay {
 	
 	public TeamFactory TeamFactory {
 		get {
-			TeamFactory factory = (TeamFactory) Session.ClanFactory;
-			return factory;
+			return (TeamFactory) Session.ClanFactory;
 		}
 	}		
 	
@@ -219,8 +218,8 @@ public class TeamPlay {
 		
 		// Both schedules are requested together; the yield resumes only after every request they
 		// start has called back.
-		SynchronizeSchedule(1L, coordinator, data);
-		SynchronizeSchedule(2L, coordinator, data);
+		SynchronizeSchedule(TelratraTeamPlay.TournamentScheduleID, coordinator, data);
+		SynchronizeSchedule(TelratraTeamPlay.NewScheduleID, coordinator, data);
 		yield return null;
 		
 		// Runs after the schedules finish because it needs their tournament list to know which
@@ -260,11 +259,11 @@ public class TeamPlay {
 
 			} else {
 
-				TeamPlayCallback<Tournament[]> tourneyCallback = delegate(Response<Tournament[]> response2, Tournament[] tournaments) {
+				TeamPlayCallback<Tournament[]> tourneyCallback = delegate(Response<Tournament[]> tournamentsResponse, Tournament[] tournaments) {
 					if (tournaments == null) {
-						if (response2 != null) {
-							sync.Error = response2.Error;
-							Debug.Log("Couldn't get tournaments: " + response2.Error);
+						if (tournamentsResponse != null) {
+							sync.Error = tournamentsResponse.Error;
+							Debug.Log("Couldn't get tournaments: " + tournamentsResponse.Error);
 						}
 					}
 					else {
@@ -286,7 +285,7 @@ public class TeamPlay {
 				// is taken back, and the final decrement closes this schedule's own fetch.
 				// Schedule 1: 1 + 3 - 1 = 3 pending, one per list callback.
 				coordinator.OperationCount += 3;
-				if(scheduleID == 1L)
+				if(scheduleID == TelratraTeamPlay.TournamentScheduleID)
 				{
 					schedule.GetRecentTournaments(tourneyCallback);
 				}
@@ -589,8 +588,8 @@ public class TeamPlay {
 		}
 		
 		// If somehow we're not registered, submit the scores after we attempt to login
-		int localPlayerRegistration = (int) Session.LocalPlayer.RegistrationState;
-		if (localPlayerRegistration == (int) LocalPlayerRegistrationState.NoPlayer) {
+		LocalPlayerRegistrationState localPlayerRegistration = Session.LocalPlayer.RegistrationState;
+		if (localPlayerRegistration == LocalPlayerRegistrationState.NoPlayer) {
 			Login(delegate(Error error) {
 				if (error == null) {
 					// Retries with zero so the already queued points are sent without adding more.
@@ -618,7 +617,7 @@ public class TeamPlay {
 		coordinator.RunOperation(FetchTournamentsAndSubmitScores(coordinator));
 	}
 	
-	// Step 1: Get vital info about all tournaments we're in
+	// Fetches every tournament the player is in, then submits the queued points to each of them.
 	IEnumerator FetchTournamentsAndSubmitScores(CoroutineCoordinator coordinator)
 	{
 		bool error = false;
@@ -663,14 +662,14 @@ public class TeamPlay {
 				coordinator.OperationCount++;
 				// The key is derived from the tournament, clan, player and exact points, so it
 				// must be computed from the same values passed to SubmitScore.
-				int scoreKey = SessionData.CalculateScoreKey(tournament.TournamentID, tournament.ScoreSeed, (ulong) submission.ClanID, (ulong) SaveGame.GameData.TeamPlay.PlayerID, (ulong) pointsForTournament);			
+				int scoreKey = SessionData.CalculateScoreKey(tournament.TournamentID, tournament.ScoreSeed, submission.ClanID, SaveGame.GameData.TeamPlay.PlayerID, (ulong) pointsForTournament);			
 
 				const int SCORE_TYPE_USER_NONE = 0x42734bb1;
 				
 				int pointsSubmittedToTournament = pointsForTournament;
 				
-				tournament.SubmitScore(submission.ClanID, pointsForTournament, SCORE_TYPE_USER_NONE, scoreKey, delegate(Response<Tournament> response, Tournament tournament2) {				
-					if (tournament2 != null && !tournament2.Registered) {
+				tournament.SubmitScore(submission.ClanID, pointsForTournament, SCORE_TYPE_USER_NONE, scoreKey, delegate(Response<Tournament> response, Tournament updatedTournament) {				
+					if (updatedTournament != null && !updatedTournament.Registered) {
 						Debug.LogWarning("Tournament returned by SubmitScore does not show the player as registered.");
 					}
 				
@@ -678,7 +677,7 @@ public class TeamPlay {
 						Debug.LogError("Error submitting points: SubmitScore(tournament=" + tournament.TournamentID + "; score=" + pointsForTournament + "; scoreKey = " + scoreKey + "): " + response.Error);
 					}
 					else {
-						pointsSubmittedToEachTournament[tournament2] = pointsSubmittedToTournament;
+						pointsSubmittedToEachTournament[updatedTournament] = pointsSubmittedToTournament;
 						submittedAny = true;
 					}
 
@@ -738,7 +737,7 @@ public class TeamPlay {
 	{
 		foreach (SeasonData season in saveGame.GameData.Seasons.Values) {
 			// Any season past the first, or series 8 or higher in season 0, unlocks team play.
-			if (season.SeasonNumber > 0 || season.SeriesNumber >= 8) {
+			if (season.SeasonNumber > 0 || season.SeriesNumber >= LadderController.TeamPlayUnlocked) {
 				return true;
 			}
 		}

@@ -60,8 +60,8 @@ public class TeamPlayBonusSpinController : MonoBehaviour
 		{
 			if(Type == PrizeType.Item)
 			{
-				// Item prizes are awarded through the inventory. The name says "6-pack", which
-				// matches the final argument here.
+				// Item prizes are awarded through the inventory. The final argument, 6, is the
+				// actionID reported to analytics as the award source; it is unrelated to the "6-pack" name.
 				saveGame.Inventory.AwardInGame(Item.ID, Quantity,  0, 6);
 			}
 			else if(Type == PrizeType.BasicCurrency)

@@ -46,14 +46,14 @@ public class TeamPlayCurrentSeasonCountdown : MonoBehaviour
 		{
             // The countdown runs 50 seconds past the tournament end. Only after that does the
             // title switch to "SEASON ENDING...".
-            DateTime effectiveCurrent = Tournament.EndDate.AddSeconds(50);
+            DateTime paddedEndDate = Tournament.EndDate.AddSeconds(TeamPlay.TournamentCompletionBufferInSeconds);
 			DateTime countingTo;
 			if(Tournament.StartDate > now)
 			{
 				Title.Text = "UNTIL SEASON BEGINS";
 				countingTo = Tournament.StartDate;
 			}
-            else if (effectiveCurrent < now)
+            else if (paddedEndDate < now)
 			{
 				Title.Text = "SEASON ENDING...";
 				countingTo = now;
@@ -61,7 +61,7 @@ public class TeamPlayCurrentSeasonCountdown : MonoBehaviour
 			else
 			{
 				Title.Text = "LEFT IN CURRENT SEASON";
-				countingTo = effectiveCurrent;
+				countingTo = paddedEndDate;
 			}
 
             string countdown = StringFormatting.FormatCountdown((long)TimeUtil.ToSecondsSince1970(countingTo), true).ToUpper();

@@ -24,7 +24,7 @@ public class TeamPlayDialogFlow : MonoBehaviour
 		TeamPlayDialogQueue.QueueMessage(new ScenePrefabDialogMessage("1TeamPlayIntro"), (result) => {
             if((result.Result == Dialog.Result.Yes))
 			{
-				ShowTeamPlayIntro2();
+				ShowTeamPlayRules();
 			}
 			else
 			{
@@ -33,10 +33,10 @@ public class TeamPlayDialogFlow : MonoBehaviour
 		});
 	}
 
-	void ShowTeamPlayIntro2()
+	void ShowTeamPlayRules()
 	{
-        TeamPlayDialogQueue.QueueMessage(new ScenePrefabDialogMessage("2TeamPlayRules"), (result2) => {
-			if(result2.Result == Dialog.Result.Yes )
+        TeamPlayDialogQueue.QueueMessage(new ScenePrefabDialogMessage("2TeamPlayRules"), (dialogResult) => {
+			if(dialogResult.Result == Dialog.Result.Yes )
 			{
 				CheckFacebookLoginAndSignUp();
 			}
@@ -176,7 +176,7 @@ public class TeamPlayDialogFlow : MonoBehaviour
 		});
 		// Loads the schedule, then its current tournaments, then the first tournament's clan
 		// scores. Any missing step shows an error and cancels.
-		Controller.SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(1, TeamPlaySession.NoTimeRequirement, null, (response, schedule) => {
+		Controller.SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(TelratraTeamPlay.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, (response, schedule) => {
 			if(dismissed) { return; }
 
 			if(schedule == null)
@@ -188,26 +188,26 @@ public class TeamPlayDialogFlow : MonoBehaviour
 			}
             else
             {
-                schedule.GetCurrentTournaments((response2, tournaments) => {
+                schedule.GetCurrentTournaments((tournamentsResponse, tournaments) => {
                     if (dismissed) { return; }
 
                     if (tournaments == null || tournaments.Length == 0)
                     {
                         finished = true;
                         TeamPlayDialogQueue.Remove(loadingMessage, Dialog.Result.Dismissed);
-                        Controller.DisplayTeamPlayError(response2, "There is no season to join.");
+                        Controller.DisplayTeamPlayError(tournamentsResponse, "There is no season to join.");
                         cancel();
                     }
                     else
                     {
-                        tournaments[0].GetClanScores((response3, tournament, scoreList) => {
+                        tournaments[0].GetClanScores((scoresResponse, tournament, scoreList) => {
                             if (dismissed) { return; }
 
                             finished = true;
                             TeamPlayDialogQueue.Remove(loadingMessage, Dialog.Result.Dismissed);
                             if (tournament == null || scoreList == null)
                             {
-                                Controller.DisplayTeamPlayError(response3, "The current season has no teams.");
+                                Controller.DisplayTeamPlayError(scoresResponse, "The current season has no teams.");
                                 cancel();
                             }
                             else
@@ -347,9 +347,9 @@ public class TeamPlayDialogFlow : MonoBehaviour
 				waitDialog.Message = "Joining Team...";
 			});
 		TeamPlayDialogQueue.QueueMessage(joiningMessage, null);
-		tournament.Join(Controller.SaveGame.TeamPlay.TeamFactory.GetCached(clanID), (response, tournament2) => {
+		tournament.Join(Controller.SaveGame.TeamPlay.TeamFactory.GetCached(clanID), (response, joinedTournament) => {
 			TeamPlayDialogQueue.Remove(joiningMessage, Dialog.Result.Dismissed);
-			if(tournament2 == null)
+			if(joinedTournament == null)
 			{
 				// A failed join reopens team selection without registration, because by now the
 				// player is registered.
@@ -358,7 +358,7 @@ public class TeamPlayDialogFlow : MonoBehaviour
 			}
 			else
 			{
-                Controller.SaveGame.TeamPlay.JoinTournament(tournament2, clanID);
+                Controller.SaveGame.TeamPlay.JoinTournament(joinedTournament, clanID);
 				Controller.UpdateJoinButtonAfterJoiningTournament();
                 AnalyticsEvents.TelratraTeamPlaySeasonJoined(clanID.ToString());
                 // After joining, the bonus dialog is shown and the TeamPlay scene is then reloaded

@@ -379,7 +379,7 @@ public class TeamPlayLeaderboardController : TeamPlayContentScreenDisplayer {
 	/// <summary>
 	/// Adds a row.
 	/// </summary>
-	/// <returns>How far down the row was placed.</returns>
+	/// <returns>The height of the added row.</returns>
 	/// <param name="rowPrototype">Row prototype.</param>
 	/// <param name="rowPosition">Row position.</param>
 	/// <param name="score">Score.</param>

@@ -61,7 +61,7 @@ public class TeamPlayPostGameBanner : MonoBehaviour
         {
             // For example, SeriesNumber 5 leaves 3. Zero or less counts as unlocked in
             // UpdateDisplay.
-            return 8 - SaveGame.GameData.Season.SeriesNumber;
+            return LadderController.TeamPlayUnlocked - SaveGame.GameData.Season.SeriesNumber;
         }
     }
 
@@ -105,7 +105,7 @@ public class TeamPlayPostGameBanner : MonoBehaviour
         // This is set before the rows refresh, so a row with no points now shows ERROR instead of
         // SUBMITTING.
         this.PointsSubmissionFinished = true;
-        var tournamentsToPoints = (Dictionary<Tournament, int>)note.UserInfo["tournamentsToPoints"];
+        var tournamentsToPoints = (Dictionary<Tournament, int>)note.UserInfo[TeamPlay.TournamentsToPointsKey];
         foreach (var entry in tournamentsToPoints)
         {
             int previousPoints;

@@ -146,11 +146,11 @@ public class TeamPlaySceneController : SceneController
 		
 		Tournament = tournament;
 		
-		// If the active cing is the TP intro, get rid of that.
-		GameObject cing = GameObject.Find("3TeamPlaySignup(Clone)");
-		if (cing != null)
+		// If the active signup popup is the TP intro, get rid of that.
+		GameObject signupPopup = GameObject.Find("3TeamPlaySignup(Clone)");
+		if (signupPopup != null)
 		{
-			Destroy(cing);
+			Destroy(signupPopup);
 		}
 	}
 
@@ -207,7 +207,7 @@ public class TeamPlaySceneController : SceneController
 		{
 			DataLoading++;
 			// The current season is loaded at start only for a Facebook-authenticated player.
-			SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(1, TeamPlaySession.NoTimeRequirement, null, delegate (Response<TournamentSchedule> response, TournamentSchedule schedule)
+			SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(TelratraTeamPlay.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, delegate (Response<TournamentSchedule> response, TournamentSchedule schedule)
 			{
 				if (!this)
 					return;
@@ -447,7 +447,7 @@ public class TeamPlaySceneController : SceneController
 	{
 		// Schedule 1 is always requested. On failure the caller's DataLoading increment is undone
 		// here, because the action, which would otherwise decrement it, never runs.
-		SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(1, TeamPlaySession.NoTimeRequirement, null, delegate (Response<TournamentSchedule> response, TournamentSchedule schedule)
+		SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(TelratraTeamPlay.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, delegate (Response<TournamentSchedule> response, TournamentSchedule schedule)
 		{
 			if (schedule == null)
 			{

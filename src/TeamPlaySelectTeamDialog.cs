@@ -84,7 +84,7 @@ public class TeamPlaySelectTeamDialog : DialogOld
 
         ChooseAspect(newPlayer);
 
-        var costExpression = ((TelratraTournament)(object)tournament).Cost;
+        var costExpression = ((TelratraTournament)tournament).Cost;
         // The cost expression is converted to RPN once, and only the variables change on each
         // frame.
         costRPNExpression = Evaluator.ConvertInfixToRPN(costExpression);
@@ -188,11 +188,11 @@ public class TeamPlaySelectTeamDialog : DialogOld
             var percentThroughSeason = 1f;
             var timeRemaining = (float)(Tournament.EndDate - TimeUtil.BestGuessCurrentDateTime).TotalSeconds;
             percentThroughSeason -= (float)(timeRemaining / maxContestDuration);
-            var costNCash = Price = CalculateCost(place, percentThroughSeason);
+            var cost = Price = CalculateCost(place, percentThroughSeason);
             // A cost of zero or less is shown as FREE in a yellow color.
-            if (costNCash > 0)
+            if (cost > 0)
             {
-                selectedAspect.Price.Text = costNCash.ToString();
+                selectedAspect.Price.Text = cost.ToString();
                 selectedAspect.Price.Color = new Color(1.0f, 1.0f, 1.0f);
             }
             else

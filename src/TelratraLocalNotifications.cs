@@ -156,15 +156,15 @@ public class TelratraLocalNotifications : MonoBehaviour
         {
             // Every reminder below is measured from one day after the stored reset time.
             smashResetTime = smashResetTime.AddDays(1);
-            DateTime resetPlus9 = smashResetTime.AddHours(-9);
-            DateTime resetPlus3 = smashResetTime.AddHours(-3);
+            DateTime nineHoursBeforeReset = smashResetTime.AddHours(-9);
+            DateTime threeHoursBeforeReset = smashResetTime.AddHours(-3);
             // TOMORROW: the day after
             DateTime random0 = smashResetTime.AddDays(1).Date.Add(RandomTimeSpan());
             DateTime random1 = smashResetTime.AddDays(3).Date.Add(RandomTimeSpan());
             DateTime random2 = smashResetTime.AddDays(6).Date.Add(RandomTimeSpan());
 
-            ScheduleNotification(resetPlus9, "Earn Prizes in Daily Smash!!", "Don't break your streak! Play the Daily Smash game to keep your streak going and earn better prizes!", DailySmashNotificationID);
-			ScheduleNotification(resetPlus3, "Earn Prizes in Daily Smash!!", "Oh no! Your Daily Smash streak is about to expire! Hurry! Keep your streak alive!", DailySmashNotificationID);
+            ScheduleNotification(nineHoursBeforeReset, "Earn Prizes in Daily Smash!!", "Don't break your streak! Play the Daily Smash game to keep your streak going and earn better prizes!", DailySmashNotificationID);
+			ScheduleNotification(threeHoursBeforeReset, "Earn Prizes in Daily Smash!!", "Oh no! Your Daily Smash streak is about to expire! Hurry! Keep your streak alive!", DailySmashNotificationID);
             ScheduleNotification(random0, "Earn Prizes in Daily Smash!!", "Bring your Daily Smash streak back to life!", DailySmashNotificationID);
             ScheduleNotification(random1, "Earn Prizes in Daily Smash!!", "Keep playing the Daily Smash bonus game in PRITANEX Hockey Target Smash and keep winning free stuff!", DailySmashNotificationID);
             ScheduleNotification(random2, "Earn Prizes in Daily Smash!!", "Smash stuff, get stuff. That simple. Daily Smash in PRITANEX Hockey Target Smash. ", DailySmashNotificationID);

@@ -23,8 +23,8 @@ public class TelratraTournament : Tournament
     get
     {
       return this.TournamentData.Get<string, string, object>(
-        (string)"cost",
-        (string)"seasonProgress=@log(3*percentThroughSeason+1, 4),dropoff=@max((((((teamPlace-1)/20)/2+0.5)**-2)-1)/3,0),@round(seasonProgress*dropoff*2000)"
+        "cost",
+        "seasonProgress=@log(3*percentThroughSeason+1, 4),dropoff=@max((((((teamPlace-1)/20)/2+0.5)**-2)-1)/3,0),@round(seasonProgress*dropoff*2000)"
       );
 		}
 	}

@@ -30,7 +30,7 @@ public class TournamentContentScreen
     {
         return new TournamentContentScreen(Type.Profile, new Dictionary<string, object> {
             {
-                "player",
+                PlayerIDKey,
                 playerID
             }
         });
@@ -40,7 +40,7 @@ public class TournamentContentScreen
     {
         return new TournamentContentScreen(Type.TeamMVPs, new Dictionary<string, object> {
             {
-                "clan",
+                ClanIDKey,
                 clanID
             }
         });
@@ -61,9 +61,9 @@ public class TournamentContentScreen
             {
                 return 0UL;
             }
-            object obj2;
-            this.ContextInfo.TryGetValue("player", out obj2);
-            return (obj2 == null) ? 0UL : (ulong) obj2;
+            object id;
+            this.ContextInfo.TryGetValue(PlayerIDKey, out id);
+            return (id == null) ? 0UL : (ulong) id;
         }
     }
 
@@ -78,9 +78,9 @@ public class TournamentContentScreen
             {
                 return 0UL;
             }
-            object obj2;
-            this.ContextInfo.TryGetValue("clan", out obj2);
-            return (obj2 == null) ? 0UL : (ulong) obj2;
+            object id;
+            this.ContextInfo.TryGetValue(ClanIDKey, out id);
+            return (id == null) ? 0UL : (ulong) id;
         }
     }
 

@@ -40,7 +40,7 @@ public class TournamentCurrentSeasonCountdown : MonoBehaviour
 
     private void UpdateDisplay()
     {
-        DateTime bestGuessCurrentDateTime = TimeUtil.BestGuessCurrentDateTime;
+        DateTime now = TimeUtil.BestGuessCurrentDateTime;
         // Any pending refresh is cancelled first so repeated calls, such as from
         // TournamentChanged, never stack several timers.
         ThreadingUtil.Instance.CancelRunLater(this.UpdateDisplayRunReceipt);
@@ -54,35 +54,35 @@ public class TournamentCurrentSeasonCountdown : MonoBehaviour
             DateTime to;
             // The end is padded by 50 seconds; the tournament is only treated as over once that
             // padded time has passed.
-            DateTime time3 = this.Tournament.EndDate.AddSeconds(50.0);
-            if (this.Tournament.StartDate > bestGuessCurrentDateTime)
+            DateTime paddedEndDate = this.Tournament.EndDate.AddSeconds(TeamPlay.TournamentCompletionBufferInSeconds);
+            if (this.Tournament.StartDate > now)
             {
                 this.Title.text = "UNTIL TOURNAMENT BEGINS";
                 to = this.Tournament.StartDate;
             }
-            else if (time3 < bestGuessCurrentDateTime)
+            else if (paddedEndDate < now)
             {
                 // After the padded end, the title stays on "ENDING..." until the server reports
                 // the state as Completed, and the countdown target is now.
                 this.Title.text = (this.Tournament.State == TournamentState.Completed) ? "TOURNAMENT ENDED" : "TOURNAMENT ENDING...";
-                to = bestGuessCurrentDateTime;
+                to = now;
             }
             else
             {
                 this.Title.text = "LEFT IN TOURNAMENT";
-                to = time3;
+                to = paddedEndDate;
             }
-            string str = StringFormatting.FormatCountdown((long) TimeUtil.ToSecondsSince1970(to), true, null).ToUpper();
+            string countdown = StringFormatting.FormatCountdown((long) TimeUtil.ToSecondsSince1970(to), true, null).ToUpper();
             // Without server time, the local clock may be off, so the title is replaced with a
             // plain end-date label.
             if (!TimeUtil.HasServerTime)
             {
-                this.Countdown.text = str;
+                this.Countdown.text = countdown;
                 this.Title.text = "END DATE";
             }
             else
             {
-                this.Countdown.text = str;
+                this.Countdown.text = countdown;
             }
             // Only the tournament branch reschedules; with no tournament the display stays static
             // until the next change notification.

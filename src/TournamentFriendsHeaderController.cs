@@ -84,12 +84,12 @@ public class TournamentFriendsHeaderController : MonoBehaviour
     /// </summary>
     private void DisplayPrizes(TeamPlayPrizeGroup[] prizes)
     {
-        int num = Mathf.Min((prizes == null) ? 0 : prizes.Length, this.NextTierPrizeDisplay.Length);
-        for (int i = 0; i < num; i++)
+        int shownCount = Mathf.Min((prizes == null) ? 0 : prizes.Length, this.NextTierPrizeDisplay.Length);
+        for (int i = 0; i < shownCount; i++)
         {
             this.NextTierPrizeDisplay[i].DisplayPrize(prizes[i]);
         }
-        for (int j = num; j < this.NextTierPrizeDisplay.Length; j++)
+        for (int j = shownCount; j < this.NextTierPrizeDisplay.Length; j++)
         {
             this.NextTierPrizeDisplay[j].DisplayPrize(null);
         }
@@ -98,30 +98,30 @@ public class TournamentFriendsHeaderController : MonoBehaviour
     public void UpdateDisplay()
     {
         int numberOfFriendsRegistered = this.Controller.Tournament.NumberOfFriendsRegistered;
-        TeamPlayFriendPrizeGroup friendPrizesForFriendCountGreaterThan = this.Controller.Tournament.GetFriendPrizesForFriendCountGreaterThan(numberOfFriendsRegistered);
+        TeamPlayFriendPrizeGroup nextTier = this.Controller.Tournament.GetFriendPrizesForFriendCountGreaterThan(numberOfFriendsRegistered);
         // No higher tier means the top reward tier has been reached; the total is shown in place
         // of the next target.
-        if (friendPrizesForFriendCountGreaterThan == null)
+        if (nextTier == null)
         {
             this.DisplayPrizes(null);
             this.TotalFriends.text = numberOfFriendsRegistered + " FRIENDS";
         }
         else
         {
-            this.NextTier.text = friendPrizesForFriendCountGreaterThan.NumberOfFriends + " FRIENDS";
-            this.DisplayPrizes(friendPrizesForFriendCountGreaterThan.Prizes);
+            this.NextTier.text = nextTier.NumberOfFriends + " FRIENDS";
+            this.DisplayPrizes(nextTier.Prizes);
         }
-        foreach (GameObject obj2 in this.NotMaxRewards)
+        foreach (GameObject notMaxReward in this.NotMaxRewards)
         {
-            obj2.SetActive(friendPrizesForFriendCountGreaterThan != null);
+            notMaxReward.SetActive(nextTier != null);
         }
-        foreach (GameObject obj3 in this.MaxRewards)
+        foreach (GameObject maxReward in this.MaxRewards)
         {
-            obj3.SetActive(friendPrizesForFriendCountGreaterThan == null);
+            maxReward.SetActive(nextTier == null);
         }
-        TeamPlayFriendPrizeGroup group3 = this.Controller.Tournament.GetFriendPrizesForFriendCount(numberOfFriendsRegistered);
+        TeamPlayFriendPrizeGroup reachedTier = this.Controller.Tournament.GetFriendPrizesForFriendCount(numberOfFriendsRegistered);
         // The no-prizes marker reflects the tier already reached, not the next one, and counts an
         // empty prize list as none.
-        this.NoPrizes.SetActive((group3 == null) || ((group3.Prizes == null) || (group3.Prizes.Length == 0)));
+        this.NoPrizes.SetActive((reachedTier == null) || ((reachedTier.Prizes == null) || (reachedTier.Prizes.Length == 0)));
     }
 }

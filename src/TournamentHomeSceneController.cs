@@ -33,13 +33,13 @@ public class TournamentHomeSceneController : TournamentSceneController
 				DisplayTeamPlayError(error, null);
 			}
 			
-			this.SaveGame.TeamPlay.SynchronizeTournaments(delegate(Error error2, TelratraTournament[] tournaments)
+			this.SaveGame.TeamPlay.SynchronizeTournaments(delegate(Error syncError, TelratraTournament[] tournaments)
 			{
 				if(!this) { return; }
 				
-				if(error2 != null)
+				if(syncError != null)
 				{
-					DisplayTeamPlayError(error2, null);
+					DisplayTeamPlayError(syncError, null);
 				}
 				
 				if(tournaments != null)
@@ -81,12 +81,12 @@ public class TournamentHomeSceneController : TournamentSceneController
 				Scroller.ScrollChildToVisible(firstActiveTournamentTransform, ScrollRectExtensions.ScrollAlignment.Top);
 
 				// Clamp it so we don't scroll too far in, which would show part of the next tournament.
-				float maxNormalizedScroll = Scroller.content.rect.width - Scroller.GetComponentInParent<Canvas>().GetComponent<RectTransform>().rect.width;
-				if (maxNormalizedScroll > 0)
+				float scrollableWidth = Scroller.content.rect.width - Scroller.GetComponentInParent<Canvas>().GetComponent<RectTransform>().rect.width;
+				if (scrollableWidth > 0)
 				{
 					// Backs off 60 units, turned into a normalized amount over the scrollable
 					// width; e.g. a 600-unit overflow moves it back 0.1.
-					Scroller.horizontalNormalizedPosition = Mathf.Clamp01(Scroller.horizontalNormalizedPosition - 60 / maxNormalizedScroll);
+					Scroller.horizontalNormalizedPosition = Mathf.Clamp01(Scroller.horizontalNormalizedPosition - 60 / scrollableWidth);
 				}
 			}, 0.0f);
 		}

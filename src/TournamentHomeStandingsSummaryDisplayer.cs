@@ -78,21 +78,21 @@ public class TournamentHomeStandingsSummaryDisplayer : MonoBehaviour
 					// Uses the player's own team score; with no score yet it shows rank 1 and 0
 					// points.
 					TeamLogo.sprite = Controller.TeamLogos.UILogos[TeamFactory.ClanIDIdentifierToTelratraTeam(tournament.PlayerClanID)];
-					var playerScore = tournament.ClanScore;
-					if (playerScore == null)
+					var teamScore = tournament.ClanScore;
+					if (teamScore == null)
 					{
 						TeamRank.text = "1";
 						TeamPoints.text = "0";
 					}
 					else
 					{
-						TeamRank.text = playerScore.Rank.ToString();
-						TeamPoints.text = playerScore.Value.ToString("N0");
+						TeamRank.text = teamScore.Rank.ToString();
+						TeamPoints.text = teamScore.Value.ToString("N0");
 					}
-					var teamScore = tournament.PlayerScore;
-					if (teamScore != null)
+					var playerScore = tournament.PlayerScore;
+					if (playerScore != null)
 					{
-						YourPointsAndTeamRank.text = string.Format("YOU: {0:N0} ({1})", teamScore.Value, teamScore.ClanRank);
+						YourPointsAndTeamRank.text = string.Format("YOU: {0:N0} ({1})", playerScore.Value, playerScore.ClanRank);
 					}
 					else
 					{

@@ -279,7 +279,7 @@ public class TournamentPrizesSceneController : TournamentSceneController
 						dialog.Message = "Joining Team...";
 					}, false);
 					MessageQueue.GameMessages.QueueMessage(joiningMessage);
-					Tournament.Join(SaveGame.TeamPlay.TeamFactory.GetCached(clanID), (response, tournament2) =>
+					Tournament.Join(SaveGame.TeamPlay.TeamFactory.GetCached(clanID), (response, joinedTournament) =>
 						{
 							// The wait dialog is removed before the destroyed-scene check so it
 							// never stays on screen.
@@ -290,7 +290,7 @@ public class TournamentPrizesSceneController : TournamentSceneController
 								return;
 							}
 
-							if (tournament2 == null)
+							if (joinedTournament == null)
 							{
 								DisplayTeamPlayError(response, "The tournament can't be joined right now. Try again later.");
 
@@ -300,7 +300,7 @@ public class TournamentPrizesSceneController : TournamentSceneController
 								}
 							} else
 							{
-								SaveGame.TeamPlay.JoinTournament(tournament2, clanID);
+								SaveGame.TeamPlay.JoinTournament(joinedTournament, clanID);
 
 								AnalyticsEvents.TelratraTeamPlaySeasonJoined(clanID.ToString());
 

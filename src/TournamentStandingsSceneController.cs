@@ -142,7 +142,7 @@ public class TournamentStandingsSceneController : TournamentSceneController
 					if (!this)
 						return;
 					if (error == null)
-						this.SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(1, TeamPlaySession.NoTimeRequirement, null, delegate(Response<TournamentSchedule> response, TournamentSchedule schedule)
+						this.SaveGame.TeamPlay.Session.TournamentScheduleFactory.Get(TelratraTeamPlay.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, delegate(Response<TournamentSchedule> response, TournamentSchedule schedule)
 						{
 							if (!this)
 								return;
@@ -156,7 +156,7 @@ public class TournamentStandingsSceneController : TournamentSceneController
 							}
 							else
 							{
-								schedule.GetCurrentTournaments(delegate(Response<Tournament[]> response2, Tournament[] tournaments)
+								schedule.GetCurrentTournaments(delegate(Response<Tournament[]> tournamentsResponse, Tournament[] tournaments)
 								{
 									if (!this)
 										return;

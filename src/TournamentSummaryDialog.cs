@@ -102,9 +102,9 @@ public class TournamentSummaryDialog : DialogNew
 		// Each group's Condition is evaluated against these variables, and the first non-zero
 		// result wins, so the order of the prize arrays decides priority.
 		this.teamPrizeGroup = SelectPrize(eval, tournament.TeamPrizes);
-        TeamPlayFriendPrizeGroup friendPrizeGroup = tournament.GetFriendPrizesForFriendCount(NumberOfFriends);
-        if (friendPrizeGroup != null)
-            this.friendPrizeGroup = SelectPrize(eval, friendPrizeGroup.Prizes);
+        TeamPlayFriendPrizeGroup friendTier = tournament.GetFriendPrizesForFriendCount(NumberOfFriends);
+        if (friendTier != null)
+            this.friendPrizeGroup = SelectPrize(eval, friendTier.Prizes);
         else
             this.friendPrizeGroup = null;
 
@@ -122,7 +122,7 @@ public class TournamentSummaryDialog : DialogNew
             {
                 NoFriends.gameObject.SetActive(true);
             }
-            else if (friendPrizeGroup == null)
+            else if (friendTier == null)
             {
                 TeamPlayFriendPrizeGroup nextPrize = tournament.GetFriendPrizesForFriendCountGreaterThan(NumberOfFriends);
                 int numFriendsNeeded;

@@ -47,9 +47,9 @@ public class TournamentTutorialDialog : DialogNew
                         this.ScreenLights[j].sprite = (j == value) ? this.ActiveStepImage : this.InactiveStepImage;
                     }
                     // Only the last screen shows Done in place of Next.
-                    bool flag = value == (this.Screens.Length - 1);
-                    this.NextButton.gameObject.SetActive(!flag);
-                    this.DoneButton.gameObject.SetActive(flag);
+                    bool isLastScreen = value == (this.Screens.Length - 1);
+                    this.NextButton.gameObject.SetActive(!isLastScreen);
+                    this.DoneButton.gameObject.SetActive(isLastScreen);
                 }
             }
         }

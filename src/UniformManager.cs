@@ -17,7 +17,7 @@ public class UniformManager : MonoBehaviour
 			UniformResourceScript res = Controller.GetUniformResources(playerIndex);
 			// A custom uniform is rendered only when there is one font character per letter and
 			// digit, 36 in all; otherwise the stock texture is used.
-			if (res.FontCharacters != null && res.FontCharacters.Length == "abcdefghijklmnopqrstuvwxyz0123456789".Length) {
+			if (res.FontCharacters != null && res.FontCharacters.Length == UniformResourceScript.CharacterOrder.Length) {
 				GameObject go;
 				if (uniformCreators[playerIndex] == null) {
 					go = (GameObject)GameObject.Instantiate(UniformTextureCreatorPrefab);

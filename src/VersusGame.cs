@@ -21,8 +21,7 @@ public class VersusGame : TargetSmashGame
                                 saveGame.PreferencesData.PlayerName,
                                 saveGame.PreferencesData.PlayerNumber,
                                 saveGame.PreferencesData.SkinColor);
-        int playerTeamIndex2 = saveGame.GameData.PlayerTeamIdentifier;
-        players[1] = new Player(Team.GetTeam(playerTeamIndex2 < 0 ? 13 : playerTeamIndex2),
+        players[1] = new Player(Team.GetTeam(playerTeamIndex < 0 ? 13 : playerTeamIndex),
                                 saveGame.PreferencesData.PlayerName,
                                 saveGame.PreferencesData.PlayerNumber,
                                 saveGame.PreferencesData.SkinColor);
@@ -80,9 +79,9 @@ public class VersusGame : TargetSmashGame
             }
         }
 
-        // The default (0,0) also serves as the upper bound: only entries strictly earlier in
-        // season, then series, then game order are kept. Against (0,0) that leaves only entries in
-        // a negative season, meaning a season number of 0 or below.
+        // The default is the player's current season, series and game (period and shot 0), and it
+        // also serves as the upper bound: only entries strictly earlier in season, then series, then
+        // game order are kept.
         overrideTime = new BelvarenTime(SaveGame, 0, 0);
         Dictionary<string, object> versus = Belvaren.Instance.Versus;
         if (versus != null) {
@@ -115,7 +114,7 @@ public class VersusGame : TargetSmashGame
                     }
                 }
             }
-            // If nothing qualifies, the (0,0) time is kept.
+            // If nothing qualifies, the player's current season, series and game are kept.
             if (candidateTimes.Count > 0) {
                 overrideTime = candidateTimes[UnityEngine.Random.Range(0, candidateTimes.Count)];
             }

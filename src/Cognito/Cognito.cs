@@ -379,11 +379,11 @@ namespace Cognito
 			}
 			
 			IntPtr datasetMetadataPointer = CognitoBridgeListDatasets();
-			IntPtr[] datasetToBeCopied = NativeUtil.ToIntPtrArray(datasetMetadataPointer);
-			DatasetMetadata[] datasetMetadata = new DatasetMetadata[datasetToBeCopied.Length];
-			for(int i = 0; i < datasetToBeCopied.Length; i++)
+			IntPtr[] datasetMetadataPointers = NativeUtil.ToIntPtrArray(datasetMetadataPointer);
+			DatasetMetadata[] datasetMetadata = new DatasetMetadata[datasetMetadataPointers.Length];
+			for(int i = 0; i < datasetMetadataPointers.Length; i++)
 			{
-				datasetMetadata[i] = new DatasetMetadata(datasetToBeCopied[i]);
+				datasetMetadata[i] = new DatasetMetadata(datasetMetadataPointers[i]);
 			}
 			
 			return datasetMetadata;
@@ -449,8 +449,8 @@ namespace Cognito
 			string token = provider.Token;
 			// A null token skips the native call and the list update; an empty token is still
 			// passed to native code.
-			bool success = token != null;
-			if (success)
+			bool hasToken = token != null;
+			if (hasToken)
 			{
 				CognitoBridgeAddIdentityProvider(provider.ProviderKey, token);
 			}
@@ -458,7 +458,7 @@ namespace Cognito
 
 			// The list holds each provider once, but a repeat add still sends the token to native
 			// code again.
-			if (success && !IdentityProviders.Contains(provider))
+			if (hasToken && !IdentityProviders.Contains(provider))
 			{
 				IdentityProviders.Add(provider);
 			}

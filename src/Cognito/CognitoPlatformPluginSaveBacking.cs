@@ -13,8 +13,8 @@ namespace Cognito
 		public CognitoPlatformPluginSaveBacking(string poolID)
 		{
 			// These names must match the notification names in Cognito.
-			NotificationCenter.DefaultCenter.AddObserver(CognitoSyncSucceeded, "CognitoSyncSucceeded");
-			NotificationCenter.DefaultCenter.AddObserver(CognitoSyncFailed, "CognitoSyncFailed");
+			NotificationCenter.DefaultCenter.AddObserver(CognitoSyncSucceeded, Cognito.SyncSucceededNotification);
+			NotificationCenter.DefaultCenter.AddObserver(CognitoSyncFailed, Cognito.SyncFailedNotification);
 			// The handlers are set before Initialize, so callbacks that arrive during setup
 			// already see them.
 			Cognito.ConflictHandler = CognitoConflictHandler;
