@@ -31,7 +31,7 @@ public class AnalyticsTests : EngineTest
 		PlayerHost.GameScenes.Register();
 		Assert.True(PlayerHost.GameScenes.StartToMainMenu());
 		var compound = Assert.IsType<CompoundAnalytics>(Analytics.GetAnalytics());
-		var analytics = (IEnumerable<Analytics>)typeof(CompoundAnalytics).GetField("analytices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(compound);
+		var analytics = (IEnumerable<Analytics>)typeof(CompoundAnalytics).GetField("backends", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(compound);
 		Assert.Equal(new[] { typeof(LimitedConcreteAnalytics), typeof(GoogleAnalytics), typeof(FacebookAnalytics) }, analytics.Select(a => a.GetType()));
 	}
 

@@ -13,7 +13,7 @@ namespace Rebar.Analytics
     /// </summary>
     public class CompoundAnalytics : Analytics
     {
-        List<Analytics> analytices;
+        List<Analytics> backends;
         
         public CompoundAnalytics(string concreteAppID, string concreteBuildType, AppStore concreteStore, short appVariationID, 
                                      string flurryID, bool enableGoogleAnalytics, bool enableFacebookAnalytics, 
@@ -34,28 +34,28 @@ namespace Rebar.Analytics
             // half filled.
             lock (lockObject)
             {
-                analytices = new List<Analytics>();
+                backends = new List<Analytics>();
                 // The limited concrete backend is added only when both the app ID and the build
                 // type are non-empty.
                 if (concreteAppID != null && concreteAppID != "" && concreteBuildType != null && concreteBuildType != "")
-                 analytices.Add(new LimitedConcreteAnalytics(concreteAppID, concreteBuildType, concreteStore, appVariationID,
+                 backends.Add(new LimitedConcreteAnalytics(concreteAppID, concreteBuildType, concreteStore, appVariationID,
                                                                  editorLogsAnalyticsActions));
                 if (unityAnalyticsEnabled)
                 {
-                    analytices.Add(new UnityAnalyticsAdapter());
+                    backends.Add(new UnityAnalyticsAdapter());
                 }
                 if (flurryID != null && flurryID != "") 
                 {
-                    analytices.Add(new FlurryAnalytics(flurryID));
+                    backends.Add(new FlurryAnalytics(flurryID));
                 }
                 if (enableGoogleAnalytics) 
-                 analytices.Add(new GoogleAnalytics());
+                 backends.Add(new GoogleAnalytics());
                 if (enableFacebookAnalytics) 
-                 analytices.Add(new FacebookAnalytics());
+                 backends.Add(new FacebookAnalytics());
                 
                 // Throws rather than building a compound that would silently drop every call, and
                 // GetStateI relies on at least one entry.
-                if (analytices.Count == 0) 
+                if (backends.Count == 0) 
                     throw new System.ArgumentException("When using CompoundAnalytics, at least one type of anlaytics MUST have information to initialize it (and you really should give two or consider using a different Analytics class)");
             }
         }
@@ -66,7 +66,7 @@ namespace Rebar.Analytics
         /// </summary>
         public T GetAnalyticsOfType<T>(Type analyticsType) where T:Analytics
         {
-            foreach (var a in analytices)
+            foreach (var a in backends)
             {
                 // The test runs from the backend's type toward the argument, so a backend matches
                 // when analyticsType is its own type or a subtype of it.
@@ -87,7 +87,7 @@ namespace Rebar.Analytics
         {
             lock (lockObject)
             {
-                foreach(Analytics a in analytices) 
+                foreach(Analytics a in backends) 
                 {
                     a.LogEventI(eventMetadata, parameters); 
                 }
@@ -98,7 +98,7 @@ namespace Rebar.Analytics
         {
             lock (lockObject)
             {
-                foreach(Analytics a in analytices) 
+                foreach(Analytics a in backends) 
                 {
                     a.SetVariableI(variableID, variableName, value, reasonCode);
                 }
@@ -108,7 +108,7 @@ namespace Rebar.Analytics
         {
             lock (lockObject)
             {
-                foreach(Analytics a in analytices) 
+                foreach(Analytics a in backends) 
                 {
                     a.ChangeVariableI(variableID, variableName, changeAmount, reasonCode);
                 }
@@ -119,7 +119,7 @@ namespace Rebar.Analytics
         {
             lock (lockObject)
             {
-                foreach(Analytics a in analytices) 
+                foreach(Analytics a in backends) 
                 {
                     a.SetUserAppInstanceValueI(name, value);
                 }
@@ -130,7 +130,7 @@ namespace Rebar.Analytics
         {
             lock (lockObject)
             {
-                foreach(Analytics a in analytices) 
+                foreach(Analytics a in backends) 
                 {
                     a.SetAppConfigI(appConfigID);
                 }   
@@ -141,7 +141,7 @@ namespace Rebar.Analytics
         {
             lock (lockObject)
             {
-                foreach(Analytics a in analytices) 
+                foreach(Analytics a in backends) 
                 {
                     a.LogTransactionI(purchase, price, currency);
                 }
@@ -156,7 +156,7 @@ namespace Rebar.Analytics
         {
             lock (lockObject)
             {
-                return analytices[0].GetStateI();
+                return backends[0].GetStateI();
             }
         }
     }
