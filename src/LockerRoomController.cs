@@ -98,8 +98,8 @@ public class LockerRoomController : SceneController
     {
         // Jumping straight to page 0 right after targeting page 8 sets up the intro scroll
         // animation.
-        scrollController.SetTargetPageY(8, instant: false);
-        scrollController.SetTargetPageY(0, instant: true);
+        scrollController.SetTargetPageY(8, animate: false);
+        scrollController.SetTargetPageY(0, animate: true);
     }
 
     public void GotoLadderScene()

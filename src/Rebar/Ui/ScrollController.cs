@@ -69,16 +69,16 @@ namespace Rebar.Ui
 
         // Every caller passes true to scroll to the page over the next frames and false to jump
         // there at once (the locker room jumps to page 8, then scrolls back to 0 as its intro).
-        public void SetTargetPageX(int page, bool instant = false)
+        public void SetTargetPageX(int page, bool animate = false)
         {
             target.x = Mathf.Clamp(page, 0, MaxX);
-            if (!instant) CurrentPageX = target.x;
+            if (!animate) CurrentPageX = target.x;
         }
 
-        public void SetTargetPageY(int page, bool instant = false)
+        public void SetTargetPageY(int page, bool animate = false)
         {
             target.y = Mathf.Clamp(page, 0, MaxY);
-            if (!instant) CurrentPageY = target.y;
+            if (!animate) CurrentPageY = target.y;
         }
 
         public void AddScrollable(IScrollable scrollable)
