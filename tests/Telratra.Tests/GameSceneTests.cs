@@ -93,6 +93,30 @@ public class GameSceneTests : EngineTest
 	}
 
 	[Fact]
+	public void SeasonGameWonAgainstAPlayoffTeamDoesNotShowTheToughTeamsDialogOnceBothAreSeen()
+	{
+		var save = GameScenePartsTests.ReturningPlayer();
+		save.Prefs.SetHasSeenTutorial("PostToughTeamsWinDialog", true);
+		save.Prefs.SetHasSeenTutorial("PostToughTeamsLoseDialog", true);
+		save.GameData.Season.SeriesNumber = Enumerable.Range(1, Season.SeasonLength - 2)   // a regular-season series against a playoff team, no bonus game around it
+			.First(n => SeasonManager.GetSeason(save).IsRegularSeasonSeriesAgainstPlayoffTeam(n) && !Season.HasBonusGame(n) && !Season.HasBonusGame(n + 1));
+		var shown = new List<string>();
+		NotificationCenter.DefaultCenter.AddObserver(n => shown.Add(((IQueueableMessage)n.UserInfo[MessageQueue.MessageKey]).ID), MessageQueue.WillDisplayMessageNotification);
+		game = new SeasonGame(save);
+		scene = GameRun.OpenScene(save, game);
+		while (!game.GameOver)   // a goal each period, then the clock runs out
+		{
+			GameScenePartsTests.ContinueToPeriod(game);
+			GameRun.Shot(scene, true);
+			GameRun.RunOutClock(game);
+		}
+		Assert.True(game.PlayerWon());
+		Assert.True(EngineHost.RunUntil(() => { foreach (var s in Object.FindObjectsOfType<GameSceneDialogScreen>()) if (s != null) GameRun.GoOn(s); return Object.FindObjectOfType<LadderController>() != null; }, 1000));
+		GameScenePartsTests.CloseDialogs();
+		Assert.DoesNotContain("tutorial_toughteams_win", shown);
+	}
+
+	[Fact]
 	public void PredictorFollowsGravityInTheAirAndFrictionOnTheIce()
 	{
 		var flying = new FlyingPuckPredictor(new Vector3(-10f, 5f, 0f), new Vector3(0f, 1f, 0f), 0f, 0f, 0.1f);
