@@ -263,6 +263,27 @@ public class TeamPlayTests : EngineTest
 	}
 
 	[Fact]
+	public void TabsSwitchedBeforeTheTeamsScoresComeListEachTeamOnce()
+	{
+		StartGame();
+		save.Currency.Basic.AwardInGame(1000);
+		Enter();
+		Loads<TournamentHomeSceneController>(TournamentHomeSceneController.LoadedNotification, () => Tap.On("button_back"));
+		TimeUtil.TimeOffset = TimeSpan.FromMinutes(6);   // as the design console's time screen moves the clock: the scores held are out of date
+		bool loaded = false;
+		NotificationCenter.DefaultCenter.AddObserver(n => loaded = true, TournamentStandingsSceneController.LoadedNotification);
+		Tap.On("Joined", RunningEntry());
+		Assert.True(EngineHost.RunUntil(() => loaded, 600));
+		EngineHost.RunFrame();   // the standings open on the teams' tab, which asks for the teams' scores
+		var standings = Object.FindObjectOfType<TournamentStandingsSceneController>();
+		Tap.On("LeagueMVPsTab", standings);   // the league's MVPs, and back to the teams before their scores have come
+		Assert.DoesNotContain(Object.FindObjectsOfType<TournamentLeaderboardRow>(), r => r.Score is ClanScore);
+		Tap.On("TeamsTab", standings);
+		EngineHost.RunFrames(30);
+		Assert.Equal(Team.Teams.Length, Object.FindObjectsOfType<TournamentLeaderboardRow>().Count(r => r.Score is ClanScore));   // each team once
+	}
+
+	[Fact]
 	public void WhenTheTournamentEndsItsSummaryShowsTheRanksAndItsPrizesAreAwarded()
 	{
 		StartGame();
