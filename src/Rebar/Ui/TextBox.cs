@@ -230,14 +230,7 @@ namespace Rebar.Ui
 
 					this.textMesh = (TextMesh) obj.AddComponent(typeof (TextMesh));
 					this.textMesh.color = this.color;
-					if (this.font != null)
-					{
-						this.textMesh.font = this.font;
-						renderer.material = this.font.material;
-					}
-					this.textMesh.fontSize = (int) (this.fontSize*4*this.scaleFactor);
-					this.textMesh.characterSize = 0.1f/this.scaleFactor;
-					this.textMesh.fontStyle = this.fontStyle;
+					this.ApplyFont();
 					this.textMesh.color = this.color;
 				}
 			}
@@ -305,7 +298,10 @@ namespace Rebar.Ui
 			Gizmos.DrawWireCube(new Vector3(size.x*(0.5f - anchor.x), size.y*(0.5f - anchor.y), 0.0f), new Vector3(size.x, size.y));
 		}
 
-		private void UpdateLayout()
+		/// <summary>
+		/// Puts the box's font, size and style on the text mesh; with no font set, the mesh keeps its own.
+		/// </summary>
+		private void ApplyFont()
 		{
 			if (this.font != null)
 			{
@@ -315,6 +311,11 @@ namespace Rebar.Ui
 			this.textMesh.fontSize = (int) (this.fontSize*4*this.scaleFactor);
 			this.textMesh.characterSize = 0.1f/this.scaleFactor;
 			this.textMesh.fontStyle = this.fontStyle;
+		}
+
+		private void UpdateLayout()
+		{
+			this.ApplyFont();
 			this.textMesh.anchor = getTextAnchor();
 
 			float offsetX = 0.0f;
