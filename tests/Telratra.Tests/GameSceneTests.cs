@@ -85,7 +85,7 @@ public class GameSceneTests : EngineTest
 		GameRun.OpenScene(save, game);
 		while (!game.GameOver)   // the player taps through the screens before each period, then the clock runs out
 		{
-			EngineHost.RunUntil(() => { if (Object.FindObjectOfType<GameSceneDialogScreen>() is { } s) GameRun.GoOn(s); return game.PeriodStarted && !game.PeriodOver; }, 1000);
+			GameScenePartsTests.ContinueToPeriod(game);
 			GameRun.RunOutClock(game);
 		}
 		Assert.True(EngineHost.RunUntil(() => { if (Object.FindObjectOfType<SeasonGameOverScreen>() is { } s) Tap.On("button_next", s); return Object.FindObjectOfType<SeasonGameLevelUpScreen>() != null; }, 500));

@@ -46,8 +46,7 @@ public class ScreenTests : EngineTest
 	[Fact]
 	public void AfterThreeLossesWithTheDefaultItemsThePowerUpScreenComesUpThoughTheHintsItemIsNotInTheInventory()
 	{
-		var save = GameRun.Start(GameRun.Config());   // a configuration with no inventory: no item for the loss-streak hint
-		GameRun.Returning(save);
+		var save = GameScenePartsTests.ReturningPlayer();   // a configuration with no inventory: no item for the loss-streak hint
 		var thrown = new List<string>();
 		Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Exception) thrown.Add(condition); };
 		SeasonGame.LossStreakWithDefaultItems = 3;   // three games lost with the default puck and stick
