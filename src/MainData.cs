@@ -252,7 +252,7 @@ public class MainData : MainDataBase
 	/// Even after renaming classes, the serialized data remembers the old type names.
 	/// This makes sure that it gets parsed into new classes.
 	/// </summary>
-	private class ReplacedTypeBinder : SerializationBinder
+	private class ReplacedTypeBinder : SaveDataBinder
 	{
 		public ReplacedTypeBinder()
 		{
@@ -276,7 +276,7 @@ public class MainData : MainDataBase
 				else if( typeName == "IdentityData[]" ){ return typeof ( OldIdentityData[] ); }
 			}
 
-			return Type.GetType( string.Format( "{0}, {1}", typeName, assemblyName ) );
+			return base.BindToType( assemblyName, typeName );
 		}
 	}
 

@@ -129,7 +129,7 @@ namespace Rebar.Saving
 
 		protected virtual BinaryFormatter CreateBinaryFormatter()
 		{
-			return new BinaryFormatter();
+			return new BinaryFormatter { Binder = new SaveDataBinder() };
 		}
 
 		protected bool compareBytes(byte[] b1, byte[] b2)

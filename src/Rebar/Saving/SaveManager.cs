@@ -1097,6 +1097,7 @@ namespace Rebar.Saving
 				using (var ms = new MemoryStream(decoded, 0, decoded.Length - HashLength)) {
 					using (var gz = new GZipInputStream(ms)) {
 						var formatter = new BinaryFormatter();
+						formatter.Binder = new SaveDataBinder();
 						object record = formatter.Deserialize(gz);
 						loadedRecord = record as T;
 						if (loadedRecord == null) {
