@@ -25,7 +25,7 @@ public static class GZipUtil
 				}
 			}
 		}
-		catch (System.Exception e) when (e is IOException || e is GZipException)
+		catch (System.Exception e) when (e is IOException || e is ICSharpCode.SharpZipLib.SharpZipBaseException)
 		{
 			Debug.LogWarning("Error while decompressing. " + e);
 			return null;

@@ -309,4 +309,23 @@ public class TeamPlayTests : EngineTest
 		Assert.False(save.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
 		Assert.Equal(1, save.TeamPlay.Session.LocalPlayer.ClanWinTrophies);
 	}
+
+	/// <summary>A team-play answer cut off midway, or not gzip at all, reaches the caller as a bad response.</summary>
+	[Fact]
+	public void ACutOffOrNonGzipAnswerReachesTheCallerAsABadResponse()
+	{
+		Start();   // Sauron, which heads each request, is up
+		var body = new System.IO.MemoryStream();
+		using (var gzip = new System.IO.Compression.GZipStream(body, System.IO.Compression.CompressionLevel.Optimal, true))
+			gzip.Write(Enumerable.Range(0, 5000).Select(i => (byte)(i * 7919 % 251)).ToArray());
+		byte[] cutOff = body.ToArray().Take((int)body.Length / 2).ToArray();
+		foreach (byte[] answer in new[] { cutOff, System.Text.Encoding.UTF8.GetBytes("<html>Service Unavailable</html>") })
+		{
+			var session = new TeamPlaySession("nhlsmash", new Rebar.Sauron.Util.TestServer(new Rebar.Sauron.Util.TestResponse(answer, null, null)));
+			Response<LocalPlayer> response = null;
+			session.Login("player-key", 0, default, (r, player) => response = r);
+			Assert.True(EngineHost.RunUntil(() => response != null, 100));
+			Assert.Equal(ErrorType.BadResponse, response.Error?.Type);
+		}
+	}
 }

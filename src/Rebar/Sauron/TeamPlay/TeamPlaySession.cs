@@ -654,10 +654,12 @@ namespace Rebar.Sauron.TeamPlay
 				}
 				
 				byte[] compressedBytes = request.Bytes;
-				byte[] decompressed = GZipUtil.Decompress( compressedBytes );
 				
 				try
 				{
+					// GZipUtil gives null for a body that is not whole gzip data
+					byte[] decompressed = GZipUtil.Decompress( compressedBytes );
+					if( decompressed == null ) throw new InvalidDataException( "The response is not valid gzip data" );
 					response = responseProcessor( decompressed );
 				}
 				catch( Exception x )
