@@ -275,13 +275,12 @@ public class TeamPlayProfileController : TeamPlayContentScreenDisplayer
 		Level.Text = TelratraPlayer.GetLevel(DisplayedPlayer).ToString();
 		
 		// Owned single-player trophies fill the displayers from the front, and the leftover slots
-		// are hidden. If the player owns more trophies than there are displayers, indexing goes
-		// past the end of the array.
+		// are hidden. Trophies beyond the last displayer are not shown.
 		int i = 0;
 		Trophy[] trophies = Belvaren.Instance.Inventory.GetItems<Trophy>();
 		foreach (Trophy trophy in trophies)
 		{
-			if (TelratraPlayer.GetTrophyCount(player, trophy.ID) > 0)
+			if (i < SinglePlayerTrophies.Length && TelratraPlayer.GetTrophyCount(player, trophy.ID) > 0)
 			{
 				SinglePlayerTrophies[i].gameObject.SetActive(true);
 				SinglePlayerTrophies[i].Trophy = trophy;

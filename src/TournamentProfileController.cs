@@ -253,12 +253,11 @@ public class TournamentProfileController : TournamentContentScreenDisplayer
 		this.TeamPlayTrophies[2].SetTeamPlayTrophy(TeamPlayTrophy.WinningTeamTrophy, player.ClanWinTrophies);
 		this.Level.text = TelratraPlayer.GetLevel(DisplayedPlayer).ToString();
 		var i = 0;
-		// Owned trophies fill the displayers from the front, and unused slots are hidden below. A
-		// player owning more trophy types than SinglePlayerTrophies.Length would index past the
-		// array.
+		// Owned trophies fill the displayers from the front, and unused slots are hidden below.
+		// Trophies beyond the last displayer are not shown.
 		foreach (Trophy trophy in Belvaren.Instance.Inventory.GetItems<Trophy>())
 		{
-			if (TelratraPlayer.GetTrophyCount(player, trophy.ID) > 0)
+			if (i < SinglePlayerTrophies.Length && TelratraPlayer.GetTrophyCount(player, trophy.ID) > 0)
 			{
 				SinglePlayerTrophies[i].gameObject.SetActive(true);
 				SinglePlayerTrophies[i].Trophy = trophy;

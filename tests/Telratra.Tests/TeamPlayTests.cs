@@ -310,6 +310,33 @@ public class TeamPlayTests : EngineTest
 		Assert.Equal(1, save.TeamPlay.Session.LocalPlayer.ClanWinTrophies);
 	}
 
+	/// <summary>A player who has won more kinds of trophy than his profile has places for sees it with each place filled.</summary>
+	[Fact]
+	public void AProfileWithMoreKindsOfTrophyThanPlacesFillsEachPlace()
+	{
+		StartGame();
+		var thrown = new List<string>();
+		Application.logMessageReceived += (condition, stack, type) => { if (type == LogType.Exception) thrown.Add(condition + stack); };
+		var trophies = Enumerable.Range(1, 5).Select(i => (object)GameRun.D(("id", 9000 + i), ("name", "Trophy " + i), ("type", "trophy"), ("icon", "TrophyIconWon" + i))).ToList();
+		Belvaren.Instance.LoadTestData(GameRun.Config(null, ("inventory", trophies)));
+		for (int i = 1; i <= trophies.Count; i++) save.Inventory.AwardInGame(9000 + i);
+		save.Currency.Basic.AwardInGame(1000);
+		Enter();   // his registration sends his trophies with his profile
+		var standings = Object.FindObjectOfType<TournamentStandingsSceneController>();
+		EngineHost.RunFrames(30);   // on the teams' tab: his team's MVPs, then his profile
+		var team = Object.FindObjectsOfType<TournamentLeaderboardRow>().Single(r => r.Score != null && r.Score.Name == Team.Teams[0].Name);
+		Tap.On(team.name, team);
+		EngineHost.RunFrames(30);
+		var mvp = Object.FindObjectsOfType<TournamentLeaderboardRow>().Single(r => r.Score is PlayerScore);
+		Tap.On(mvp.name, mvp);
+		EngineHost.RunFrames(30);
+
+		var profile = (TournamentProfileController)standings.Aspects.Single(a => a.WhenToDisplay == TournamentContentScreen.Type.Profile).Displayer;
+		Assert.Equal("Skater", profile.Name.text);
+		Assert.All(profile.SinglePlayerTrophies, t => Assert.True(t.gameObject.activeSelf));
+		Assert.Empty(thrown);
+	}
+
 	/// <summary>A team-play answer cut off midway, or not gzip at all, reaches the caller as a bad response.</summary>
 	[Fact]
 	public void ACutOffOrNonGzipAnswerReachesTheCallerAsABadResponse()
