@@ -229,7 +229,8 @@ namespace Rebar.Sauron
 			loadAdTimer.AutoReset = false;
 			loadAdTimer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) => {
 				if (ShouldContinueChecking()){
-					RunNextLoadAdTimer(secondsBetweenChecks);
+					// This handler stays on its timer, so the next check only restarts it
+					((System.Timers.Timer)sender).Start();
 				}
 			};
 			loadAdTimer.Start();
