@@ -114,7 +114,8 @@ public class Difference
 
 		if(formatValue == null)
 		{
-			formatValue = (SaveGame g, TKey k, TValue v) => v.ToString();
+			// A value missing on one side is shown as null, as the list differences show it
+			formatValue = (SaveGame g, TKey k, TValue v) => v == null ? null : v.ToString();
 		}
 
 		string elementPrefix = prefix + "." + name;
