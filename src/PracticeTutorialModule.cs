@@ -15,11 +15,11 @@ public class PracticeTutorialModule : TutorialModule
 	protected override void ModuleDidAppear()
 	{
 		((TutorialGame)Controller.Game).ManualShotOverHandling = false;
-		actionRunner.AddAction(new MoveAction(Controller.GetAdditions<TargetSmashGameSceneAdditions>().ScoreBoardTransform,
-		                                      0.16f, TutorialAdditions.ScoreBoardOriginalPosition, false), true);
 
 		if(TutorialAdditions!=null)
 		{
+			actionRunner.AddAction(new MoveAction(Controller.GetAdditions<TargetSmashGameSceneAdditions>().ScoreBoardTransform,
+			                                      0.16f, TutorialAdditions.ScoreBoardOriginalPosition, false), true);
 			TutorialGame game = (TutorialGame)Controller.Game;
 			game.ManualTargetSpawning = false;
 			game.BeginPracticing();
