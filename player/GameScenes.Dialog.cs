@@ -99,6 +99,7 @@ namespace PlayerHost
 				{ typeof(NotEnoughDialog), yesNo }, { typeof(TutorialPayoutDialog), new[] { ("button_confirm", "Yes") } },
 				{ typeof(CreditsDialog), new[] { ("button_close", "Yes") } }, { typeof(DownloadResourcesDialog), new[] { ("button_cancel", "Cancel") } },
 				{ typeof(TeamPlayNameChangeDialog), new[] { ("button_confirm", nameof(TeamPlayNameChangeDialog.AttemptChangeName)), ("button_cancel", "No") } },
+				{ typeof(TeamPlayIntroDialog), new[] { ("button_confirm", nameof(TeamPlayIntroDialog.SignUp)), ("button_cancel", nameof(TeamPlayIntroDialog.ViewStandings)) } },
 			};
 			foreach (var a in answers) AlsoSetup(a.Key, (c, asset) => ((DialogOld)c).Buttons = Array.ConvertAll(a.Value, b => Answer(c, b.Item1, c, b.Item2, asset)));
 			// short of gold shields, the player may watch a video instead (Cancel: PurchaseResultError plays one)

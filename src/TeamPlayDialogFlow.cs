@@ -58,8 +58,8 @@ public class TeamPlayDialogFlow : MonoBehaviour
 				null,
 				null));
 			new FacebookSigninErrorFlow(Controller.SaveGame, false, TeamPlayDialogQueue).StartFlow();
-			// Once the sign-in error flow's dialogs change the queue, sign-up is retried. The
-			// observer removes itself on first call.
+			// Once the sign-in error flow's dialogs have left the queue, sign-up is retried. The
+			// observer removes itself then.
 			NotificationCenter.DefaultCenter.AddObserver(OpenTeamPlayAfterLogin, "MessageQueueHasMessagesChanged", TeamPlayDialogQueue, false);
 		}
 		else if(IdentityProviderFacebook.Instance.AuthenticationState == IdentityProvider.State.NotAuthenticated)
@@ -84,11 +84,13 @@ public class TeamPlayDialogFlow : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fires on any queue change, not only on completion. It unregisters first, so it retries at
-	/// most once per registration.
+	/// Fires on any queue change; the sign-in flow is over only once the queue has emptied, so
+	/// changes before that are passed over. It then unregisters, so it retries at most once per
+	/// registration.
 	/// </summary>
 	void OpenTeamPlayAfterLogin(Rebar.Util.Notification note)
 	{
+		if(TeamPlayDialogQueue.HasQueuedMessages) return;
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "MessageQueueHasMessagesChanged", TeamPlayDialogQueue);
 		if(!TelratraSaveManager.Instance.CheckForSigninError() && IdentityProviderFacebook.Instance.AuthenticationState == IdentityProvider.State.Authenticated)
 		{

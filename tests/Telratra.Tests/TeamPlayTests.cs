@@ -337,6 +337,41 @@ public class TeamPlayTests : EngineTest
 		Assert.Empty(thrown);
 	}
 
+	/// <summary>
+	/// The team-play scene's sign-up, for a player not signed in to Facebook: its intro, its rules, the notice that he must
+	/// sign in, then Facebook's sign-in; a first try cancelled, the second signs him in and goes on to the team sign-up.
+	/// </summary>
+	[Fact]
+	public void SigningInToTeamPlayAfterACancelledTryGoesOnToTheSignUp()
+	{
+		StartGame();
+		Loads<TeamPlaySceneController>(TeamPlaySceneController.LoadedNotification, () => SceneLoadHelper.LoadWithBusyIndicator("TeamPlay", TeamPlaySceneController.LoadedNotification, save));
+		Dialog Shown(Func<Dialog, bool> which)
+		{
+			Dialog dialog = null;
+			Assert.True(EngineHost.RunUntil(() => (dialog = Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.gameObject.activeInHierarchy && which(d))) != null, 100));
+			return dialog;
+		}
+		try
+		{
+			Tap.On("button_confirm", Shown(d => d.name.StartsWith("1TeamPlayIntro")));
+			Tap.On("button_confirm", Shown(d => d.name.StartsWith("2TeamPlayRules")));
+			Tap.On("button_confirm", Shown(d => d.Message == "You need to sign in to access Team Play."));
+			Tap.On("button_confirm", Shown(d => d.name.StartsWith("SignInDialog")));   // Facebook's sign-in, cancelled
+			EngineHost.RunFrames(30);
+			FB.TestLogIn("1001", "Test Skater", null, DateTime.Now.AddDays(1));
+			Tap.On("button_confirm", Shown(d => d.name.StartsWith("SignInDialog")));   // shown again: signed in this time
+
+			Assert.NotNull(Shown(d => d.name.StartsWith("3TeamPlaySignup")));
+			Assert.Equal(IdentityProvider.State.Authenticated, IdentityProviderFacebook.Instance.AuthenticationState);
+		}
+		finally
+		{
+			IdentityProviderFacebook.Instance.Logout(null);
+			FB.LogOut();
+		}
+	}
+
 	/// <summary>A team-play answer cut off midway, or not gzip at all, reaches the caller as a bad response.</summary>
 	[Fact]
 	public void ACutOffOrNonGzipAnswerReachesTheCallerAsABadResponse()
